@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component with no members; any meaning comes from code that checks for it.
+/// </summary>
+public class HiddenBlock : MonoBehaviour { }

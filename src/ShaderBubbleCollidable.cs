@@ -1,0 +1,6 @@
+/// <summary>
+/// A marker component with no behaviour of its own.
+/// </summary>
+public class ShaderBubbleCollidable : UnityEngine.MonoBehaviour 
+{
+}
