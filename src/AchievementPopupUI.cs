@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Peltelix.Core;
 
 /// <summary>
 /// Queues achievements and plays them one after another; a single coroutine runs at a time, guarded

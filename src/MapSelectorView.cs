@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 using DarkTonic.MasterAudio;
+using Peltelix.Core;
 
 /// <summary>
 /// Menu screen that places a 2D label over each visible 3D course or hole, fades labels by distance

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using DarkTonic.MasterAudio;
 using UnityEngine.PostProcessing;
+using Peltelix.Core;
 
 public class MenuCamera : MonoBehaviour
 {

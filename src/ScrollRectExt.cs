@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
+using Peltelix.Core;
 
 /// <summary>
 /// Scroll rect that can animate its content so a given child ends up at the viewport origin.

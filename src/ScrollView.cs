@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using TMPro;
+using Peltelix.Core;
 
 /// <summary>
 /// Carousel-style list of the active child widgets of this grid, moved by changing the holder's

@@ -2,6 +2,7 @@ using System.Collections;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Peltelix.Core;
 
 /// <summary>
 /// Two-sided note card for a found secret or challenge hole, with a front and a flipped back.

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Kino;
+using Peltelix.Core;
 
 public class SplashCamera : MonoBehaviour
 {

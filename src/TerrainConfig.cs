@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Peltelix.Core;
 
 /// <summary>
 /// Scene component holding terrain assets and tile types; a tile's index in TerrainTiles is the

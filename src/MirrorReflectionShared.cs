@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The water reflection shared by every water material: one enabled instance owns it, and the
+/// materials in SharedMaterials read its texture. The reflection plane is raised by
+/// SharedExtraHeightOffset, and it is redrawn at most every MinRenderFrameInterval frames. Nothing
+/// is rendered here; the settings are only kept.
+/// </summary>
+public class MirrorReflectionShared : MonoBehaviour
+{
+	public static float SharedExtraHeightOffset;
+
+	public static int MinRenderFrameInterval = 1;
+
+	/// <summary>
+	/// The enabled instance, the first one enabled if there are several.
+	/// </summary>
+	public static MirrorReflectionShared Instance { get; private set; }
+
+	/// <summary>
+	/// The instance the lighting drives; the same as Instance.
+	/// </summary>
+	public static MirrorReflectionShared Main
+	{
+		get { return Instance; }
+	}
+
+	public List<Material> SharedMaterials = new List<Material>();
+
+	/// <summary>
+	/// Raises (or lowers) the reflection plane by offset above the water.
+	/// </summary>
+	public void SetExtraYOffset(float offset)
+	{
+		SharedExtraHeightOffset = offset;
+	}
+
+	void OnEnable()
+	{
+		if (Instance == null)
+			Instance = this;
+	}
+
+	void OnDisable()
+	{
+		if (Instance == this)
+			Instance = null;
+	}
+}

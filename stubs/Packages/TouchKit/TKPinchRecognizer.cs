@@ -1,0 +1,11 @@
+// Stand-in for TouchKit's TKPinchRecognizer (global namespace): a pinch gesture recognizer that keeps its values; no
+// gesture fires, as no touches are fed to it.
+using System;
+
+public class TKPinchRecognizer
+{
+    public float deltaScale;
+    public float accumulatedScale = 1f;
+    public event Action<TKPinchRecognizer> gestureRecognizedEvent;
+    public event Action<TKPinchRecognizer> gestureCompleteEvent;
+}

@@ -1,0 +1,282 @@
+// Stand-in for Photon Realtime (Photon.Realtime): players, rooms, room options, lobbies, client states and the
+// callback interfaces, for the in-process, server-less Photon of this build. Written from the game's callers.
+using System.Collections.Generic;
+using Photon.Pun;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+
+namespace Photon.Realtime
+{
+    public class Player
+    {
+        public int ActorNumber { get; internal set; }
+        public bool IsLocal { get; private set; }
+        public string NickName { get; set; }
+        public string UserId { get; set; }
+        public bool IsInactive { get; internal set; }
+        public object TagObject;
+        public Hashtable CustomProperties { get; internal set; } = new Hashtable();
+        internal Room RoomReference;
+
+        public Player(string nickName, int actorNumber, bool isLocal)
+        {
+            NickName = nickName ?? "";
+            ActorNumber = actorNumber;
+            IsLocal = isLocal;
+        }
+
+        public bool IsMasterClient => RoomReference != null && RoomReference.MasterClientId == ActorNumber;
+
+        // Merges the values (a null value removes its key); in a room the change is reported through
+        // IInRoomCallbacks.OnPlayerPropertiesUpdate.
+        public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null)
+        {
+            if (propertiesToSet == null || propertiesToSet.Count == 0) return false;
+            if (!PropertyUtil.Matches(CustomProperties, expectedValues)) return false;
+            var changed = PropertyUtil.Merge(CustomProperties, propertiesToSet);
+            if (RoomReference != null && RoomReference == PhotonNetwork.CurrentRoom)
+                PhotonNetwork.Defer(() => PhotonNetwork.CallInRoom(c => c.OnPlayerPropertiesUpdate(this, changed)));
+            return true;
+        }
+
+        public Player Get(int id) => RoomReference?.GetPlayer(id);
+        public Player GetNext() => GetNextFor(ActorNumber);
+
+        public Player GetNextFor(int currentPlayerId)
+        {
+            if (RoomReference == null) return null;
+            Player next = null, lowest = null;
+            foreach (var p in RoomReference.Players.Values)
+            {
+                if (p.ActorNumber > currentPlayerId && (next == null || p.ActorNumber < next.ActorNumber)) next = p;
+                if (lowest == null || p.ActorNumber < lowest.ActorNumber) lowest = p;
+            }
+            return next ?? lowest;
+        }
+
+        public override string ToString() => "#" + ActorNumber.ToString("00") + " '" + NickName + "'";
+    }
+
+    internal static class PropertyUtil
+    {
+        public static bool Matches(Hashtable props, Hashtable expected)
+        {
+            if (expected == null) return true;
+            foreach (var pair in expected)
+                if (!Equals(props[pair.Key], pair.Value)) return false;
+            return true;
+        }
+
+        public static Hashtable Merge(Hashtable target, Hashtable source)
+        {
+            var changed = new Hashtable();
+            foreach (var pair in source)
+            {
+                if (pair.Value == null) target.Remove(pair.Key); else target[pair.Key] = pair.Value;
+                changed[pair.Key] = pair.Value;
+            }
+            return changed;
+        }
+    }
+
+    public class RoomInfo
+    {
+        protected string name;
+        protected int maxPlayers;
+        protected bool isOpen = true;
+        protected bool isVisible = true;
+        protected Hashtable customProperties = new Hashtable();
+        public bool RemovedFromList;
+        public int masterClientId;
+
+        public string Name => name;
+        public virtual int PlayerCount { get; protected set; }
+        public int MaxPlayers => maxPlayers;
+        public bool IsOpen => isOpen;
+        public bool IsVisible => isVisible;
+        public Hashtable CustomProperties => customProperties;
+
+        public override string ToString() => "Room: '" + name + "' " + (isVisible ? "visible" : "hidden") + "," +
+            (isOpen ? "open" : "closed") + " " + PlayerCount + "/" + maxPlayers + " players.";
+    }
+
+    public class Room : RoomInfo
+    {
+        public Dictionary<int, Player> Players { get; } = new Dictionary<int, Player>();
+        public bool IsOffline { get; internal set; }
+        public string[] PropertiesListedInLobby { get; internal set; }
+        internal int LastActorNumber;
+
+        public Room(string roomName, RoomOptions options, bool isOffline = false)
+        {
+            name = roomName;
+            IsOffline = isOffline;
+            if (options == null) options = new RoomOptions();
+            maxPlayers = options.MaxPlayers;
+            isOpen = options.IsOpen;
+            isVisible = options.IsVisible;
+            PropertiesListedInLobby = options.CustomRoomPropertiesForLobby;
+            if (options.CustomRoomProperties != null) PropertyUtil.Merge(customProperties, options.CustomRoomProperties);
+        }
+
+        public new string Name { get => name; set => name = value; }
+        public new int MaxPlayers { get => maxPlayers; set => maxPlayers = value; }
+        public new bool IsOpen { get => isOpen; set => isOpen = value; }
+        public new bool IsVisible { get => isVisible; set => isVisible = value; }
+        public override int PlayerCount { get => Players.Count; protected set { } }
+        public int MasterClientId => masterClientId;
+        public bool IsFull => maxPlayers > 0 && Players.Count >= maxPlayers;
+
+        public Player GetPlayer(int id, bool findMaster = false)
+        {
+            if (findMaster && id == 0) id = masterClientId;
+            Player p;
+            return Players.TryGetValue(id, out p) ? p : null;
+        }
+
+        public bool SetCustomProperties(Hashtable propertiesToChange, Hashtable expectedProperties = null)
+        {
+            if (propertiesToChange == null || propertiesToChange.Count == 0) return false;
+            if (!PropertyUtil.Matches(customProperties, expectedProperties)) return false;
+            var changed = PropertyUtil.Merge(customProperties, propertiesToChange);
+            if (this == PhotonNetwork.CurrentRoom)
+                PhotonNetwork.Defer(() => PhotonNetwork.CallInRoom(c => c.OnRoomPropertiesUpdate(changed)));
+            return true;
+        }
+
+        public bool SetMasterClient(Player masterClientPlayer)
+        {
+            if (masterClientPlayer == null || !Players.ContainsKey(masterClientPlayer.ActorNumber)) return false;
+            masterClientId = masterClientPlayer.ActorNumber;
+            if (this == PhotonNetwork.CurrentRoom)
+                PhotonNetwork.Defer(() => PhotonNetwork.CallInRoom(c => c.OnMasterClientSwitched(masterClientPlayer)));
+            return true;
+        }
+
+        internal void Add(Player p)
+        {
+            p.ActorNumber = ++LastActorNumber;
+            p.RoomReference = this;
+            Players[p.ActorNumber] = p;
+            if (masterClientId == 0 || !Players.ContainsKey(masterClientId)) masterClientId = p.ActorNumber;
+        }
+
+        // Removes a player; returns the new master when the master left and someone remains.
+        internal Player Remove(Player p)
+        {
+            if (!Players.Remove(p.ActorNumber)) return null;
+            p.RoomReference = null;
+            if (p.ActorNumber != masterClientId) return null;
+            masterClientId = 0;
+            foreach (var other in Players.Values)
+                if (masterClientId == 0 || other.ActorNumber < masterClientId) masterClientId = other.ActorNumber;
+            return GetPlayer(masterClientId);
+        }
+
+        // A stand-in for another client in this in-process room: a remote player that only exists as data.
+        public Player AddStandInPlayer(string nickName)
+        {
+            var p = new Player(nickName, 0, false);
+            Add(p);
+            if (this == PhotonNetwork.CurrentRoom)
+                PhotonNetwork.Defer(() => PhotonNetwork.CallInRoom(c => c.OnPlayerEnteredRoom(p)));
+            return p;
+        }
+
+        public void RemoveStandInPlayer(Player player)
+        {
+            if (player == null || player.IsLocal) return;
+            var newMaster = Remove(player);
+            if (this != PhotonNetwork.CurrentRoom) return;
+            PhotonNetwork.Defer(() =>
+            {
+                PhotonNetwork.CallInRoom(c => c.OnPlayerLeftRoom(player));
+                if (newMaster != null) PhotonNetwork.CallInRoom(c => c.OnMasterClientSwitched(newMaster));
+            });
+        }
+    }
+
+    public class RoomOptions
+    {
+        public int MaxPlayers;
+        public bool IsVisible = true;
+        public bool IsOpen = true;
+        public int PlayerTtl;
+        public int EmptyRoomTtl;
+        public bool PublishUserId;
+        public bool CleanupCacheOnLeave = true;
+        public Hashtable CustomRoomProperties;
+        public string[] CustomRoomPropertiesForLobby = new string[0];
+    }
+
+    public enum LobbyType : byte { Default = 0, SqlLobby = 2, AsyncRandomLobby = 3 }
+
+    public class TypedLobby
+    {
+        public string Name;
+        public LobbyType Type;
+        public static readonly TypedLobby Default = new TypedLobby();
+        public TypedLobby() { Name = string.Empty; }
+        public TypedLobby(string name, LobbyType type) { Name = name; Type = type; }
+        public bool IsDefault => string.IsNullOrEmpty(Name);
+    }
+
+    public enum ClientState
+    {
+        PeerCreated, Authenticating, Authenticated, JoiningLobby, JoinedLobby, DisconnectingFromMasterServer,
+        ConnectingToGameServer, ConnectedToGameServer, Joining, Joined, Leaving, DisconnectingFromGameServer,
+        ConnectingToMasterServer, Disconnecting, Disconnected, ConnectedToMasterServer, ConnectingToNameServer,
+        ConnectedToNameServer, DisconnectingFromNameServer, ConnectWithFallbackProtocol
+    }
+
+    public enum DisconnectCause
+    {
+        None, ExceptionOnConnect, DnsExceptionOnConnect, ServerAddressInvalid, Exception, ServerTimeout, ClientTimeout,
+        DisconnectByServerLogic, DisconnectByServerReasonUnknown, InvalidAuthentication, CustomAuthenticationFailed,
+        AuthenticationTicketExpired, MaxCcuReached, InvalidRegion, OperationNotAllowedInCurrentState,
+        DisconnectByClientLogic, DisconnectByOperationLimit, DisconnectByDisconnectMessage, ApplicationQuit
+    }
+
+    public static class ErrorCode
+    {
+        public const short Ok = 0;
+        public const short OperationNotAllowedInCurrentState = -3;
+        public const short GameFull = 32765;
+        public const short GameClosed = 32764;
+        public const short NoRandomMatchFound = 32760;
+        public const short GameDoesNotExist = 32758;
+        public const short GameIdAlreadyExists = 32766;
+    }
+
+    public interface IConnectionCallbacks
+    {
+        void OnConnected();
+        void OnConnectedToMaster();
+        void OnDisconnected(DisconnectCause cause);
+    }
+
+    public interface ILobbyCallbacks
+    {
+        void OnJoinedLobby();
+        void OnLeftLobby();
+        void OnRoomListUpdate(List<RoomInfo> roomList);
+    }
+
+    public interface IMatchmakingCallbacks
+    {
+        void OnCreatedRoom();
+        void OnCreateRoomFailed(short returnCode, string message);
+        void OnJoinedRoom();
+        void OnJoinRoomFailed(short returnCode, string message);
+        void OnJoinRandomFailed(short returnCode, string message);
+        void OnLeftRoom();
+    }
+
+    public interface IInRoomCallbacks
+    {
+        void OnPlayerEnteredRoom(Player newPlayer);
+        void OnPlayerLeftRoom(Player otherPlayer);
+        void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged);
+        void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps);
+        void OnMasterClientSwitched(Player newMasterClient);
+    }
+}

@@ -1,0 +1,145 @@
+// Stand-in for UnityEngine's Resources and TextAsset, written from the game's callers. Assets come from the
+// Resources.Provider hook if set, else from files under Resources.Root matched by path without extension.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        byte[] m_Bytes;
+
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
+
+        public static TextAsset FromBytes(string name, byte[] bytes) => new TextAsset { m_Bytes = bytes ?? new byte[0], name = name };
+
+        public string text
+        {
+            get
+            {
+                int skip = m_Bytes.Length >= 3 && m_Bytes[0] == 0xEF && m_Bytes[1] == 0xBB && m_Bytes[2] == 0xBF ? 3 : 0;
+                return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
+            }
+        }
+        public byte[] bytes => (byte[])m_Bytes.Clone();
+        public long dataSize => m_Bytes.Length;
+        public override string ToString() => text;
+    }
+
+    public static class Resources
+    {
+        // Set by the game's data loader: (path, requested type) -> asset, or null to fall back to the files.
+        public static Func<string, Type, Object> Provider;
+
+        static string s_root;
+        public static string Root
+        {
+            get
+            {
+                if (s_root == null)
+                {
+                    string env = Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH");
+                    s_root = string.IsNullOrEmpty(env) ? Path.Combine(AppContext.BaseDirectory, "Resources") : env;
+                }
+                return s_root;
+            }
+            set { s_root = value; s_cache.Clear(); }
+        }
+
+        // Loaded assets by path, so that loading a path again gives the same object.
+        static readonly Dictionary<string, List<Object>> s_cache = new Dictionary<string, List<Object>>(StringComparer.OrdinalIgnoreCase);
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (path == null) throw new ArgumentNullException(nameof(path));
+            Type type = systemTypeInstance ?? typeof(Object);
+            string key = Normalize(path);
+            if (s_cache.TryGetValue(key, out List<Object> cached))
+            {
+                cached.RemoveAll(o => o == null);
+                foreach (Object o in cached) if (type.IsInstanceOfType(o)) return o;
+            }
+            Object result = Provider?.Invoke(key, type);
+            if (result != null && !type.IsInstanceOfType(result)) result = null;
+            if (result == null) result = FromFile(key, type);
+            if (result != null)
+            {
+                if (!s_cache.TryGetValue(key, out cached)) s_cache[key] = cached = new List<Object>();
+                if (!cached.Contains(result)) cached.Add(result);
+            }
+            return result;
+        }
+
+        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).OfType<T>().ToArray();
+
+        // Every asset of the type in the folder at path (and below), or the asset at path itself.
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            string key = Normalize(path ?? "");
+            var found = new List<Object>();
+            string dir = Path.Combine(Root, key);
+            if (Directory.Exists(dir))
+            {
+                foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+                {
+                    if (f.EndsWith(".meta", StringComparison.OrdinalIgnoreCase)) continue;
+                    string rel = Path.GetRelativePath(Root, f).Replace('\\', '/');
+                    int dot = rel.LastIndexOf('.');
+                    if (dot > rel.LastIndexOf('/')) rel = rel.Substring(0, dot);
+                    Object o = Load(rel, systemTypeInstance);
+                    if (o != null && !found.Contains(o)) found.Add(o);
+                }
+            }
+            else
+            {
+                Object o = Load(key, systemTypeInstance);
+                if (o != null) found.Add(o);
+            }
+            return found.ToArray();
+        }
+
+        public static void UnloadAsset(Object assetToUnload)
+        {
+            foreach (var list in s_cache.Values) list.RemoveAll(o => ReferenceEquals(o, assetToUnload));
+        }
+
+        static string Normalize(string path) => path.Replace('\\', '/').Trim('/');
+
+        static string FindFile(string key)
+        {
+            string root = Root;
+            int slash = key.LastIndexOf('/');
+            string dir = Path.Combine(root, slash >= 0 ? key.Substring(0, slash) : "");
+            string name = slash >= 0 ? key.Substring(slash + 1) : key;
+            if (!Directory.Exists(dir)) return null;
+            string[] files = Directory.GetFiles(dir).Where(f => !f.EndsWith(".meta", StringComparison.OrdinalIgnoreCase)).OrderBy(f => f, StringComparer.Ordinal).ToArray();
+            return files.FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name)
+                ?? files.FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        // A file gives a TextAsset, or a ScriptableObject of the requested type filled from its JSON.
+        static Object FromFile(string key, Type type)
+        {
+            string file = FindFile(key);
+            if (file == null) return null;
+            string name = Path.GetFileNameWithoutExtension(file);
+            if (type.IsAssignableFrom(typeof(TextAsset))) return TextAsset.FromBytes(name, File.ReadAllBytes(file));
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+            {
+                ScriptableObject so = ScriptableObject.CreateInstance(type);
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
+                so.name = name;
+                return so;
+            }
+            return null;
+        }
+    }
+}

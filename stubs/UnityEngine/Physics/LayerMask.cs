@@ -1,0 +1,39 @@
+// Stand-in for UnityEngine's LayerMask and QueryTriggerInteraction (physics layers), written from the game's callers.
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+
+    public struct LayerMask
+    {
+        [SerializeField] int m_Mask;
+
+        // Unity's built-in layers plus every layer name the game asks for, on free indices 8 and up.
+        static readonly string[] s_Names =
+        {
+            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
+            "Floor", "Ball", "Tree", "OutOfBounds", "Death", "TriggerOnly", "LookTest", "Wall",
+            "Walls", "HoleWall", "ReflectOnly", "NoReflect", "WaterEdge", "Wisp", "OOB", "TerrainStamp",
+            "EditorOnly", "Player1", "Player2", "Player3", "Player4", "", "", "",
+        };
+
+        public int value { get => m_Mask; set => m_Mask = value; }
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+        public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
+
+        public static string LayerToName(int layer) => layer < 0 || layer > 31 ? "" : s_Names[layer];
+        public static int NameToLayer(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName)) return -1;
+            for (int i = 0; i < 32; i++) if (s_Names[i] == layerName) return i;
+            return -1;
+        }
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            if (layerNames == null) return 0;
+            foreach (var n in layerNames) { int l = NameToLayer(n); if (l != -1) mask |= 1 << l; }
+            return mask;
+        }
+        public override string ToString() => m_Mask.ToString();
+    }
+}
