@@ -181,19 +181,19 @@ public class BallTrajectoryDebug : MonoBehaviour
 		}
 		// Full-strength path. The empty callback and the colours set before the other calls
 		// suggest the simulation itself draws the gizmo lines.
-		golfBall.SimulateLaunchNoCollisionsAndGetImpactPos(startPos, maxLaunchVel, startPos - new Vector3(0f, 3f, 0f), gravityY, 1f, _cachedWind, interceptOnHoleCollision: true, 0, 0f, delegate(Vector3 oldPos, Vector3 newPos, Vector3 vel)
+		golfBall.SimulateLaunchNoCollisionsAndGetImpactPos(startPos, maxLaunchVel, startPos - new Vector3(0f, 3f, 0f), gravityY, 1f, _cachedWind, drawGizmos: true, 0, 0f, delegate(Vector3 oldPos, Vector3 newPos, Vector3 vel)
 		{
 		});
 		if (ShowPowerShot && canDoPowerShot)
 		{
 			Gizmos.color = Color.cyan;
-			golfBall.SimulateLaunchNoCollisionsAndGetImpactPos(startPos, powerShotLaunchVel, startPos - new Vector3(0f, 3f, 0f), gravityY, 1f, _cachedWind, interceptOnHoleCollision: true, 0, 0f, null);
+			golfBall.SimulateLaunchNoCollisionsAndGetImpactPos(startPos, powerShotLaunchVel, startPos - new Vector3(0f, 3f, 0f), gravityY, 1f, _cachedWind, drawGizmos: true, 0, 0f, null);
 		}
 		if (TestStrengthRatio < 1f)
 		{
 			Gizmos.color = Color.black;
 			// The test-strength path passes the raw TestStrengthRatio, not the remapped one.
-			golfBall.SimulateLaunchNoCollisionsAndGetImpactPos(startPos, launchVel, startPos - new Vector3(0f, 3f, 0f), gravityY, TestStrengthRatio, _cachedWind, interceptOnHoleCollision: true, 0, 0f, null);
+			golfBall.SimulateLaunchNoCollisionsAndGetImpactPos(startPos, launchVel, startPos - new Vector3(0f, 3f, 0f), gravityY, TestStrengthRatio, _cachedWind, drawGizmos: true, 0, 0f, null);
 		}
 	}
 

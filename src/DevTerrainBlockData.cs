@@ -68,7 +68,7 @@ public class DevTerrainBlockData
 
         for (int i = 0; i < 16; i++)
         {
-            Heights[i] = sharedV[i].y.ToJsonString();
+            Heights[i] = TerrainHelper.ToJsonString(sharedV[i].y);
         }
 
         if (block.OtherSplitBlock != null)
@@ -84,7 +84,7 @@ public class DevTerrainBlockData
                 SplitHeights = new string[16];
                 for (int i = 0; i < 16; i++)
                 {
-                    SplitHeights[i] = split[i].y.ToJsonString();
+                    SplitHeights[i] = TerrainHelper.ToJsonString(split[i].y);
                 }
             }
         }
@@ -120,7 +120,7 @@ public class DevTerrainBlockData
         Vector3[] sharedV = block.Filter.sharedMesh.vertices;
         for (int i = 0; i < 16; i++)
         {
-            sharedV[i].y = Heights[i].FromJsonString();
+            sharedV[i].y = TerrainHelper.FromJsonString(Heights[i]);
             // Heights are clamped to at least 0.5 on load, so lower saved values come back raised.
             sharedV[i].y = Mathf.Max(sharedV[i].y, 0.5f);
         }
@@ -216,7 +216,7 @@ public class DevTerrainBlockData
             Vector3[] sharedV = split.Filter.sharedMesh.vertices;
             for (int i = 0; i < 16; i++)
             {
-                sharedV[i].y = SplitHeights[i].FromJsonString();
+                sharedV[i].y = TerrainHelper.FromJsonString(SplitHeights[i]);
             }
 
             for (int i = TerrainBlock.EdgeVertStartIdx; i < sharedV.Length; i++)

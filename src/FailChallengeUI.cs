@@ -27,7 +27,7 @@ public class FailChallengeUI : View
         GameScene.ExitControllerState(Peltelix.Core.EControllerState.Menu);
     }
 
-    public void Show(InGameView inGameView, System.Action onRetryChallenge, System.Action onRetryLevel)
+    public void Show(InGameView inGameView, System.Action onRetryChallenge = null, System.Action onRetryLevel = null)
     {
         InitialContents.gameObject.SetActive(true);
         

@@ -1746,7 +1746,7 @@ public class GameData : ScriptableObject
 	/// Water takes priority over terrain; an out of bounds that is neither water nor terrain counts
 	/// as NumBase.
 	/// </summary>
-	public void OOB(bool water, bool terrain)
+	public void OOB(bool water = false, bool terrain = false)
 	{
 		if (water)
 		{

@@ -1148,7 +1148,7 @@ public class GameScene : MonoBehaviour
 		}
 	}
 
-	public static bool PointIsInHole(Vector3 pos, float squareThreshold)
+	public static bool PointIsInHole(Vector3 pos, float squareThreshold = 0.25f)
 	{
 		for (int i = 0; i < _numHolesRegistered; ++i)
 		{
@@ -1543,7 +1543,7 @@ public class GameScene : MonoBehaviour
 		}
 	}
 
-	public void SpawnStar(Vector3 pos, bool doRayCheck)
+	public void SpawnStar(Vector3 pos, bool doRayCheck = false)
 	{
 		LayerMask mask = MiscHelper.GetLayerMask("Floor") | MiscHelper.GetLayerMask("Water") | MiscHelper.GetLayerMask("Default") | MiscHelper.GetLayerMask("OutOfBounds");
 		RaycastHit hit;

@@ -945,7 +945,7 @@ public partial class GameUI : View
         GameScene.CanPause = true;
     }
 
-    public void FadeUpAndDown( System.Action OnFadeUp, float initialDelay , float waitTime, float duration = 0.5f)
+    public void FadeUpAndDown( System.Action OnFadeUp, float initialDelay = 0f, float waitTime = 0f, float duration = 0.5f)
     {
         StartCoroutine( DoFadeUpAndDown( OnFadeUp, initialDelay, waitTime, duration ) );
     }
@@ -987,6 +987,11 @@ public partial class GameUI : View
         }
         FadeOverlay.gameObject.SetActive( false );
         GameScene.IsFadingOutScene = false;
+    }
+
+    public void FadeUpAndDownWithColour(System.Action OnFadeUp, float fadeDuration)
+    {
+        FadeUpAndDownWithColour(OnFadeUp, fadeDuration, 0f, 0f, Color.black);
     }
 
     public void FadeUpAndDownWithColour(System.Action OnFadeUp, float fadeDuration, float initialDelay, float waitTime, Color color )
@@ -1065,7 +1070,7 @@ public partial class GameUI : View
         MasterAudio.PlaySoundAndForget( Instance.PageTurnShortSound, volumeScale, pitchScale );
     }
 
-    public void ShowPopupUI( string Message, string ConfirmText, string CancelText, System.Action OnConfirm, System.Action OnCancel, bool SelectConfirm = false )
+    public void ShowPopupUI( string Message, string ConfirmText, string CancelText, System.Action OnConfirm, System.Action OnCancel = null, bool SelectConfirm = false )
     {
         Popup.Show( Message, ConfirmText, CancelText, OnConfirm, OnCancel, SelectConfirm );
     }

@@ -134,7 +134,7 @@ public class GemFoundUI : View
         // Subscribed just before going back to the menu so the anchors are restored only once the
         // fade has covered the screen.
         GameUI.OnFadeUpFinished += OnFadeUpFinished;
-        _inGameView.OnBackToMenu(backToMainMenu: true);
+        _inGameView.OnBackToMenu(doSideLoad: true);
     }
 
     private void OnFadeUpFinished()

@@ -67,7 +67,7 @@ public class HoleData : ScriptableObject
 	/// <summary>
 	/// Keeps the lower of the new and stored score once a score exists; zero means no score yet.
 	/// </summary>
-	public void SetBestScore (int newScore, bool fromGameplay)
+	public void SetBestScore (int newScore, bool fromGameplay = false)
 	{
 		if (BestScore > 0)
 			newScore = Mathf.Min (newScore, BestScore);

@@ -79,7 +79,7 @@ public class HoleSelectionView : View
     {
         base.OnDisable();
         // Undoes the screen blur that Show turns on.
-        GameUI.Instance.OnShowScreenBlur(hide: false);
+        GameUI.Instance.OnShowScreenBlur(showing: false);
         StopAllCoroutines();
     }
 
@@ -98,7 +98,7 @@ public class HoleSelectionView : View
         }
         MapSelector = GameUI.Instance.MapSelectorUI;
         base.gameObject.SetActive(value: true);
-        GameUI.Instance.OnShowScreenBlur(hide: true);
+        GameUI.Instance.OnShowScreenBlur(showing: true);
         _course = course;
         // Items are filled before the fade starts. Canvas alpha stays below 1 until FadeOn ends,
         // which blocks hole selection.

@@ -990,7 +990,7 @@ public class InGameView : View
 			GameScene.InTimedMode = false;
 		}
 
-		GameUI.Instance.LoadSceneWithFade(GameData.GetMapScene(), doSideLoad ? GameUI.ELoadScreenType.Side : GameUI.ELoadScreenType.Default, GetFadeUpDelay());
+		GameUI.Instance.LoadSceneWithFade(GameData.GetMapScene(), doSideLoad ? GameUI.ELoadScreenType.FromSide : GameUI.ELoadScreenType.Default, GetFadeUpDelay());
     }
 
 	void InternalReset()
@@ -1095,7 +1095,7 @@ public class InGameView : View
 				{
 					GameScene.InChampionshipMode = false;
 					GameScene.InTimedMode = false;
-					GameUI.Instance.LoadSceneWithFade(GameData.GetMapScene(), overrideLoadType ? loadType : GameUI.ELoadScreenType.Side, GetFadeUpDelay());
+					GameUI.Instance.LoadSceneWithFade(GameData.GetMapScene(), overrideLoadType ? loadType : GameUI.ELoadScreenType.FromSide, GetFadeUpDelay());
 				}
 			}
 			else if (GameScene.CurrentCourse != null)

@@ -74,7 +74,7 @@ public class InputRemapButton : TextButton
         PressNewKeyPrompt.gameObject.SetActive(false);
         SelectedCursor.gameObject.SetActive(true);
         ChangeInputHighlight.SetActive(false);
-        Glyph.UpdateSprite(canRecolour: true, _forGamepad);
+        Glyph.UpdateSprite(forceControllerOverride: true, _forGamepad);
         SetInteractible(CanEdit);
         Player playerInput = GameScene.Players[0].PlayerInput;
         InputAction action = ReInput.mapping.GetAction(Glyph.Action);

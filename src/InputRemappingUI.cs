@@ -127,7 +127,7 @@ public class InputRemappingUI : MonoBehaviour
         {
             if (button != _buttons[i])
             {
-                _buttons[i].SetInteractible(state: false);
+                _buttons[i].SetInteractible(interactible: false);
             }
         }
     }

@@ -462,7 +462,7 @@ public class MapNode : MonoBehaviour
         _oldUnlockedNodeIds = new HashSet<int>(_unlockedNodeIds);
     }
 
-    public void CheckForNewlyUnlockedRoutes(StateFlagRef stateFlagBeingSet)
+    public void CheckForNewlyUnlockedRoutes(StateFlagRef stateFlagBeingSet = null)
     {
         OverworldManager.ResetRevealAnimData();
         HashSet<MapNode> visitedNodes = new HashSet<MapNode>();

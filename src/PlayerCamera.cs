@@ -4333,7 +4333,7 @@ public class PlayerCamera : GameObjectExt
         }
     }
 
-    public void DoCameraShake(CameraShakeData shakeData, float strength)
+    public void DoCameraShake(CameraShakeData shakeData, float strength = 1f)
     {
         CameraShake.AddShake(shakeData, strength);
     }
@@ -4354,7 +4354,7 @@ public class PlayerCamera : GameObjectExt
 
     Coroutine _fadeOutCoroutine = null;
 
-    public void FadeInArcadeFX(float duration)
+    public void FadeInArcadeFX(float duration = 0.5f)
     {
         if (_fadeOutCoroutine != null)
         {
@@ -4383,7 +4383,7 @@ public class PlayerCamera : GameObjectExt
         }
     }
 
-    public void FadeOutArcadeFX(float duration)
+    public void FadeOutArcadeFX(float duration = 0.5f)
     {
         _fadeOutCoroutine = StartCoroutine(DoArcadeFXFadeOut(duration));
     }

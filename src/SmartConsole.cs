@@ -1095,7 +1095,7 @@ public class SmartConsole : MonoBehaviour
         return menuItem;
     }
 
-    public static SmartMenuItem RegisterMenuItem(string menuText, MenuCallback callback, string stringParam, object objectParam, SmartMenuItem parent = null)
+    public static SmartMenuItem RegisterMenuItem(string menuText, MenuCallback callback = null, string stringParam = null, object objectParam = null, SmartMenuItem parent = null)
     {
         return RegisterMenuItem<SmartMenuItem>(menuText, callback, stringParam, objectParam, parent);
     }

@@ -235,7 +235,7 @@ public class SplitScreenView : View
         GameScene.InPassAndPlay = false;
         GameScene.InOnlineGame = false;
         GameScene.IsSplitScreen = true;
-        GameScene.GameMode = GameModeButton.SelectedIndex == 0 ? GameScene.EGameMode.OkGame : GameScene.EGameMode.KnockoutGame;
+        GameScene.GameMode = GameModeButton.SelectedIndex == 0 ? GameScene.EGameMode.Normal : GameScene.EGameMode.Battle;
         GameScene.InTimedMode = false;
         GameScene.CurrentPlayerIdx = 0;
         // The scene load is requested before the loop below; the settings are still written in

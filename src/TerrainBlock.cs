@@ -959,7 +959,7 @@ public class TerrainBlock : MonoBehaviour
 	/// <summary>
 	/// Corner indices wrap modulo 4 for an increment of 0 to 4. For example, IncCorner(3, 2) = 1.
 	/// </summary>
-	public static int IncCorner(int corner, int inc)
+	public static int IncCorner(int corner, int inc = 1)
 	{
 		int num = corner + inc;
 		if (num <= 3)
@@ -969,7 +969,7 @@ public class TerrainBlock : MonoBehaviour
 		return num - 4;
 	}
 
-	public static int DecCorner(int corner, int dec)
+	public static int DecCorner(int corner, int dec = 1)
 	{
 		int num = corner - dec;
 		if (num >= 0)

@@ -236,7 +236,7 @@ public class TerrainInGameEditorView : MonoBehaviour
 
         bool bottomLeftActive = false;
         bool rightBarActive = false;
-        if (!EditorController.IsInMaskMode && EditorController.extraMode == TerrainEditorController.ExtraMode.Editing) {
+        if (!EditorController.IsInMaskMode && EditorController.extraMode == TerrainEditorController.ExtraMode.Unset) {
             var editingMode = EditorController._editMode;
             // Opacity only applies to the height tools; the size bar is shown for every edit mode
             // except Settings.
@@ -288,13 +288,13 @@ public class TerrainInGameEditorView : MonoBehaviour
 
 
         PARText.text = "" + GameScene.CurrentHole.Par;
-        SetActiveCheck(PropPanel.gameObject, EditorController.extraMode != TerrainEditorController.ExtraMode.Editing);
+        SetActiveCheck(PropPanel.gameObject, EditorController.extraMode != TerrainEditorController.ExtraMode.Unset);
         SetActiveCheck(MaskModePanel.gameObject, EditorController.IsInMaskMode);
         // Mask mode takes precedence over prop modes, which take precedence over painting,
         // matching the panel flags set just above.
         if (EditorController.IsInMaskMode) {
             Update_MaskMode();
-        } else if (EditorController.extraMode != TerrainEditorController.ExtraMode.Editing) {
+        } else if (EditorController.extraMode != TerrainEditorController.ExtraMode.Unset) {
             Update_PropMode();
         } else {
             Update_Paint();

@@ -393,7 +393,7 @@ public class TutorialUI : MonoBehaviour
     /// Leaving the locked state is recorded at once, even though the fade runs for about one second
     /// more.
     /// </summary>
-    public void CompleteTutorial(System.Action OnFinished)
+    public void CompleteTutorial(System.Action OnFinished = null)
     {
         if(_inLockedTutorial)
         {

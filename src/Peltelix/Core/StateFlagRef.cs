@@ -13,7 +13,7 @@ namespace Peltelix.Core
         /// With no list, this does nothing. A save happens only when it is requested and the list
         /// is marked saveable.
         /// </summary>
-        public void SetBool(bool value, bool saveNow)
+        public void SetBool(bool value, bool saveNow = true)
         {
             if (List != null)
             {

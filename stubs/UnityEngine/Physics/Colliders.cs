@@ -9,7 +9,6 @@ namespace UnityEngine
     // A collider's shape in world space, rebuilt when its transform chain or its parameters change.
     internal sealed class ShapeCache
     {
-        public Collider Owner;
         public Transform[] Chain = new Transform[0];
         public Vector3[] P, S;
         public Quaternion[] R;
@@ -26,12 +25,13 @@ namespace UnityEngine
         public Vector3 Min, Max;        // world bounds
     }
 
-    // One contact of a sphere against a collider: point on the collider, normal towards the sphere, separation.
+    // One contact of a sphere with a collider: point on the collider, normal towards the sphere, separation;
+    // Edge: on a mesh triangle's edge or corner rather than its face.
     internal struct PhysContact
     {
         public Vector3 Point, Normal;
         public float Separation;
-        public Collider Other;
+        public bool Edge;
     }
 
     public class Collider : Component
@@ -113,7 +113,7 @@ namespace UnityEngine
 
         internal ShapeCache Sync()
         {
-            if (!s_Caches.TryGetValue(this, out var c)) s_Caches.Add(this, c = new ShapeCache { Owner = this });
+            if (!s_Caches.TryGetValue(this, out var c)) s_Caches.Add(this, c = new ShapeCache());
             GetParams(out var pa, out var pb, out var obj, out int ver);
             if (c.Valid && Same(pa, c.ParamA) && Same(pb, c.ParamB) && ReferenceEquals(obj, c.ParamObj) && ver == c.ParamVer && ChainSame(c)) return c;
             c.ParamA = pa; c.ParamB = pb; c.ParamObj = obj; c.ParamVer = ver;
@@ -240,9 +240,10 @@ namespace UnityEngine
                     foreach (int i in s_Tris)
                     {
                         Vector3 a = m.A(i), b = m.B(i), cc = m.C(i);
+                        // Back faces (Unity's clockwise winding: Cross(b-a, c-a) points to the front) only with queriesHitBackfaces.
                         bool front = Vector3.Dot(d, m.N[i]) < 0f;
                         if (cull && !front) continue;
-                        if (!Geo.RayTriangle(o, d, a, b, cc, false, best, out t, out float u, out float v)) continue;
+                        if (!Geo.RayTriangle(o, d, a, b, cc, best, out t, out float u, out float v)) continue;
                         best = t; got = true;
                         SetHit(ref hit, o + d * t, front ? m.N[i] : -m.N[i], t, i, new Vector3(1f - u - v, u, v));
                     }
@@ -356,7 +357,7 @@ namespace UnityEngine
                     float dist = d.magnitude;
                     if (dist > reach + c.Rad) return;
                     Vector3 n = Geo.SafeNormal(d, Geo.SafeNormal(prev - q, Vector3.up));
-                    Add(result, c, q + n * c.Rad, n, dist - c.Rad - r);
+                    Add(result, q + n * c.Rad, n, dist - c.Rad - r);
                     return;
                 }
                 case ShapeKind.Box:
@@ -365,7 +366,7 @@ namespace UnityEngine
                     if (!inside)
                     {
                         float dist = (center - q).magnitude;
-                        if (dist <= reach) Add(result, c, q, (center - q) / Mathf.Max(dist, 1e-9f), dist - r);
+                        if (dist <= reach) Add(result, q, (center - q) / Mathf.Max(dist, 1e-9f), dist - r);
                         return;
                     }
                     // Centre inside: leave through the nearest face.
@@ -377,7 +378,7 @@ namespace UnityEngine
                         if (pen < depth) { depth = pen; axis = i; sign = x >= 0f ? 1f : -1f; }
                     }
                     Vector3 n = c.Ax[axis] * sign;
-                    Add(result, c, center + n * depth, n, -depth - r);
+                    Add(result, center + n * depth, n, -depth - r);
                     return;
                 }
                 case ShapeKind.Mesh:
@@ -398,7 +399,8 @@ namespace UnityEngine
                         float side = Vector3.Dot(prev - a, fn) >= 0f ? 1f : -1f;
                         Vector3 n;
                         float sep;
-                        if (Vector3.Dot(center - a, fn) * side < 0f && (q - (center - fn * Vector3.Dot(center - a, fn))).sqrMagnitude < 1e-8f)
+                        bool face = (q - (center - fn * Vector3.Dot(center - a, fn))).sqrMagnitude < 1e-8f;
+                        if (face && Vector3.Dot(center - a, fn) * side < 0f)
                         {
                             n = fn * side;
                             sep = -dist - r;
@@ -415,18 +417,18 @@ namespace UnityEngine
                             if ((result[k].Point - q).sqrMagnitude < 1e-6f && Vector3.Dot(result[k].Normal, n) > 0.999f)
                             {
                                 dup = true;
-                                if (sep < result[k].Separation) result[k] = new PhysContact { Point = q, Normal = n, Separation = sep, Other = c.Owner };
+                                if (sep < result[k].Separation) result[k] = new PhysContact { Point = q, Normal = n, Separation = sep, Edge = !face };
                                 break;
                             }
                         }
-                        if (!dup) Add(result, c, q, n, sep);
+                        if (!dup) result.Add(new PhysContact { Point = q, Normal = n, Separation = sep, Edge = !face });
                     }
                     return;
                 }
             }
         }
 
-        static void Add(List<PhysContact> result, ShapeCache c, Vector3 p, Vector3 n, float sep) => result.Add(new PhysContact { Point = p, Normal = n, Separation = sep, Other = c.Owner });
+        static void Add(List<PhysContact> result, Vector3 p, Vector3 n, float sep) => result.Add(new PhysContact { Point = p, Normal = n, Separation = sep });
 
         // The spheres that stand for this collider when it moves with a rigidbody (world space, w = radius).
         internal static void BodySpheres(ShapeCache c, List<Vector4> result)

@@ -50,7 +50,7 @@ namespace UnityEngine
         static int s_Stamp, s_Built = -1, s_Frame = -1, s_Mark;
 
         internal static void Invalidate() => s_Stamp++;
-        static int Clamp(float v, int n) => v <= 0f ? 0 : v >= n - 1 ? n - 1 : (int)v;
+        static int Clamp(float v, int n) => !(v > 0f) ? 0 : v >= n - 1 ? n - 1 : (int)v;
         static void CellRange(ShapeCache c, out int x0, out int x1, out int z0, out int z1) => CellRange(c.Min, c.Max, out x0, out x1, out z0, out z1);
         static void CellRange(Vector3 min, Vector3 max, out int x0, out int x1, out int z0, out int z1)
         {
@@ -345,6 +345,7 @@ namespace UnityEngine
             public Collider A, B;                 // A is the moving body's collider; contact normals point towards A
             public List<ContactPoint> Points = new List<ContactPoint>();
             public Vector3 Impulse, RelVel;
+            public int Gather;
             public bool Quiet;                    // kept alive by a sleeping body: no Stay message
         }
 
@@ -354,6 +355,8 @@ namespace UnityEngine
         static readonly List<Proxy> s_Proxies = new List<Proxy>();
         static readonly List<Entry> s_Candidates = new List<Entry>(), s_Near = new List<Entry>();
         static readonly List<PhysContact> s_Raw = new List<PhysContact>();
+        static readonly List<Entry> s_RawEntry = new List<Entry>();
+        static int s_Gather;
         static readonly List<Contact> s_Contacts = new List<Contact>();
         static readonly List<Vector4> s_Spheres = new List<Vector4>();
         static readonly List<Collider> s_BodyCols = new List<Collider>();
@@ -538,7 +541,8 @@ namespace UnityEngine
                         if (!PairCollides(pr.Col, lc.Col)) continue;
                         var sh = lc.Shape;
                         var h = new RaycastHit();
-                        if (Collider.SweepTest(sh, p + pr.Offset, dir, pr.R, tHit, true, true, ref h, out _) && h.m_Distance < tHit)
+                        // Swept a hair thinner than it is, so that edges level with the surface it rolls on never stop it.
+                        if (Collider.SweepTest(sh, p + pr.Offset, dir, Mathf.Max(pr.R - Skin, pr.R * 0.5f), tHit, true, true, ref h, out _) && h.m_Distance < tHit)
                         {
                             tHit = h.m_Distance; hit = true;
                         }
@@ -598,43 +602,52 @@ namespace UnityEngine
         static void Gather(Rigidbody rb, Vector3 p, Vector3 prev, float invM, float invI, Vector3 comOff, Vector3 v, Vector3 w)
         {
             s_Contacts.Clear();
+            s_Gather++;
             Vector3 com = p + comOff;
             foreach (var pr in s_Proxies)
             {
                 Vector3 center = p + pr.Offset;
+                s_Raw.Clear(); s_RawEntry.Clear();
                 foreach (var lc in s_Candidates)
                 {
                     if (!PairCollides(pr.Col, lc.Col)) continue;
-                    float margin = pr.Col.contactOffset + lc.Col.contactOffset;
-                    var sh = lc.Shape;
-                    s_Raw.Clear();
-                    Collider.SphereContacts(sh, center, pr.R, margin, prev + pr.Offset, s_Raw);
-                    if (s_Raw.Count == 0) continue;
-                    var ma = Mat(pr.Col); var mb = Mat(lc.Col);
+                    Collider.SphereContacts(lc.Shape, center, pr.R, pr.Col.contactOffset + lc.Col.contactOffset, prev + pr.Offset, s_Raw);
+                    while (s_RawEntry.Count < s_Raw.Count) s_RawEntry.Add(lc);
+                }
+                for (int i = 0; i < s_Raw.Count; i++)
+                {
+                    var raw = s_Raw[i];
+                    if (raw.Edge && OnAFace(raw)) continue; // an internal edge between faces that carry the sphere: no bump
+                    var lc = s_RawEntry[i];
                     // Messages are reported once per pair: by the first of two bodies that meet.
                     long key = Key(pr.Col, lc.Col);
                     if (!s_Pairs.TryGetValue(key, out var pair)) s_Pairs[key] = pair = new Pair { A = pr.Col, B = lc.Col };
                     bool report = pair.A == pr.Col;
-                    if (report)
+                    if (report && pair.Gather != s_Gather)
                     {
+                        pair.Gather = s_Gather;
                         pair.Points.Clear();
                         pair.RelVel = BodyVelocityAt(lc.Body, center) - (v + Vector3.Cross(w, center - com));
                     }
-                    foreach (var raw in s_Raw)
+                    if (report) pair.Points.Add(new ContactPoint { m_Point = raw.Point, m_Normal = raw.Normal, m_Separation = raw.Separation, m_This = pr.Col, m_Other = lc.Col });
+                    if (raw.Separation > Touch) continue;
+                    if (lc.Body != null && !lc.Body.isKinematic && lc.Body.m_Sleeping) lc.Body.WakeUp();
+                    var ma = Mat(pr.Col); var mb = Mat(lc.Col);
+                    s_Contacts.Add(new Contact
                     {
-                        if (report) pair.Points.Add(new ContactPoint { m_Point = raw.Point, m_Normal = raw.Normal, m_Separation = raw.Separation, m_This = pr.Col, m_Other = lc.Col });
-                        if (raw.Separation > Touch) continue;
-                        if (lc.Body != null && !lc.Body.isKinematic && lc.Body.m_Sleeping) lc.Body.WakeUp();
-                        s_Contacts.Add(new Contact
-                        {
-                            Self = pr.Col, Other = lc.Col, OtherBody = lc.Body, Point = raw.Point, Normal = raw.Normal, Sep = raw.Separation,
-                            Mu = PhysicMaterial.Combine(ma.dynamicFriction, ma.frictionCombine, mb.dynamicFriction, mb.frictionCombine),
-                            MuS = PhysicMaterial.Combine(ma.staticFriction, ma.frictionCombine, mb.staticFriction, mb.frictionCombine),
-                            Target = PhysicMaterial.Combine(ma.bounciness, ma.bounceCombine, mb.bounciness, mb.bounceCombine),
-                        });
-                    }
+                        Self = pr.Col, Other = lc.Col, OtherBody = lc.Body, Point = raw.Point, Normal = raw.Normal, Sep = raw.Separation,
+                        Mu = PhysicMaterial.Combine(ma.dynamicFriction, ma.frictionCombine, mb.dynamicFriction, mb.frictionCombine),
+                        MuS = PhysicMaterial.Combine(ma.staticFriction, ma.frictionCombine, mb.staticFriction, mb.frictionCombine),
+                        Target = PhysicMaterial.Combine(ma.bounciness, ma.bounceCombine, mb.bounciness, mb.bounceCombine),
+                    });
                 }
             }
+        }
+        static bool OnAFace(PhysContact e)
+        {
+            foreach (var f in s_Raw)
+                if (!f.Edge && Vector3.Dot(e.Normal, f.Normal) > 0f && Mathf.Abs(Vector3.Dot(e.Point - f.Point, f.Normal)) < 1e-3f) return true;
+            return false;
         }
 
         // Sequential impulses over the touching contacts: no approach along the normal (bouncing above the threshold),

@@ -90,13 +90,13 @@ namespace UnityEngine
             return hit;
         }
 
-        // Möller–Trumbore; front faces are those whose Cross(b-a, c-a) faces the ray origin.
-        public static bool RayTriangle(Vector3 o, Vector3 d, Vector3 a, Vector3 b, Vector3 c, bool cullBack, float maxT, out float t, out float u, out float v)
+        // Möller–Trumbore, both faces; (1-u-v, u, v) are the weights of a, b, c at the hit.
+        public static bool RayTriangle(Vector3 o, Vector3 d, Vector3 a, Vector3 b, Vector3 c, float maxT, out float t, out float u, out float v)
         {
             t = u = v = 0f;
             Vector3 e1 = b - a, e2 = c - a, p = Cross(d, e2);
             float det = Dot(e1, p);
-            if (Mathf.Abs(det) < 1e-14f || (cullBack && det < 0f)) return false;
+            if (Mathf.Abs(det) < 1e-14f) return false;
             float inv = 1f / det;
             Vector3 s = o - a;
             u = Dot(s, p) * inv;
