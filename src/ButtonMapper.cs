@@ -250,8 +250,8 @@ public class ButtonMapper : ScriptableObject
                     // "Default" category and layout is searched.
                     var hardwareMap  = player.controllers.maps.GetMap( ControllerType.Mouse, 0, "Default", "Default" );
 
-                    var maps        = hardwareMap.ElementMapsWithAction( action.id );
-                    foreach (var map in maps)
+                    var mouseMaps   = hardwareMap.ElementMapsWithAction( action.id );
+                    foreach (var map in mouseMaps)
                     {
                         var glyphResult = Instance.MouseGlyphs.GetGlyphFromElementName( map.elementIdentifierName, out glyphEntry );
                         if (glyphResult != null)

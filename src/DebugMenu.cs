@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Rewired;
-using Achievements;
 using Peltelix.Multiplayer;
 using Application = UnityEngine.Application;
 using Object = UnityEngine.Object;

@@ -207,7 +207,6 @@ public class GolfBall : MonoBehaviour, IPunObservable
     private float _groundY = 999f;
 
     public float GroundY => _groundY;
-    public Transform Transform => transform;
     /// <summary>
     /// World radius of the ball, assuming uniform scale on the y axis.
     /// </summary>

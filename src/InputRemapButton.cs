@@ -1,4 +1,3 @@
-using Peltelix.UI;
 using Rewired;
 using Rewired.Data.Mapping;
 using System;

@@ -7,9 +7,7 @@ using Rewired.Integration.UnityUI;
 using Photon.Pun;
 using Photon.Realtime;
 using Peltelix.Core;
-using Peltelix.Map;
 using Peltelix.Multiplayer;
-using Peltelix.HoleEditor;
 using static Peltelix.Core.ActionMapUtil;
 
 [Serializable]
