@@ -32,6 +32,8 @@ public class GameHost
     public void Boot()
     {
         Engine.SceneBuilder = SceneBuilder.Build;
+        Engine.PlaceholderMade = Prefabs.Complete;
+        Engine.PlaceholderFilter = Prefabs.AllowPlaceholder;
         Engine.BuildScenes = SceneBuilder.SceneNames;
         Engine.LoadSceneNow(SceneBuilder.SceneNames[0]);
     }

@@ -32,7 +32,26 @@ public class PlayerStart : MonoBehaviour
 
     public void SpawnBalls()
     {
-        Instantiate(GameData.Instance.BallPrefab, transform.position,transform.rotation);
+        // A ball learns its player from its view's instantiation data ("Id;<index>"). Offline the
+        // prefab is cloned inactive, so the data is in place before the ball wakes, as
+        // PhotonNetwork.Instantiate does online. Pass-and-play players share one ball.
+        GameObject prefab = GameData.Instance.BallPrefab.gameObject;
+        int numBalls = GameScene.InPassAndPlay ? 1 : GameScene.NumPlayers;
+        for (int i = 0; i < numBalls; ++i)
+        {
+            object[] data = { "Id;" + i };
+            if (GameScene.InOnlineGame)
+            {
+                if (GameScene.Players[i].IsLocal)
+                    Photon.Pun.PhotonNetwork.Instantiate(prefab.name, transform.position, transform.rotation, 0, data);
+                continue;
+            }
+            prefab.SetActive(false);
+            GameObject ball = Instantiate(prefab, transform.position, transform.rotation);
+            prefab.SetActive(true);
+            ball.GetComponent<Photon.Pun.PhotonView>().InstantiationData = data;
+            ball.SetActive(true);
+        }
     }
 
     private void OnDrawGizmos()

@@ -14,6 +14,8 @@ namespace UnityEngine
         public static int MaxPlaceholderDepth = 3;
         // Optional veto for the host: (owner, field name, field type) => false leaves that field unset.
         public static Func<object, string, Type, bool> PlaceholderFilter;
+        // Optional for the host: adds to a new placeholder what its prefab would carry beside the field's component.
+        public static Action<Object> PlaceholderMade;
 
         sealed class CopyCtx
         {
@@ -181,6 +183,8 @@ namespace UnityEngine
             }
             return null;
         }
+        // As Unity's serializer leaves a loaded asset: no null string, array, list or serializable class field.
+        internal static void FillSerializedDefaults(object target) => FillNulls(target, 0);
         static void FillNulls(object target, int depth)
         {
             foreach (var p in GetPlan(target.GetType()))
@@ -405,11 +409,11 @@ namespace UnityEngine
             if (depth >= MaxPlaceholderDepth || ft.IsAbstract || ft.IsInterface) return null;
             if (PlaceholderFilter != null && !PlaceholderFilter(owner, fieldName, ft)) return null;
             if (owner != null && ft.IsInstanceOfType(owner)) return null; // a reference to its own kind would recurse
-            if (IsSingletonType(ft)) return null; // refers to the one instance (GameScene.Instance, EventSystem.current, ...)
+            bool prefab = fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (!prefab && IsSingletonType(ft)) return null; // refers to the one instance (GameScene.Instance, EventSystem.current, ...)
             if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
             {
                 if (ft == typeof(MonoBehaviour) || ft == typeof(Behaviour) || ft == typeof(Component)) return null;
-                bool prefab = fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
                 bool isAsset = asset || host == null || host.m_Asset || prefab;
                 Transform parent = host != null && (host.m_Asset || !prefab) ? host.m_Transform : null;
                 var trType = parent is RectTransform ? typeof(RectTransform) : typeof(Transform);
@@ -420,6 +424,7 @@ namespace UnityEngine
                 else if (ft == typeof(Transform)) result = go.m_Transform;
                 else if (ft != typeof(GameObject)) result = go.AddComponent(ft);
                 if (Object.IsNull(result)) { DestroyNow(go); return null; }
+                PlaceholderMade?.Invoke(result);
                 PrepareHierarchy(go, depth + 1);
                 return result;
             }

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine's JsonUtility, written from the game's callers. Unity's rules, by reflection: public
 // fields that are not [NonSerialized] and private/protected ones with [SerializeField]; no properties, no
 // dictionaries; [Serializable] classes and structs (and the engine's value types), arrays and List<T> of those,
-// enums as ints; UnityEngine.Object references written as {"instanceID":N} and left alone on read.
+// enums as ints; UnityEngine.Object references written as {"instanceID":N} and left alone on read, except in a
+// data file read by Resources, where a reference is the path of another asset, as the asset database keeps it.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -21,6 +22,8 @@ namespace UnityEngine
     public static class JsonUtility
     {
         const int MaxDepth = 10;
+        // Set while Resources reads a data file: references are then asset paths, loaded with Resources.Load.
+        [ThreadStatic] internal static bool s_ReadingAsset;
 
         sealed class FieldEntry { public FieldInfo Field; public string[] OldNames; }
 
@@ -315,7 +318,12 @@ namespace UnityEngine
                     value = Convert.ChangeType(ParseInteger(raw, t), t, CultureInfo.InvariantCulture);
                     return true;
                 }
-                if (typeof(Object).IsAssignableFrom(t)) return false;
+                if (typeof(Object).IsAssignableFrom(t))
+                {
+                    if (!s_ReadingAsset || el.ValueKind != JsonValueKind.String) return false;
+                    value = Resources.Load(el.GetString(), t);
+                    return value != null;
+                }
                 Type e = ElementType(t);
                 if (e != null)
                 {

@@ -125,21 +125,51 @@ namespace UnityEngine
                 ?? files.FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
         }
 
-        // A file gives a TextAsset, or a ScriptableObject of the requested type filled from its JSON.
+        // A file gives a TextAsset, or a ScriptableObject of the requested type filled from its JSON. The JSON's
+        // "m_Script" names the asset's own class where the requested type is a base; references to other assets are
+        // their paths under Root.
         static Object FromFile(string key, Type type)
         {
             string file = FindFile(key);
             if (file == null) return null;
             string name = Path.GetFileNameWithoutExtension(file);
             if (type.IsAssignableFrom(typeof(TextAsset))) return TextAsset.FromBytes(name, File.ReadAllBytes(file));
-            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+            string json = File.ReadAllText(file);
+            // Art (a material, a texture, a mesh...) is a blank asset of that name, with what its JSON sets.
+            if (!typeof(ScriptableObject).IsAssignableFrom(type))
             {
-                ScriptableObject so = ScriptableObject.CreateInstance(type);
-                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
-                so.name = name;
-                return so;
+                if (type.IsAbstract || typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject) || type.GetConstructor(Type.EmptyTypes) == null) return null;
+                var art = (Object)Activator.CreateInstance(type);
+                art.name = name;
+                JsonUtility.FromJsonOverwrite(json, art);
+                return art;
             }
-            return null;
+            string script = ScriptName(json);
+            if (script != null)
+                type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script, false)).FirstOrDefault(t => t != null && type.IsAssignableFrom(t)) ?? type;
+            if (type.IsAbstract) return null;
+            ScriptableObject so = ScriptableObject.CreateInstance(type);
+            so.name = name;
+            // Cached before it is filled, so that assets that refer to each other get this one.
+            if (!s_cache.TryGetValue(key, out List<Object> cached)) s_cache[key] = cached = new List<Object>();
+            cached.Add(so);
+            bool outer = JsonUtility.s_ReadingAsset;
+            JsonUtility.s_ReadingAsset = true;
+            try { JsonUtility.FromJsonOverwrite(json, so); }
+            finally { JsonUtility.s_ReadingAsset = outer; }
+            Engine.FillSerializedDefaults(so);
+            return so;
+        }
+
+        static string ScriptName(string json)
+        {
+            try
+            {
+                using var doc = System.Text.Json.JsonDocument.Parse(json, new System.Text.Json.JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = System.Text.Json.JsonCommentHandling.Skip });
+                return doc.RootElement.ValueKind == System.Text.Json.JsonValueKind.Object && doc.RootElement.TryGetProperty("m_Script", out var s)
+                    && s.ValueKind == System.Text.Json.JsonValueKind.String ? s.GetString() : null;
+            }
+            catch (System.Text.Json.JsonException) { return null; }
         }
     }
 }
