@@ -6,7 +6,7 @@ using Rewired.Integration.UnityUI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-public static class SceneBuilder
+public static partial class SceneBuilder
 {
     /// <summary>The game's data asset, which the start scene's GameScene object carries.</summary>
     public static GameData GameData => _gameData ?? (_gameData = Resources.Load<GameData>("GameData"));
@@ -39,18 +39,13 @@ public static class SceneBuilder
         root.AddComponent<GameScene>().GameData = GameData;
         HoleData hole = GameData.GetHoleFromSceneName(scene, out _, out _, out _);
         if (hole != null && !hole.IsMapLevel)
-            BuildHole(scene, root.transform);
+            BuildHole(scene, hole, root.transform);
+        else if (hole != null || scene == GameData.OverworldScene || scene == GameData.DummyOverworldScene)
+            BuildOverworld(scene, root.transform);
+        else
+            BuildMenuScene(scene, root.transform);
         Engine.PrepareSceneObject(root);
         root.SetActive(true);
-    }
-
-    /// <summary>A hole: its tee, where the ball spawns, and its cup; the tutorial's manager in the tutorial.</summary>
-    static void BuildHole(string scene, Transform root)
-    {
-        Engine.CreateSceneObject<PlayerStart>("PlayerStart").transform.position = new Vector3(0, 1, 0);
-        Engine.CreateSceneObject<GolfHole>("Hole").transform.position = new Vector3(0, 0, 20);
-        if (scene == GameData.TutorialScene)
-            Engine.CreateSceneObject<TutorialManager>("TutorialManager");
     }
 
     /// <summary>The boot object: GameScene with its data, its GameUI, the input modules and the input store.</summary>

@@ -1,24 +1,28 @@
-using System.IO;
-using UnityEngine.SceneManagement;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class BootTests
 {
     [Fact]
     public void FirstStartLeavesStartSceneForTutorialAndOpensInGameView()
     {
-        var host = new GameHost(TextWriter.Null);
-        host.Boot();
-        Assert.Equal("StartScene", SceneManager.GetActiveScene().name);
+        string output = GameProcess.Run("wait 5", "show", "get GameScene.CurrentHole.Scene", "get GameUI.IsLoadingScene");
 
-        host.Execute("wait 5");
+        Assert.Contains("Erased all game data.", output);
+        Assert.Contains("scene: GC01_Tutorial01", output);
+        Assert.Contains("view: InGameView", output);
+        Assert.EndsWith("GC01_Tutorial01\nFalse\n", output.Replace("\r", ""));
+    }
 
-        Assert.Equal(GameData.Instance.TutorialScene, SceneManager.GetActiveScene().name);
-        Assert.Same(GameScene.CurrentHole, GameData.Instance.GetHoleFromSceneName(GameData.Instance.TutorialScene, out _, out _, out _));
-        Assert.NotNull(GameUI.Instance.InGameUI);
-        Assert.True(GameUI.Instance.InGameUI.isActiveAndEnabled);
-        Assert.False(GameUI.IsLoadingScene);
+    [Fact]
+    public void StartAfterTutorialGoesToMapAndOpensOverworldView()
+    {
+        string saves = GameProcess.NewSaveFolder();
+        GameProcess.RunIn(saves, "wait 1", "call GameData.set_CompletedTutorial true");
+
+        string output = GameProcess.RunIn(saves, "wait 5", "show");
+
+        Assert.DoesNotContain("Erased all game data.", output);
+        Assert.Contains("scene: DEV_AdventureMap", output);
+        Assert.Contains("view: OverworldUI", output);
     }
 }
