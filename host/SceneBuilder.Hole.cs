@@ -1,4 +1,4 @@
-// The host's part of loading a hole's scene: its tee, its cup, and the tutorial's manager in the tutorial.
+// The host's part of loading a hole's scene: its tee and its cup (the tutorial's own objects are in SceneBuilder.Tutorial.cs).
 using UnityEngine;
 
 public static partial class SceneBuilder
@@ -8,6 +8,6 @@ public static partial class SceneBuilder
         Engine.CreateSceneObject<PlayerStart>("PlayerStart").transform.position = new Vector3(0, 1, 0);
         Engine.CreateSceneObject<GolfHole>("Hole").transform.position = new Vector3(0, 0, 20);
         if (scene == GameData.TutorialScene)
-            Engine.CreateSceneObject<TutorialManager>("TutorialManager");
+            BuildTutorial(root);
     }
 }
