@@ -21,6 +21,17 @@ public static class Prefabs
         GolfBall golfBall = ball.AddComponent<GolfBall>();
         golfBall.Camera = playerCamera;
         playerCamera.Ball = golfBall;
+        // The sound groups the ball prefab names.
+        golfBall.HitBallSound = "SFX_HitBall";
+        golfBall.HitBallStrongSound = "SFX_HitBallStrong";
+        golfBall.HitBallWeakSound = "SFX_HitBallWeak";
+        golfBall.PuttSound = "SFX_Putt";
+        golfBall.PuttWeakSound = "SFX_PuttWeak";
+        golfBall.BounceSound = "SFX_Bounce";
+        golfBall.BallRollSound = "SFX_BallRoll";
+        golfBall.TreePassSound = "SFX_TreePass";
+        golfBall.ShootFromWindHoleSound = "SFX_ShootFromWindHole";
+        playerCamera.BallReadySound = "UI_BallReady";
         Engine.PrepareSceneObject(ball);
         return golfBall;
     }
