@@ -56,6 +56,9 @@ public static partial class SceneBuilder
         GameScene gameScene = root.AddComponent<GameScene>();
         gameScene.GameData = GameData;
         gameScene.MasterAudioPrefab = Prefabs.MasterAudio();
+        // The audio mixer's snapshots: normal play, and focused while the player holds their breath.
+        gameScene.NormalAudioMixerSnapshot = new UnityEngine.Audio.AudioMixerSnapshot { name = "Normal" };
+        gameScene.FocusedAudioMixerSnapshot = new UnityEngine.Audio.AudioMixerSnapshot { name = "Focused" };
         if (GameData.BallPrefab == null)
             GameData.BallPrefab = Prefabs.Ball();
 
