@@ -26,12 +26,14 @@ public static class Prefabs
     }
 
     /// <summary>
-    /// The course's own objects (tees, holes, balls, terrains) stand only where the scene puts them; a reference to one
-    /// that the scene leaves unset (a warp hole's exit, a switch's target) stays unset rather than getting a blank one.
+    /// The course's own objects (tees, holes, balls, terrains, map nodes and the holes' data) stand only where the scene
+    /// puts them; a reference to one that the scene leaves unset (a warp hole's exit, a switch's target, a map node
+    /// without a hole) stays unset rather than getting a blank one.
     /// </summary>
     public static bool AllowPlaceholder(object owner, string field, System.Type type) =>
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
-        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type);
+        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) &&
+        !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type);
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>
     public static void Complete(Object placeholder)
@@ -58,6 +60,10 @@ public static class Prefabs
                 break;
             case Renderer renderer:
                 renderer.sharedMaterial = new Material((Shader)null) { name = renderer.name };
+                break;
+            case MapConnector connector:
+                connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };
+                connector.TraversableMaterial = new Material((Shader)null) { name = "Traversable" };
                 break;
             case PostProcessVolume volume:
                 volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
