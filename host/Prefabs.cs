@@ -61,6 +61,10 @@ public static class Prefabs
             case Renderer renderer:
                 renderer.sharedMaterial = new Material((Shader)null) { name = renderer.name };
                 break;
+            case MapScreenUI mapScreen: // its animator's exit clip closes it
+                mapScreen.Animator = mapScreen.gameObject.AddComponent<Animator>();
+                mapScreen.Animator.runtimeAnimatorController = SceneBuilder.AnimatorController("Exit", 0.5f, (0.5f, "OnExitAnimFinished"));
+                break;
             case MapConnector connector:
                 connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };
                 connector.TraversableMaterial = new Material((Shader)null) { name = "Traversable" };

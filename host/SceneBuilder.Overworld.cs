@@ -47,7 +47,8 @@ public static partial class SceneBuilder
                 node.PropsVisibleAlways = true;
                 if (place.Level != null || teleports.Contains(place.Name))
                     {
-                    node.GolfHole = new GameObject("GolfHole", typeof(GolfHole)).GetComponent<GolfHole>();
+                    node.GolfHole = new GameObject("GolfHole", typeof(SphereCollider), typeof(GolfHole)).GetComponent<GolfHole>();
+                    node.GolfHole.GetComponent<SphereCollider>().isTrigger = true;
                     node.GolfHole.transform.SetParent(node.transform, false);
                 }
                 nodes[place.Name] = node;
