@@ -88,4 +88,17 @@ public class OverworldTests
         Assert.Equal(new[] { "False", "False", "GC01_Warp", "Adventure_Warp", "True", "True", "GC01_Hole01", "False" },
             output.Where(line => line.StartsWith("GC01_") || line.StartsWith("Adventure_") || line == "True" || line == "False"));
     }
+
+    [Fact]
+    public void PeekingFarFromTheBallRefusesPlayUntilTheCameraReturns()
+    {
+        string[] output = Run(SavesOnMap(), "wait 2",
+            "axis PeekHoriz 1", "wait 10", "axis PeekHoriz 0", "get OverworldPlayer.CameraHolder.localPosition",
+            "get OverworldUI.PlayLevelButton.gameObject.activeSelf", "call OverworldUI.PlayLevel", "wait 3", "get GameScene.CurrentHole.Scene",
+            "press ReturnToBall", "wait 1.5", "get OverworldPlayer.CameraHolder.localPosition",
+            "get OverworldUI.PlayLevelButton.gameObject.activeSelf");
+
+        Assert.Equal(new[] { "(50.0, 0.0, 0.0)", "False", "DEV_AdventureMap", "(0.0, 0.0, 0.0)", "True" },
+            output.Where(line => line.StartsWith("(") || line.StartsWith("DEV_") || line == "True" || line == "False"));
+    }
 }
