@@ -335,7 +335,8 @@ namespace UnityEngine
                 if (s_Suspend > 0) { AddPending(c); return; }
                 c.m_Awoken = true;
                 Call(c, msgs.Awake);
-                if (c.m_Destroyed || !Live(c.m_GameObject)) return;
+                // An object destroyed in its own Awake gets no OnEnable or Start.
+                if (c.m_Destroyed || c.m_DestroyQueued || c.m_GameObject.m_DestroyQueued || !Live(c.m_GameObject)) return;
             }
             if (c.EnabledFlag && !c.m_EnabledCalled)
             {
