@@ -1,5 +1,7 @@
 // The host's part of the prefabs that the game's scenes and data refer to and that no data file can hold: the
 // objects and components each one carries. Their unset fields get the engine's placeholders.
+using System.Collections.Generic;
+using System.Linq;
 using DarkTonic.MasterAudio;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
@@ -43,6 +45,11 @@ public static class Prefabs
             ((Component)placeholder).gameObject.SetActive(false);
         switch (placeholder)
         {
+            case InputRemapButton remapButton:
+                remapButton.gameObject.AddComponent<UnityEngine.UI.Button>();
+                Engine.Prepare(remapButton);
+                remapButton.Glyph.HideIfNotController = false; // a remap row shows the key as well as the pad glyph
+                break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
                 break;
@@ -62,8 +69,77 @@ public static class Prefabs
             case PostProcessVolume volume:
                 volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
                 break;
+            case UnityEngine.UI.Slider slider:
+                slider.handleRect = Engine.CreateSceneObject("Handle", slider.transform, typeof(UnityEngine.UI.Image)).AddComponent<RectTransform>();
+                break;
+            case OptionsUI options:
+                Options(options);
+                break;
+            case SplitScreenOptionsUI splitOptions:
+                Engine.Prepare(splitOptions);
+                splitOptions.InvertLookButton.IsToggle = true;
+                break;
+            case InputRemappingUI remapping:
+                remapping.RemapActions = RemapActions;
+                Engine.Prepare(remapping);
+                break;
+            case ActionGlyphIcon glyph:
+                Engine.Prepare(glyph);
+                break;
         }
     }
+
+    /// <summary>The options screen: the languages it offers, its controls laid out on pages, each page with its tab.</summary>
+    static void Options(OptionsUI options)
+    {
+        options.AllowedLanguages.AddRange(Localization.knownLanguages);
+        Engine.Prepare(options); // its controls now, so that they can stand on their pages
+        var pages = new List<OptionsUI.PageData>();
+        Transform page = null;
+        foreach (var field in typeof(OptionsUI).GetFields())
+        {
+            if (field.Name == "ResetDataButton")
+                break;
+            string title = OptionPages.GetValueOrDefault(field.Name);
+            if (title != null)
+            {
+                page = Engine.CreateSceneObject(title + "Page", options.ContentsGroup.transform).transform;
+                page.gameObject.SetActive(pages.Count == 0);
+                GameObject tab = Engine.CreateSceneObject(title + "Tab", options.ContentsGroup.transform, typeof(TextButton), typeof(UnityEngine.UI.Button));
+                var tabButton = tab.GetComponent<TextButton>();
+                tabButton.SecondaryText = null; // a tab has its title only
+                pages.Add(new OptionsUI.PageData { Page = page.gameObject, Button = tabButton });
+            }
+            var control = field.GetValue(options) as Component;
+            if (page == null || control == null)
+                continue;
+            control.transform.SetParent(page, false);
+            if (control is CycleButton cycle)
+                cycle.IsToggle = !OptionLists.Contains(field.Name);
+        }
+        options.Pages = pages.ToArray();
+    }
+
+    /// <summary>The first control of each options page, with the page's name.</summary>
+    static readonly Dictionary<string, string> OptionPages = new Dictionary<string, string>
+    {
+        ["ScreenResButton"] = "Display", ["DisplayButton"] = "Graphics", ["MusicVolumeSlider"] = "Audio",
+        ["HighQualityDecalsButton"] = "Gameplay", ["AssistModeButton"] = "Assist", ["PadLookHorizSensitivity"] = "Gamepad",
+        ["MouseLookHorizSensitivity"] = "KeyboardMouse", ["ControllerRemapUI"] = "Controls",
+    };
+
+    /// <summary>The options buttons that step through a list or set their own text; every other one is an on/off toggle.</summary>
+    static readonly string[] OptionLists = { "ScreenResButton", "GraphicsQualityButton", "LanguageButton", "FOVButton", "VSyncCountButton", "HoleSizeButton", "DisplayButton" };
+
+    /// <summary>The rows of the key remapping list: an action, or one half of an axis action by its name.</summary>
+    static InputRemappingUI.ActionInfo[] RemapActions => new[]
+    {
+        Remap("Shoot"), Remap("PowerShot"), Remap("HoldBreath"), Remap("LookBehind"), Remap("ReturnToBall"),
+        Remap("Aim Left"), Remap("Aim Right"), Remap("Aim Up"), Remap("Aim Down"), Remap("Pause", canChange: false),
+    };
+
+    static InputRemappingUI.ActionInfo Remap(string action, bool canChange = true) =>
+        new InputRemappingUI.ActionInfo { Action = action, Keyboard = true, Controller = true, CanChange = canChange };
 
     public static MasterAudio MasterAudio() => Engine.CreatePrefab("MasterAudio", typeof(MasterAudio)).GetComponent<MasterAudio>();
 }
