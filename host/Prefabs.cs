@@ -49,6 +49,8 @@ public static class Prefabs
                 remapButton.gameObject.AddComponent<UnityEngine.UI.Button>();
                 Engine.Prepare(remapButton);
                 remapButton.Glyph.HideIfNotController = false; // a remap row shows the key as well as the pad glyph
+                if (remapButton.name == "RemapButtonPrefab")
+                    remapButton.gameObject.SetActive(false); // the row prefab, copied for each row
                 break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
