@@ -34,6 +34,7 @@ public class GameHost
         Engine.SceneBuilder = SceneBuilder.Build;
         Engine.PlaceholderMade = Prefabs.Complete;
         Engine.PlaceholderFilter = Prefabs.AllowPlaceholder;
+        Photon.Pun.PhotonNetwork.PrefabPool = Prefabs.Networked;
         Engine.BuildScenes = SceneBuilder.SceneNames;
         Engine.LoadSceneNow(SceneBuilder.SceneNames[0]);
     }

@@ -45,6 +45,23 @@ public static class Prefabs
         {
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
+                button.SecondaryText = Engine.CreateSceneObject<TMPro.TextMeshProUGUI>("SecondaryText", button.transform); // the value beside its label
+                break;
+            case SplitScreenView splitScreen:
+                // One join slot anchor per split-screen player (the viewports split the screen four ways at most).
+                splitScreen.PlayerAnchors = new System.Collections.Generic.List<RectTransform>();
+                for (int i = 0; i < 4; i++)
+                    splitScreen.PlayerAnchors.Add(Engine.CreateSceneObject<RectTransform>("PlayerAnchor" + (i + 1), splitScreen.transform));
+                break;
+            case PlayerSelectWidget widget:
+                // A joined slot's ready button: its own player's submit toggles ready.
+                widget.HasPlayerGroup = Engine.CreateSceneObject("HasPlayerGroup", widget.transform);
+                TextButton ready = Engine.CreateSceneObject("ReadyButton", widget.HasPlayerGroup.transform,
+                    typeof(UnityEngine.UI.Button), typeof(TextButton)).GetComponent<TextButton>();
+                ready.InputActionToListenFor = "UISubmit";
+                ready.ListenForInputOnlyOncePerEnable = false;
+                ready.ButtonClick = new UnityEngine.Events.UnityEvent();
+                ready.ButtonClick.AddPersistentListener(widget, nameof(PlayerSelectWidget.ToggleReady));
                 break;
             case ManualTrail trail:
                 trail.gameObject.AddComponent<LineRenderer>().positionCount = 100; // room for the trail's recorded points
@@ -63,6 +80,13 @@ public static class Prefabs
                 volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
                 break;
         }
+    }
+
+    /// <summary>The prefabs PhotonNetwork.Instantiate spawns by name: the game's ball.</summary>
+    public static GameObject Networked(string name)
+    {
+        GolfBall ball = GameData.Instance != null ? GameData.Instance.BallPrefab : null;
+        return ball != null && ball.name == name ? ball.gameObject : null;
     }
 
     public static MasterAudio MasterAudio() => Engine.CreatePrefab("MasterAudio", typeof(MasterAudio)).GetComponent<MasterAudio>();

@@ -1392,7 +1392,7 @@ public class GameScene : MonoBehaviour
 	{
 		for (int i = 0, count = MAX_PLAYERS; i < count; i++)
 		{
-			GameScene.Players[0].EnterControllerState(state);
+			GameScene.Players[i].EnterControllerState(state);
 		}
 	}
 
@@ -1400,7 +1400,7 @@ public class GameScene : MonoBehaviour
 	{
 		for (int i = 0, count = MAX_PLAYERS; i < count; i++)
 		{
-			GameScene.Players[0].ExitControllerState(state);
+			GameScene.Players[i].ExitControllerState(state);
 		}
 	}
 

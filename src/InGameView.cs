@@ -847,9 +847,9 @@ public class InGameView : View
 			if (GameScene.GameMode == GameScene.EGameMode.Battle)
 			{
 				var rank = _player.GetRankForScore();
-				// Battle championship points come from the rank table plus kills. A rank beyond
-				// the table gives only the kills.
-				gotScore = ((rank < GameData.Instance.PointsPerRank.Length) ? GameData.Instance.PointsPerRank[rank] : 0) + _player.Ball.NumKills;
+				// Battle championship points come from the rank table (first place is entry 0)
+				// plus kills. A rank beyond the table gives only the kills.
+				gotScore = ((rank <= GameData.Instance.PointsPerRank.Length) ? GameData.Instance.PointsPerRank[rank - 1] : 0) + _player.Ball.NumKills;
 				_player.SetScore(_player.NumHolesPlayed, gotScore);
 			}
             else

@@ -58,9 +58,9 @@ public class ScoreBoard : MonoBehaviour {
 		// A rank of 100 or more shows as "-".
 		RankText.text = rank < 100 ? rank.ToString() : "-";
 		NumShots.text = Player.NumShotsThisHole.ToString();
-		// Ranks past the end of PointsPerRank earn nothing, e.g. with four entries rank 4 and
-		// above show "+0".
-		int pointsAdded = rank < GameData.Instance.PointsPerRank.Length ? GameData.Instance.PointsPerRank[rank] : 0;
+		// Rank 1 earns the first entry; ranks past the end of PointsPerRank earn nothing, e.g.
+		// with four entries rank 5 and above show "+0".
+		int pointsAdded = rank <= GameData.Instance.PointsPerRank.Length ? GameData.Instance.PointsPerRank[rank - 1] : 0;
 		PointsAdded.text = string.Format("+{0}", pointsAdded);
 		// Zero kills shows "0" instead of "+0".
 		KillPoints.text = Player.Ball.NumKills > 0 ? string.Format("+{0}", Player.Ball.NumKills) : "0";
