@@ -46,6 +46,13 @@ public static class Prefabs
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
                 button.SecondaryText = Engine.CreateSceneObject<TMPro.TextMeshProUGUI>("SecondaryText", button.transform); // the value beside its label
+                if (button is SliderButton sliderButton)
+                {
+                    // Its slider, with the handle image it highlights.
+                    sliderButton.Slider = Engine.CreateSceneObject<UnityEngine.UI.Slider>("Slider", button.transform);
+                    sliderButton.Slider.handleRect = Engine.CreateSceneObject("Handle", sliderButton.Slider.transform,
+                        typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<RectTransform>();
+                }
                 break;
             case SplitScreenView splitScreen:
                 // One join slot anchor per split-screen player (the viewports split the screen four ways at most).
