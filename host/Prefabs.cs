@@ -67,6 +67,30 @@ public static class Prefabs
                 break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
+                button.SecondaryText = Engine.CreateSceneObject<TMPro.TextMeshProUGUI>("SecondaryText", button.transform); // the value beside its label
+                if (button is SliderButton sliderButton)
+                {
+                    // Its slider, with the handle image it highlights.
+                    sliderButton.Slider = Engine.CreateSceneObject<UnityEngine.UI.Slider>("Slider", button.transform);
+                    sliderButton.Slider.handleRect = Engine.CreateSceneObject("Handle", sliderButton.Slider.transform,
+                        typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<RectTransform>();
+                }
+                break;
+            case SplitScreenView splitScreen:
+                // One join slot anchor per split-screen player (the viewports split the screen four ways at most).
+                splitScreen.PlayerAnchors = new System.Collections.Generic.List<RectTransform>();
+                for (int i = 0; i < 4; i++)
+                    splitScreen.PlayerAnchors.Add(Engine.CreateSceneObject<RectTransform>("PlayerAnchor" + (i + 1), splitScreen.transform));
+                break;
+            case PlayerSelectWidget widget:
+                // A joined slot's ready button: its own player's submit toggles ready.
+                widget.HasPlayerGroup = Engine.CreateSceneObject("HasPlayerGroup", widget.transform);
+                TextButton ready = Engine.CreateSceneObject("ReadyButton", widget.HasPlayerGroup.transform,
+                    typeof(UnityEngine.UI.Button), typeof(TextButton)).GetComponent<TextButton>();
+                ready.InputActionToListenFor = "UISubmit";
+                ready.ListenForInputOnlyOncePerEnable = false;
+                ready.ButtonClick = new UnityEngine.Events.UnityEvent();
+                ready.ButtonClick.AddPersistentListener(widget, nameof(PlayerSelectWidget.ToggleReady));
                 break;
             case ManualTrail trail:
                 trail.gameObject.AddComponent<LineRenderer>().positionCount = 100; // room for the trail's recorded points
@@ -163,6 +187,13 @@ public static class Prefabs
 
     static InputRemappingUI.ActionInfo Remap(string action, bool canChange = true) =>
         new InputRemappingUI.ActionInfo { Action = action, Keyboard = true, Controller = true, CanChange = canChange };
+
+    /// <summary>The prefabs PhotonNetwork.Instantiate spawns by name: the game's ball.</summary>
+    public static GameObject Networked(string name)
+    {
+        GolfBall ball = GameData.Instance != null ? GameData.Instance.BallPrefab : null;
+        return ball != null && ball.name == name ? ball.gameObject : null;
+    }
 
     public static MasterAudio MasterAudio() => Engine.CreatePrefab("MasterAudio", typeof(MasterAudio)).GetComponent<MasterAudio>();
 }
