@@ -36,6 +36,7 @@ public class GameHost
         Engine.PlaceholderFilter = Prefabs.AllowPlaceholder;
         Engine.BuildScenes = SceneBuilder.SceneNames;
         Engine.LoadSceneNow(SceneBuilder.SceneNames[0]);
+        Prefabs.Console(GameUI.Instance.transform);
     }
 
     public void Run(TextReader input)

@@ -43,6 +43,9 @@ public static class Prefabs
             ((Component)placeholder).gameObject.SetActive(false);
         switch (placeholder)
         {
+            case AchievementItem item: // a list row or popup: its texts and icons, however deep it sits
+                Engine.Prepare(item);
+                break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
                 break;
@@ -63,6 +66,21 @@ public static class Prefabs
                 volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
                 break;
         }
+    }
+
+    /// <summary>The debug console in the start scene's UI: its input line and history in the console group, its menu list in the menu group.</summary>
+    public static SmartConsole Console(Transform parent)
+    {
+        GameObject go = new GameObject("SmartConsole", typeof(RectTransform));
+        go.SetActive(false);
+        go.transform.SetParent(parent);
+        SmartConsole console = go.AddComponent<SmartConsole>();
+        Engine.PrepareSceneObject(go);
+        console.TextInput.transform.SetParent(console.ConsoleGroup.transform);
+        console.HistoryText.transform.SetParent(console.ConsoleGroup.transform);
+        console.MenuWrapper.transform.SetParent(console.MenuGroup.transform);
+        go.SetActive(true);
+        return console;
     }
 
     public static MasterAudio MasterAudio() => Engine.CreatePrefab("MasterAudio", typeof(MasterAudio)).GetComponent<MasterAudio>();

@@ -562,7 +562,7 @@ public class SmartConsole : MonoBehaviour
             return;
         }
         Initialise(this);
-        gameObject.SetActive(false);
+        ConsoleGroup.SetActive(false);
     }
     
 

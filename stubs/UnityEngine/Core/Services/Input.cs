@@ -81,8 +81,11 @@ namespace UnityEngine
         // ---- host side ----
         public static void HostSetKey(KeyCode key, bool down)
         {
-            if (down) { if (s_held.Add(key)) s_down.Add(key); }
+            if (down) { if (s_held.Add(key)) s_down.Add(key); else return; }
             else if (s_held.Remove(key)) s_up.Add(key);
+            // As in Unity, return/enter and backspace also reach the frame's typed text.
+            if (down && (key == KeyCode.Return || key == KeyCode.KeypadEnter)) s_typed.Append('\n');
+            else if (down && key == KeyCode.Backspace) s_typed.Append('\b');
         }
         public static void HostSetMouseButton(int button, bool down) { if (button >= 0 && button <= 6) HostSetKey(KeyCode.Mouse0 + button, down); }
         public static void HostSetMousePosition(Vector3 position) => mousePosition = position;
