@@ -27,11 +27,13 @@ public static class Prefabs
 
     /// <summary>
     /// The course's own objects (tees, holes, balls, terrains) stand only where the scene puts them; a reference to one
-    /// that the scene leaves unset (a warp hole's exit, a switch's target) stays unset rather than getting a blank one.
+    /// that the scene leaves unset (a warp hole's exit, a switch's target, a hole's secret hole data) stays unset rather
+    /// than getting a blank one.
     /// </summary>
     public static bool AllowPlaceholder(object owner, string field, System.Type type) =>
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
-        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type);
+        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) &&
+        !typeof(HoleData).IsAssignableFrom(type);
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>
     public static void Complete(Object placeholder)

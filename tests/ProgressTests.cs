@@ -38,6 +38,23 @@ public class ProgressTests
     }
 
     [Fact]
+    public void HoleCompletedFromTheDebugMenuCompletesTheFirstHoleAchievement()
+    {
+        string saves = GameProcess.NewSaveFolder();
+        GameProcess.RunIn(saves, "wait 1", "call GameData.set_CompletedTutorial true");
+
+        // Gameplay is the first item, Complete Hole the first in it.
+        string output = GameProcess.RunIn(saves, Commands("wait 3", "call GameScene.LoadHole GC01_Hole01", "wait 5", OpenDebugMenu,
+            "press Confirm", "frames 1", "press Confirm", "wait 2", "show"));
+
+        Assert.Contains("scene: GC01_Hole01", output);
+        Assert.Contains("text: Title: First Hole", output);
+        Assert.Contains("text: Description: Win any hole.", output);
+        string save = File.ReadAllText(Directory.GetFiles(saves, "*gamesave.sav", SearchOption.AllDirectories).Single());
+        Assert.Contains("ACH_FirstHole:1", save);
+    }
+
+    [Fact]
     public void AchievementStaysOpenOneShotShortOfItsCount()
     {
         string output = GameProcess.Run(Commands("wait 1", Enumerable.Repeat(PowerShot, 4).ToArray(), Putt, "wait 1", ShowAchievements));
