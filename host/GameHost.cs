@@ -36,7 +36,7 @@ public class GameHost
         Engine.PlaceholderFilter = Prefabs.AllowPlaceholder;
         Engine.BuildScenes = SceneBuilder.SceneNames;
         Engine.LoadSceneNow(SceneBuilder.SceneNames[0]);
-        Prefabs.Console(GameUI.Instance.transform);
+        Prefabs.Console(GameUI.Instance.transform); // the start scene's debug console, kept with GameUI across scenes
     }
 
     public void Run(TextReader input)
