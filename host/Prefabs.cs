@@ -65,6 +65,9 @@ public static class Prefabs
                 if (remapButton.name == "RemapButtonPrefab")
                     remapButton.gameObject.SetActive(false); // the row prefab, copied for each row
                 break;
+            case AchievementItem item: // a list row or popup: its texts and icons, however deep it sits
+                Engine.Prepare(item);
+                break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
                 button.SecondaryText = Engine.CreateSceneObject<TMPro.TextMeshProUGUI>("SecondaryText", button.transform); // the value beside its label
@@ -193,6 +196,21 @@ public static class Prefabs
     {
         GolfBall ball = GameData.Instance != null ? GameData.Instance.BallPrefab : null;
         return ball != null && ball.name == name ? ball.gameObject : null;
+    }
+
+    /// <summary>The debug console in the start scene's UI: its input line and history in the console group, its menu list in the menu group.</summary>
+    public static SmartConsole Console(Transform parent)
+    {
+        GameObject go = new GameObject("SmartConsole", typeof(RectTransform));
+        go.SetActive(false);
+        go.transform.SetParent(parent);
+        SmartConsole console = go.AddComponent<SmartConsole>();
+        Engine.PrepareSceneObject(go);
+        console.TextInput.transform.SetParent(console.ConsoleGroup.transform);
+        console.HistoryText.transform.SetParent(console.ConsoleGroup.transform);
+        console.MenuWrapper.transform.SetParent(console.MenuGroup.transform);
+        go.SetActive(true);
+        return console;
     }
 
     public static MasterAudio MasterAudio() => Engine.CreatePrefab("MasterAudio", typeof(MasterAudio)).GetComponent<MasterAudio>();

@@ -69,7 +69,9 @@ public static partial class SceneBuilder
         gameScene.InputModuleHolder = input;
 
         new GameObject("UserDataStore", typeof(Rewired.Data.UserDataStore_PlayerPrefs)).transform.SetParent(root.transform);
-        new GameObject("GameUI", typeof(RectTransform), typeof(GameUI)).transform.SetParent(root.transform);
+        GameObject gameUI = new GameObject("GameUI", typeof(RectTransform), typeof(GameUI));
+        gameUI.transform.SetParent(root.transform);
+        Prefabs.Console(gameUI.transform); // the debug console, kept with GameUI across scenes
 
         Engine.PrepareAsset(GameData);
         Engine.PrepareSceneObject(root);
