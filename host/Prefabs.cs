@@ -11,6 +11,7 @@ public static class Prefabs
     {
         GameObject ball = Engine.CreatePrefab("GolfBall", typeof(Rigidbody), typeof(SphereCollider), typeof(Photon.Pun.PhotonView));
         ball.layer = LayerMask.NameToLayer("Ball");
+        ball.GetComponent<SphereCollider>().radius = 0.3f;
         GameObject camera = Engine.CreatePrefab("PlayerCamera");
         camera.transform.SetParent(ball.transform);
         GameObject cameraObj = Engine.CreatePrefab("CameraObj", typeof(Camera), typeof(AudioListener), typeof(PostProcessLayer), typeof(PostProcessVolume), typeof(GameCamera));
@@ -18,8 +19,22 @@ public static class Prefabs
         Complete(cameraObj.GetComponent<PostProcessVolume>());
         PlayerCamera playerCamera = camera.AddComponent<PlayerCamera>();
         playerCamera.CameraObj = cameraObj.GetComponent<Camera>();
+        // The camera's response curves: input passed straight through, the power-shot marker fading over its 5 s.
+        playerCamera.PullBackCurve = playerCamera.AimAmountCurve = playerCamera.AimAmountCurvePortrait = AnimationCurve.Linear(0, 0, 1, 1);
+        playerCamera.ControllerAxisCurve = playerCamera.ControllerAxisCurveSharper = AnimationCurve.Linear(0, 0, 1, 1);
+        playerCamera.RiskyShotCurve = playerCamera.RiskyShotCircleCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        playerCamera.BreathHoldExitCurve = playerCamera.ArcLineShadowScalePerSourceScale = AnimationCurve.Linear(0, 0, 1, 1);
+        // The arc's shadow is laid along the shot by turning and scaling the holder it sits in.
+        GameObject arcShadow = Engine.CreatePrefab("ArcLineShadow");
+        arcShadow.transform.SetParent(ball.transform);
+        GameObject arcShadowProjector = Engine.CreatePrefab("NewArcLineShadowProjector", typeof(LlockhamIndustries.Decals.ProjectionRenderer));
+        arcShadowProjector.transform.SetParent(arcShadow.transform);
+        playerCamera.NewArcLineShadowProjector = arcShadowProjector.GetComponent<LlockhamIndustries.Decals.ProjectionRenderer>();
+        playerCamera.PadAimBlendCurve = AnimationCurve.Constant(0, 1, 1);
+        playerCamera.PowerShotFadeCurve = AnimationCurve.Linear(0, 1, 5, 0);
         GolfBall golfBall = ball.AddComponent<GolfBall>();
         golfBall.Camera = playerCamera;
+        golfBall.Collider = ball.GetComponent<SphereCollider>();
         playerCamera.Ball = golfBall;
         Engine.PrepareSceneObject(ball);
         return golfBall;
@@ -56,8 +71,18 @@ public static class Prefabs
             case UnityEngine.PostProcessing.PostProcessingBehaviour behaviour:
                 behaviour.profile = ScriptableObject.CreateInstance<UnityEngine.PostProcessing.PostProcessingProfile>();
                 break;
+            case LlockhamIndustries.Decals.ProjectionRenderer impactCircle:
+                impactCircle.gameObject.AddComponent<SheetAnimator>(); // the aiming circle's frames
+                break;
             case Renderer renderer:
                 renderer.sharedMaterial = new Material((Shader)null) { name = renderer.name };
+                break;
+            case WaterBlock water when water.GetComponent<Collider>() == null:
+                // The water surface stands BaseWaterHeight above its block's origin; the ball hits it on the Water layer.
+                water.gameObject.layer = LayerMask.NameToLayer("Water");
+                BoxCollider surface = water.gameObject.AddComponent<BoxCollider>();
+                surface.center = new Vector3(0.5f, BlockyTerrain.BaseWaterHeight / 2, 0.5f);
+                surface.size = new Vector3(1, BlockyTerrain.BaseWaterHeight, 1);
                 break;
             case PostProcessVolume volume:
                 volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();

@@ -1,13 +1,79 @@
-// The host's part of loading a hole's scene: its tee and its cup (the tutorial's own objects are in SceneBuilder.Tutorial.cs).
+// The host's part of loading a hole's scene: its terrain (restored by a TerrainLoader from the hole's DevTerrainData
+// file), its tee and its cup where that file puts them (PlayerTerrainData's Tee and MainHole), and the ground under
+// the course that counts as out of bounds (the tutorial's own objects are in SceneBuilder.Tutorial.cs).
+using System;
+using System.IO;
 using UnityEngine;
 
 public static partial class SceneBuilder
 {
+    /// <summary>The terrains' name in every hole scene; with the scene's name it names the terrain file.</summary>
+    const string TerrainName = "Terrain";
+
+    /// <summary>The tile set and surfaces that every hole's terrain uses.</summary>
+    const string TerrainConfigPath = "Terrain/Config";
+
+    /// <summary>Where the terrain file puts the tee and the cup, in the form PlayerTerrainData keeps them.</summary>
+    [Serializable]
+    class HolePlacement
+    {
+        public PropData Tee;
+        public PropData MainHole;
+    }
+
     static void BuildHole(string scene, HoleData hole, Transform root)
     {
-        Engine.CreateSceneObject<PlayerStart>("PlayerStart").transform.position = new Vector3(0, 1, 0);
-        Engine.CreateSceneObject<GolfHole>("Hole").transform.position = new Vector3(0, 0, 20);
+        TerrainConfig config = Resources.Load<TerrainConfig>(TerrainConfigPath);
+        foreach (TerrainTile tile in config.TerrainTiles)
+            if (tile.Block != null)
+                Prefabs.Complete(tile.Block);
+        // The scene's own objects stand at its root: the GameScene object that root belongs to hands over to the kept one.
+        GameObject terrainObj = new GameObject(TerrainName);
+        BlockyTerrain terrain = terrainObj.AddComponent<BlockyTerrain>();
+        terrain.TerrainConfig = config;
+        terrain.STRIPPED = true;
+        new GameObject("TerrainLoader", typeof(TerrainLoader));
+
+        PlayerStart start = Engine.CreateSceneObject<PlayerStart>("PlayerStart");
+        start.transform.position = new Vector3(0, 1, 0);
+        GolfHole cup = Engine.CreateSceneObject<GolfHole>("Hole");
+        cup.transform.position = new Vector3(0, 0, 20);
+        SphereCollider cupTrigger = cup.gameObject.AddComponent<SphereCollider>();
+        cupTrigger.isTrigger = true;
+        cupTrigger.radius = 0.5f;
+        string file = TerrainHelper.GetPath(scene + "_" + TerrainName);
+        if (File.Exists(file))
+        {
+            HolePlacement placement = JsonUtility.FromJson<HolePlacement>(File.ReadAllText(file));
+            placement.Tee?.To(start.transform);
+            placement.MainHole?.To(cup.transform);
+        }
+
+        BuildDeadGround();
         if (scene == GameData.TutorialScene)
             BuildTutorial(root);
+    }
+
+    /// <summary>
+    /// The ground at the bottom of the level: out of bounds in normal play, death ground in battles, each a wide volume
+    /// under the course on its layer.
+    /// </summary>
+    static void BuildDeadGround()
+    {
+        GameObject deadGround = new GameObject("DeadGround");
+        deadGround.AddComponent<DeadGround>().NormalGround = GroundVolume("NormalGround", "OutOfBounds", deadGround.transform, true);
+        deadGround.GetComponent<DeadGround>().DeathGround = GroundVolume("DeathGround", "Death", deadGround.transform, false);
+    }
+
+    static GameObject GroundVolume(string name, string layer, Transform parent, bool trigger)
+    {
+        GameObject ground = new GameObject(name, typeof(MeshRenderer));
+        ground.layer = LayerMask.NameToLayer(layer);
+        ground.transform.SetParent(parent);
+        ground.transform.position = new Vector3(0, -5, 0);
+        BoxCollider box = ground.AddComponent<BoxCollider>();
+        box.size = new Vector3(400, 10, 400);
+        box.isTrigger = trigger;
+        return ground;
     }
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 // This component loads a terrain on launch from its strippedterrain string if that's being cached
@@ -70,7 +71,12 @@ public class TerrainLoader : MonoBehaviour
             terrain.MadeChangesSinceSave = false;
             List<TerrainBlock> blocksTemp = new List<TerrainBlock>();
             Dictionary<IntPoint, TerrainBlock> tempOccupied = new Dictionary<IntPoint, TerrainBlock>();
-            TerrainHelper.LoadDevTerrain(terrain, blocksTemp, tempOccupied);
+            // The returned mesh update (smoothing and colliders) has to be run.
+            IEnumerator meshUpdate = TerrainHelper.LoadDevTerrain(terrain, blocksTemp, tempOccupied);
+            if (meshUpdate != null)
+            {
+                StartCoroutine(meshUpdate);
+            }
             // Restoring happens only outside play mode, so in play mode these objects stay
             // inactive.
             RestoreDisabledObjects(terrain, foundObj);

@@ -99,9 +99,9 @@ namespace UnityEngine
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
-            hitInfo = default;
-            if (!Live) return false;
-            return RayTest(Sync(), ray.origin, ray.direction, Physics.ClampDistance(maxDistance), ref hitInfo);
+            hitInfo = new RaycastHit { m_Collider = this, m_FaceID = -1 };
+            if (!Live || !RayTest(Sync(), ray.origin, ray.direction, Physics.ClampDistance(maxDistance), ref hitInfo)) { hitInfo = default; return false; }
+            return true;
         }
 
         // ---- world shape ----

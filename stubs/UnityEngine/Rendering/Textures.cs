@@ -42,6 +42,8 @@ namespace UnityEngine
         /// <summary>The raw bytes last given to LoadImage / LoadRawTextureData.</summary>
         public byte[] RawImageBytes { get; private set; }
 
+        /// <summary>A texture asset read from a data file (Resources): a small blank image.</summary>
+        public Texture2D() : this(4, 4) { }
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)

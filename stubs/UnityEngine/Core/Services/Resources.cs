@@ -125,7 +125,7 @@ namespace UnityEngine
                 ?? files.FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
         }
 
-        // A file gives a TextAsset, or a ScriptableObject of the requested type filled from its JSON. The JSON's
+        // A file gives a TextAsset, a prefab for a component type, or a ScriptableObject of the requested type filled from its JSON. The JSON's
         // "m_Script" names the asset's own class where the requested type is a base; references to other assets are
         // their paths under Root.
         static Object FromFile(string key, Type type)
@@ -136,6 +136,20 @@ namespace UnityEngine
             if (type.IsAssignableFrom(typeof(TextAsset))) return TextAsset.FromBytes(name, File.ReadAllBytes(file));
             string json = File.ReadAllText(file);
             // Art (a material, a texture, a mesh...) is a blank asset of that name, with what its JSON sets.
+            // A prefab whose root carries the requested component, filled from the JSON like an asset.
+            if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            {
+                GameObject prefab = Engine.CreatePrefab(name);
+                Component component = prefab.AddComponent(type);
+                if (!s_cache.TryGetValue(key, out List<Object> owners)) s_cache[key] = owners = new List<Object>();
+                owners.Add(component);
+                bool reading = JsonUtility.s_ReadingAsset;
+                JsonUtility.s_ReadingAsset = true;
+                try { JsonUtility.FromJsonOverwrite(json, component); }
+                finally { JsonUtility.s_ReadingAsset = reading; }
+                Engine.FillSerializedDefaults(component);
+                return component;
+            }
             if (!typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 if (type.IsAbstract || typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject) || type.GetConstructor(Type.EmptyTypes) == null) return null;
