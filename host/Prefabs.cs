@@ -46,7 +46,8 @@ public static class Prefabs
     /// </summary>
     public static bool AllowPlaceholder(object owner, string field, System.Type type) =>
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
-        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type);
+        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) &&
+        !(owner is GolfHole && typeof(HoleData).IsAssignableFrom(type)); // a cup leads to a secret hole only when set
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>
     public static void Complete(Object placeholder)
@@ -58,6 +59,17 @@ public static class Prefabs
             ((Component)placeholder).gameObject.SetActive(false);
         switch (placeholder)
         {
+            case CompleteLevelUI complete when complete.Stars.Count == 0:
+                // The three star images, side by side in one container.
+                GameObject stars = new GameObject("Stars", typeof(RectTransform));
+                stars.transform.SetParent(complete.transform, false);
+                for (int i = 0; i < 3; i++)
+                {
+                    GameObject star = new GameObject("Star" + (i + 1), typeof(RectTransform), typeof(UnityEngine.UI.Image));
+                    star.transform.SetParent(stars.transform, false);
+                    complete.Stars.Add(star.GetComponent<UnityEngine.UI.Image>());
+                }
+                break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
                 break;

@@ -70,7 +70,7 @@ public static partial class SceneBuilder
         GameObject ground = new GameObject(name, typeof(MeshRenderer));
         ground.layer = LayerMask.NameToLayer(layer);
         ground.transform.SetParent(parent);
-        ground.transform.position = new Vector3(0, -5, 0);
+        ground.transform.position = new Vector3(0, -10, 0);
         BoxCollider box = ground.AddComponent<BoxCollider>();
         box.size = new Vector3(400, 10, 400);
         box.isTrigger = trigger;
