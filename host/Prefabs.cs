@@ -13,6 +13,7 @@ public static class Prefabs
     {
         GameObject ball = Engine.CreatePrefab("GolfBall", typeof(Rigidbody), typeof(SphereCollider), typeof(Photon.Pun.PhotonView));
         ball.layer = LayerMask.NameToLayer("Ball");
+        ball.GetComponent<SphereCollider>().radius = 0.3f;
         GameObject camera = Engine.CreatePrefab("PlayerCamera");
         camera.transform.SetParent(ball.transform);
         GameObject cameraObj = Engine.CreatePrefab("CameraObj", typeof(Camera), typeof(AudioListener), typeof(PostProcessLayer), typeof(PostProcessVolume), typeof(GameCamera));
@@ -20,8 +21,22 @@ public static class Prefabs
         Complete(cameraObj.GetComponent<PostProcessVolume>());
         PlayerCamera playerCamera = camera.AddComponent<PlayerCamera>();
         playerCamera.CameraObj = cameraObj.GetComponent<Camera>();
+        // The camera's response curves: input passed straight through, the power-shot marker fading over its 5 s.
+        playerCamera.PullBackCurve = playerCamera.AimAmountCurve = playerCamera.AimAmountCurvePortrait = AnimationCurve.Linear(0, 0, 1, 1);
+        playerCamera.ControllerAxisCurve = playerCamera.ControllerAxisCurveSharper = AnimationCurve.Linear(0, 0, 1, 1);
+        playerCamera.RiskyShotCurve = playerCamera.RiskyShotCircleCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        playerCamera.BreathHoldExitCurve = playerCamera.ArcLineShadowScalePerSourceScale = AnimationCurve.Linear(0, 0, 1, 1);
+        // The arc's shadow is laid along the shot by turning and scaling the holder it sits in.
+        GameObject arcShadow = Engine.CreatePrefab("ArcLineShadow");
+        arcShadow.transform.SetParent(ball.transform);
+        GameObject arcShadowProjector = Engine.CreatePrefab("NewArcLineShadowProjector", typeof(LlockhamIndustries.Decals.ProjectionRenderer));
+        arcShadowProjector.transform.SetParent(arcShadow.transform);
+        playerCamera.NewArcLineShadowProjector = arcShadowProjector.GetComponent<LlockhamIndustries.Decals.ProjectionRenderer>();
+        playerCamera.PadAimBlendCurve = AnimationCurve.Constant(0, 1, 1);
+        playerCamera.PowerShotFadeCurve = AnimationCurve.Linear(0, 1, 5, 0);
         GolfBall golfBall = ball.AddComponent<GolfBall>();
         golfBall.Camera = playerCamera;
+        golfBall.Collider = ball.GetComponent<SphereCollider>();
         playerCamera.Ball = golfBall;
         // The sound groups the ball prefab names.
         golfBall.HitBallSound = "SFX_HitBall";
@@ -68,6 +83,17 @@ public static class Prefabs
             case AchievementItem item: // a list row or popup: its texts and icons, however deep it sits
                 Engine.Prepare(item);
                 break;
+            case CompleteLevelUI complete when complete.Stars.Count == 0:
+                // The three star images, side by side in one container.
+                GameObject stars = new GameObject("Stars", typeof(RectTransform));
+                stars.transform.SetParent(complete.transform, false);
+                for (int i = 0; i < 3; i++)
+                {
+                    GameObject star = new GameObject("Star" + (i + 1), typeof(RectTransform), typeof(UnityEngine.UI.Image));
+                    star.transform.SetParent(stars.transform, false);
+                    complete.Stars.Add(star.GetComponent<UnityEngine.UI.Image>());
+                }
+                break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
                 button.SecondaryText = Engine.CreateSceneObject<TMPro.TextMeshProUGUI>("SecondaryText", button.transform); // the value beside its label
@@ -105,6 +131,9 @@ public static class Prefabs
             case UnityEngine.PostProcessing.PostProcessingBehaviour behaviour:
                 behaviour.profile = ScriptableObject.CreateInstance<UnityEngine.PostProcessing.PostProcessingProfile>();
                 break;
+            case LlockhamIndustries.Decals.ProjectionRenderer impactCircle:
+                impactCircle.gameObject.AddComponent<SheetAnimator>(); // the aiming circle's frames
+                break;
             case Renderer renderer:
                 renderer.sharedMaterial = new Material((Shader)null) { name = renderer.name };
                 break;
@@ -115,6 +144,13 @@ public static class Prefabs
             case MapConnector connector:
                 connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };
                 connector.TraversableMaterial = new Material((Shader)null) { name = "Traversable" };
+                break;
+            case WaterBlock water when water.GetComponent<Collider>() == null:
+                // The water surface stands BaseWaterHeight above its block's origin; the ball hits it on the Water layer.
+                water.gameObject.layer = LayerMask.NameToLayer("Water");
+                BoxCollider surface = water.gameObject.AddComponent<BoxCollider>();
+                surface.center = new Vector3(0.5f, BlockyTerrain.BaseWaterHeight / 2, 0.5f);
+                surface.size = new Vector3(1, BlockyTerrain.BaseWaterHeight, 1);
                 break;
             case PostProcessVolume volume:
                 volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
