@@ -123,7 +123,7 @@ public class GameHost
     {
         string[] words = spec.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         int dot = words[0].LastIndexOf('.');
-        Type type = FindType(words[0].Substring(0, dot)) ?? throw new ArgumentException("no type " + words[0]);
+        Type type = FindType(TypeName(words[0].Substring(0, dot), out int index)) ?? throw new ArgumentException("no type " + words[0]);
         string name = words[0].Substring(dot + 1);
         string[] args = words.Skip(1).ToArray();
         MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
@@ -131,7 +131,7 @@ public class GameHost
                         && m.GetParameters().Length >= args.Length)
             .OrderBy(m => m.GetParameters().Length).FirstOrDefault()
             ?? throw new ArgumentException("no method " + words[0]);
-        object target = method.IsStatic ? null : Instance(type);
+        object target = method.IsStatic ? null : Instance(type, index);
         ParameterInfo[] parameters = method.GetParameters();
         object[] values = parameters.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
         object result = method.Invoke(target, values);
@@ -145,7 +145,7 @@ public class GameHost
     public object Get(string spec)
     {
         string[] parts = spec.Split('.');
-        Type type = FindType(parts[0]) ?? throw new ArgumentException("no type " + parts[0]);
+        Type type = FindType(TypeName(parts[0], out int index)) ?? throw new ArgumentException("no type " + parts[0]);
         object value = null;
         for (int i = 1; i < parts.Length; i++)
         {
@@ -153,7 +153,7 @@ public class GameHost
             MemberInfo member = type.GetMember(parts[i], flags).FirstOrDefault()
                 ?? throw new ArgumentException("no member " + parts[i] + " on " + type.Name);
             bool isStatic = member is FieldInfo f ? f.IsStatic : member is PropertyInfo p && p.GetGetMethod(true).IsStatic;
-            object target = isStatic ? null : (i == 1 ? Instance(type) : value);
+            object target = isStatic ? null : (i == 1 ? Instance(type, index) : value);
             value = member is FieldInfo field ? field.GetValue(target) : ((PropertyInfo)member).GetValue(target);
             if (value == null)
                 break;
@@ -162,10 +162,18 @@ public class GameHost
         return value;
     }
 
-    static object Instance(Type type)
+    /// <summary>`TYPE[N]` names the Nth active instance (from 0, in the order they were made), as when a list holds several.</summary>
+    static string TypeName(string spec, out int index)
+    {
+        int bracket = spec.IndexOf('[');
+        index = bracket < 0 ? 0 : int.Parse(spec.Substring(bracket + 1).TrimEnd(']'));
+        return bracket < 0 ? spec : spec.Substring(0, bracket);
+    }
+
+    static object Instance(Type type, int index = 0)
     {
         if (typeof(Object).IsAssignableFrom(type))
-            return Object.FindObjectOfType(type) ?? throw new InvalidOperationException("no active " + type.Name);
+            return Object.FindObjectsOfType(type).ElementAtOrDefault(index) ?? throw new InvalidOperationException("no active " + type.Name);
         throw new InvalidOperationException(type.Name + " has no active instance");
     }
 

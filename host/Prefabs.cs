@@ -28,10 +28,12 @@ public static class Prefabs
     /// <summary>
     /// The course's own objects (tees, holes, balls, terrains) stand only where the scene puts them; a reference to one
     /// that the scene leaves unset (a warp hole's exit, a switch's target) stays unset rather than getting a blank one.
+    /// So do references to the game's courses and holes, which come from its data.
     /// </summary>
     public static bool AllowPlaceholder(object owner, string field, System.Type type) =>
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
-        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type);
+        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) &&
+        !typeof(HoleData).IsAssignableFrom(type) && !typeof(CourseData).IsAssignableFrom(type);
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>
     public static void Complete(Object placeholder)
@@ -41,10 +43,18 @@ public static class Prefabs
             view.gameObject.AddComponent<RectTransform>();
         if ((placeholder is View || placeholder is PopupUI) && ((Component)placeholder).transform.parent != null)
             ((Component)placeholder).gameObject.SetActive(false);
+        // The hole list carries all its parts (its scroller's content, its items' texts), however deep it sits.
+        if (placeholder is HoleSelectionView holeList)
+            Engine.PrepareSceneObject(holeList.gameObject);
+        if (placeholder is HoleSelectionItem itemPrefab && itemPrefab.transform.parent != null)
+            itemPrefab.gameObject.SetActive(false); // the item prefab waits beside the list; the list activates its copies
         switch (placeholder)
         {
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
+                break;
+            case UnityEngine.UI.ScrollRect scroller:
+                scroller.content = Engine.CreateSceneObject("Content", scroller.transform, typeof(RectTransform)).GetComponent<RectTransform>();
                 break;
             case ManualTrail trail:
                 trail.gameObject.AddComponent<LineRenderer>().positionCount = 100; // room for the trail's recorded points

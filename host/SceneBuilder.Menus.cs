@@ -1,9 +1,70 @@
-// The host's part of loading the menu scenes: the splash and main menu, and the course selector.
+// The host's part of loading the menu scenes: the splash and main menu, and the course selector. Both hold the
+// splash camera orbiting its title terrain, the course selector's camera and light, and one preview terrain per
+// course, side by side along x, each a scene root marked with its course.
+using System;
 using UnityEngine;
+using UnityEngine.PostProcessing;
 
 public static partial class SceneBuilder
 {
     static void BuildMenuScene(string scene, Transform root)
     {
+        if (scene != GameData.MainMenuScene && scene != GameData.CourseSelectorScene)
+            return;
+        BuildSplashCamera();
+
+        for (int i = 0; i < GameData.Courses.Length; i++)
+        {
+            GameObject terrain = MenuObject(GameData.Courses[i].name, null, typeof(BlockyTerrain), typeof(SceneSelection));
+            terrain.GetComponent<SceneSelection>().Course = GameData.Courses[i];
+            terrain.transform.position = new Vector3(i * SceneSelection.X_OFFSET_PER_COURSE, 0, 0);
+            Wake(terrain);
+        }
+
+        GameObject light = MenuObject("CourseSelectorLight", null, typeof(Light));
+        light.GetComponent<Light>().type = LightType.Directional;
+        Wake(light);
+        GameObject camera = MenuObject("MenuCamera", null, typeof(MenuCamera));
+        camera.transform.position = new Vector3(0, 6, -12);
+        camera.GetComponent<MenuCamera>().CourseSelectorLight = light.GetComponent<Light>();
+        Wake(camera);
+    }
+
+    /// <summary>The title camera: its camera with the post effects, its anchor, and the title terrain with its light.</summary>
+    static void BuildSplashCamera()
+    {
+        GameObject splashObject = MenuObject("SplashCamera", null, typeof(SplashCamera));
+        SplashCamera splash = splashObject.GetComponent<SplashCamera>();
+        GameObject holder = MenuObject("CameraHolder", splash.transform);
+        holder.transform.localPosition = new Vector3(0, 8, -20);
+        GameObject camera = MenuObject("Camera", splash.transform, typeof(Camera), typeof(PostProcessingBehaviour), typeof(AmplifyOcclusionEffect));
+        camera.GetComponent<PostProcessingBehaviour>().profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
+        splash.Camera = camera.GetComponent<Camera>();
+        splash.AmbientOcclusion = camera.GetComponent<AmplifyOcclusionEffect>();
+        splash.CameraHolder = holder.transform;
+
+        GameObject terrain = MenuObject("TitleTerrain", splash.transform, typeof(MainMenuTerrainAnchor));
+        MenuObject("Light", terrain.transform, typeof(Light)).SetActive(true);
+        splash.Terrains = new[] { terrain.GetComponent<MainMenuTerrainAnchor>() }; // the splash camera shows one
+        foreach (Transform child in new[] { holder.transform, camera.transform })
+            child.gameObject.SetActive(true);
+        Wake(splashObject);
+    }
+
+    /// <summary>An object as the scene holds it, made inactive so that its references can be set before it wakes.</summary>
+    static GameObject MenuObject(string name, Transform parent, params Type[] components)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.SetParent(parent, false);
+        foreach (Type type in components)
+            go.AddComponent(type);
+        return go;
+    }
+
+    static void Wake(GameObject go)
+    {
+        Engine.PrepareSceneObject(go);
+        go.SetActive(true);
     }
 }

@@ -336,7 +336,9 @@ public class GameScene : MonoBehaviour
 
 	private void OnEnable()
 	{
-		Init();
+		// A GameScene that arrived with a loaded scene has already re-initialised the kept one in Awake.
+		if (_instance == this)
+			Init();
 	}
 	
 
