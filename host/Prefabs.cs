@@ -46,8 +46,9 @@ public static class Prefabs
         // The hole list carries all its parts (its scroller's content, its items' texts), however deep it sits.
         if (placeholder is HoleSelectionView holeList)
             Engine.PrepareSceneObject(holeList.gameObject);
-        if (placeholder is HoleSelectionItem itemPrefab && itemPrefab.transform.parent != null)
-            itemPrefab.gameObject.SetActive(false); // the item prefab waits beside the list; the list activates its copies
+        // A prefab that a prefab refers to (a list's item) is an asset of its own, so copies of the one carry no copy of it.
+        if (placeholder is Component part && part.name.EndsWith("Prefab") && part.transform.parent != null && Engine.IsAsset(part.gameObject))
+            part.transform.SetParent(null);
         switch (placeholder)
         {
             case TextButton button:

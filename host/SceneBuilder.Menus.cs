@@ -1,6 +1,6 @@
 // The host's part of loading the menu scenes: the splash and main menu, and the course selector. Both hold the
 // splash camera orbiting its title terrain, the course selector's camera and light, and one preview terrain per
-// course, side by side along x, each a scene root marked with its course.
+// course, in their order along x, each a scene root marked with its course.
 using System;
 using UnityEngine;
 using UnityEngine.PostProcessing;
@@ -17,7 +17,7 @@ public static partial class SceneBuilder
         {
             GameObject terrain = MenuObject(GameData.Courses[i].name, null, typeof(BlockyTerrain), typeof(SceneSelection));
             terrain.GetComponent<SceneSelection>().Course = GameData.Courses[i];
-            terrain.transform.position = new Vector3(i * SceneSelection.X_OFFSET_PER_COURSE, 0, 0);
+            terrain.transform.position = new Vector3(GameData.Courses[i].DefaultPosition * SceneSelection.X_OFFSET_PER_COURSE, 0, 0);
             Wake(terrain);
         }
 
@@ -44,18 +44,18 @@ public static partial class SceneBuilder
         splash.CameraHolder = holder.transform;
 
         GameObject terrain = MenuObject("TitleTerrain", splash.transform, typeof(MainMenuTerrainAnchor));
-        MenuObject("Light", terrain.transform, typeof(Light)).SetActive(true);
-        splash.Terrains = new[] { terrain.GetComponent<MainMenuTerrainAnchor>() }; // the splash camera shows one
-        foreach (Transform child in new[] { holder.transform, camera.transform })
-            child.gameObject.SetActive(true);
+        MenuObject("Light", terrain.transform, typeof(Light));
+        terrain.SetActive(false); // the splash camera shows one of its terrains
+        splash.Terrains = new[] { terrain.GetComponent<MainMenuTerrainAnchor>() };
         Wake(splashObject);
     }
 
-    /// <summary>An object as the scene holds it, made inactive so that its references can be set before it wakes.</summary>
+    /// <summary>An object as the scene holds it; a root waits inactive so that its references are set before it wakes.</summary>
     static GameObject MenuObject(string name, Transform parent, params Type[] components)
     {
         GameObject go = new GameObject(name);
-        go.SetActive(false);
+        if (parent == null)
+            go.SetActive(false);
         go.transform.SetParent(parent, false);
         foreach (Type type in components)
             go.AddComponent(type);
