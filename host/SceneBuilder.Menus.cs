@@ -1,6 +1,6 @@
-// The host's part of loading the menu scenes: the splash and main menu, and the course selector. Both hold the
-// splash camera orbiting its title terrain, the course selector's camera and light, and one preview terrain per
-// course, in their order along x, each a scene root marked with its course.
+// The host's part of loading the menu scenes, the splash and main menu and the course selector, and of the final
+// hole's end of the game. Both menu scenes hold the splash camera orbiting its title terrain, the course selector's
+// camera and light, and one preview terrain per course, in their order along x, each a scene root marked with its course.
 using System;
 using UnityEngine;
 using UnityEngine.PostProcessing;
@@ -48,6 +48,16 @@ public static partial class SceneBuilder
         terrain.SetActive(false); // the splash camera shows one of its terrains
         splash.Terrains = new[] { terrain.GetComponent<MainMenuTerrainAnchor>() };
         Wake(splashObject);
+    }
+
+    /// <summary>The final hole's end: its cup leaves the win to the end sequence, which it starts when the ball drops in.</summary>
+    static void BuildEndOfGame()
+    {
+        GameObject end = MenuObject("CompleteGame", null, typeof(CompleteGame));
+        Wake(end);
+        GolfHole cup = UnityEngine.Object.FindObjectOfType<GolfHole>();
+        cup.BypassHoleCompletion = true;
+        cup.EnterEvent.AddListener(end.GetComponent<CompleteGame>().Complete);
     }
 
     /// <summary>An object as the scene holds it; a root waits inactive so that its references are set before it wakes.</summary>

@@ -39,7 +39,11 @@ public static partial class SceneBuilder
         root.AddComponent<GameScene>().GameData = GameData;
         HoleData hole = GameData.GetHoleFromSceneName(scene, out _, out _, out _);
         if (hole != null && !hole.IsMapLevel)
+        {
             BuildHole(scene, hole, root.transform);
+            if (hole.IsFinalLevel)
+                BuildEndOfGame();
+        }
         else if (hole != null || scene == GameData.OverworldScene || scene == GameData.DummyOverworldScene)
             BuildOverworld(scene, root.transform);
         else
