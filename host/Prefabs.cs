@@ -54,14 +54,15 @@ public static class Prefabs
     }
 
     /// <summary>
-    /// The course's own objects (tees, holes, balls, terrains, map nodes and the holes' data) stand only where the scene
-    /// puts them; a reference to one that the scene leaves unset (a warp hole's exit, a switch's target, a map node
-    /// without a hole) stays unset rather than getting a blank one.
+    /// The course's own objects (tees, holes, balls, terrains, map nodes) stand only where the scene puts them; a
+    /// reference to one that the scene leaves unset (a warp hole's exit, a switch's target, a map node without a hole)
+    /// stays unset rather than getting a blank one. So do references to the game's courses and holes, which come from
+    /// its data.
     /// </summary>
     public static bool AllowPlaceholder(object owner, string field, System.Type type) =>
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
         !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) &&
-        !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type);
+        !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type) && !typeof(CourseData).IsAssignableFrom(type);
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>
     public static void Complete(Object placeholder)
@@ -71,6 +72,12 @@ public static class Prefabs
             view.gameObject.AddComponent<RectTransform>();
         if ((placeholder is View || placeholder is PopupUI) && ((Component)placeholder).transform.parent != null)
             ((Component)placeholder).gameObject.SetActive(false);
+        // The hole list carries all its parts (its scroller's content, its items' texts), however deep it sits.
+        if (placeholder is HoleSelectionView holeList)
+            Engine.PrepareSceneObject(holeList.gameObject);
+        // A prefab that a prefab refers to (a list's item) is an asset of its own, so copies of the one carry no copy of it.
+        if (placeholder is Component part && part.name.EndsWith("Prefab") && part.transform.parent != null && Engine.IsAsset(part.gameObject))
+            part.transform.SetParent(null);
         switch (placeholder)
         {
             case InputRemapButton remapButton:
@@ -120,6 +127,9 @@ public static class Prefabs
                 ready.ListenForInputOnlyOncePerEnable = false;
                 ready.ButtonClick = new UnityEngine.Events.UnityEvent();
                 ready.ButtonClick.AddPersistentListener(widget, nameof(PlayerSelectWidget.ToggleReady));
+                break;
+            case UnityEngine.UI.ScrollRect scroller:
+                scroller.content = Engine.CreateSceneObject("Content", scroller.transform, typeof(RectTransform)).GetComponent<RectTransform>();
                 break;
             case ManualTrail trail:
                 trail.gameObject.AddComponent<LineRenderer>().positionCount = 100; // room for the trail's recorded points

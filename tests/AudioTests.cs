@@ -38,13 +38,14 @@ public class AudioTests
         int music = calls.FindIndex(c => c.Kind == "PlaySound" && c.Group.StartsWith("MUS_"));
         Assert.Contains(calls[music].Group, GenericTracks);
         // The tutorial hole's ambience starts with the hole; both of its channels start at once.
-        int birds = IndexOf(calls, "PlaySound", "AMB_Birds");
+        // The first channel picks birds or crickets at random (by weight).
+        int birds = calls.FindIndex(c => c.Kind == "PlaySound" && (c.Group == "AMB_Birds" || c.Group == "AMB_Crickets"));
         int wind = IndexOf(calls, "PlaySound", "AMB_Wind");
         Assert.True(birds > music && wind > music);
         Assert.InRange(calls[birds].Time, 0.3f, 1f);
         // Leaving for the map: the loading card slides on, the hole's ambience fades and no more plays on the map.
         int slide = IndexOf(calls, "PlaySoundAndForget", "UI_ScreenSlideOn");
-        int fadeBirds = IndexOf(calls, "FadeOutAllOfSound", "AMB_Birds", slide);
+        int fadeBirds = IndexOf(calls, "FadeOutAllOfSound", calls[birds].Group, slide);
         int fadeWind = IndexOf(calls, "FadeOutAllOfSound", "AMB_Wind", slide);
         Assert.True(slide > birds && fadeBirds > slide && fadeWind > slide);
         Assert.DoesNotContain(calls.Skip(fadeBirds), c => c.Group.StartsWith("AMB_") && c.Kind == "PlaySound");

@@ -100,9 +100,10 @@ public class MultiplayerTests
     public void Online_InProcessRoomOpensTheLobbyAndDisconnectLeavesIt()
     {
         string[] lines = Lines(GameProcess.Run(
-            "wait 2", "call PhotonNetwork.ConnectUsingSettings", "frames 2", "call PhotonNetwork.CreateRoom Room1", "frames 2",
+            // The main menu shows first; after it, a menu scene opens the lobby of the room the game is in.
+            "wait 2", "call GameScene.LoadHole SplashScreen", "wait 3",
+            "call PhotonNetwork.ConnectUsingSettings", "frames 2", "call PhotonNetwork.CreateRoom Room1", "frames 2",
             "get Multiplayer.InRoom", "get Multiplayer.IsServer", "get PhotonNetwork.CurrentRoom.PlayerCount",
-            // Back at a menu scene the game opens the lobby of the room it is in.
             "call GameUI.LoadSceneWithFade CourseSelector", "wait 3", "show",
             "call Multiplayer.Disconnect", "frames 2", "get Multiplayer.InRoom", "get PhotonNetwork.InProcessRooms"));
         int inRoom = System.Array.IndexOf(lines, "True");
