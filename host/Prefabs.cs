@@ -18,6 +18,9 @@ public static class Prefabs
         Complete(cameraObj.GetComponent<PostProcessVolume>());
         PlayerCamera playerCamera = camera.AddComponent<PlayerCamera>();
         playerCamera.CameraObj = cameraObj.GetComponent<Camera>();
+        // The look stick's response: straight through (the prefab's curve shapes it; an unset curve reads 0).
+        playerCamera.ControllerAxisCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        playerCamera.ControllerAxisCurveSharper = AnimationCurve.Linear(0, 0, 1, 1);
         GolfBall golfBall = ball.AddComponent<GolfBall>();
         golfBall.Camera = playerCamera;
         playerCamera.Ball = golfBall;
@@ -45,6 +48,13 @@ public static class Prefabs
         {
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
+                button.gameObject.AddComponent<UnityEngine.UI.Image>(); // the button's own graphic
+                break;
+            case LlockhamIndustries.Decals.ProjectionRenderer impact when impact.name == "ImpactCircle": // the aim's impact mark animates its sheet
+                impact.gameObject.AddComponent<SheetAnimator>();
+                break;
+            case TutorialUI tutorial: // the card's text sits in a vertical layout
+                tutorial.TextLayout = Engine.CreateSceneObject("TextLayout", tutorial.transform, typeof(UnityEngine.UI.VerticalLayoutGroup)).GetComponent<UnityEngine.UI.VerticalLayoutGroup>();
                 break;
             case ManualTrail trail:
                 trail.gameObject.AddComponent<LineRenderer>().positionCount = 100; // room for the trail's recorded points

@@ -417,6 +417,7 @@ public class GameScene : MonoBehaviour
 
 			if (CurrentHole != null)
 				CurrentHole.Lighting.ApplyLighting();
+			ExitControllerState(EControllerState.Game);
 		}
 		else
 		{
@@ -429,6 +430,7 @@ public class GameScene : MonoBehaviour
 			GameData.LastNewlyCompletedLevel = null;
 			CurrentHole.Lighting.ApplyLighting();
 			ExitControllerState(EControllerState.Menu);
+			EnterControllerState(EControllerState.Game);
 		}
 
 		if (sceneName == GameData.TutorialScene)
