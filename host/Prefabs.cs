@@ -53,8 +53,11 @@ public static class Prefabs
             case LlockhamIndustries.Decals.ProjectionRenderer impact when impact.name == "ImpactCircle": // the aim's impact mark animates its sheet
                 impact.gameObject.AddComponent<SheetAnimator>();
                 break;
-            case TutorialUI tutorial: // the card's text sits in a vertical layout
+            case TutorialUI tutorial: // the card's text sits in a vertical layout; its button continues, on submit too
                 tutorial.TextLayout = Engine.CreateSceneObject("TextLayout", tutorial.transform, typeof(UnityEngine.UI.VerticalLayoutGroup)).GetComponent<UnityEngine.UI.VerticalLayoutGroup>();
+                Engine.Prepare(tutorial);
+                tutorial.ContinueButton.ButtonClick.AddListener(tutorial.ContinuePressed);
+                tutorial.ContinueButton.InputActionToListenFor = "UISubmit";
                 break;
             case ManualTrail trail:
                 trail.gameObject.AddComponent<LineRenderer>().positionCount = 100; // room for the trail's recorded points

@@ -14,7 +14,7 @@ public class TutorialTests
     {
         string output = GameProcess.Run(
             "wait 4", "show", "wait 3", Card,
-            "call TutorialUI.ContinuePressed", "wait 1.5", "show",
+            "press UISubmit", "wait 1.5", "show",
             "axis LookHoriz 1", "wait 0.5", "axis LookHoriz 0", "wait 1.5", "show",
             "axis LookHoriz -1", "wait 0.5", "axis LookHoriz 0", "wait 3", Card);
 
@@ -30,7 +30,7 @@ public class TutorialTests
     public void CameraStepsWaitForEnoughMovementAndForTheViewOnTheFlag()
     {
         string output = GameProcess.Run(
-            "wait 4", "call TutorialUI.ContinuePressed", "wait 1.5",
+            "wait 4", "press UISubmit", "wait 1.5",
             // A nudge of a few degrees is short of the 20 the look step asks for.
             "axis LookHoriz 1", "frames 3", "axis LookHoriz 0", "wait 1", Card,
             "axis LookHoriz 1", "wait 0.5", "axis LookHoriz 0", "wait 1.5",
@@ -48,7 +48,7 @@ public class TutorialTests
     public void ResettingTheHoleStartsTheTutorialAgainFromItsFirstStep()
     {
         string output = GameProcess.Run(
-            "wait 4", "call TutorialUI.ContinuePressed", "wait 1.5", "get TutorialManager._currentEntry",
+            "wait 4", "press UISubmit", "wait 1.5", "get TutorialManager._currentEntry",
             "call InGameView.OnReset", "wait 1", "get TutorialManager._currentEntry",
             "wait 3.5", Card, "get TutorialUI.IsTutorialActive");
 
@@ -79,7 +79,7 @@ public class TutorialTests
     public void CameraAndShotStepsCompleteOnTheirInput()
     {
         string output = GameProcess.Run(
-            "wait 4", "call TutorialUI.ContinuePressed", "wait 1.5",
+            "wait 4", "press UISubmit", "wait 1.5",
             "axis LookHoriz 1", "wait 0.5", "axis LookHoriz 0", "wait 1.5",
             "axis LookHoriz -1", "wait 0.5", "axis LookHoriz 0", "wait 3", Card,
             "axis AimVert 1", "wait 1", "axis AimVert 0", "wait 2", Card,
