@@ -1,5 +1,7 @@
 // The host's part of the prefabs that the game's scenes and data refer to and that no data file can hold: the
 // objects and components each one carries. Their unset fields get the engine's placeholders.
+using System.Collections.Generic;
+using System.Linq;
 using DarkTonic.MasterAudio;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
@@ -24,17 +26,30 @@ public static class Prefabs
         GolfBall golfBall = ball.AddComponent<GolfBall>();
         golfBall.Camera = playerCamera;
         playerCamera.Ball = golfBall;
+        // The sound groups the ball prefab names.
+        golfBall.HitBallSound = "SFX_HitBall";
+        golfBall.HitBallStrongSound = "SFX_HitBallStrong";
+        golfBall.HitBallWeakSound = "SFX_HitBallWeak";
+        golfBall.PuttSound = "SFX_Putt";
+        golfBall.PuttWeakSound = "SFX_PuttWeak";
+        golfBall.BounceSound = "SFX_Bounce";
+        golfBall.BallRollSound = "SFX_BallRoll";
+        golfBall.TreePassSound = "SFX_TreePass";
+        golfBall.ShootFromWindHoleSound = "SFX_ShootFromWindHole";
+        playerCamera.BallReadySound = "UI_BallReady";
         Engine.PrepareSceneObject(ball);
         return golfBall;
     }
 
     /// <summary>
-    /// The course's own objects (tees, holes, balls, terrains) stand only where the scene puts them; a reference to one
-    /// that the scene leaves unset (a warp hole's exit, a switch's target) stays unset rather than getting a blank one.
+    /// The course's own objects (tees, holes, balls, terrains, map nodes and the holes' data) stand only where the scene
+    /// puts them; a reference to one that the scene leaves unset (a warp hole's exit, a switch's target, a map node
+    /// without a hole) stays unset rather than getting a blank one.
     /// </summary>
     public static bool AllowPlaceholder(object owner, string field, System.Type type) =>
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
-        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type);
+        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) &&
+        !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type);
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>
     public static void Complete(Object placeholder)
@@ -46,9 +61,24 @@ public static class Prefabs
             ((Component)placeholder).gameObject.SetActive(false);
         switch (placeholder)
         {
+            case InputRemapButton remapButton:
+                remapButton.gameObject.AddComponent<UnityEngine.UI.Button>();
+                Engine.Prepare(remapButton);
+                remapButton.Glyph.HideIfNotController = false; // a remap row shows the key as well as the pad glyph
+                if (remapButton.name == "RemapButtonPrefab")
+                    remapButton.gameObject.SetActive(false); // the row prefab, copied for each row
+                break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
                 button.gameObject.AddComponent<UnityEngine.UI.Image>(); // the button's own graphic
+                button.SecondaryText = Engine.CreateSceneObject<TMPro.TextMeshProUGUI>("SecondaryText", button.transform); // the value beside its label
+                if (button is SliderButton sliderButton)
+                {
+                    // Its slider, with the handle image it highlights.
+                    sliderButton.Slider = Engine.CreateSceneObject<UnityEngine.UI.Slider>("Slider", button.transform);
+                    sliderButton.Slider.handleRect = Engine.CreateSceneObject("Handle", sliderButton.Slider.transform,
+                        typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<RectTransform>();
+                }
                 break;
             case LlockhamIndustries.Decals.ProjectionRenderer impact when impact.name == "ImpactCircle": // the aim's impact mark animates its sheet
                 impact.gameObject.AddComponent<SheetAnimator>();
@@ -58,6 +88,22 @@ public static class Prefabs
                 Engine.Prepare(tutorial);
                 tutorial.ContinueButton.ButtonClick.AddListener(tutorial.ContinuePressed);
                 tutorial.ContinueButton.InputActionToListenFor = "UISubmit";
+                break;
+            case SplitScreenView splitScreen:
+                // One join slot anchor per split-screen player (the viewports split the screen four ways at most).
+                splitScreen.PlayerAnchors = new System.Collections.Generic.List<RectTransform>();
+                for (int i = 0; i < 4; i++)
+                    splitScreen.PlayerAnchors.Add(Engine.CreateSceneObject<RectTransform>("PlayerAnchor" + (i + 1), splitScreen.transform));
+                break;
+            case PlayerSelectWidget widget:
+                // A joined slot's ready button: its own player's submit toggles ready.
+                widget.HasPlayerGroup = Engine.CreateSceneObject("HasPlayerGroup", widget.transform);
+                TextButton ready = Engine.CreateSceneObject("ReadyButton", widget.HasPlayerGroup.transform,
+                    typeof(UnityEngine.UI.Button), typeof(TextButton)).GetComponent<TextButton>();
+                ready.InputActionToListenFor = "UISubmit";
+                ready.ListenForInputOnlyOncePerEnable = false;
+                ready.ButtonClick = new UnityEngine.Events.UnityEvent();
+                ready.ButtonClick.AddPersistentListener(widget, nameof(PlayerSelectWidget.ToggleReady));
                 break;
             case ManualTrail trail:
                 trail.gameObject.AddComponent<LineRenderer>().positionCount = 100; // room for the trail's recorded points
@@ -72,10 +118,94 @@ public static class Prefabs
             case Renderer renderer:
                 renderer.sharedMaterial = new Material((Shader)null) { name = renderer.name };
                 break;
+            case MapScreenUI mapScreen: // its animator's exit clip closes it
+                mapScreen.Animator = mapScreen.gameObject.AddComponent<Animator>();
+                mapScreen.Animator.runtimeAnimatorController = SceneBuilder.AnimatorController("Exit", 0.5f, (0.5f, "OnExitAnimFinished"));
+                break;
+            case MapConnector connector:
+                connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };
+                connector.TraversableMaterial = new Material((Shader)null) { name = "Traversable" };
+                break;
             case PostProcessVolume volume:
                 volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
                 break;
+            case UnityEngine.UI.Slider slider:
+                slider.handleRect = Engine.CreateSceneObject("Handle", slider.transform, typeof(UnityEngine.UI.Image)).AddComponent<RectTransform>();
+                break;
+            case OptionsUI options:
+                Options(options);
+                break;
+            case SplitScreenOptionsUI splitOptions:
+                Engine.Prepare(splitOptions);
+                splitOptions.InvertLookButton.IsToggle = true;
+                break;
+            case InputRemappingUI remapping:
+                remapping.RemapActions = RemapActions;
+                Engine.Prepare(remapping);
+                break;
+            case ActionGlyphIcon glyph:
+                Engine.Prepare(glyph);
+                break;
         }
+    }
+
+    /// <summary>The options screen: the languages it offers, its controls laid out on pages, each page with its tab.</summary>
+    static void Options(OptionsUI options)
+    {
+        options.AllowedLanguages.AddRange(Localization.knownLanguages);
+        Engine.Prepare(options); // its controls now, so that they can stand on their pages
+        var pages = new List<OptionsUI.PageData>();
+        Transform page = null;
+        foreach (var field in typeof(OptionsUI).GetFields())
+        {
+            if (field.Name == "ResetDataButton")
+                break;
+            string title = OptionPages.GetValueOrDefault(field.Name);
+            if (title != null)
+            {
+                page = Engine.CreateSceneObject(title + "Page", options.ContentsGroup.transform).transform;
+                page.gameObject.SetActive(pages.Count == 0);
+                GameObject tab = Engine.CreateSceneObject(title + "Tab", options.ContentsGroup.transform, typeof(TextButton), typeof(UnityEngine.UI.Button));
+                var tabButton = tab.GetComponent<TextButton>();
+                tabButton.SecondaryText = null; // a tab has its title only
+                pages.Add(new OptionsUI.PageData { Page = page.gameObject, Button = tabButton });
+            }
+            var control = field.GetValue(options) as Component;
+            if (page == null || control == null)
+                continue;
+            control.transform.SetParent(page, false);
+            if (control is CycleButton cycle)
+                cycle.IsToggle = !OptionLists.Contains(field.Name);
+        }
+        options.Pages = pages.ToArray();
+    }
+
+    /// <summary>The first control of each options page, with the page's name.</summary>
+    static readonly Dictionary<string, string> OptionPages = new Dictionary<string, string>
+    {
+        ["ScreenResButton"] = "Display", ["DisplayButton"] = "Graphics", ["MusicVolumeSlider"] = "Audio",
+        ["HighQualityDecalsButton"] = "Gameplay", ["AssistModeButton"] = "Assist", ["PadLookHorizSensitivity"] = "Gamepad",
+        ["MouseLookHorizSensitivity"] = "KeyboardMouse", ["ControllerRemapUI"] = "Controls",
+    };
+
+    /// <summary>The options buttons that step through a list or set their own text; every other one is an on/off toggle.</summary>
+    static readonly string[] OptionLists = { "ScreenResButton", "GraphicsQualityButton", "LanguageButton", "FOVButton", "VSyncCountButton", "HoleSizeButton", "DisplayButton" };
+
+    /// <summary>The rows of the key remapping list: an action, or one half of an axis action by its name.</summary>
+    static InputRemappingUI.ActionInfo[] RemapActions => new[]
+    {
+        Remap("Shoot"), Remap("PowerShot"), Remap("HoldBreath"), Remap("LookBehind"), Remap("ReturnToBall"),
+        Remap("Aim Left"), Remap("Aim Right"), Remap("Aim Up"), Remap("Aim Down"), Remap("Pause", canChange: false),
+    };
+
+    static InputRemappingUI.ActionInfo Remap(string action, bool canChange = true) =>
+        new InputRemappingUI.ActionInfo { Action = action, Keyboard = true, Controller = true, CanChange = canChange };
+
+    /// <summary>The prefabs PhotonNetwork.Instantiate spawns by name: the game's ball.</summary>
+    public static GameObject Networked(string name)
+    {
+        GolfBall ball = GameData.Instance != null ? GameData.Instance.BallPrefab : null;
+        return ball != null && ball.name == name ? ball.gameObject : null;
     }
 
     public static MasterAudio MasterAudio() => Engine.CreatePrefab("MasterAudio", typeof(MasterAudio)).GetComponent<MasterAudio>();
