@@ -103,6 +103,7 @@ public static class Prefabs
                 break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
+                button.gameObject.AddComponent<UnityEngine.UI.Image>(); // the button's own graphic
                 button.SecondaryText = Engine.CreateSceneObject<TMPro.TextMeshProUGUI>("SecondaryText", button.transform); // the value beside its label
                 if (button is SliderButton sliderButton)
                 {
@@ -111,6 +112,15 @@ public static class Prefabs
                     sliderButton.Slider.handleRect = Engine.CreateSceneObject("Handle", sliderButton.Slider.transform,
                         typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<RectTransform>();
                 }
+                break;
+            case LlockhamIndustries.Decals.ProjectionRenderer impact when impact.name == "ImpactCircle": // the aim's impact mark animates its sheet
+                impact.gameObject.AddComponent<SheetAnimator>();
+                break;
+            case TutorialUI tutorial: // the card's text sits in a vertical layout; its button continues, on submit too
+                tutorial.TextLayout = Engine.CreateSceneObject("TextLayout", tutorial.transform, typeof(UnityEngine.UI.VerticalLayoutGroup)).GetComponent<UnityEngine.UI.VerticalLayoutGroup>();
+                Engine.Prepare(tutorial);
+                tutorial.ContinueButton.ButtonClick.AddListener(tutorial.ContinuePressed);
+                tutorial.ContinueButton.InputActionToListenFor = "UISubmit";
                 break;
             case SplitScreenView splitScreen:
                 // One join slot anchor per split-screen player (the viewports split the screen four ways at most).
