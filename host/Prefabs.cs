@@ -16,10 +16,17 @@ public static class Prefabs
         ball.GetComponent<SphereCollider>().radius = 0.3f;
         GameObject camera = Engine.CreatePrefab("PlayerCamera");
         camera.transform.SetParent(ball.transform);
+        // The holder sits back from the look point along the rig's facing (the camera scales it to its distance) and
+        // carries the camera.
+        GameObject holder = Engine.CreatePrefab("CameraHolder");
+        holder.transform.SetParent(camera.transform);
+        holder.transform.localPosition = new Vector3(0, 0, -1);
         GameObject cameraObj = Engine.CreatePrefab("CameraObj", typeof(Camera), typeof(AudioListener), typeof(PostProcessLayer), typeof(PostProcessVolume), typeof(GameCamera));
-        cameraObj.transform.SetParent(camera.transform);
+        cameraObj.transform.SetParent(holder.transform);
         Complete(cameraObj.GetComponent<PostProcessVolume>());
         PlayerCamera playerCamera = camera.AddComponent<PlayerCamera>();
+        playerCamera.CameraHolder = holder.transform;
+        camera.transform.localEulerAngles = new Vector3(playerCamera.NearPitch, 0, 0); // the rig starts at its aiming pitch
         playerCamera.CameraObj = cameraObj.GetComponent<Camera>();
         // The camera's response curves: input passed straight through, the power-shot marker fading over its 5 s.
         playerCamera.PullBackCurve = playerCamera.AimAmountCurve = playerCamera.AimAmountCurvePortrait = AnimationCurve.Linear(0, 0, 1, 1);
