@@ -96,4 +96,92 @@ public class TutorialTests
             "Press Backspace to stop aiming.", "Aim again and shoot the ball into the target.",
         }, lines[^6..]);
     }
+
+    /// <summary>The camera steps done as a player does them, up to the first shot step (the ball still on the tee).</summary>
+    static readonly string[] ToTheShotSteps =
+    {
+        "wait 4", "press UISubmit", "wait 1.5",
+        "axis LookHoriz 1", "wait 0.5", "axis LookHoriz 0", "wait 1.5",
+        "axis LookHoriz -1", "wait 0.5", "axis LookHoriz 0", "wait 3",
+        "axis AimVert 1", "wait 1", "axis AimVert 0", "wait 2", "press ReturnToBall", "wait 2",
+        "axis Zoom 1", "wait 1", "axis Zoom 0", "wait 2", "press Shoot", "wait 0.5", "press Cancel", "wait 2",
+    };
+
+    /// <summary>Aims with the given pull, waits, shoots and waits for the ball.</summary>
+    static string[] Shot(string power, string aimFor = "1", string waitAfter = "5") =>
+        new[] { "press Shoot", "axis AimVert " + power, "wait " + aimFor, "press Shoot", "axis AimVert 0", "wait " + waitAfter };
+
+    /// <summary>
+    /// From the tee: onto the target halfway to the cup, a short shot holding breath, a short one with a look behind,
+    /// a risky shot turned away from the hole (out of bounds, back to its launch point), then turned back, aimed a
+    /// little left at the cup and putted in.
+    /// </summary>
+    static string[] ThroughTheTutorial()
+    {
+        var commands = new System.Collections.Generic.List<string>(ToTheShotSteps);
+        commands.AddRange(Shot("-0.33"));
+        commands.Add(Card);
+        commands.AddRange(new[] { "press Shoot", "axis AimVert -0.05", "hold HoldBreath 1", Card, "press Shoot", "axis AimVert 0", "wait 5", Card });
+        commands.AddRange(new[] { "press Shoot", "axis AimVert -0.05", "wait 0.3", Card, "press LookBehind", "wait 0.5", "press Shoot", "axis AimVert 0", "wait 5", Card });
+        commands.AddRange(new[] { "axis LookHoriz 1", "wait 0.45", "axis LookHoriz 0", "wait 0.5" });
+        commands.AddRange(new[] { "press Shoot", "axis AimVert -0.3", "axis PowerShot 1", "wait 0.5", Card, "press Shoot", "axis AimVert 0", "axis PowerShot 0", "wait 8", Card });
+        commands.AddRange(new[] { "axis LookHoriz -1", "wait 0.45", "axis LookHoriz 0", "wait 0.5", "press Shoot", "wait 0.3", "get TutorialManager._currentEntry" });
+        commands.AddRange(new[] { "axis AimHoriz -0.45", "frames 10", "axis AimHoriz 0", "axis AimVert -0.25", "wait 4.2", "press Shoot", "axis AimVert 0", "wait 6" });
+        return commands.ToArray();
+    }
+
+    [Fact]
+    public void ShotStepsCompleteOnTheirGoalsAndWinningTheHoleSavesTheTutorialAsDone()
+    {
+        string saves = GameProcess.NewSaveFolder();
+        var commands = new System.Collections.Generic.List<string>(ThroughTheTutorial());
+        commands.AddRange(new[] { "get GameData.CompletedTutorial", "show", "call PopupUI.OnConfirm", "wait 5", "show" });
+        string output = GameProcess.RunIn(saves, commands.ToArray());
+
+        string[] lines = System.Array.FindAll(Lines(output), line => !line.StartsWith("GA: ") && !line.StartsWith("&") && !line.StartsWith("RESTORED") && line != "finishing load");
+        int first = System.Array.IndexOf(lines, "Press Space to aim.");
+        Assert.Equal(new[]
+        {
+            "Press Space to aim.", // the target reached, the hold breath step asks for an aim
+            "Hold Ctrl to hold your breath and steady your aim, then shoot.", "Press Space to aim.",
+            "Press V to look behind you, then shoot.", "Hold Shift while aiming for a risky shot.",
+            "Now shoot!", "Near the hole, aim gently for a putt.",
+            "13", "True", // the putt step done on aiming; the cup won
+        }, lines[first..(first + 9)]);
+        Assert.Contains("text: Text: Tutorial complete! Continue to the course?", output);
+        Assert.Contains("text: TMPText: Putt the ball into the hole!", output);
+        Assert.StartsWith("DEV_AdventureMap", output.Split("scene: ")[^1]); // Continue loads the map
+
+        Assert.Contains("scene: DEV_AdventureMap", GameProcess.RunIn(saves, "wait 5", "show"));
+    }
+
+    [Fact]
+    public void RetryAfterTheTutorialResetsTheHoleAndStartsTheStepsAgain()
+    {
+        var commands = new System.Collections.Generic.List<string>(ThroughTheTutorial());
+        commands.AddRange(new[] { "call PopupUI.OnCancel", "wait 2", "get GolfBall.transform.position", "get TutorialManager._currentEntry", "wait 3", Card });
+        string[] lines = Lines(GameProcess.Run(commands.ToArray()));
+
+        Assert.Equal(new[] { "(0.5, 1.3, 0.5)", "0", Welcome }, lines[^3..]);
+    }
+
+    [Fact]
+    public void ShotStepsWaitForTheirGoal()
+    {
+        var commands = new System.Collections.Generic.List<string>(ToTheShotSteps);
+        commands.AddRange(Shot("-0.05")); // short of the target's 4 units
+        commands.AddRange(new[] { "get TutorialManager._currentEntry", "get GolfBall.transform.position" });
+        commands.AddRange(Shot("-0.25"));
+        commands.Add("get TutorialManager._currentEntry");
+        // The hold breath step's shot without holding breath: "try again", and the ball back where it was shot from.
+        commands.AddRange(new[] { "get GolfBall.transform.position", "press Shoot", "axis AimVert -0.05", "wait 1", "press Shoot", "axis AimVert 0", "wait 2", Card, "wait 2",
+            "get GolfBall.transform.position", "get TutorialManager._currentEntry" });
+        string[] lines = System.Array.FindAll(Lines(GameProcess.Run(commands.ToArray())), line => !line.StartsWith("GA: "));
+
+        Assert.Equal("8", lines[^7]); // still on the target step
+        Assert.Equal("9", lines[^5]);
+        Assert.Equal("Not quite. Try again!", lines[^3]);
+        Assert.Equal(lines[^4], lines[^2]); // back at its launch point
+        Assert.Equal("9", lines[^1]);
+    }
 }
