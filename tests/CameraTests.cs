@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>The ball's camera on a hole: look, zoom, pan and return to the ball, the aim preview.</summary>
+public class CameraTests
+{
+    static string SavesAfterTutorial()
+    {
+        string saves = GameProcess.NewSaveFolder();
+        GameProcess.RunIn(saves, "wait 1", "call GameData.set_CompletedTutorial true");
+        return saves;
+    }
+
+    static readonly string[] LoadHole = { "wait 3", "call GameUI.LoadSceneWithFade GC01_Hole01", "wait 5" };
+
+    /// <summary>The values that the `get` commands printed, in order.</summary>
+    static string[] Values(string output) => output.Replace("\r", "").Split('\n')
+        .Where(line => Regex.IsMatch(line, @"^(\[.*\]|\(.*\)|-?[\d.]+|True|False)$")).ToArray();
+
+    static float[] Vector(string value) =>
+        value.Trim('(', ')').Split(", ").Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+
+    [Fact]
+    public void CameraFollowsLookAndZoomAndThePreviewShowsWhereTheShotLands()
+    {
+        var commands = new List<string>(LoadHole)
+        {
+            "get PlayerCamera.transform.eulerAngles", "get PlayerCamera.CurrentHeight",
+            "axis LookHoriz 1", "wait 0.5", "axis LookHoriz 0", "wait 0.5", "get PlayerCamera.transform.eulerAngles",
+            "axis LookHoriz -1", "wait 0.5", "frames 3", "axis LookHoriz 0", "wait 0.5",
+            "axis Zoom -1", "wait 1", "axis Zoom 0", "get PlayerCamera.CurrentHeight",
+            // A straight shot, taken as the aim's sway swings back through the centre (half of its 9 s cycle).
+            "press Shoot", "axis AimVert -0.5", "wait 4.5", "get PlayerCamera.AimImpactPos", "press Shoot", "axis AimVert 0",
+        };
+        for (int i = 0; i < 30; i++)
+            commands.AddRange(new[] { "frames 3", "get GolfBall.transform.position" });
+        string[] values = Values(GameProcess.RunIn(SavesAfterTutorial(), commands.ToArray()));
+
+        Assert.Equal(new[] { "(45.0, 0.0, 0.0)", "45" }, values[..2]);
+        Assert.True(Vector(values[2])[1] > 20, values[2]); // looked right (then back to the hole)
+        Assert.Equal(25, float.Parse(values[3], CultureInfo.InvariantCulture), 0.01f); // zoomed in by ZoomSpeed 20 per second
+        float[] preview = Vector(values[4]);
+        // The ball's first touch on the ground (y 1, the ball's radius 0.3 above it) after its flight.
+        float[] flight = values[5..].Select(Vector).SkipWhile(p => p[1] < 1.5f).First(p => p[1] < 1.4f);
+        Assert.Equal(preview[0], flight[0], 0.2f);
+        // The game draws its preview a little strong (PredictionArcStrengthScalar 1.05), so the ball lands a little short.
+        Assert.InRange(flight[2], preview[2] - 1.5f, preview[2] + 0.3f);
+    }
+
+    [Fact]
+    public void LowerLookSensitivityTurnsLessAndInvertedLookPitchesTheOtherWay()
+    {
+        string[] look = { "get PlayerCamera.transform.eulerAngles", "axis LookHoriz 1", "axis LookVert 1", "wait 0.3",
+            "axis LookHoriz 0", "axis LookVert 0", "wait 0.5", "get PlayerCamera.transform.eulerAngles" };
+        string[] plain = Values(GameProcess.RunIn(SavesAfterTutorial(), LoadHole.Concat(look).ToArray()));
+        string saves = SavesAfterTutorial();
+        GameProcess.RunIn(saves, "wait 1", "call GameData.set_InvertMouseLookY true", "call GameData.set_MouseLookSensitivityX 50");
+        string[] changed = Values(GameProcess.RunIn(saves, LoadHole.Concat(look).ToArray()));
+
+        float[] start = Vector(plain[0]), turned = Vector(plain[1]), turnedLess = Vector(changed[1]);
+        Assert.Equal(plain[0], changed[0]);
+        Assert.True(turnedLess[1] > 0 && turnedLess[1] < turned[1] / 2, plain[1] + " " + changed[1]);
+        Assert.True(turned[0] < start[0] && turnedLess[0] > start[0], plain[1] + " " + changed[1]);
+    }
+
+    [Fact]
+    public void ZoomStaysWithinItsLimitsAndReturnToBallEndsAPan()
+    {
+        var commands = new List<string>(LoadHole)
+        {
+            // Zoomed out past the far limit: held 5 over it while zooming, then eased back to it.
+            "axis Zoom 1", "wait 3", "axis Zoom 0", "get PlayerCamera.CurrentHeight", "wait 2", "get PlayerCamera.CurrentHeight",
+            "axis Zoom -1", "wait 5", "axis Zoom 0", "get PlayerCamera.CurrentHeight", "wait 2", "get PlayerCamera.CurrentHeight",
+            // Moving the camera takes the look point off the ball; Return to ball brings it back.
+            "axis AimVert 1", "wait 1", "axis AimVert 0", "get PlayerCamera.LookTarget.position",
+            "press ReturnToBall", "wait 1.5", "get PlayerCamera.LookTarget.position", "get GolfBall.transform.position",
+        };
+        string[] values = Values(GameProcess.RunIn(SavesAfterTutorial(), commands.ToArray()));
+
+        Assert.Equal(new[] { "65", "60", "10", "15" }, values[..4]);
+        Assert.True(Vector(values[4])[2] > 3, values[4]);
+        Assert.Equal(values[6], values[5]);
+    }
+
+    [Fact]
+    public void BouncePreviewShowsOnlyWithAssistModeAndFollowsTheFlightOn()
+    {
+        var commands = new List<string>(LoadHole)
+        {
+            "call GameData.set_ShowBouncesRaw true", "press Shoot", "axis AimVert -0.5", "wait 1",
+            "get PlayerCamera.BounceArc.gameObject.activeSelf",
+            "call GameData.set_AssistModeOn true", "wait 0.5", "get PlayerCamera.BounceArc.gameObject.activeSelf",
+            "get PlayerCamera.AimImpactPos", "get PlayerCamera.BounceArc.Pos",
+        };
+        string[] values = Values(GameProcess.RunIn(SavesAfterTutorial(), commands.ToArray()));
+
+        Assert.Equal(new[] { "False", "True" }, values[..2]);
+        float[] impact = Vector(values[2]);
+        string[] bounces = Regex.Matches(values[3], @"\([^)]*\)").Select(m => m.Value).ToArray();
+        Assert.Equal(10, bounces.Length);
+        Assert.Equal(impact[2], Vector(bounces[0])[2], 0.2f); // starts where the flight meets the ground
+        Assert.True(Vector(bounces[^1])[2] > impact[2] + 0.3f, values[3]); // and rolls on from there
+    }
+}
