@@ -161,6 +161,12 @@ public static class Prefabs
                 mapScreen.Animator = mapScreen.gameObject.AddComponent<Animator>();
                 mapScreen.Animator.runtimeAnimatorController = SceneBuilder.AnimatorController("Exit", 0.5f, (0.5f, "OnExitAnimFinished"));
                 break;
+            case FailChallengeUI fail: // its animator's Replay and LevelLoad clips end in the calls that carry out the choice
+                fail.Animator = fail.gameObject.AddComponent<Animator>();
+                fail.Animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] {
+                    SceneBuilder.AnimatorController("Replay", 0.5f, (0.5f, "FinishReplayAnim")).animationClips[0],
+                    SceneBuilder.AnimatorController("LevelLoad", 0.5f, (0.5f, "FinishLevelLoadAnim")).animationClips[0] } };
+                break;
             case MapConnector connector:
                 connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };
                 connector.TraversableMaterial = new Material((Shader)null) { name = "Traversable" };

@@ -21,6 +21,13 @@ public static partial class SceneBuilder
         public PropData MainHole;
     }
 
+    /// <summary>The level props that the terrain file places (PlayerTerrainData's form).</summary>
+    [Serializable]
+    class HoleProps
+    {
+        public PropData[] props;
+    }
+
     static void BuildHole(string scene, HoleData hole, Transform root)
     {
         TerrainConfig config = Resources.Load<TerrainConfig>(TerrainConfigPath);
@@ -47,11 +54,35 @@ public static partial class SceneBuilder
             HolePlacement placement = JsonUtility.FromJson<HolePlacement>(File.ReadAllText(file));
             placement.Tee?.To(start.transform);
             placement.MainHole?.To(cup.transform);
+            BuildProps(file, terrain);
         }
 
         BuildDeadGround();
         if (scene == GameData.TutorialScene)
             BuildTutorial(root);
+    }
+
+    /// <summary>
+    /// The terrain's level props (challenge starters and the like), each a copy of its TerrainConfig.Props prefab on the
+    /// terrain, as PlayerTerrainData.Load places them.
+    /// </summary>
+    static void BuildProps(string file, BlockyTerrain terrain)
+    {
+        PropData[] props = JsonUtility.FromJson<HoleProps>(File.ReadAllText(file)).props;
+        if (props == null)
+            return;
+        foreach (PropData prop in props)
+        {
+            LevelProp prefab = terrain.TerrainConfig.Props[prop.propIndexInCategory];
+            Engine.PrepareSceneObject(prefab.gameObject); // the parts its fields name (a starter's graphics)
+            GameObject newProp = UnityEngine.Object.Instantiate(prefab.gameObject);
+            newProp.transform.SetParent(terrain.transform);
+            LevelProp lp = newProp.GetComponent<LevelProp>();
+            lp.PropIndexInCategory = prop.propIndexInCategory;
+            lp.PropIDInWorld = prop.PropIDInWorld;
+            lp.elevationOffset = prop.elevationOffset;
+            prop.To(newProp.transform);
+        }
     }
 
     /// <summary>
