@@ -90,6 +90,13 @@ public static class Prefabs
             case AchievementItem item: // a list row or popup: its texts and icons, however deep it sits
                 Engine.Prepare(item);
                 break;
+            case ParBoard board: // a player's score row: a text per hole of a round, the name text with its shadow
+                Engine.Prepare(board);
+                board.ScoreItems = new UnityEngine.UI.Text[9];
+                for (int i = 0; i < 9; i++)
+                    board.ScoreItems[i] = Engine.CreateSceneObject<UnityEngine.UI.Text>("Score" + (i + 1), board.transform);
+                board.PlayerNameText.gameObject.AddComponent<UnityEngine.UI.Shadow>();
+                break;
             case CompleteLevelUI complete when complete.Stars.Count == 0:
                 // The three star images, side by side in one container.
                 GameObject stars = new GameObject("Stars", typeof(RectTransform));

@@ -193,7 +193,7 @@ public class GolfBall : MonoBehaviour, IPunObservable
 
     public bool GotHole => _gotHole;
     public bool IsReplay => _isReplay;
-    public PlayerInfo Player => _player;
+    public PlayerInfo Player { get => _player; set => _player = value; }
     public Vector3 AimDir { get; private set; }
     public bool Dead { get; private set; }
     public bool IsExploding { get; private set; }

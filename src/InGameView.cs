@@ -1052,6 +1052,7 @@ public class InGameView : View
 				GameScene.CurrentPlayer.PlayerCamera = lastPlayer.PlayerCamera;
 				GameScene.CurrentPlayer.GameCamera = lastPlayer.GameCamera;
 				_player = GameScene.CurrentPlayer;
+				_player.Ball.Player = _player;
 				ResetHole();
 
 				UpdatePlayerTurnInfo();
