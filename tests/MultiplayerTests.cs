@@ -19,6 +19,30 @@ public class MultiplayerTests
 
     static string[] Lines(string output) => output.Split('\n').Select(l => l.Trim()).ToArray();
 
+    /// <summary>Hole 1 in one stroke: aimed a little left, pulled back hard.</summary>
+    static readonly string[] HoleInOne =
+    {
+        "press Shoot", "axis AimHoriz -0.45", "frames 10", "axis AimHoriz 0", "axis AimVert -0.88", "wait 1",
+        "press Shoot", "axis AimVert 0", "wait 8",
+    };
+
+    /// <summary>Hole 1 in two strokes: short along the same line, then a little right into the cup.</summary>
+    static readonly string[] TwoStrokes =
+    {
+        "press Shoot", "axis AimHoriz -0.45", "frames 10", "axis AimHoriz 0", "axis AimVert -0.6", "wait 1",
+        "press Shoot", "axis AimVert 0", "wait 8",
+        "press Shoot", "axis AimHoriz 0.3", "frames 10", "axis AimHoriz 0", "axis AimVert -0.47", "wait 1",
+        "press Shoot", "axis AimVert 0", "wait 8",
+    };
+
+    static readonly string[] TwoPlayersOnHole1 = HotSeatSetup
+        .Concat(new[] { "call HotSeatView.AddNewPlayerWithDefaultController" }).Concat(PickHole1)
+        .Concat(new[] { "call HotSeatView.Play", "wait 4" }).ToArray();
+
+    /// <summary>Each player's score row on the pause board: its texts from the player's name on.</summary>
+    static string[] Board(string[] lines, int from) =>
+        lines.Skip(from).SkipWhile(l => !l.StartsWith("text: PlayerNameText")).TakeWhile(l => !l.StartsWith("text: TooltipText")).ToArray();
+
     [Fact]
     public void PassAndPlay_PlayersTakeTurnsOnTheHole()
     {
@@ -42,6 +66,42 @@ public class MultiplayerTests
         Assert.Equal("0", lines[lines.Length - 3]);
         Assert.Equal("GC01_Hole01", lines[lines.Length - 2]);
         Assert.Equal(2, lines.Count(l => l == "&&&&& Load scene GC01_Hole01")); // turns replay the hole in place
+    }
+
+    [Fact]
+    public void PassAndPlay_EachPlayerFinishesTheHoleWithTheirOwnStrokes()
+    {
+        string[] lines = Lines(GameProcess.Run(TwoPlayersOnHole1.Concat(TwoStrokes).Concat(new[]
+        {
+            "get GameScene.CurrentPlayer.NumShotsThisHole", "call InGameView.OnNextHole", "wait 2",
+        }).Concat(HoleInOne).Concat(new[]
+        {
+            // The second player's stroke is theirs: the first player's count stays as it was.
+            "get GameScene.CurrentPlayer.PlayerName", "get GameScene.CurrentPlayer.NumShotsThisHole",
+            "call InGameView.OnTogglePause", "frames 2", "show",
+        }).ToArray()));
+        Assert.Equal(new[] { "added to score 2", "added to score 1" }, lines.Where(l => l.StartsWith("added to score"))); // both holed
+        int turn2 = System.Array.IndexOf(lines, "Player 2");
+        Assert.Equal(new[] { "2", "Player 2", "1" }, lines.Where(l => l.StartsWith("Player") || l.Length == 1));
+        Assert.Equal(new[] { "text: PlayerNameText: Player 1", "text: TotalScoreText: 2", "text: Score1: 2",
+            "text: PlayerNameText: Player 2", "text: TotalScoreText: 1", "text: Score1: 1" }, Board(lines, turn2));
+    }
+
+    [Fact]
+    public void PassAndPlay_AfterTheLastPlayerTheFirstPlaysTheNextHoleAndScoresAddUp()
+    {
+        string[] lines = Lines(GameProcess.Run(TwoPlayersOnHole1.Concat(HoleInOne)
+            .Concat(new[] { "call InGameView.OnNextHole", "wait 2" }).Concat(HoleInOne)
+            .Concat(new[] { "call InGameView.OnNextHole", "wait 4", "get GameScene.CurrentPlayer.PlayerName" })
+            .Concat(TwoStrokes).Concat(new[]
+            {
+                "get GameScene.CurrentPlayer.TotalScore", "call InGameView.OnTogglePause", "frames 2", "show",
+            }).ToArray()));
+        int round2 = System.Array.LastIndexOf(lines, "&&&&& Load scene GC01_Hole01");
+        string[] values = lines.Skip(round2).Where(l => l.StartsWith("Player") || l.Length == 1).ToArray();
+        Assert.Equal(new[] { "Player 1", "3" }, values); // the turn wrapped to the first player on a freshly loaded hole; 1 + 2 strokes
+        Assert.Equal(new[] { "text: PlayerNameText: Player 1", "text: TotalScoreText: 3", "text: Score1: 1", "text: Score2: 2",
+            "text: PlayerNameText: Player 2", "text: TotalScoreText: 1", "text: Score1: 1" }, Board(lines, round2));
     }
 
     [Fact]
@@ -79,6 +139,28 @@ public class MultiplayerTests
         int hole = System.Array.IndexOf(lines, "scene: GC01_Hole01");
         Assert.Equal(2, lines.Skip(hole).Count(l => l == "view: Viewport"));
         Assert.Equal(2, lines.Skip(hole).Count(l => l == "view: InGameView"));
+    }
+
+    [Fact]
+    public void SplitScreen_EachPlayerShootsTheirOwnBall()
+    {
+        // The pad's pull is built up while its stick is held up.
+        string[] lines = Lines(GameProcess.Run(SplitScreenJoinTwo.Concat(new[] { "press UISubmit 0", "press UISubmit 1", "wait 4.5" })
+            .Concat(PickHole1).Concat(new[]
+            {
+                "call SplitScreenView.Play", "wait 5",
+                "press Shoot 1", "axis AimVert 1 1", "wait 3", "press Shoot 1", "axis AimVert 0 1", "wait 6",
+                "get GolfBall[0].transform.position", "get GolfBall[0].Player.NumShotsThisHole",
+                "get GolfBall[1].transform.position", "get GolfBall[1].Player.NumShotsThisHole", "get GolfBall[1].Player.Index",
+                "press Shoot 0", "axis AimVert 1 0", "wait 1", "press Shoot 0", "axis AimVert 0 0", "wait 6",
+                "get GolfBall[0].Player.NumShotsThisHole", "get GolfBall[1].Player.NumShotsThisHole",
+            }).ToArray()));
+        int at = System.Array.IndexOf(lines, "(0.5, 1.3, 0.5)"); // the first player's ball still on the tee
+        Assert.Equal("0", lines[at + 1]);
+        Assert.NotEqual("(0.5, 1.3, 0.5)", lines[at + 2]);
+        Assert.Equal(new[] { "1", "1" }, lines.Skip(at + 3).Take(2));
+        Assert.Equal(2, lines.Count(l => l.StartsWith("GA: DoShot")));
+        Assert.Equal(new[] { "1", "1" }, lines.Skip(lines.Length - 3).Take(2));
     }
 
     [Fact]
