@@ -27,6 +27,7 @@ public static partial class SceneBuilder
         foreach (TerrainTile tile in config.TerrainTiles)
             if (tile.Block != null)
                 Prefabs.Complete(tile.Block);
+        PrepareTerrainProps(config);
         // The scene's own objects stand at its root: the GameScene object that root belongs to hands over to the kept one.
         GameObject terrainObj = new GameObject(TerrainName);
         BlockyTerrain terrain = terrainObj.AddComponent<BlockyTerrain>();
@@ -52,6 +53,20 @@ public static partial class SceneBuilder
         BuildDeadGround();
         if (scene == GameData.TutorialScene)
             BuildTutorial(root);
+    }
+
+    /// <summary>
+    /// The props that the terrain files stand on their blocks (TerrainConfig.TerrainTrees: course objects such as wind,
+    /// bouncy walls and falling blocks) get the parts their prefabs leave unset (particles, effects) before the terrain
+    /// loader copies them.
+    /// </summary>
+    static void PrepareTerrainProps(TerrainConfig config)
+    {
+        foreach (TerrainProp prop in config.TerrainTrees)
+            if (prop != null)
+                foreach (MonoBehaviour part in prop.GetComponents<MonoBehaviour>())
+                    if (part != prop) // the prop's block is the one the loader stands it on
+                        Engine.Prepare(part);
     }
 
     /// <summary>

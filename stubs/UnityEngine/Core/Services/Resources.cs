@@ -125,7 +125,7 @@ namespace UnityEngine
                 ?? files.FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
         }
 
-        // A file gives a TextAsset, a prefab for a component type, or a ScriptableObject of the requested type filled from its JSON. The JSON's
+        // A file gives a TextAsset, a prefab for a component type (with the further components its "m_Components" lists), or a ScriptableObject of the requested type filled from its JSON. The JSON's
         // "m_Script" names the asset's own class where the requested type is a base; references to other assets are
         // their paths under Root.
         static Object FromFile(string key, Type type)
@@ -143,11 +143,27 @@ namespace UnityEngine
                 Component component = prefab.AddComponent(type);
                 if (!s_cache.TryGetValue(key, out List<Object> owners)) s_cache[key] = owners = new List<Object>();
                 owners.Add(component);
+                // The root's further components ("m_Components", each named by its "m_Script"), added before any is
+                // filled, so that a reference to this prefab's own path picks its component of the field's type.
+                var parts = new List<KeyValuePair<Component, string>> { new KeyValuePair<Component, string>(component, json) };
+                foreach (string part in ComponentsOf(json))
+                {
+                    Type partType = FindType(ScriptName(part), typeof(Component));
+                    Component added = partType == null ? null : prefab.GetComponent(partType) ?? prefab.AddComponent(partType);
+                    if (added == null) continue;
+                    owners.Add(added);
+                    parts.Add(new KeyValuePair<Component, string>(added, part));
+                }
                 bool reading = JsonUtility.s_ReadingAsset;
                 JsonUtility.s_ReadingAsset = true;
-                try { JsonUtility.FromJsonOverwrite(json, component); }
+                try
+                {
+                    foreach (var part in parts)
+                        if (IsEngineType(part.Key.GetType())) FillEngineComponent(part.Key, part.Value);
+                        else JsonUtility.FromJsonOverwrite(part.Value, part.Key);
+                }
                 finally { JsonUtility.s_ReadingAsset = reading; }
-                Engine.FillSerializedDefaults(component);
+                foreach (var part in parts) Engine.FillSerializedDefaults(part.Key);
                 return component;
             }
             if (!typeof(ScriptableObject).IsAssignableFrom(type))
@@ -158,9 +174,7 @@ namespace UnityEngine
                 JsonUtility.FromJsonOverwrite(json, art);
                 return art;
             }
-            string script = ScriptName(json);
-            if (script != null)
-                type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script, false)).FirstOrDefault(t => t != null && type.IsAssignableFrom(t)) ?? type;
+            type = FindType(ScriptName(json), type) ?? type;
             if (type.IsAbstract) return null;
             ScriptableObject so = ScriptableObject.CreateInstance(type);
             so.name = name;
@@ -173,6 +187,32 @@ namespace UnityEngine
             finally { JsonUtility.s_ReadingAsset = outer; }
             Engine.FillSerializedDefaults(so);
             return so;
+        }
+
+        static Type FindType(string script, Type baseType) => script == null ? null :
+            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script, false)).FirstOrDefault(t => t != null && baseType.IsAssignableFrom(t));
+
+        static bool IsEngineType(Type t) => t.Assembly == typeof(Resources).Assembly && (t.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal);
+
+        // An engine component in a prefab (a collider's shape, a renderer) keeps the public fields its JSON sets, as a
+        // prefab holds them; JsonUtility, like Unity's, fills none of an engine object's fields.
+        static void FillEngineComponent(Component component, string json)
+        {
+            var options = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
+            using var doc = System.Text.Json.JsonDocument.Parse(json);
+            foreach (var property in doc.RootElement.EnumerateObject())
+            {
+                var field = component.GetType().GetField(property.Name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+                if (field != null) field.SetValue(component, System.Text.Json.JsonSerializer.Deserialize(property.Value.GetRawText(), field.FieldType, options));
+            }
+        }
+
+        static IEnumerable<string> ComponentsOf(string json)
+        {
+            using var doc = System.Text.Json.JsonDocument.Parse(json, new System.Text.Json.JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = System.Text.Json.JsonCommentHandling.Skip });
+            if (doc.RootElement.ValueKind != System.Text.Json.JsonValueKind.Object || !doc.RootElement.TryGetProperty("m_Components", out var list)
+                || list.ValueKind != System.Text.Json.JsonValueKind.Array) return new string[0];
+            return list.EnumerateArray().Select(e => e.GetRawText()).ToArray();
         }
 
         static string ScriptName(string json)
