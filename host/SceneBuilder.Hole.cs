@@ -19,6 +19,7 @@ public static partial class SceneBuilder
     {
         public PropData Tee;
         public PropData MainHole;
+        public PropData[] props;
     }
 
     static void BuildHole(string scene, HoleData hole, Transform root)
@@ -27,7 +28,6 @@ public static partial class SceneBuilder
         foreach (TerrainTile tile in config.TerrainTiles)
             if (tile.Block != null)
                 Prefabs.Complete(tile.Block);
-        PrepareTerrainProps(config);
         // The scene's own objects stand at its root: the GameScene object that root belongs to hands over to the kept one.
         GameObject terrainObj = new GameObject(TerrainName);
         BlockyTerrain terrain = terrainObj.AddComponent<BlockyTerrain>();
@@ -48,6 +48,7 @@ public static partial class SceneBuilder
             HolePlacement placement = JsonUtility.FromJson<HolePlacement>(File.ReadAllText(file));
             placement.Tee?.To(start.transform);
             placement.MainHole?.To(cup.transform);
+            BuildHoleProps(config, placement.props);
         }
 
         BuildDeadGround();
@@ -56,17 +57,26 @@ public static partial class SceneBuilder
     }
 
     /// <summary>
-    /// The props that the terrain files stand on their blocks (TerrainConfig.TerrainTrees: course objects such as wind,
-    /// bouncy walls and falling blocks) get the parts their prefabs leave unset (particles, effects) before the terrain
-    /// loader copies them.
+    /// The course objects that the terrain file places (its props, as PlayerTerrainData keeps them: an index into
+    /// TerrainConfig.Props and a pose): each a copy of its prefab, standing in the scene where the file puts it. The
+    /// prefabs' own parts left unset (particles, effects) are filled first, as a prefab holds them.
     /// </summary>
-    static void PrepareTerrainProps(TerrainConfig config)
+    static void BuildHoleProps(TerrainConfig config, PropData[] props)
     {
-        foreach (TerrainProp prop in config.TerrainTrees)
-            if (prop != null)
-                foreach (MonoBehaviour part in prop.GetComponents<MonoBehaviour>())
-                    if (part != prop) // the prop's block is the one the loader stands it on
-                        Engine.Prepare(part);
+        if (props == null)
+            return;
+        foreach (LevelProp prefab in config.Props)
+            foreach (MonoBehaviour part in prefab.GetComponents<MonoBehaviour>())
+                if (part != prefab)
+                    Engine.Prepare(part);
+        foreach (PropData prop in props)
+        {
+            prop.Load();
+            LevelProp copy = UnityEngine.Object.Instantiate(config.Props[prop.propIndexInCategory], prop.localPosition, prop.localRotation);
+            copy.transform.localScale = prop.localScale;
+            copy.PropIndexInCategory = prop.propIndexInCategory;
+            copy.PropIDInWorld = prop.PropIDInWorld;
+        }
     }
 
     /// <summary>
