@@ -19,12 +19,6 @@ public static partial class SceneBuilder
     {
         public PropData Tee;
         public PropData MainHole;
-    }
-
-    /// <summary>The level props that the terrain file places (PlayerTerrainData's form).</summary>
-    [Serializable]
-    class HoleProps
-    {
         public PropData[] props;
     }
 
@@ -54,7 +48,7 @@ public static partial class SceneBuilder
             HolePlacement placement = JsonUtility.FromJson<HolePlacement>(File.ReadAllText(file));
             placement.Tee?.To(start.transform);
             placement.MainHole?.To(cup.transform);
-            BuildProps(file, terrain);
+            BuildHoleProps(config, placement.props);
         }
 
         BuildDeadGround();
@@ -63,25 +57,25 @@ public static partial class SceneBuilder
     }
 
     /// <summary>
-    /// The terrain's level props (challenge starters and the like), each a copy of its TerrainConfig.Props prefab on the
-    /// terrain, as PlayerTerrainData.Load places them.
+    /// The course objects that the terrain file places (its props, as PlayerTerrainData keeps them: an index into
+    /// TerrainConfig.Props and a pose): each a copy of its prefab, standing in the scene where the file puts it. The
+    /// prefabs' own parts left unset (particles, effects) are filled first, as a prefab holds them.
     /// </summary>
-    static void BuildProps(string file, BlockyTerrain terrain)
+    static void BuildHoleProps(TerrainConfig config, PropData[] props)
     {
-        PropData[] props = JsonUtility.FromJson<HoleProps>(File.ReadAllText(file)).props;
         if (props == null)
             return;
+        foreach (LevelProp prefab in config.Props)
+            foreach (MonoBehaviour part in prefab.GetComponents<MonoBehaviour>())
+                if (part != prefab)
+                    Engine.Prepare(part);
         foreach (PropData prop in props)
         {
-            LevelProp prefab = terrain.TerrainConfig.Props[prop.propIndexInCategory];
-            Engine.PrepareSceneObject(prefab.gameObject); // the parts its fields name (a starter's graphics)
-            GameObject newProp = UnityEngine.Object.Instantiate(prefab.gameObject);
-            newProp.transform.SetParent(terrain.transform);
-            LevelProp lp = newProp.GetComponent<LevelProp>();
-            lp.PropIndexInCategory = prop.propIndexInCategory;
-            lp.PropIDInWorld = prop.PropIDInWorld;
-            lp.elevationOffset = prop.elevationOffset;
-            prop.To(newProp.transform);
+            prop.Load();
+            LevelProp copy = UnityEngine.Object.Instantiate(config.Props[prop.propIndexInCategory], prop.localPosition, prop.localRotation);
+            copy.transform.localScale = prop.localScale;
+            copy.PropIndexInCategory = prop.propIndexInCategory;
+            copy.PropIDInWorld = prop.PropIDInWorld;
         }
     }
 
