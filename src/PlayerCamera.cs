@@ -4167,6 +4167,9 @@ public class PlayerCamera : GameObjectExt
         if (flipped != _cameraFlipped)
         {
             _cameraFlipped = flipped;
+            // Outside the update the facing holds the flip's 180 (removed and added back there), so
+            // the facing turns with the flag.
+            transform.eulerAngles += new Vector3(0, 180, 0);
         }
     }
 

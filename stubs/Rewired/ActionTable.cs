@@ -33,7 +33,7 @@ namespace Rewired
             B("ReturnToBall", "Default,Overworld", keys: "R", pad: "Y"),
             B("SpectateNext", "Default", keys: "Period", pad: "D-Pad Right"),
             B("SpectatePrev", "Default", keys: "Comma", pad: "D-Pad Left"),
-            B("Pause", "Default", keys: "Escape", pad: "Start"),
+            B("Pause", "Default,UI", keys: "Escape", pad: "Start"), // in UI too: InGameView reads it to leave its pause menu
             B("Bomb", "Default", keys: "Alpha1", pad: "X"),
             B("Grapple", "Default", keys: "Alpha2", pad: "Left Trigger"),
             B("Dash", "Default", keys: "Alpha3", pad: "Right Trigger"),
