@@ -96,6 +96,7 @@ public class PauseTests
 
         // The mulligan keeps the stroke taken and closes the menu; the reset clears strokes and the mulligan.
         Assert.Equal(new[] { Tee, "1", "False", "False", "2", Tee, "0", "False", "1" }, Values(output));
+        Assert.DoesNotContain("Exception", output); // nothing on the rests (the star groups' rest handlers)
     }
 
     [Fact]
