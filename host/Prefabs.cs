@@ -172,6 +172,13 @@ public static class Prefabs
                 surface.center = new Vector3(0.5f, BlockyTerrain.BaseWaterHeight / 2, 0.5f);
                 surface.size = new Vector3(1, BlockyTerrain.BaseWaterHeight, 1);
                 break;
+            case Star star when star.Collider == null: // the ball collects a star by touching it
+                SphereCollider touch = star.gameObject.AddComponent<SphereCollider>();
+                touch.isTrigger = true;
+                touch.radius = 0.75f;
+                star.Collider = touch;
+                Engine.Prepare(star); // its graphics and collect effect
+                break;
             case PostProcessVolume volume:
                 volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
                 break;

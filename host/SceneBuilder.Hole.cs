@@ -19,6 +19,7 @@ public static partial class SceneBuilder
     {
         public PropData Tee;
         public PropData MainHole;
+        public PropData[] props;
     }
 
     static void BuildHole(string scene, HoleData hole, Transform root)
@@ -47,11 +48,36 @@ public static partial class SceneBuilder
             HolePlacement placement = JsonUtility.FromJson<HolePlacement>(File.ReadAllText(file));
             placement.Tee?.To(start.transform);
             placement.MainHole?.To(cup.transform);
+            BuildProps(placement.props, hole, config);
         }
 
         BuildDeadGround();
         if (scene == GameData.TutorialScene)
             BuildTutorial(root);
+    }
+
+    /// <summary>
+    /// The level props that the terrain file places (each a TerrainConfig.Props prefab, as PlayerTerrainData.Load
+    /// places them); the stars among them stand for the hole's star flags, in order.
+    /// </summary>
+    static void BuildProps(PropData[] props, HoleData hole, TerrainConfig config)
+    {
+        if (GameData.Instance.StarPrefab != null)
+            Prefabs.Complete(GameData.Instance.StarPrefab);
+        int stars = 0;
+        foreach (PropData prop in props ?? new PropData[0])
+        {
+            LevelProp prefab = config.Props[prop.propIndexInCategory];
+            Prefabs.Complete(prefab.gameObject.GetComponent<Star>());
+            LevelProp level = UnityEngine.Object.Instantiate(prefab);
+            level.PropIndexInCategory = prop.propIndexInCategory;
+            level.PropIDInWorld = prop.PropIDInWorld;
+            level.elevationOffset = prop.elevationOffset;
+            prop.To(level.transform);
+            Star star = level.GetComponent<Star>();
+            if (star != null && hole != null && stars < hole.StarFlags.Count)
+                star.Flag = hole.StarFlags[stars++];
+        }
     }
 
     /// <summary>

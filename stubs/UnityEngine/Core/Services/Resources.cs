@@ -136,7 +136,7 @@ namespace UnityEngine
             if (type.IsAssignableFrom(typeof(TextAsset))) return TextAsset.FromBytes(name, File.ReadAllBytes(file));
             string json = File.ReadAllText(file);
             // Art (a material, a texture, a mesh...) is a blank asset of that name, with what its JSON sets.
-            // A prefab whose root carries the requested component, filled from the JSON like an asset.
+            // A prefab whose root carries the requested component (and any others its JSON names), filled from the JSON like an asset.
             if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
             {
                 GameObject prefab = Engine.CreatePrefab(name);
@@ -145,7 +145,19 @@ namespace UnityEngine
                 owners.Add(component);
                 bool reading = JsonUtility.s_ReadingAsset;
                 JsonUtility.s_ReadingAsset = true;
-                try { JsonUtility.FromJsonOverwrite(json, component); }
+                try
+                {
+                    JsonUtility.FromJsonOverwrite(json, component);
+                    // "m_Components" names the root's other components (a prop's collectible), each filled from the same JSON.
+                    foreach (string other in ListNamed(json, "m_Components"))
+                    {
+                        Type t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(other, false)).FirstOrDefault(c => c != null && typeof(Component).IsAssignableFrom(c));
+                        if (t == null || t.IsAbstract) continue;
+                        Component extra = prefab.AddComponent(t);
+                        JsonUtility.FromJsonOverwrite(json, extra);
+                        Engine.FillSerializedDefaults(extra);
+                    }
+                }
                 finally { JsonUtility.s_ReadingAsset = reading; }
                 Engine.FillSerializedDefaults(component);
                 return component;
@@ -173,6 +185,19 @@ namespace UnityEngine
             finally { JsonUtility.s_ReadingAsset = outer; }
             Engine.FillSerializedDefaults(so);
             return so;
+        }
+
+        static IEnumerable<string> ListNamed(string json, string property)
+        {
+            try
+            {
+                using var doc = System.Text.Json.JsonDocument.Parse(json, new System.Text.Json.JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = System.Text.Json.JsonCommentHandling.Skip });
+                if (doc.RootElement.ValueKind == System.Text.Json.JsonValueKind.Object && doc.RootElement.TryGetProperty(property, out var list)
+                    && list.ValueKind == System.Text.Json.JsonValueKind.Array)
+                    return list.EnumerateArray().Where(e => e.ValueKind == System.Text.Json.JsonValueKind.String).Select(e => e.GetString()).ToArray();
+            }
+            catch (System.Text.Json.JsonException) { }
+            return new string[0];
         }
 
         static string ScriptName(string json)
