@@ -179,6 +179,15 @@ public static class Prefabs
                 star.Collider = touch;
                 Engine.Prepare(star); // its graphics and collect effect
                 break;
+            case SpecialCollectible gem when gem.Collider == null: // a gem too
+                SphereCollider gemTouch = gem.gameObject.AddComponent<SphereCollider>();
+                gemTouch.isTrigger = true;
+                gemTouch.radius = 0.75f;
+                gem.Collider = gemTouch;
+                Engine.Prepare(gem); // its graphics, renderer, effects and focus camera
+                gem.FocusCamera.RevealCamera = gem.FocusCamera.gameObject.AddComponent<Camera>();
+                gem.FocusCamera.gameObject.SetActive(false); // shown when the gem is collected
+                break;
             case PostProcessVolume volume:
                 volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
                 break;

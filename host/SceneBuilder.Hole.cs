@@ -69,6 +69,7 @@ public static partial class SceneBuilder
         {
             LevelProp prefab = config.Props[prop.propIndexInCategory];
             Prefabs.Complete(prefab.gameObject.GetComponent<Star>());
+            Prefabs.Complete(prefab.gameObject.GetComponent<SpecialCollectible>());
             LevelProp level = UnityEngine.Object.Instantiate(prefab);
             level.PropIndexInCategory = prop.propIndexInCategory;
             level.PropIDInWorld = prop.PropIDInWorld;

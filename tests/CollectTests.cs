@@ -37,4 +37,23 @@ public class CollectTests
         Assert.Contains("text: StarText: 1/", second);
         Assert.Contains("text: StarsText: 1\n", second);
     }
+
+    [Fact]
+    public void CollectedStarStaysGoneAfterRestartAndCountsOnce()
+    {
+        string saves = SavesAfterTutorial();
+        var commands = LoadHole("GC01_Hole02");
+        commands.AddRange(ShotOverStar);
+        GameProcess.RunIn(saves, commands.ToArray());
+
+        // The same shot again: no star stands there, and the count stays at one.
+        commands = LoadHole("GC01_Hole02");
+        commands.Add("get Star.Flag.IsSet");
+        commands.AddRange(ShotOverStar);
+        commands.Add("wait 6");
+        commands.Add("show");
+        string output = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
+        Assert.Contains("no active Star", output);
+        Assert.Contains("text: StarsText: 1\n", output);
+    }
 }
