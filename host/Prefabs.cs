@@ -192,6 +192,22 @@ public static class Prefabs
                 surface.center = new Vector3(0.5f, BlockyTerrain.BaseWaterHeight / 2, 0.5f);
                 surface.size = new Vector3(1, BlockyTerrain.BaseWaterHeight, 1);
                 break;
+            case Star star when star.Collider == null: // the ball collects a star by touching it
+                SphereCollider touch = star.gameObject.AddComponent<SphereCollider>();
+                touch.isTrigger = true;
+                touch.radius = 0.75f;
+                star.Collider = touch;
+                Engine.Prepare(star); // its graphics and collect effect
+                break;
+            case SpecialCollectible gem when gem.Collider == null: // a gem too
+                SphereCollider gemTouch = gem.gameObject.AddComponent<SphereCollider>();
+                gemTouch.isTrigger = true;
+                gemTouch.radius = 0.75f;
+                gem.Collider = gemTouch;
+                Engine.Prepare(gem); // its graphics, renderer, effects and focus camera
+                gem.FocusCamera.RevealCamera = gem.FocusCamera.gameObject.AddComponent<Camera>();
+                gem.FocusCamera.gameObject.SetActive(false); // shown when the gem is collected
+                break;
             case PostProcessVolume volume:
                 volume.sharedProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
                 break;

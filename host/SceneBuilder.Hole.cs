@@ -48,7 +48,7 @@ public static partial class SceneBuilder
             HolePlacement placement = JsonUtility.FromJson<HolePlacement>(File.ReadAllText(file));
             placement.Tee?.To(start.transform);
             placement.MainHole?.To(cup.transform);
-            BuildHoleProps(config, placement.props);
+            BuildHoleProps(config, placement.props, hole);
         }
 
         BuildDeadGround();
@@ -59,16 +59,23 @@ public static partial class SceneBuilder
     /// <summary>
     /// The course objects that the terrain file places (its props, as PlayerTerrainData keeps them: an index into
     /// TerrainConfig.Props and a pose): each a copy of its prefab, standing in the scene where the file puts it. The
-    /// prefabs' own parts left unset (particles, effects) are filled first, as a prefab holds them.
+    /// prefabs' own parts left unset (particles, effects, a collectible's touch collider) are filled first, as a prefab
+    /// holds them. The stars among them stand for the hole's star flags, in order.
     /// </summary>
-    static void BuildHoleProps(TerrainConfig config, PropData[] props)
+    static void BuildHoleProps(TerrainConfig config, PropData[] props, HoleData hole)
     {
+        if (GameData.Instance.StarPrefab != null)
+            Prefabs.Complete(GameData.Instance.StarPrefab);
         if (props == null)
             return;
         foreach (LevelProp prefab in config.Props)
             foreach (MonoBehaviour part in prefab.GetComponents<MonoBehaviour>())
                 if (part != prefab)
+                {
+                    Prefabs.Complete(part);
                     Engine.Prepare(part);
+                }
+        int stars = 0;
         foreach (PropData prop in props)
         {
             prop.Load();
@@ -76,6 +83,9 @@ public static partial class SceneBuilder
             copy.transform.localScale = prop.localScale;
             copy.PropIndexInCategory = prop.propIndexInCategory;
             copy.PropIDInWorld = prop.PropIDInWorld;
+            Star star = copy.GetComponent<Star>();
+            if (star != null && stars < hole.StarFlags.Count)
+                star.Flag = hole.StarFlags[stars++];
         }
     }
 

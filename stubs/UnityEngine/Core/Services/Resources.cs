@@ -136,7 +136,7 @@ namespace UnityEngine
             if (type.IsAssignableFrom(typeof(TextAsset))) return TextAsset.FromBytes(name, File.ReadAllBytes(file));
             string json = File.ReadAllText(file);
             // Art (a material, a texture, a mesh...) is a blank asset of that name, with what its JSON sets.
-            // A prefab whose root carries the requested component, filled from the JSON like an asset.
+            // A prefab whose root carries the requested component (and any others its JSON names), filled from the JSON like an asset.
             if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
             {
                 GameObject prefab = Engine.CreatePrefab(name);
