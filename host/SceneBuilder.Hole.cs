@@ -50,6 +50,7 @@ public static partial class SceneBuilder
         }
 
         BuildDeadGround();
+        BuildLooks(root);
         if (scene == GameData.TutorialScene)
             BuildTutorial(root);
     }

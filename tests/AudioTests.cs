@@ -71,7 +71,8 @@ public class AudioTests
     [Fact]
     public void OverFiveMinutesMusicNeverRepeatsAndAmbiencePicksEntriesByWeight()
     {
-        string output = GameProcess.Run("call UnityEngine.Random.InitState 1", "wait 300", "get MasterAudio.History");
+        // Seeded after the boot: the tutorial's grass seeds the shared random numbers with its own scatter seed as it grows.
+        string output = GameProcess.Run("wait 1", "call UnityEngine.Random.InitState 1", "wait 299", "get MasterAudio.History");
         List<Call> calls = History(output);
 
         // After the boot, each track follows the last one's end after the 20 s gap, never the same one twice running;

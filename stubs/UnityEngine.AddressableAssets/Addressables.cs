@@ -131,7 +131,9 @@ namespace UnityEngine.AddressableAssets
         public string AssetGUID => m_AssetGUID;
         public string SubObjectName { get => m_SubObjectName; set => m_SubObjectName = value ?? ""; }
         public virtual object RuntimeKey => string.IsNullOrEmpty(m_SubObjectName) ? m_AssetGUID : m_AssetGUID + "[" + m_SubObjectName + "]";
-        public virtual bool RuntimeKeyIsValid() => Guid.TryParse(RuntimeKey?.ToString() ?? "", out _);
+        // A GUID as in Unity, or, in the data files here, the path of an asset under Resources.
+        public virtual bool RuntimeKeyIsValid() => Guid.TryParse(RuntimeKey?.ToString() ?? "", out _)
+            || (!string.IsNullOrEmpty(m_AssetGUID) && Resources.Load<TextAsset>(m_AssetGUID) != null);
         public AsyncOperationHandle OperationHandle => m_Operation;
         public bool IsValid() => m_Operation.IsValid();
         public bool IsDone => m_Operation.IsDone;
