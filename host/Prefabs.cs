@@ -141,6 +141,9 @@ public static class Prefabs
             case UnityEngine.UI.ScrollRect scroller:
                 scroller.content = Engine.CreateSceneObject("Content", scroller.transform, typeof(RectTransform)).GetComponent<RectTransform>();
                 break;
+            case DotMenuButton dot: // a dot is its image
+                dot.Image = dot.gameObject.AddComponent<UnityEngine.UI.Image>();
+                break;
             case ManualTrail trail:
                 trail.gameObject.AddComponent<LineRenderer>().positionCount = 100; // room for the trail's recorded points
                 break;
