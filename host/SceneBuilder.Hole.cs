@@ -52,6 +52,7 @@ public static partial class SceneBuilder
         }
 
         BuildDeadGround();
+        BuildLooks(root);
         if (scene == GameData.TutorialScene)
             BuildTutorial(root);
     }
