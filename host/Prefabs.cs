@@ -68,7 +68,7 @@ public static class Prefabs
     /// </summary>
     public static bool AllowPlaceholder(object owner, string field, System.Type type) =>
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
-        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) &&
+        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) && !typeof(TerrainBlock).IsAssignableFrom(type) &&
         !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type) && !typeof(CourseData).IsAssignableFrom(type);
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>

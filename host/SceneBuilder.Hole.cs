@@ -54,6 +54,8 @@ public static partial class SceneBuilder
         BuildDeadGround();
         if (scene == GameData.TutorialScene)
             BuildTutorial(root);
+        if (scene == EditorScene)
+            BuildEditor();
     }
 
     /// <summary>

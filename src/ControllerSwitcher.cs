@@ -113,8 +113,7 @@ public class ControllerSwitcher : MonoBehaviour
 
     void Update()
     {
-        // PlayerInput is never assigned here, so this method does nothing unless it is set before
-        // Update runs.
+        // PlayerInput is handed on by FetchInput once the ball's camera exists.
         if (PlayerInput == null)
         {
             return;
@@ -333,13 +332,47 @@ public class ControllerSwitcher : MonoBehaviour
     public static OnModeChangedDelegate OnModeChanged;
 
     /// <summary>
-    /// Returns without change when the mode is already current. force is accepted but not read, and
-    /// mode is not assigned here.
+    /// Returns without change when the mode is already current, unless forced. Shows the objects of
+    /// the new mode, hands control to the edit camera and editor or back to the ball's camera,
+    /// places the ball when testing resumes, and tells the listeners.
     /// </summary>
     void SetMode(Mode _mode, bool force = false)
     {
-        if (_mode == mode)
+        if (_mode == mode && !force)
             return;
+
+        Mode oldMode = mode;
+        mode = _mode;
+        bool inEditor = mode != Mode.NotInInGameEditor && mode != Mode.Testing;
+
+        foreach (GameObject obj in LiveObjects)
+            obj.SetActive(mode == Mode.NotInInGameEditor);
+        foreach (GameObject obj in TestingObjects)
+            obj.SetActive(mode == Mode.Testing);
+        foreach (GameObject obj in EditModeObjects)
+            obj.SetActive(inEditor);
+
+        gameController.enabled = !inEditor;
+        editCamController.enabled = inEditor;
+        editController.enabled = mode == Mode.Editing;
+        if (mode == Mode.Editing && oldMode != Mode.Editing)
+            editController.OnEditingStart();
+        else if (oldMode == Mode.Editing)
+            editController.OnEditingStop();
+
+        if (mode == Mode.Save)
+            PreviousName = editController.SaveLoadName;
+
+        if (mode == Mode.Testing && oldMode != Mode.Testing && gameController.Ball != null)
+        {
+            if (resumeType == ResumeType.FromTee)
+                gameController.Ball.MovePosition(editController.StartPoint.transform.position);
+            else if (resumeType == ResumeType.FromPointedPos)
+                gameController.Ball.MovePosition(editController._paintAreaPos);
+        }
+
+        if (OnModeChanged != null)
+            OnModeChanged(mode, oldMode);
     }
 
 
@@ -382,6 +415,7 @@ public class ControllerSwitcher : MonoBehaviour
             gameController = FindObjectOfType<PlayerCamera>();
         } while (gameController == null);
 
+        PlayerInput = gameController.Player.PlayerInput;
         editCamController.PlayerInput = PlayerInput;
         editController.PlayerInput = PlayerInput;
 
