@@ -8,7 +8,7 @@ public static partial class SceneBuilder
     /// <summary>The dedicated editing level (a hidden hole of the game's data, so that it has a par).</summary>
     const string EditorScene = "DEV_InGameEditor";
 
-    static void BuildEditor()
+    static void BuildEditor(HoleData hole)
     {
         BlockyTerrain terrain = Object.FindObjectOfType<BlockyTerrain>();
         terrain.TileWidth = terrain.TileHeight = 16;
@@ -17,6 +17,7 @@ public static partial class SceneBuilder
         start.transform.position = new Vector3(4, 1, 4);
         GolfHole cup = Object.FindObjectOfType<GolfHole>();
         cup.transform.position = new Vector3(12, 1, 12);
+        BuildHoleProps(terrain.TerrainConfig, new PropData[0], hole); // the props the editor places, ready to copy
 
         GameObject editorObj = new GameObject("TerrainEditor");
         editorObj.SetActive(false);
@@ -49,6 +50,8 @@ public static partial class SceneBuilder
         brush.transform.SetParent(editor.BrushRoot.transform);
         brush.terrain = terrain;
         brush.ToAdjust = brush.transform;
+        brush.TileMarkerPrefab = Engine.CreatePrefab("TileMarker", typeof(MaskMarker));
+        brush.SplitTileMarkerPrefab = Engine.CreatePrefab("SplitTileMarker", typeof(MaskMarkerSplit));
         editor.PaintBrushes = new Brush[] { brush };
 
         ControllerSwitcher switcher = new GameObject("ControllerSwitcher").AddComponent<ControllerSwitcher>();
@@ -69,6 +72,8 @@ public static partial class SceneBuilder
         view3D.MaskPreview = Engine.CreatePrefab("MaskPreview", typeof(MaskMarker)).GetComponent<MaskMarker>();
 
         Engine.PrepareSceneObject(editorObj);
+        // What the editor holds, hovers or finds at run time starts empty, as the scene saves it.
+        editor.manipulatedProp = editor.nearestProp = editor.hoveredIngredient = switcher.hoveringProp = null;
         editorObj.SetActive(true);
     }
 }

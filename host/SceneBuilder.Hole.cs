@@ -55,7 +55,7 @@ public static partial class SceneBuilder
         if (scene == GameData.TutorialScene)
             BuildTutorial(root);
         if (scene == EditorScene)
-            BuildEditor();
+            BuildEditor(hole);
     }
 
     /// <summary>
