@@ -61,7 +61,7 @@ public static class Prefabs
     }
 
     /// <summary>
-    /// The course's own objects (tees, holes, balls, terrains, map nodes) stand only where the scene puts them; a
+    /// The course's own objects (tees, holes, balls, terrains and their blocks, map nodes) stand only where the scene puts them; a
     /// reference to one that the scene leaves unset (a warp hole's exit, a switch's target, a map node without a hole)
     /// stays unset rather than getting a blank one. So do references to the game's courses and holes, which come from
     /// its data.
