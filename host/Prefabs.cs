@@ -61,14 +61,14 @@ public static class Prefabs
     }
 
     /// <summary>
-    /// The course's own objects (tees, holes, balls, terrains, map nodes) stand only where the scene puts them; a
+    /// The course's own objects (tees, holes, balls, terrains and their blocks, map nodes) stand only where the scene puts them; a
     /// reference to one that the scene leaves unset (a warp hole's exit, a switch's target, a map node without a hole)
     /// stays unset rather than getting a blank one. So do references to the game's courses and holes, which come from
     /// its data.
     /// </summary>
     public static bool AllowPlaceholder(object owner, string field, System.Type type) =>
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
-        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) &&
+        !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) && !typeof(TerrainBlock).IsAssignableFrom(type) &&
         !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type) && !typeof(CourseData).IsAssignableFrom(type);
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>

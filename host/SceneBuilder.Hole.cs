@@ -55,6 +55,8 @@ public static partial class SceneBuilder
         BuildLooks(root);
         if (scene == GameData.TutorialScene)
             BuildTutorial(root);
+        if (scene == EditorScene)
+            BuildEditor(hole);
     }
 
     /// <summary>
