@@ -87,6 +87,9 @@ public static class Prefabs
             part.transform.SetParent(null);
         switch (placeholder)
         {
+            case Transform launchTarget when launchTarget.name == "LaunchTarget" && launchTarget.parent.GetComponent<PlayerStart>() != null:
+                launchTarget.localPosition = new Vector3(0, 1, 1); // a warp point launches along its forward, 45 degrees up
+                break;
             case InputRemapButton remapButton:
                 remapButton.gameObject.AddComponent<UnityEngine.UI.Button>();
                 Engine.Prepare(remapButton);

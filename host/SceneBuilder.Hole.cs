@@ -3,6 +3,8 @@
 // the course that counts as out of bounds (the tutorial's own objects are in SceneBuilder.Tutorial.cs).
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 public static partial class SceneBuilder
@@ -49,6 +51,7 @@ public static partial class SceneBuilder
             placement.Tee?.To(start.transform);
             placement.MainHole?.To(cup.transform);
             BuildHoleProps(config, placement.props, hole);
+            LinkHoleProps(config, terrain);
         }
 
         BuildDeadGround();
@@ -87,6 +90,31 @@ public static partial class SceneBuilder
             if (star != null && stars < hole.StarFlags.Count)
                 star.Flag = hole.StarFlags[stars++];
         }
+    }
+
+    /// <summary>
+    /// What a prop's prefab can't hold, set on the placed course objects before they wake: a field naming another prop's
+    /// prefab (a warp hole's exit) gets that prop's copy nearest to it in the scene, and a terrain field left unset (a
+    /// surface switcher's) gets the hole's terrain.
+    /// </summary>
+    static void LinkHoleProps(TerrainConfig config, BlockyTerrain terrain)
+    {
+        LevelProp[] placed = UnityEngine.Object.FindObjectsOfType<LevelProp>();
+        foreach (LevelProp copy in placed)
+            foreach (MonoBehaviour part in copy.GetComponents<MonoBehaviour>())
+                foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+                {
+                    object value = field.GetValue(part);
+                    int index = value is Component target ? config.Props.IndexOf(target.GetComponent<LevelProp>()) : -1;
+                    if (index >= 0)
+                    {
+                        LevelProp nearest = placed.Where(other => other.PropIndexInCategory == index)
+                            .OrderBy(other => (other.transform.position - copy.transform.position).sqrMagnitude).FirstOrDefault();
+                        field.SetValue(part, nearest != null ? nearest.GetComponent(value.GetType()) : null);
+                    }
+                    else if (field.FieldType == typeof(BlockyTerrain) && value == null)
+                        field.SetValue(part, terrain);
+                }
     }
 
     /// <summary>

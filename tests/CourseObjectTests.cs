@@ -3,8 +3,9 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// Course objects that the holes' terrain files place (TerrainConfig.Props): wind, a falling block and a bouncy wall,
-/// met by the same shot that holes in one on hole 1 (holes 4 and 5 have hole 1's ground, tee and cup).
+/// Course objects that the holes' terrain files place (TerrainConfig.Props): wind, a falling block, a bouncy wall, a warp
+/// hole, rain, a surface switcher and a moving wall, met by the same shot that holes in one on hole 1 (holes 4 to 9 have
+/// hole 1's ground, tee and cup).
 /// </summary>
 public class CourseObjectTests
 {
@@ -52,5 +53,44 @@ public class CourseObjectTests
 
         float[] ball = Vector(values[0]);
         Assert.True(ball[2] < 7f, values[0]);
+    }
+
+    [Fact]
+    public void WarpHoleSendsShotOutOfItsExit()
+    {
+        // Hole 6's warp hole lies where the shot lands (z 20.5), short of the cup; its exit (the nearest copy of the exit
+        // prop) is at z 5.5 and launches the ball along +z, 45 degrees up.
+        string[] values = Play("GC01_Hole06", "wait 8", "get GolfBall.transform.position",
+            "get GameScene.CurrentPlayer.NumShotsThisHole", "get GameScene.CurrentPlayer.BallInHole");
+
+        float[] ball = Vector(values[0]);
+        Assert.True(ball[2] > 9f && ball[2] < 14f && ball[1] > 1f, values[0]); // landed ahead of the exit, far from the cup
+        Assert.Equal(new[] { "1", "False" }, values[1..]); // the warp neither counts a shot nor completes the hole
+    }
+
+    [Theory]
+    [InlineData("GC01_Hole07")] // rain: more friction on the green, less bounce
+    [InlineData("GC01_Hole08")] // the green played as sand
+    public void WetOrSwitchedGreenStopsShotShortOfCup(string scene)
+    {
+        string[] values = Play(scene, "wait 7", "get GolfBall.transform.position", "get GameScene.CurrentPlayer.BallInHole");
+
+        float[] ball = Vector(values[0]);
+        Assert.True(ball[2] > 19.5f && ball[2] < 21f, values[0]); // stopped where it landed, not rolled to z 21.5
+        Assert.Equal("False", values[1]);
+    }
+
+    [Fact]
+    public void MovingWallBlocksShotAndTurnsAtPathEnd()
+    {
+        // Hole 9's wall goes back and forth along x (-11.5 to 12.5) at z 14.5, crossing the fairway as the shot passes.
+        string[] values = Play("GC01_Hole09", "get MoveOnPath.transform.position", "frames 40", "get MoveOnPath.transform.position",
+            "wait 8", "get GolfBall.transform.position", "get MoveOnPath.Reverse", "get MoveOnPath.transform.position",
+            "frames 30", "get MoveOnPath.transform.position");
+
+        Assert.True(Vector(values[1])[0] > Vector(values[0])[0]); // moving toward +x
+        Assert.True(Vector(values[2])[2] < 14.3f, values[2]); // stopped at the wall
+        Assert.Equal("True", values[3]); // turned at the far end
+        Assert.True(Vector(values[5])[0] < Vector(values[4])[0]); // and coming back
     }
 }

@@ -143,6 +143,7 @@ namespace UnityEngine
                 Component component = prefab.AddComponent(type);
                 if (!s_cache.TryGetValue(key, out List<Object> owners)) s_cache[key] = owners = new List<Object>();
                 owners.Add(component);
+                owners.Add(prefab.transform);
                 // The root's further components ("m_Components", each named by its "m_Script"), added before any is
                 // filled, so that a reference to this prefab's own path picks its component of the field's type.
                 var parts = new List<KeyValuePair<Component, string>> { new KeyValuePair<Component, string>(component, json) };
