@@ -93,4 +93,17 @@ public class CourseObjectTests
         Assert.Equal("True", values[3]); // turned at the far end
         Assert.True(Vector(values[5])[0] < Vector(values[4])[0]); // and coming back
     }
+
+    [Theory]
+    [InlineData("GC01_Hole07")] // the rain's instance goes with its object
+    [InlineData("GC01_Hole08")] // the switcher's mapping goes when it is disabled
+    public void WeatherAndSwitchedSurfaceEndWithTheirHole(string scene)
+    {
+        string[] values = Play(scene, "wait 7", "call GameUI.LoadSceneWithFade GC01_Hole01", "wait 5",
+            "press Shoot", "axis AimHoriz -0.45", "frames 10", "axis AimHoriz 0", "axis AimVert -0.88", "wait 1",
+            "press Shoot", "axis AimVert 0", "wait 8", "get GolfBall.transform.position");
+
+        float[] ball = Vector(values[^1]);
+        Assert.True(ball[1] < 1f && System.Math.Abs(ball[2] - 21.5f) < 0.1f, values[^1]); // hole 1's shot holes in one again
+    }
 }
