@@ -69,7 +69,13 @@ public static class Prefabs
     public static bool AllowPlaceholder(object owner, string field, System.Type type) =>
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
         !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) &&
-        !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type) && !typeof(CourseData).IsAssignableFrom(type);
+        !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type) && !typeof(CourseData).IsAssignableFrom(type) &&
+        !OptionalChallengePart(owner, type);
+
+    /// <summary>A challenge's parts that its code does without when unset: cut cameras, a path chained on, a moving path.</summary>
+    static bool OptionalChallengePart(object owner, System.Type type) =>
+        (owner is OrbPathTrigger || owner is TimedMultiCollectTrigger || owner is LavaSwitch || owner is TronBubbleSwitch) &&
+        (type == typeof(CutCamera) || type == typeof(OrbPathTrigger) || type == typeof(MoveOnPath));
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>
     public static void Complete(Object placeholder)
@@ -180,6 +186,9 @@ public static class Prefabs
                 fail.Animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] {
                     SceneBuilder.AnimatorController("Replay", 0.5f, (0.5f, "FinishReplayAnim")).animationClips[0],
                     SceneBuilder.AnimatorController("LevelLoad", 0.5f, (0.5f, "FinishLevelLoadAnim")).animationClips[0] } };
+                break;
+            case TronBubbleSwitch tron when tron.Renderer != null && tron.Renderer.sharedMaterial == null: // its glow's own material
+                tron.Renderer.sharedMaterial = new Material((Shader)null) { name = tron.name };
                 break;
             case MapConnector connector:
                 connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };

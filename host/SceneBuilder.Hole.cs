@@ -76,6 +76,7 @@ public static partial class SceneBuilder
                     Engine.Prepare(part);
                 }
         int stars = 0;
+        Transform challenge = null;
         foreach (PropData prop in props)
         {
             prop.Load();
@@ -83,6 +84,7 @@ public static partial class SceneBuilder
             copy.transform.localScale = prop.localScale;
             copy.PropIndexInCategory = prop.propIndexInCategory;
             copy.PropIDInWorld = prop.PropIDInWorld;
+            ParentChallengeOrb(copy, ref challenge);
             Star star = copy.GetComponent<Star>();
             if (star != null && stars < hole.StarFlags.Count)
                 star.Flag = hole.StarFlags[stars++];
