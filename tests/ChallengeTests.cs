@@ -5,6 +5,8 @@ using Xunit;
 /// <summary>
 /// Timed challenges on the challenge hole (GC01_Challenge): a timed-hole starter stands by the tee, the first shot flies
 /// through it; sinking the ball within its time sets its flag and spawns a star, running out of time offers a retry.
+/// The second challenge hole (GC01_Challenge2) holds the pad challenges (multi-collect, orb path, lava), a tron bubble
+/// switch and a stroke limit whose overrun fails the level.
 /// </summary>
 public class ChallengeTests
 {
@@ -99,5 +101,121 @@ public class ChallengeTests
         string[] values = Values(output);
         Assert.Equal(new[] { "False", "1000003" }, values); // 1 s intro, 3 s countdown and 999999 s
         Assert.DoesNotContain("view: FailChallengeUI", output);
+    }
+
+    // The second challenge hole (GC01_Challenge2): along the line from the tee a tron bubble switch, then a multi-collect
+    // pad with its two orbs; aside, a lava switch's pad and an orb path's pad with its two orbs. Its stroke limit is 1.
+    static readonly string[] LoadChallengeHole2 = { "wait 3", "call GameUI.LoadSceneWithFade GC01_Challenge2", "wait 5" };
+
+    static string[] StraightShot(string power) => new[] { "press Shoot", "axis AimVert " + power, "wait 1", "press Shoot", "axis AimVert 0", "wait 3" };
+
+    [Fact]
+    public void MultiCollectPadStopsTheBallAndCollectingAllOrbsInTimeSavesFlagAndStar()
+    {
+        string saves = SavesAfterTutorial();
+        string output = GameProcess.RunIn(saves, Commands(LoadChallengeHole2, StraightShot("-0.35"),
+            new[] { "get GolfBall.transform.position", "get InGameView.ChallengeTimerText.gameObject.activeSelf", "get MultiCollectOrb[1].gameObject.activeSelf" },
+            StraightShot("-0.3"), new[] { "get Star.transform.position", "show" }));
+
+        string[] values = Values(output);
+        Assert.Equal(new[] { "(0.9, 1.3, 6.5)", "True", "True" }, values[..3]); // the pad caught the ball at its centre
+        Assert.Contains("view: SecretFoundUI", output); // the star spawned where the ball took the last orb
+        Assert.Contains("GC01_Challenge2_Orbs:1", System.IO.File.ReadAllText(System.IO.Path.Combine(saves, "saves\\gamesave.sav")));
+        string again = GameProcess.RunIn(saves, Commands(LoadChallengeHole2, new[] { "get TimedMultiCollectTrigger.name" }));
+        Assert.Contains("no active TimedMultiCollectTrigger", again);
+    }
+
+    [Fact]
+    public void MissedOrbsLetTheTimeRunOutAndRetryStartsTheCollectionAgain()
+    {
+        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2, StraightShot("-0.35"), new[]
+        {
+            "wait 9", "show", "call FailChallengeUI.RetryChallenge", "wait 1", "get GolfBall.transform.position",
+            "get MultiCollectOrb[1].gameObject.activeSelf", "get InGameView.ChallengeTimerText.gameObject.activeSelf",
+        }));
+
+        Assert.Contains("view: FailChallengeUI", output);
+        Assert.DoesNotContain("view: SecretFoundUI", output);
+        Assert.Equal(new[] { "(0.9, 1.4, 6.5)", "True", "True" }, Values(output)); // back where the pad caught it, orbs out, timer running
+    }
+
+    [Fact]
+    public void TronBubbleSwitchStartsItsRotatorWhenTheBallRollsThrough()
+    {
+        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2,
+            new[] { "get TronBubbleSwitch.Rotator.enabled" }, StraightShot("-0.15"), new[] { "get TronBubbleSwitch.Rotator.enabled", "get GolfBall.transform.position" }));
+
+        string[] values = Values(output);
+        Assert.Equal(new[] { "False", "True" }, values[..2]);
+        Assert.Equal("(0.7, 1.3, 2.9)", values[2]); // rolled on past it: with no path to put back, the ball is not stopped
+    }
+
+    [Fact]
+    public void LavaSwitchRaisesTheLavaRunsItsTimerAndWithoutAChallengeObjectFailsWithARetry()
+    {
+        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2, new[]
+        {
+            "call GameplayActivator[1].Activate GolfBall_0", "get GolfBall.transform.position", "get DeadGround.DeathGround.activeSelf",
+            "get InGameView.ChallengeTimerText.gameObject.activeSelf", "wait 9", "show", "call FailChallengeUI.RetryChallenge", "wait 1",
+            "get GolfBall.transform.position", "get DeadGround.DeathGround.activeSelf", "get InGameView.ChallengeTimerText.gameObject.activeSelf",
+        }));
+
+        Assert.Contains("view: FailChallengeUI", output);
+        Assert.Equal(new[] { "(-2.5, 1.3, 8.0)", "True", "True", "(-2.5, 1.3, 8.0)", "True", "True" }, Values(output));
+    }
+
+    [Fact]
+    public void OrbPathCollectedByOneShotFromItsPadSpawnsTheStarAtItsSpotAndSavesTheFlag()
+    {
+        string saves = SavesAfterTutorial();
+        string output = GameProcess.RunIn(saves, Commands(LoadChallengeHole2,
+            new[] { "call GameplayActivator[2].Activate GolfBall_0", "wait 1", "get OrbPathOrb[1].gameObject.activeSelf" },
+            StraightShot("-0.3"), new[] { "get Star.transform.position", "show" }));
+
+        Assert.Equal(new[] { "True", "(-2.5, 1.8, 13.0)" }, Values(output)); // the orbs shown by the activation; the star at the pad
+        Assert.Contains("view: SecretFoundUI", output);
+        Assert.Contains("GC01_Challenge2_OrbPath:1", System.IO.File.ReadAllText(System.IO.Path.Combine(saves, "saves\\gamesave.sav")));
+        string again = GameProcess.RunIn(saves, Commands(LoadChallengeHole2, new[] { "get OrbPathTrigger.name" }));
+        Assert.Contains("no active OrbPathTrigger", again);
+    }
+
+    [Fact]
+    public void OrbPathTimesOutAfterItsFirstOrbAndOffersARetry()
+    {
+        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2, new[]
+        {
+            "call GameplayActivator[2].Activate GolfBall_0", "wait 1", "call OrbPathOrb.OnTriggerEnter GolfBall_0",
+            "get InGameView.ChallengeTimerText.gameObject.activeSelf", "wait 7", "show",
+        }));
+
+        Assert.Equal(new[] { "True" }, Values(output));
+        Assert.Contains("view: FailChallengeUI", output);
+        Assert.DoesNotContain("view: SecretFoundUI", output);
+    }
+
+    [Fact]
+    public void SinkingOverTheStrokeLimitShowsFailLevelAndReplayPutsTheBallBackOnTheTee()
+    {
+        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2, StraightShot("-0.08"), StraightShot("-0.08"), new[]
+        {
+            "get InGameView._player.NumShotsThisHole", "call GolfBall.EnterHole Hole true", "wait 3", "show",
+            "call FailLevelUI.OnReplay", "wait 1", "get GolfBall.transform.position", "get InGameView._player.NumShotsThisHole", "show",
+        }));
+
+        int replay = output.IndexOf("RetryHole");
+        Assert.Contains("view: FailLevelUI", output.Substring(0, replay));
+        Assert.DoesNotContain("view: CompleteLevelUI", output);
+        Assert.Equal(new[] { "2", "(0.5, 1.3, 0.5)", "0" }, Values(output));
+        Assert.DoesNotContain("view: FailLevelUI", output.Substring(replay));
+    }
+
+    [Fact]
+    public void SinkingWithinTheStrokeLimitWins()
+    {
+        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2, StraightShot("-0.08"),
+            new[] { "call GolfBall.EnterHole Hole true", "wait 3", "show" }));
+
+        Assert.Contains("view: CompleteLevelUI", output);
+        Assert.DoesNotContain("view: FailLevelUI", output);
     }
 }
