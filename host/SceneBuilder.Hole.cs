@@ -42,6 +42,11 @@ public static partial class SceneBuilder
         SphereCollider cupTrigger = cup.gameObject.AddComponent<SphereCollider>();
         cupTrigger.isTrigger = true;
         cupTrigger.radius = 0.5f;
+        // The cup's bottom, as the hole's model holds one: a ball that drops in fast keeps its physics and stops there.
+        GameObject bottom = new GameObject("CupBottom");
+        bottom.transform.SetParent(cup.transform, false);
+        bottom.transform.localPosition = new Vector3(0, -0.7f, 0);
+        bottom.AddComponent<BoxCollider>().size = new Vector3(1, 0.1f, 1);
         string file = TerrainHelper.GetPath(scene + "_" + TerrainName);
         if (File.Exists(file))
         {
@@ -54,6 +59,20 @@ public static partial class SceneBuilder
         BuildDeadGround();
         if (scene == GameData.TutorialScene)
             BuildTutorial(root);
+        else
+            BuildHoleTitle(start.transform);
+    }
+
+    /// <summary>
+    /// The hole's title projected on the ground before the tee (ProjectedText with no text of its own shows the hole's
+    /// name) and a TutorialHandler, each with no tutorial card of its own unless the scene gives one.
+    /// </summary>
+    static void BuildHoleTitle(Transform tee)
+    {
+        ProjectedText title = Engine.CreateSceneObject<ProjectedText>("ProjectedText");
+        title.transform.position = tee.position + tee.forward * 3;
+        title.Camera = Engine.CreateSceneObject<Camera>("Camera", title.transform); // the dissolve's camera (no placeholder: a singleton type)
+        Engine.CreateSceneObject<TutorialHandler>("TutorialHandler");
     }
 
     /// <summary>

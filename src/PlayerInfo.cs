@@ -316,7 +316,7 @@ public class PlayerInfo
     }
 
     public bool Dead => Ball != null && Ball.Dead;
-    public bool BallInHole => Ball != null && Ball.InHole();
+    public bool BallInHole => Ball != null && Ball.GotHole;
     public int NumKills => Ball.NumKills;
 
     public void RecordHoleInfo(int courseIndex, int holeIndex)

@@ -104,4 +104,20 @@ public class CameraTests
         Assert.Equal(impact[2], Vector(bounces[0])[2], 0.2f); // starts where the flight meets the ground
         Assert.True(Vector(bounces[^1])[2] > impact[2] + 0.3f, values[3]); // and rolls on from there
     }
+
+    [Fact]
+    public void AfterHolingOutInSplitScreenThePlayerSpectatesTheBallStillInPlay()
+    {
+        string[] lines = GameProcess.Run(BattleTests.SplitScreenOnHole1(false).Concat(BattleTests.Player0HoleInOne).Concat(new[]
+        {
+            "get PlayerCamera[0].SpectatingPlayer", "get PlayerCamera[0].LookTarget.position",
+            "press SpectateNext 0", "frames 2", "get PlayerCamera[0].SpectatingPlayer.Index", "get PlayerCamera[0].LookTarget.position", "show",
+            // With one other player still playing, the previous one is the same player.
+            "press SpectatePrev 0", "frames 2", "get PlayerCamera[0].SpectatingPlayer.Index",
+        }).ToArray()).Split('\n').Select(l => l.Trim()).ToArray();
+        int at = System.Array.IndexOf(lines, "null");
+        Assert.Equal(new[] { "null", "(0.5, 0.7, 21.5)", "1", "(0.5, 1.3, 0.5)" }, lines.Skip(at).Take(4)); // from the cup to the tee
+        Assert.Contains("text: SpectatorText: Player 1", lines);
+        Assert.Equal("1", lines[lines.Length - 2]);
+    }
 }

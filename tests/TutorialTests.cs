@@ -184,4 +184,19 @@ public class TutorialTests
         Assert.Equal(lines[^4], lines[^2]); // back at its launch point
         Assert.Equal("9", lines[^1]);
     }
+
+    [Fact]
+    public void AHoleShowsItsTitleOnTheGroundThenFadesItWithoutATutorialCard()
+    {
+        string saves = GameProcess.NewSaveFolder();
+        GameProcess.RunIn(saves, "wait 1", "call GameData.set_CompletedTutorial true");
+        string[] lines = Lines(GameProcess.RunIn(saves, "wait 3", "call GameUI.LoadSceneWithFade GC01_Hole01", "wait 2",
+            "get ProjectedText.MainText.text", "get ProjectedText.Tutorial", "get TutorialHandler.Tutorial",
+            "get ProjectedText.Projector.PropertiesUpdated", "wait 2", "get ProjectedText.Projector.PropertiesUpdated",
+            "wait 4", "get ProjectedText", "get GameUI.TutorialUI.gameObject.activeSelf"));
+        int at = System.Array.IndexOf(lines, "Hole 1");
+        Assert.Equal(new[] { "Hole 1", "null", "null" }, lines[at..(at + 3)]); // the hole's name; no card for either
+        Assert.True(int.Parse(lines[at + 4]) > int.Parse(lines[at + 3])); // fading
+        Assert.Equal(new[] { "null", "False" }, lines[^2..]); // gone after its fade; no card shown
+    }
 }
