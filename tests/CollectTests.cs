@@ -54,6 +54,71 @@ public class CollectTests
         commands.Add("show");
         string output = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
         Assert.Contains("no active Star", output);
-        Assert.Contains("text: StarsText: 1\n", output);
+    }
+
+    /// <summary>On the map: hole 1 and hole 2 (the course's boss hole) completed, time for the boss reveal's tour, then up to hole 3.</summary>
+    static readonly string[] BossHoleCompletedOnMap = {
+        "wait 2", "call OverworldPlayer.CompleteCurrentNode true", "wait 4",
+        "axis MoveHoriz 1", "wait 0.2", "axis MoveHoriz 0", "wait 2",
+        "call OverworldPlayer.CompleteCurrentNode true", "wait 9",
+        "axis MoveVert 1", "wait 0.2", "axis MoveVert 0", "wait 2" };
+
+    /// <summary>Hole 3's shot that ends on its gem (x 1.5, z 11.5).</summary>
+    static readonly string[] ShotOverGem = {
+        "press Shoot", "axis AimHoriz 0.15", "frames 5", "axis AimHoriz 0", "axis AimVert -0.6", "wait 1", "press Shoot", "axis AimVert 0", "wait 3" };
+
+    [Fact]
+    public void GemShowsAfterItsBossHoleAndIsCollectedSavedAndCounted()
+    {
+        string saves = SavesAfterTutorial();
+        // Before hole 2 is complete hole 3 has no gem to collect.
+        var commands = LoadHole("GC01_Hole03");
+        commands.Add("get SpecialCollectible.Flag.Name");
+        string locked = GameProcess.RunIn(saves, commands.ToArray());
+        Assert.Contains("no active SpecialCollectible", locked);
+
+        // Completing the boss hole on the map shows the gem on hole 3's node; played from there, the ball collects it.
+        commands = new List<string>(BossHoleCompletedOnMap) { "get OverworldPlayer.CurrentNode.Collectible", "call OverworldUI.PlayLevel", "wait 4" };
+        commands.AddRange(ShotOverGem);
+        commands.Add("show");
+        string played = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
+        Assert.Contains("CollectiblePrefab(Clone) (SpecialCollectible)", played);
+        Assert.Contains("view: GemFoundUI", played);
+        Assert.Contains("text: CollectiblesText: 1\n", played);
+
+        // After a restart the map counts it and the node shows no gem any more.
+        string after = GameProcess.RunIn(saves, "wait 2", "get OverworldPlayer.CurrentNode.name", "get OverworldPlayer.CurrentNode.Collectible", "show").Replace("\r", "");
+        Assert.Contains("GC01_Hole03\nnull\n", after);
+        Assert.Contains("text: CollectibleCountText: 1/1", after);
+    }
+
+    /// <summary>Hole 3's shot to its right that rolls through both jars (at z 8.3 and 9.3).</summary>
+    static readonly string[] ShotThroughJars = {
+        "press Shoot", "axis AimHoriz 0.45", "frames 10", "axis AimHoriz 0", "axis AimVert -0.5", "wait 1", "press Shoot", "axis AimVert 0", "wait 2" };
+
+    [Fact]
+    public void JarsSmashedByOneShotGiveTheirStarAndAchievementAndOnlyThePlainJarComesBack()
+    {
+        string saves = SavesAfterTutorial();
+        var commands = LoadHole("GC01_Hole03");
+        commands.AddRange(ShotThroughJars);
+        commands.AddRange(new[] { "get Star.name", "show", "call InGameView.ResetHole", "wait 2", "get SmashObject.name", "get SmashObject.Renderer.enabled" });
+        string output = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
+        // The star jar spawns its star; two jars in one shot complete the achievement.
+        Assert.Contains("Star(Clone)\n", output);
+        Assert.Contains("text: Title: Jar Smasher", output);
+        // The hole's reset brings back the plain jar only: the star jar is gone for good.
+        Assert.Contains("Jar(Clone)\nTrue\n", output);
+        Assert.DoesNotContain("StarJar(Clone)", output);
+
+        string save = System.IO.File.ReadAllText(System.IO.Directory.GetFiles(saves, "*gamesave.sav", System.IO.SearchOption.AllDirectories)[0]);
+        Assert.Contains("GC01_Hole03_Jar:1", save);
+        Assert.Contains("ACH_SmashJars:1", save);
+        commands = LoadHole("GC01_Hole03");
+        commands.AddRange(new[] { "get SmashObject.name", "show" });
+        string after = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
+        Assert.Contains("\nJar(Clone)\n", after);
+        Assert.Contains("text: StarsText: 1\n", after); // the star jar's flag is the hole's star
+        Assert.DoesNotContain("StarJar(Clone)", after);
     }
 }

@@ -78,7 +78,8 @@ public class OverworldTests
             // With one world unlocked the map screen offers nowhere else to go.
             "call OverworldUI.OnShowMapScreen", "wait 1", Push("UIHorizontal", 1, "-1"), "get MapScreenUI.TravelButton.gameObject.activeSelf",
             "call MapScreenUI.OnExit", "wait 1", "get OverworldPlayer.DisableMovement",
-            CompleteNode, Push("MoveHoriz", 1), CompleteNode, Push("MoveVert", 1), CompleteNode, Push("MoveHoriz", 1),
+            // Hole 2 is the course's boss hole: after its reveal the camera tours the holes whose gems it unlocks.
+            CompleteNode, Push("MoveHoriz", 1), CompleteNode, "wait 5", Push("MoveVert", 1), CompleteNode, Push("MoveHoriz", 1),
             "get OverworldPlayer.CurrentNode.name",
             // The warp's hole takes the ball to the other world, and the map screen's fast travel brings it back.
             "call OverworldUI.PlayLevel", "wait 4", "get OverworldPlayer.CurrentNode.name", "get GameScene.CurrentHole.IsMapLevel",
