@@ -69,7 +69,8 @@ public static class Prefabs
     public static bool AllowPlaceholder(object owner, string field, System.Type type) =>
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
         !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) &&
-        !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type) && !typeof(CourseData).IsAssignableFrom(type);
+        !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type) && !typeof(CourseData).IsAssignableFrom(type) &&
+        !(owner is TerrainProp && field == nameof(TerrainProp.Block)); // a tree's block is the one the terrain places it on
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>
     public static void Complete(Object placeholder)
@@ -198,6 +199,10 @@ public static class Prefabs
                 touch.radius = 0.75f;
                 star.Collider = touch;
                 Engine.Prepare(star); // its graphics and collect effect
+                break;
+            case TerrainProp tree when tree.MainMesh == null: // a tree of the terrain: the ball passes through it on its layer
+                tree.gameObject.layer = LayerMask.NameToLayer("Tree");
+                Engine.Prepare(tree); // its mesh, effects and star spawn point
                 break;
             case SpecialCollectible gem when gem.Collider == null: // a gem too
                 SphereCollider gemTouch = gem.gameObject.AddComponent<SphereCollider>();

@@ -28,6 +28,8 @@ public static partial class SceneBuilder
         foreach (TerrainTile tile in config.TerrainTiles)
             if (tile.Block != null)
                 Prefabs.Complete(tile.Block);
+        foreach (TerrainProp tree in config.TerrainTrees)
+            Prefabs.Complete(tree);
         // The scene's own objects stand at its root: the GameScene object that root belongs to hands over to the kept one.
         GameObject terrainObj = new GameObject(TerrainName);
         BlockyTerrain terrain = terrainObj.AddComponent<BlockyTerrain>();

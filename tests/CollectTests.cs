@@ -121,4 +121,29 @@ public class CollectTests
         Assert.Contains("text: StarsText: 1\n", after); // the star jar's flag is the hole's star
         Assert.DoesNotContain("StarJar(Clone)", after);
     }
+
+    /// <summary>Hole 5's straight shot, through the star tree that its terrain file puts on a block (x 0.9, z 5.5).</summary>
+    static readonly string[] ShotThroughTree = { "press Shoot", "axis AimVert -0.5", "wait 1", "press Shoot", "axis AimVert 0", "wait 1" };
+
+    [Fact]
+    public void StarTreeHitByBallSpawnsItsStarOnce()
+    {
+        string saves = SavesAfterTutorial();
+        var commands = LoadHole("GC01_Hole05");
+        commands.AddRange(ShotThroughTree);
+        commands.Add("get Star.name");
+        string first = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
+        Assert.Contains("GA: ClippedTree\n", first);
+        Assert.Contains("\nStar(Clone)\n", first);
+
+        // After a restart the tree's star is the hole's, counted; the tree still stands but gives no second star.
+        commands = LoadHole("GC01_Hole05");
+        commands.Add("show");
+        commands.AddRange(ShotThroughTree);
+        commands.Add("get Star.name");
+        string second = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
+        Assert.Contains("text: StarsText: 1\n", second);
+        Assert.Contains("GA: ClippedTree\n", second);
+        Assert.Contains("no active Star", second);
+    }
 }
