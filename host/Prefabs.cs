@@ -215,6 +215,10 @@ public static class Prefabs
                 star.Collider = touch;
                 Engine.Prepare(star); // its graphics and collect effect
                 break;
+            case TerrainProp tree when tree.MainMesh == null: // a tree of the terrain: the ball passes through it on its layer
+                tree.gameObject.layer = LayerMask.NameToLayer("Tree");
+                Engine.Prepare(tree); // its mesh, effects and star spawn point
+                break;
             case SpecialCollectible gem when gem.Collider == null: // a gem too
                 SphereCollider gemTouch = gem.gameObject.AddComponent<SphereCollider>();
                 gemTouch.isTrigger = true;
