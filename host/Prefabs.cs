@@ -71,6 +71,7 @@ public static class Prefabs
         !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) && !typeof(TerrainBlock).IsAssignableFrom(type) &&
         !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type) && !typeof(CourseData).IsAssignableFrom(type) &&
         !OptionalChallengePart(owner, type) &&
+        !(field == "SkipButton" && owner is CreditsUI credits && credits.transform.parent != null) && // only the end credits skip; a menu's run until Back
         !(type == typeof(TutorialData) && (owner is ProjectedText || owner is TutorialHandler)); // no card unless one is given
 
     /// <summary>A challenge's parts that its code does without when unset: cut cameras, a path chained on, a moving path.</summary>
@@ -164,6 +165,9 @@ public static class Prefabs
                 break;
             case UnityEngine.UI.ScrollRect scroller:
                 scroller.content = Engine.CreateSceneObject("Content", scroller.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+                break;
+            case UnityEngine.UI.Image logo when logo.name == "Logo" && logo.transform.parent.GetComponent<MainMenuView>() != null:
+                logo.gameObject.AddComponent<Coffee.UIExtensions.UITransitionEffect>(); // the title logo's reveal
                 break;
             case DotMenuButton dot: // a dot is its image
                 dot.Image = dot.gameObject.AddComponent<UnityEngine.UI.Image>();

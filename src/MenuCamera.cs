@@ -240,8 +240,8 @@ public class MenuCamera : MonoBehaviour
 			transform.position = currentPos;
 
 			// Coming back from a single player course skips the title screen. Split screen and
-			// pass and play still return to it.
-			if (GameScene.LastCourse != null && !GameScene.IsSplitScreen && !GameScene.InPassAndPlay)
+			// pass and play still return to it, as does a menu that GameUI opened on its title.
+			if (GameScene.LastCourse != null && !GameScene.IsSplitScreen && !GameScene.InPassAndPlay && GameUI.Instance.MapSelectorUI != null)
 			{
 				InMainMenu = false;
 			}

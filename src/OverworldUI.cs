@@ -130,8 +130,9 @@ public class OverworldUI : View
 
     private void OnSceneChanged()
     {
-        // Only map levels host this screen, and coroutines cannot start on an inactive object.
-        if (GameScene.CurrentHole.IsMapLevel && gameObject.activeSelf)
+        // Only map levels host this screen, and coroutines cannot start on an inactive object; leaving the map,
+        // GameUI has already put this screen away, and a scene without a hole is not read.
+        if (gameObject.activeSelf && GameScene.CurrentHole.IsMapLevel)
         {
             StartCoroutine(InitWhenManagerReady());
         }

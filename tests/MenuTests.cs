@@ -143,4 +143,53 @@ public class MenuTests
         Assert.Contains("False\n", shows[^2].Replace("\r", ""));
         Assert.Contains("view: CompleteLevelUI", shows[^1]);
     }
+
+    static string SavesOnTheMap()
+    {
+        string saves = GameProcess.NewSaveFolder();
+        GameProcess.RunIn(saves, "wait 1", "call GameData.set_CompletedTutorial true");
+        return saves;
+    }
+
+    [Fact]
+    public void LeavingTheMapForTheMenuSceneOpensTheTitleAndItsCourseSelectorGoesBackToIt()
+    {
+        string output = GameProcess.RunIn(SavesOnTheMap(), "wait 4", "call GameUI.LoadSceneWithFade SplashScreen", "wait 4", "show",
+            "call MainMenuView.OnNewGame", "wait 3", "show", "call MapSelectorView.BackToMainMenu", "wait 3", "show");
+
+        string[] shows = output.Split("scene: ");
+        Assert.StartsWith("SplashScreen", shows[1]);
+        Assert.Contains("view: MainMenuView", shows[1]);
+        Assert.Contains("view: MapSelectorView", shows[2]);
+        Assert.Contains("view: MainMenuView", shows[3]);
+        Assert.DoesNotContain("Error", output);
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    [Fact]
+    public void AfterAHoleFromTheMapTheMenuSceneSkipsTheTitleForTheCourseSelector()
+    {
+        string output = GameProcess.RunIn(SavesOnTheMap(), "wait 4", "call OverworldUI.PlayLevel", "wait 4",
+            "call InGameView.OnBackToMenu false", "wait 5", "call GameScene.LoadHole SplashScreen", "wait 5", "show",
+            "get MenuCamera.InMainMenu");
+
+        Assert.Contains("view: MapSelectorView", output);
+        Assert.DoesNotContain("view: MainMenuView", output);
+        Assert.EndsWith("False\n", output.Replace("\r", ""));
+        Assert.DoesNotContain("Error", output);
+    }
+
+    [Fact]
+    public void MapPauseMenuCreditsRollUntilBackAndReturnToThePauseMenu()
+    {
+        string output = GameProcess.RunIn(SavesOnTheMap(), "wait 4", "press Pause", "frames 3", "call OverworldUI.OnShowCredits",
+            "wait 8", "show", "call CreditsUI.OnBack", "frames 2", "get OverworldUI.MenuContents.activeSelf", "show");
+
+        string[] shows = output.Split("scene: ");
+        Assert.Contains("view: CreditsUI", shows[1]);
+        Assert.DoesNotContain("view: CreditsUI", shows[2]);
+        Assert.StartsWith("DEV_AdventureMap", shows[2]);
+        Assert.Contains("True\n", output.Replace("\r", ""));
+        Assert.DoesNotContain("Error", output);
+    }
 }
