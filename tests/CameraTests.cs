@@ -120,4 +120,22 @@ public class CameraTests
         Assert.Contains("text: SpectatorText: Player 1", lines);
         Assert.Equal("1", lines[lines.Length - 2]);
     }
+    [Fact]
+    public void CompletingTheMultiCollectCutsToItsCameraAndBlendsBackToTheBall()
+    {
+        // Hole GC01_Challenge2: the multi-collect pad's completion camera is the cut camera prop at (0.9, 7.3, 3.5); its
+        // cut blends in over 1 s, rests 2 s, blends out over 1 s.
+        var commands = new List<string> { "wait 3", "call GameUI.LoadSceneWithFade GC01_Challenge2", "wait 5" };
+        foreach (string power in new[] { "-0.35", "-0.3" }) // onto the pad, then through its orbs
+            commands.AddRange(new[] { "press Shoot", "axis AimVert " + power, "wait 1", "press Shoot", "axis AimVert 0", "wait 2" });
+        commands.AddRange(new[] { "get PlayerCamera.CameraHolder.position", "get PlayerCamera.CameraHolder.parent.name",
+            "wait 2.5", "get PlayerCamera.CameraHolder.parent.name", "get PlayerCamera.CameraHolder.position" });
+        string output = GameProcess.RunIn(SavesAfterTutorial(), commands.ToArray());
+        string[] lines = output.Replace("\r", "").Split('\n');
+
+        int at = System.Array.IndexOf(lines, "(0.9, 7.3, 3.5)");
+        // Resting at the cut camera, the holder let go of the rig; then back on the rig, away from the cut camera.
+        Assert.Equal(new[] { "null", "PlayerCamera" }, lines[(at + 1)..(at + 3)]);
+        Assert.NotEqual("(0.9, 7.3, 3.5)", Values(output)[^1]);
+    }
 }
