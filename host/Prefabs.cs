@@ -70,7 +70,7 @@ public static class Prefabs
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
         !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) && !typeof(TerrainBlock).IsAssignableFrom(type) &&
         !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type) && !typeof(CourseData).IsAssignableFrom(type) &&
-        !OptionalChallengePart(owner, type) &&
+        !OptionalChallengePart(owner, type) && !(owner is CameraTarget && type == typeof(CutCamera)) && // no intro cut unless one is given
         !(type == typeof(TutorialData) && (owner is ProjectedText || owner is TutorialHandler)); // no card unless one is given
 
     /// <summary>A challenge's parts that its code does without when unset: cut cameras, a path chained on, a moving path.</summary>

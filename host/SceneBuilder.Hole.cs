@@ -103,7 +103,7 @@ public static partial class SceneBuilder
                     Engine.Prepare(part);
                 }
         int stars = 0;
-        Transform challenge = null;
+        Transform challenge = null, cameraPath = null;
         foreach (PropData prop in props)
         {
             prop.Load();
@@ -112,6 +112,7 @@ public static partial class SceneBuilder
             copy.PropIndexInCategory = prop.propIndexInCategory;
             copy.PropIDInWorld = prop.PropIDInWorld;
             ParentChallengeOrb(copy, ref challenge);
+            ParentCameraPathNode(copy, ref cameraPath);
             Star star = copy.GetComponent<Star>();
             if (star != null && stars < hole.StarFlags.Count)
                 star.Flag = hole.StarFlags[stars++];

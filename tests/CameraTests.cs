@@ -138,4 +138,23 @@ public class CameraTests
         Assert.Equal(new[] { "null", "PlayerCamera" }, lines[(at + 1)..(at + 3)]);
         Assert.NotEqual("(0.9, 7.3, 3.5)", Values(output)[^1]);
     }
+    [Fact]
+    public void TheHolesIntroPathFliesFromItsFirstNodeToThePlayViewThenHandsOverToTheBall()
+    {
+        // Hole 9's camera path (a CameraTarget with its spline over 2 s): nodes at z 26 and z 12 over the fairway, then the
+        // view of the ball on the tee, where the last node is moved.
+        var commands = new List<string> { "wait 3", "call GameUI.LoadSceneWithFade GC01_Hole09", "wait 0.6" };
+        foreach (string wait in new[] { "wait 0.5", "wait 0.5", "wait 0.5", "wait 1.5", "wait 0" })
+            commands.AddRange(new[] { "get PlayerCamera.CameraHolder.position", "get PlayerCamera.IntroCameraFinished", wait });
+        commands.AddRange(new[] { "get PlayerCamera.CameraHolder.parent.name", "get PlayerCamera.LookTarget.position" });
+        string output = GameProcess.RunIn(SavesAfterTutorial(), commands.ToArray());
+        string[] values = Values(output);
+
+        float[][] path = Enumerable.Range(0, 5).Select(i => Vector(values[2 * i])).ToArray();
+        Assert.True(path[0][2] > 20 && path[0][1] < 13, values[0]); // near the first node, behind the cup
+        Assert.True(path.Zip(path.Skip(1), (a, b) => b[2] <= a[2]).All(on => on), string.Join(" ", values)); // flying back to the tee
+        Assert.Equal(new[] { "False", "True" }, new[] { values[1], values[^2] });
+        Assert.True(path[4][2] < -25 && path[4][1] > 30, values[8]); // at the play view, above and behind the ball
+        Assert.Contains("PlayerCamera\n(0.5, 1.3, 0.5)", output.Replace("\r", "")); // the holder back on the rig, which looks at the ball
+    }
 }
