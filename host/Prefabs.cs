@@ -70,7 +70,7 @@ public static class Prefabs
         !typeof(PlayerStart).IsAssignableFrom(type) && !typeof(BaseHole).IsAssignableFrom(type) &&
         !typeof(GolfBall).IsAssignableFrom(type) && !typeof(BlockyTerrain).IsAssignableFrom(type) && !typeof(TerrainBlock).IsAssignableFrom(type) &&
         !typeof(MapNode).IsAssignableFrom(type) && !typeof(HoleData).IsAssignableFrom(type) && !typeof(CourseData).IsAssignableFrom(type) &&
-        !OptionalChallengePart(owner, type) &&
+        !OptionalChallengePart(owner, type) && !(owner is CameraTarget && type == typeof(CutCamera)) && // no intro cut unless one is given
         !(field == "SkipButton" && owner is CreditsUI credits && credits.transform.parent != null) && // only the end credits skip; a menu's run until Back
         !(type == typeof(TutorialData) && (owner is ProjectedText || owner is TutorialHandler)); // no card unless one is given
 
