@@ -197,6 +197,12 @@ public static class Prefabs
             case TronBubbleSwitch tron when tron.Renderer != null && tron.Renderer.sharedMaterial == null: // its glow's own material
                 tron.Renderer.sharedMaterial = new Material((Shader)null) { name = tron.name };
                 break;
+            case Projector decal when decal.material == null && decal.transform.parent?.GetComponent<MoveHoleExit>() != null: // its spinning mark
+                decal.material = new Material((Shader)null) { name = "MoveHoleExit" };
+                break;
+            case MoveHoleExit exit: // a moving hole steered into it passes through to meet its trigger
+                exit.gameObject.layer = LayerMask.NameToLayer("Ignore Raycast");
+                break;
             case MapConnector connector:
                 connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };
                 connector.TraversableMaterial = new Material((Shader)null) { name = "Traversable" };
