@@ -106,4 +106,31 @@ public class CourseObjectTests
         float[] ball = Vector(values[^1]);
         Assert.True(ball[1] < 1f && System.Math.Abs(ball[2] - 21.5f) < 0.1f, values[^1]); // hole 1's shot holes in one again
     }
+
+    [Fact]
+    public void SnakingBlockSlidesAcrossFairwayAndStopsShot()
+    {
+        // Hole 10's snake runs back and forth along x (-2.5 to 3.5) at z 12.5, a block 4 high and up to 8 long.
+        string[] values = Play("GC01_Hole10", "get SnakingBlock.transform.position", "frames 5", "get SnakingBlock.transform.position",
+            "get SnakingBlock.transform.localScale", "wait 7", "get GolfBall.transform.position");
+
+        Assert.NotEqual(values[0], values[1]); // moving along its path
+        Assert.True(Vector(values[2])[0] > 4f, values[2]); // its head stretched along the path
+        Assert.True(Vector(values[3])[2] < 10.5f, values[3]); // the ball thrown back from its face
+    }
+
+    [Fact]
+    public void MovingHoleSteeredIntoExitLaunchesBallFromThere()
+    {
+        // Hole 11's moving hole lies where the shot lands (z 20.5); pulled back toward the tee it meets its exit at z 16.5,
+        // which launches the ball forward and short; the hole then goes back to its start.
+        string[] values = Play("GC01_Hole11", "wait 2", "axis AimVert -1", "wait 1", "get MoveHoleExit.Decal.transform.localEulerAngles",
+            "wait 2", "axis AimVert 0", "wait 5", "get GolfBall.transform.position", "get PlayerMoveableObject.transform.position",
+            "get GameScene.CurrentPlayer.NumShotsThisHole", "get GameScene.CurrentPlayer.BallInHole");
+
+        Assert.NotEqual(0f, Vector(values[0])[1]); // the exit's mark spins while the ball is in the moving hole
+        float[] ball = Vector(values[1]);
+        Assert.True(ball[2] > 17f && ball[2] < 20f, values[1]); // launched from the exit, landed short of the hole's start
+        Assert.Equal(new[] { "(0.5, 1.0, 20.5)", "1", "False" }, values[2..]);
+    }
 }
