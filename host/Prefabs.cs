@@ -203,6 +203,12 @@ public static class Prefabs
             case MoveHoleExit exit: // a moving hole steered into it passes through to meet its trigger
                 exit.gameObject.layer = LayerMask.NameToLayer("Ignore Raycast");
                 break;
+            case Transform block when block.name == "ChildObject" && block.parent?.GetComponent<TronBlockObstacle>() != null: // the rising block
+                block.gameObject.AddComponent<BoxCollider>();
+                break;
+            case GameObject column when column.name == "ColliderObject" && column.transform.parent?.GetComponent<RockStorm>() != null: // the storm's column
+                column.AddComponent<BoxCollider>().size = new Vector3(2, 10, 2);
+                break;
             case MapConnector connector:
                 connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };
                 connector.TraversableMaterial = new Material((Shader)null) { name = "Traversable" };

@@ -4,8 +4,8 @@ using Xunit;
 
 /// <summary>
 /// Course objects that the holes' terrain files place (TerrainConfig.Props): wind, a falling block, a bouncy wall, a warp
-/// hole, rain, a surface switcher and a moving wall, met by the same shot that holes in one on hole 1 (holes 4 to 9 have
-/// hole 1's ground, tee and cup).
+/// hole, rain, a surface switcher, a moving wall, a snaking block, a moving hole with its exit, a tron block and a rock
+/// storm, met by the same shot that holes in one on hole 1 (holes 4 to 11 have hole 1's ground, tee and cup).
 /// </summary>
 public class CourseObjectTests
 {
@@ -125,12 +125,40 @@ public class CourseObjectTests
         // Hole 11's moving hole lies where the shot lands (z 20.5); pulled back toward the tee it meets its exit at z 16.5,
         // which launches the ball forward and short; the hole then goes back to its start.
         string[] values = Play("GC01_Hole11", "wait 2", "axis AimVert -1", "wait 1", "get MoveHoleExit.Decal.transform.localEulerAngles",
-            "wait 2", "axis AimVert 0", "wait 5", "get GolfBall.transform.position", "get PlayerMoveableObject.transform.position",
+            "get RockStorm.BallCollider.activeSelf", "get RockStorm.MainCollider.activeSelf",
+            "wait 2", "axis AimVert 0", "wait 5", "get RockStorm.BallCollider.activeSelf", "get RockStorm.MainCollider.activeSelf",
+            "get GolfBall.transform.position", "get PlayerMoveableObject.transform.position",
             "get GameScene.CurrentPlayer.NumShotsThisHole", "get GameScene.CurrentPlayer.BallInHole");
 
         Assert.NotEqual(0f, Vector(values[0])[1]); // the exit's mark spins while the ball is in the moving hole
-        float[] ball = Vector(values[1]);
-        Assert.True(ball[2] > 17f && ball[2] < 20f, values[1]); // launched from the exit, landed short of the hole's start
-        Assert.Equal(new[] { "(0.5, 1.0, 20.5)", "1", "False" }, values[2..]);
+        Assert.Equal(new[] { "True", "False", "False", "True" }, values[1..5]); // the storm's colliders swap while it is
+        float[] ball = Vector(values[5]);
+        Assert.True(ball[2] > 17f && ball[2] < 20f, values[5]); // launched from the exit, landed short of the hole's start
+        Assert.Equal(new[] { "(0.5, 1.0, 20.5)", "1", "False" }, values[6..]);
+    }
+
+    [Fact]
+    public void TronBlockFallsAndRisesWhileRockStormColumnComesAndGoes()
+    {
+        // Beside hole 11's fairway: a tron block whose slab slides down, hides, rests and comes back at the top, and a rock
+        // storm whose column's collider is on and off for a second each.
+        var commands = new List<string>();
+        for (int i = 0; i < 16; i++)
+            commands.AddRange(new[] { "frames 10", "get TronBlockObstacle.ChildObject.position",
+                "get TronBlockObstacle.ChildObject.gameObject.activeSelf", "get RockStorm.ColliderObject.activeSelf" });
+        string[] values = Play("GC01_Hole11", commands.ToArray());
+
+        bool rose = false, fell = false, back = false;
+        for (int i = 3; i < values.Length; i += 3)
+        {
+            float change = Vector(values[i])[1] - Vector(values[i - 3])[1];
+            fell |= values[i + 1] == "True" && values[i - 2] == "True" && change < 0; // sliding down while shown
+            rose |= change > 0.5f; // back to the top after its rest
+            back |= rose && values[i + 1] == "True"; // and shown again
+        }
+        Assert.True(fell && rose && back, string.Join(" ", values));
+        Assert.Contains("True", System.Linq.Enumerable.Where(values, (v, i) => i % 3 == 2));
+        Assert.Contains("False", System.Linq.Enumerable.Where(values, (v, i) => i % 3 == 2));
+        Assert.Contains("False", System.Linq.Enumerable.Where(values, (v, i) => i % 3 == 1)); // hidden below its range
     }
 }
