@@ -4,8 +4,9 @@ using Xunit;
 
 /// <summary>
 /// Course objects that the holes' terrain files place (TerrainConfig.Props): wind, a falling block, a bouncy wall, a warp
-/// hole, rain, a surface switcher, a moving wall, a snaking block, a moving hole with its exit, a tron block and a rock
-/// storm, met by the same shot that holes in one on hole 1 (holes 4 to 11 have hole 1's ground, tee and cup).
+/// hole, rain, a surface switcher, a moving wall, a snaking block, a moving hole with its exit, a tron block, a rock
+/// storm and a pair of linked holes, met by the same shot that holes in one on hole 1 (holes 4 to 11 have hole 1's
+/// ground, tee and cup).
 /// </summary>
 public class CourseObjectTests
 {
@@ -160,5 +161,16 @@ public class CourseObjectTests
         Assert.Contains("True", System.Linq.Enumerable.Where(values, (v, i) => i % 3 == 2));
         Assert.Contains("False", System.Linq.Enumerable.Where(values, (v, i) => i % 3 == 2));
         Assert.Contains("False", System.Linq.Enumerable.Where(values, (v, i) => i % 3 == 1)); // hidden below its range
+    }
+
+    [Fact]
+    public void LinkedHolesTakeTurnsBeingOpen()
+    {
+        // Beyond hole 10's snake, a pair of holes (flipping every second) of which one is blocked while the other is open.
+        string[] values = Play("GC01_Hole10", "get LinkedHolePair.Hole1.IsBlocked", "get LinkedHolePair.Hole2.IsBlocked", "wait 1.2",
+            "get LinkedHolePair.Hole1.IsBlocked", "get LinkedHolePair.Hole2.IsBlocked");
+
+        Assert.NotEqual(values[0], values[1]);
+        Assert.Equal(new[] { values[1], values[0] }, values[2..]);
     }
 }
