@@ -3537,15 +3537,24 @@ public class GolfBall : MonoBehaviour, IPunObservable
 
     private void StartExplodeFuse()
     {
+        if (GameScene.InOnlineGame)
+            _photonView.RPC("NetStartExplodeFuse", RpcTarget.All);
+        else
+            NetStartExplodeFuse();
     }
 
     [PunRPC]
     private void NetExplode(Vector3 pos)
     {
+        Instantiate(GameData.Instance.ShockwavePrefab, pos, Quaternion.identity).Explode(_player);
     }
 
     private void Explode()
     {
+        if (GameScene.InOnlineGame)
+            _photonView.RPC("NetExplode", RpcTarget.All, transform.position);
+        else
+            NetExplode(transform.position);
     }
 
     [PunRPC]

@@ -173,4 +173,29 @@ public class CourseObjectTests
         Assert.NotEqual(values[0], values[1]);
         Assert.Equal(new[] { values[1], values[0] }, values[2..]);
     }
+
+    [Fact]
+    public void RainDropsFallAndSplashOverTheTerrain()
+    {
+        // Hole 7's rain spawns its drops over the terrain's tiles and splashes each where it meets the ground.
+        string[] values = Play("GC01_Hole07", "wait 2", "get RainObject.TerrainPositions.Count",
+            "get RainObject.RainParticles.particleCount", "get RainObject.SplashParticles.particleCount");
+
+        Assert.All(values, count => Assert.True(int.Parse(count) > 0, string.Join(" ", values)));
+    }
+
+    [Fact]
+    public void BattleBombShockwaveThrowsTheOtherBallNotItsOwner()
+    {
+        // Two balls on hole 1's tee in a battle; once the bomb's cooldown is over, player 0's bomb goes off after its fuse.
+        string output = GameProcess.Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(BattleTests.SplitScreenOnHole1(true),
+            new[] { "wait 5", "press Bomb 0", "frames 5", "get GolfBall[0].IsExploding", "wait 2.5", "get GolfBall[0].transform.position",
+                "get GolfBall[1].transform.position", "get Shockwave.transform.localScale" })));
+        string[] values = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.TakeLast(output.Replace("\r", "").Split('\n'), 5));
+
+        Assert.Equal("True", values[0]); // the fuse burning
+        Assert.Equal("(0.5, 1.3, 0.5)", values[1]);
+        Assert.True(Vector(values[2])[1] > 2f, values[2]); // the other ball thrown up
+        Assert.True(Vector(values[3])[0] > 2f, values[3]); // the wave growing past its start radius
+    }
 }
