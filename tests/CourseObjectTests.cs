@@ -4,8 +4,9 @@ using Xunit;
 
 /// <summary>
 /// Course objects that the holes' terrain files place (TerrainConfig.Props): wind, a falling block, a bouncy wall, a warp
-/// hole, rain, a surface switcher and a moving wall, met by the same shot that holes in one on hole 1 (holes 4 to 9 have
-/// hole 1's ground, tee and cup).
+/// hole, rain, a surface switcher, a moving wall, a snaking block, a moving hole with its exit, a tron block, a rock
+/// storm and a pair of linked holes, met by the same shot that holes in one on hole 1 (holes 4 to 11 have hole 1's
+/// ground, tee and cup).
 /// </summary>
 public class CourseObjectTests
 {
@@ -105,5 +106,96 @@ public class CourseObjectTests
 
         float[] ball = Vector(values[^1]);
         Assert.True(ball[1] < 1f && System.Math.Abs(ball[2] - 21.5f) < 0.1f, values[^1]); // hole 1's shot holes in one again
+    }
+
+    [Fact]
+    public void SnakingBlockSlidesAcrossFairwayAndStopsShot()
+    {
+        // Hole 10's snake runs back and forth along x (-2.5 to 3.5) at z 12.5, a block 4 high and up to 8 long.
+        string[] values = Play("GC01_Hole10", "get SnakingBlock.transform.position", "frames 5", "get SnakingBlock.transform.position",
+            "get SnakingBlock.transform.localScale", "wait 7", "get GolfBall.transform.position");
+
+        Assert.NotEqual(values[0], values[1]); // moving along its path
+        Assert.True(Vector(values[2])[0] > 4f, values[2]); // its head stretched along the path
+        Assert.True(Vector(values[3])[2] < 10.5f, values[3]); // the ball thrown back from its face
+    }
+
+    [Fact]
+    public void MovingHoleSteeredIntoExitLaunchesBallFromThere()
+    {
+        // Hole 11's moving hole lies where the shot lands (z 20.5); pulled back toward the tee it meets its exit at z 16.5,
+        // which launches the ball forward and short; the hole then goes back to its start.
+        string[] values = Play("GC01_Hole11", "wait 2", "axis AimVert -1", "wait 1", "get MoveHoleExit.Decal.transform.localEulerAngles",
+            "get RockStorm.BallCollider.activeSelf", "get RockStorm.MainCollider.activeSelf",
+            "wait 2", "axis AimVert 0", "wait 5", "get RockStorm.BallCollider.activeSelf", "get RockStorm.MainCollider.activeSelf",
+            "get GolfBall.transform.position", "get PlayerMoveableObject.transform.position",
+            "get GameScene.CurrentPlayer.NumShotsThisHole", "get GameScene.CurrentPlayer.BallInHole");
+
+        Assert.NotEqual(0f, Vector(values[0])[1]); // the exit's mark spins while the ball is in the moving hole
+        Assert.Equal(new[] { "True", "False", "False", "True" }, values[1..5]); // the storm's colliders swap while it is
+        float[] ball = Vector(values[5]);
+        Assert.True(ball[2] > 17f && ball[2] < 20f, values[5]); // launched from the exit, landed short of the hole's start
+        Assert.Equal(new[] { "(0.5, 1.0, 20.5)", "1", "False" }, values[6..]);
+    }
+
+    [Fact]
+    public void TronBlockFallsAndRisesWhileRockStormColumnComesAndGoes()
+    {
+        // Beside hole 11's fairway: a tron block whose slab slides down, hides, rests and comes back at the top, and a rock
+        // storm whose column's collider is on and off for a second each.
+        var commands = new List<string>();
+        for (int i = 0; i < 16; i++)
+            commands.AddRange(new[] { "frames 10", "get TronBlockObstacle.ChildObject.position",
+                "get TronBlockObstacle.ChildObject.gameObject.activeSelf", "get RockStorm.ColliderObject.activeSelf" });
+        string[] values = Play("GC01_Hole11", commands.ToArray());
+
+        bool rose = false, fell = false, back = false;
+        for (int i = 3; i < values.Length; i += 3)
+        {
+            float change = Vector(values[i])[1] - Vector(values[i - 3])[1];
+            fell |= values[i + 1] == "True" && values[i - 2] == "True" && change < 0; // sliding down while shown
+            rose |= change > 0.5f; // back to the top after its rest
+            back |= rose && values[i + 1] == "True"; // and shown again
+        }
+        Assert.True(fell && rose && back, string.Join(" ", values));
+        Assert.Contains("True", System.Linq.Enumerable.Where(values, (v, i) => i % 3 == 2));
+        Assert.Contains("False", System.Linq.Enumerable.Where(values, (v, i) => i % 3 == 2));
+        Assert.Contains("False", System.Linq.Enumerable.Where(values, (v, i) => i % 3 == 1)); // hidden below its range
+    }
+
+    [Fact]
+    public void LinkedHolesTakeTurnsBeingOpen()
+    {
+        // Beyond hole 10's snake, a pair of holes (flipping every second) of which one is blocked while the other is open.
+        string[] values = Play("GC01_Hole10", "get LinkedHolePair.Hole1.IsBlocked", "get LinkedHolePair.Hole2.IsBlocked", "wait 1.2",
+            "get LinkedHolePair.Hole1.IsBlocked", "get LinkedHolePair.Hole2.IsBlocked");
+
+        Assert.NotEqual(values[0], values[1]);
+        Assert.Equal(new[] { values[1], values[0] }, values[2..]);
+    }
+
+    [Fact]
+    public void RainDropsFallAndSplashOverTheTerrain()
+    {
+        // Hole 7's rain spawns its drops over the terrain's tiles and splashes each where it meets the ground.
+        string[] values = Play("GC01_Hole07", "wait 2", "get RainObject.TerrainPositions.Count",
+            "get RainObject.RainParticles.particleCount", "get RainObject.SplashParticles.particleCount");
+
+        Assert.All(values, count => Assert.True(int.Parse(count) > 0, string.Join(" ", values)));
+    }
+
+    [Fact]
+    public void BattleBombShockwaveThrowsTheOtherBallNotItsOwner()
+    {
+        // Two balls on hole 1's tee in a battle; once the bomb's cooldown is over, player 0's bomb goes off after its fuse.
+        string output = GameProcess.Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(BattleTests.SplitScreenOnHole1(true),
+            new[] { "wait 5", "press Bomb 0", "frames 5", "get GolfBall[0].IsExploding", "wait 2.5", "get GolfBall[0].transform.position",
+                "get GolfBall[1].transform.position", "get Shockwave.transform.localScale" })));
+        string[] values = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.TakeLast(output.Replace("\r", "").Split('\n'), 5));
+
+        Assert.Equal("True", values[0]); // the fuse burning
+        Assert.Equal("(0.5, 1.3, 0.5)", values[1]);
+        Assert.True(Vector(values[2])[1] > 2f, values[2]); // the other ball thrown up
+        Assert.True(Vector(values[3])[0] > 2f, values[3]); // the wave growing past its start radius
     }
 }
