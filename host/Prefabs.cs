@@ -248,6 +248,17 @@ public static class Prefabs
             case ActionGlyphIcon glyph:
                 Engine.Prepare(glyph);
                 break;
+            case GolfHole secretCup when secretCup.SecretHole != null && secretCup.transform.Find("CupBottom") == null:
+                // a secret hole's prop: its cup's bottom, as the hole's model holds one (the main cup's is made with it)
+                GameObject cupBottom = new GameObject("CupBottom");
+                cupBottom.transform.SetParent(secretCup.transform, false);
+                cupBottom.transform.localPosition = new Vector3(0, -0.7f, 0);
+                cupBottom.AddComponent<BoxCollider>().size = new Vector3(1, 0.1f, 1);
+                break;
+            case SecretNoteUI note: // its wrapper fills in its texts before it wakes
+                Engine.Prepare(note);
+                note.gameObject.SetActive(true); // a prefab of its own (made inside its wrapper's), not a view waiting in one
+                break;
         }
     }
 

@@ -146,4 +146,22 @@ public class CollectTests
         Assert.Contains("GA: ClippedTree\n", second);
         Assert.Contains("no active Star", second);
     }
+
+    /// <summary>Hole 3's straight shot: it stops in the secret hole that its terrain file places (z 9.5).</summary>
+    static readonly string[] ShotIntoSecretHole = { "press Shoot", "axis AimVert -0.5", "wait 1", "press Shoot", "axis AimVert 0", "wait 4" };
+
+    [Fact]
+    public void SecretHoleEnteredOpensItsNoteAndSavesItsFlag()
+    {
+        string saves = SavesAfterTutorial();
+        var commands = LoadHole("GC01_Hole03");
+        commands.AddRange(ShotIntoSecretHole);
+        commands.Add("show");
+        string output = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
+        Assert.Contains("view: SecretNoteUI", output);
+        Assert.Contains("text: MainTitleText: Secret hole 1\n", output);
+        Assert.Contains("text: FlippedTitleText: A hidden path\n", output);
+        string save = System.IO.File.ReadAllText(System.IO.Directory.GetFiles(saves, "*gamesave.sav", System.IO.SearchOption.AllDirectories)[0]);
+        Assert.Contains("GC01_Hole03_Secret:1", save);
+    }
 }
