@@ -255,11 +255,34 @@ public static class Prefabs
                 cupBottom.transform.localPosition = new Vector3(0, -0.7f, 0);
                 cupBottom.AddComponent<BoxCollider>().size = new Vector3(1, 0.1f, 1);
                 break;
+            case ShakyTreeGroup group when group.transform.childCount == 0:
+                ShakyTrees(group);
+                break;
             case SecretNoteUI note: // its wrapper fills in its texts before it wakes
                 Engine.Prepare(note);
                 note.gameObject.SetActive(true); // a prefab of its own (made inside its wrapper's), not a view waiting in one
                 break;
         }
+    }
+
+    /// <summary>A shaky tree group's prop: its trees, its children in a row along its forward, each a tree of the terrain, and its reveal camera.</summary>
+    static void ShakyTrees(ShakyTreeGroup group)
+    {
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject tree = new GameObject("ShakyTree" + i);
+            tree.transform.SetParent(group.transform, false);
+            tree.transform.localPosition = new Vector3(0, 0, 2 * i);
+            CapsuleCollider trunk = tree.AddComponent<CapsuleCollider>();
+            trunk.isTrigger = true; // the ball passes through a tree of the terrain
+            trunk.center = new Vector3(0, 2, 0);
+            trunk.radius = 0.6f;
+            trunk.height = 4;
+            Complete(tree.AddComponent<TerrainProp>());
+        }
+        Engine.Prepare(group); // its reveal camera: shown when every tree is hit
+        group.RevealCamera.RevealCamera = group.RevealCamera.gameObject.AddComponent<Camera>();
+        group.RevealCamera.gameObject.SetActive(false);
     }
 
     /// <summary>The options screen: the languages it offers, its controls laid out on pages, each page with its tab.</summary>

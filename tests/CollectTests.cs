@@ -147,17 +147,20 @@ public class CollectTests
         Assert.Contains("no active Star", second);
     }
 
-    /// <summary>Hole 3's straight shot: it stops in the secret hole that its terrain file places (z 9.5).</summary>
-    static readonly string[] ShotIntoSecretHole = { "press Shoot", "axis AimVert -0.5", "wait 1", "press Shoot", "axis AimVert 0", "wait 4" };
+    /// <summary>Hole 3's straight shot: through the shaky tree group's two trees (z 4.5 and 6.5), into the secret hole (z 9.5).</summary>
+    static readonly string[] ShotIntoSecretHole = { "press Shoot", "axis AimVert -0.5", "wait 1", "press Shoot", "axis AimVert 0", "wait 1", "show", "wait 3" };
 
     [Fact]
-    public void SecretHoleEnteredOpensItsNoteAndSavesItsFlag()
+    public void ShakyTreesHitRevealTheSecretHoleWhoseNoteOpensAndFlagIsSaved()
     {
         string saves = SavesAfterTutorial();
         var commands = LoadHole("GC01_Hole03");
         commands.AddRange(ShotIntoSecretHole);
         commands.Add("show");
         string output = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
+        Assert.Contains("GA: ClippedTree\nGA: ClippedTree\n", output);
+        int found = output.IndexOf("view: SecretFoundUI"); // both trees hit: the secret's found popup, before the hole is entered
+        Assert.True(found >= 0 && found < output.IndexOf("added to score"));
         Assert.Contains("view: SecretNoteUI", output);
         Assert.Contains("text: MainTitleText: Secret hole 1\n", output);
         Assert.Contains("text: FlippedTitleText: A hidden path\n", output);
