@@ -258,6 +258,11 @@ public static class Prefabs
             case ShakyTreeGroup group when group.transform.childCount == 0:
                 ShakyTrees(group);
                 break;
+            case Peltelix.Core.TriggerObject trigger when trigger.TriggerCamera == null: // its camera, shown when triggered
+                Engine.Prepare(trigger);
+                trigger.TriggerCamera.RevealCamera = trigger.TriggerCamera.gameObject.AddComponent<Camera>();
+                trigger.TriggerCamera.gameObject.SetActive(false);
+                break;
             case SecretNoteUI note: // its wrapper fills in its texts before it wakes
                 Engine.Prepare(note);
                 note.gameObject.SetActive(true); // a prefab of its own (made inside its wrapper's), not a view waiting in one

@@ -120,7 +120,7 @@ public static partial class SceneBuilder
 
     /// <summary>
     /// What a prop's prefab can't hold, set on the placed course objects before they wake: a field naming another prop's
-    /// prefab (a warp hole's exit) gets that prop's copy nearest to it in the scene, and a terrain field left unset (a
+    /// prefab (a warp hole's exit), or a list of them, gets that prop's copy nearest to it in the scene, and a terrain field left unset (a
     /// surface switcher's) gets the hole's terrain.
     /// </summary>
     static void LinkHoleProps(TerrainConfig config, BlockyTerrain terrain)
@@ -131,16 +131,29 @@ public static partial class SceneBuilder
                 foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
                 {
                     object value = field.GetValue(part);
-                    int index = value is Component target ? config.Props.IndexOf(target.GetComponent<LevelProp>()) : -1;
-                    if (index >= 0)
-                    {
-                        LevelProp nearest = placed.Where(other => other.PropIndexInCategory == index)
-                            .OrderBy(other => (other.transform.position - copy.transform.position).sqrMagnitude).FirstOrDefault();
-                        field.SetValue(part, nearest != null ? nearest.GetComponent(value.GetType()) : null);
-                    }
+                    if (value is System.Collections.IList list && !(value is Array)) // a list of props (a cheat's trigger sequence): each entry so
+                        for (int i = 0; i < list.Count; i++)
+                            list[i] = NearestCopy(config, placed, copy, list[i], true) ?? list[i];
+                    else if (value is Component target && config.Props.Contains(target.GetComponent<LevelProp>()))
+                        field.SetValue(part, NearestCopy(config, placed, copy, value));
                     else if (field.FieldType == typeof(BlockyTerrain) && value == null)
                         field.SetValue(part, terrain);
                 }
+    }
+
+    /// <summary>
+    /// For a part of a prop's prefab: that part of the prop's copy nearest to copy in the scene (null when none is placed).
+    /// A list's entries are loaded as their own type, apart from the config's, so they are known by the prefab's name.
+    /// </summary>
+    static Component NearestCopy(TerrainConfig config, LevelProp[] placed, LevelProp copy, object value, bool byName = false)
+    {
+        int index = value is Component target ? byName ? config.Props.FindIndex(prop => prop.name == target.name)
+            : config.Props.IndexOf(target.GetComponent<LevelProp>()) : -1;
+        if (index < 0)
+            return null;
+        LevelProp nearest = placed.Where(other => other.PropIndexInCategory == index)
+            .OrderBy(other => (other.transform.position - copy.transform.position).sqrMagnitude).FirstOrDefault();
+        return nearest != null ? nearest.GetComponent(value.GetType()) : null;
     }
 
     /// <summary>

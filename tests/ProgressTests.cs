@@ -317,4 +317,21 @@ public class ProgressTests
         restored.Register();
         Assert.True(restored.Completed);
     }
+
+    /// <summary>
+    /// Hole 7's straight shot passes its cheat's two triggers in order (z 3, then 6) and stops past its trigger object (z 8.5):
+    /// the cheat asks to toggle the UI (set when confirmed), the trigger object sets and saves its flag.
+    /// </summary>
+    [Fact]
+    public void CheatSequenceAndTriggerObjectActOnTheBallPassingThem()
+    {
+        string saves = GameProcess.NewSaveFolder();
+        GameProcess.RunIn(saves, "wait 1", "call GameData.set_CompletedTutorial true");
+        string output = GameProcess.RunIn(saves, "wait 3", "call GameUI.LoadSceneWithFade GC01_Hole07", "wait 5",
+            "press Shoot", "axis AimVert -0.5", "wait 1", "press Shoot", "axis AimVert 0", "wait 3",
+            "get GameData.ToggleUIModeActivated", "get PopupUI.Text.text", "call PopupUI.OnConfirm", "get GameData.ToggleUIModeActivated");
+        Assert.Equal(new[] { "False", "Hide the UI with this key?", "True" }, Lines(output).TakeLast(3));
+        string save = File.ReadAllText(Directory.GetFiles(saves, "*gamesave.sav", SearchOption.AllDirectories)[0]);
+        Assert.Contains("GC01_Hole07_Trigger:1", save);
+    }
 }
