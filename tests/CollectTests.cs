@@ -146,4 +146,25 @@ public class CollectTests
         Assert.Contains("GA: ClippedTree\n", second);
         Assert.Contains("no active Star", second);
     }
+
+    /// <summary>Hole 3's straight shot: through the shaky tree group's two trees (z 4.5 and 6.5), into the secret hole (z 9.5).</summary>
+    static readonly string[] ShotIntoSecretHole = { "press Shoot", "axis AimVert -0.5", "wait 1", "press Shoot", "axis AimVert 0", "wait 1", "show", "wait 3" };
+
+    [Fact]
+    public void ShakyTreesHitRevealTheSecretHoleWhoseNoteOpensAndFlagIsSaved()
+    {
+        string saves = SavesAfterTutorial();
+        var commands = LoadHole("GC01_Hole03");
+        commands.AddRange(ShotIntoSecretHole);
+        commands.Add("show");
+        string output = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
+        Assert.Contains("GA: ClippedTree\nGA: ClippedTree\n", output);
+        int found = output.IndexOf("view: SecretFoundUI"); // both trees hit: the secret's found popup, before the hole is entered
+        Assert.True(found >= 0 && found < output.IndexOf("added to score"));
+        Assert.Contains("view: SecretNoteUI", output);
+        Assert.Contains("text: MainTitleText: Secret hole 1\n", output);
+        Assert.Contains("text: FlippedTitleText: A hidden path\n", output);
+        string save = System.IO.File.ReadAllText(System.IO.Directory.GetFiles(saves, "*gamesave.sav", System.IO.SearchOption.AllDirectories)[0]);
+        Assert.Contains("GC01_Hole03_Secret:1", save);
+    }
 }
