@@ -138,9 +138,6 @@ public static class Prefabs
                         typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<RectTransform>();
                 }
                 break;
-            case LlockhamIndustries.Decals.ProjectionRenderer impact when impact.name == "ImpactCircle": // the aim's impact mark animates its sheet
-                impact.gameObject.AddComponent<SheetAnimator>();
-                break;
             case TutorialUI tutorial: // the card's text sits in a vertical layout; its button continues, on submit too
                 tutorial.TextLayout = Engine.CreateSceneObject("TextLayout", tutorial.transform, typeof(UnityEngine.UI.VerticalLayoutGroup)).GetComponent<UnityEngine.UI.VerticalLayoutGroup>();
                 Engine.Prepare(tutorial);
@@ -183,7 +180,7 @@ public static class Prefabs
                 behaviour.profile = ScriptableObject.CreateInstance<UnityEngine.PostProcessing.PostProcessingProfile>();
                 break;
             case LlockhamIndustries.Decals.ProjectionRenderer impactCircle:
-                impactCircle.gameObject.AddComponent<SheetAnimator>(); // the aiming circle's frames
+                impactCircle.gameObject.AddComponent<SheetAnimator>(); // the aim's impact mark animates its sheet
                 break;
             case Renderer renderer:
                 renderer.sharedMaterial = new Material((Shader)null) { name = renderer.name };
@@ -225,10 +222,7 @@ public static class Prefabs
                 surface.size = new Vector3(1, BlockyTerrain.BaseWaterHeight, 1);
                 break;
             case Star star when star.Collider == null: // the ball collects a star by touching it
-                SphereCollider touch = star.gameObject.AddComponent<SphereCollider>();
-                touch.isTrigger = true;
-                touch.radius = 0.75f;
-                star.Collider = touch;
+                star.Collider = TouchTrigger(star);
                 Engine.Prepare(star); // its graphics and collect effect
                 break;
             case TerrainProp tree when tree.MainMesh == null: // a tree of the terrain: the ball passes through it on its layer
@@ -236,10 +230,7 @@ public static class Prefabs
                 Engine.Prepare(tree); // its mesh, effects and star spawn point
                 break;
             case SpecialCollectible gem when gem.Collider == null: // a gem too
-                SphereCollider gemTouch = gem.gameObject.AddComponent<SphereCollider>();
-                gemTouch.isTrigger = true;
-                gemTouch.radius = 0.75f;
-                gem.Collider = gemTouch;
+                gem.Collider = TouchTrigger(gem);
                 Engine.Prepare(gem); // its graphics, renderer, effects and focus camera
                 gem.FocusCamera.RevealCamera = gem.FocusCamera.gameObject.AddComponent<Camera>();
                 gem.FocusCamera.gameObject.SetActive(false); // shown when the gem is collected
@@ -304,6 +295,15 @@ public static class Prefabs
         Engine.Prepare(group); // its reveal camera: shown when every tree is hit
         group.RevealCamera.RevealCamera = group.RevealCamera.gameObject.AddComponent<Camera>();
         group.RevealCamera.gameObject.SetActive(false);
+    }
+
+    /// <summary>The trigger a collectible's prefab carries, which the ball touches to collect it.</summary>
+    static SphereCollider TouchTrigger(Component collectible)
+    {
+        SphereCollider touch = collectible.gameObject.AddComponent<SphereCollider>();
+        touch.isTrigger = true;
+        touch.radius = 0.75f;
+        return touch;
     }
 
     /// <summary>The options screen: the languages it offers, its controls laid out on pages, each page with its tab.</summary>

@@ -111,12 +111,29 @@ public static partial class SceneBuilder
             copy.transform.localScale = prop.localScale;
             copy.PropIndexInCategory = prop.propIndexInCategory;
             copy.PropIDInWorld = prop.PropIDInWorld;
-            ParentChallengeOrb(copy, ref challenge);
-            ParentCameraPathNode(copy, ref cameraPath);
+            ParentToOwner(copy, copy.GetComponent<TimedMultiCollectTrigger>() != null || copy.GetComponent<OrbPathTrigger>() != null,
+                copy.GetComponent<MultiCollectOrb>() != null || copy.GetComponent<OrbPathOrb>() != null, ref challenge);
+            ParentToOwner(copy, copy.GetComponent<SplineController>() != null, copy.name.StartsWith(CameraPathNode), ref cameraPath);
             Star star = copy.GetComponent<Star>();
             if (star != null && stars < hole.StarFlags.Count)
                 star.Flag = hole.StarFlags[stars++];
         }
+    }
+
+    /// <summary>The empty prop that stands for a camera path's node.</summary>
+    const string CameraPathNode = "CameraPathNode";
+
+    /// <summary>
+    /// A prop that its owner's prefab would hold as a child (a challenge trigger's orbs, a camera path's nodes, in
+    /// order) stands in the terrain file after its owner, each where it is placed, and goes under the last owner
+    /// placed before it.
+    /// </summary>
+    static void ParentToOwner(LevelProp copy, bool isOwner, bool isPart, ref Transform owner)
+    {
+        if (isOwner)
+            owner = copy.transform;
+        else if (isPart && owner != null)
+            copy.transform.SetParent(owner, true);
     }
 
     /// <summary>
