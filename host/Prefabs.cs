@@ -116,15 +116,15 @@ public static class Prefabs
                 board.PlayerNameText.gameObject.AddComponent<UnityEngine.UI.Shadow>();
                 break;
             case CompleteLevelUI complete when complete.Stars.Count == 0:
-                // The three star images, side by side in one container.
-                GameObject stars = new GameObject("Stars", typeof(RectTransform));
-                stars.transform.SetParent(complete.transform, false);
-                for (int i = 0; i < 3; i++)
-                {
-                    GameObject star = new GameObject("Star" + (i + 1), typeof(RectTransform), typeof(UnityEngine.UI.Image));
-                    star.transform.SetParent(stars.transform, false);
-                    complete.Stars.Add(star.GetComponent<UnityEngine.UI.Image>());
-                }
+                complete.Stars.AddRange(Stars(complete.transform));
+                break;
+            case EndGameView endGame: // the end-of-hole screen outside the adventure: all its parts, however deep, and its three stars
+                Engine.PrepareSceneObject(endGame.gameObject);
+                endGame.Stars = Stars(endGame.StarsGroup.transform);
+                break;
+            case ScoreBoard scores: // a battle score row: its texts, the name text with its shadow
+                Engine.Prepare(scores);
+                scores.PlayerNameText.gameObject.AddComponent<UnityEngine.UI.Shadow>();
                 break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
@@ -275,6 +275,21 @@ public static class Prefabs
                 note.gameObject.SetActive(true); // a prefab of its own (made inside its wrapper's), not a view waiting in one
                 break;
         }
+    }
+
+    /// <summary>The three star images of a hole's end screen, side by side in one container.</summary>
+    static UnityEngine.UI.Image[] Stars(Transform parent)
+    {
+        GameObject stars = new GameObject("Stars", typeof(RectTransform));
+        stars.transform.SetParent(parent, false);
+        var images = new UnityEngine.UI.Image[3];
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject star = new GameObject("Star" + (i + 1), typeof(RectTransform), typeof(UnityEngine.UI.Image));
+            star.transform.SetParent(stars.transform, false);
+            images[i] = star.GetComponent<UnityEngine.UI.Image>();
+        }
+        return images;
     }
 
     /// <summary>A shaky tree group's prop: its trees, its children in a row along its forward, each a tree of the terrain, and its reveal camera.</summary>

@@ -926,6 +926,10 @@ public class InGameView : View
 			SecretNoteUI.Show(this, _player, hole.StateFlag, hole.SecretHole);
 
 		}
+		else if (!GameScene.InAdventureGame)
+		{
+			EndGameUI.Show(_player, this, hole, secretHole);
+		}
 		else
 		{
 			if (CompleteLevelUI.transform.parent == null)
@@ -1058,6 +1062,7 @@ public class InGameView : View
 				UpdatePlayerTurnInfo();
 
 				CompleteLevelUI.Hide();
+				EndGameUI.Hide();
 				return;
 			}
             else
