@@ -1446,7 +1446,7 @@ public class PlayerCamera : GameObjectExt
                         _spectatingPlayerIndex = GameScene.NumPlayers - 1;
                     }
                     var p = GameScene.Players[_spectatingPlayerIndex];
-                    if (p != null && p != GameScene.CurrentPlayer && p.Ball != null && !p.Ball.GotHole && !p.Ball.Dead)
+                    if (p != null && p != Player && p.Ball != null && !p.Ball.GotHole && !p.Ball.Dead)
                     {
                         if (firstIndex == _spectatingPlayerIndex)
                         {

@@ -17,12 +17,9 @@ public class BattleTests
     }.Concat(battle ? new[] { "call EventSystem.SetSelectedGameObject GameModeButton", "axis UIHorizontal 1", "frames 3", "axis UIHorizontal 0" }
         : new string[0]).Concat(new[] { "call SplitScreenView.Play", "wait 5", "key LeftShift", "frames 2" }).ToArray();
 
-    /// <summary>Player 0 holes in one (as on a single-player hole 1).</summary>
-    internal static readonly string[] Player0HoleInOne =
-    {
-        "press Shoot 0", "axis AimHoriz -0.45 0", "frames 10", "axis AimHoriz 0 0", "axis AimVert -0.88 0", "wait 1",
-        "press Shoot 0", "axis AimVert 0 0", "wait 8",
-    };
+    /// <summary>A player holes in one (as on a single-player hole 1).</summary>
+    internal static string[] HoleInOne(int player) =>
+        MultiplayerTests.HoleInOne.Select(c => c.StartsWith("press") || c.StartsWith("axis") ? c + " " + player : c).ToArray();
 
     /// <summary>Player 1 turns its aim to the right and shoots hard, off the side of the course.</summary>
     static readonly string[] Player1OffTheSide =
@@ -42,7 +39,7 @@ public class BattleTests
         }).Concat(Player1OffTheSide).Concat(new[]
         {
             "get GolfBall[1].Dead", "get GolfBall[1].transform.position", "get GolfBall[1].Player.NumShotsThisHole", "get GolfBall[1].NumKills",
-        }).Concat(Player0HoleInOne).Concat(new[]
+        }).Concat(HoleInOne(0)).Concat(new[]
         {
             "get GolfBall[0].Player.ChampionshipScores", "get GolfBall[1].Player.ChampionshipScores", "show",
         }).ToArray()));
@@ -56,7 +53,10 @@ public class BattleTests
         // one beyond the table (none).
         Assert.Equal(new[] { "added to score 10", "added to score 0" }, lines.Where(l => l.StartsWith("added to score")));
         Assert.Contains("[10, 0, 0, 0, 0, 0, 0, 0, 0]", lines);
-        Assert.Contains("view: CompleteLevelUI", lines);
+        // The end screen's battle rows: rank, strokes, rank points, kills, total.
+        Assert.Contains("view: EndGameView", lines);
+        Assert.Equal(new[] { "text: RankText: 1", "text: PlayerNameText: Player 1", "text: NumShots: 1", "text: PointsAdded: +10",
+            "text: KillPoints: 0", "text: TotalScoreText: 10" }, lines.SkipWhile(l => !l.StartsWith("text: RankText")).Take(6));
     }
 
     [Fact]
@@ -66,13 +66,13 @@ public class BattleTests
         {
             "get GameScene.GameMode", "get DeadGround.DeathGround.activeSelf", "get DeadGround.NormalGround.activeSelf",
         }).Concat(Player1OffTheSide).Concat(new[] { "get GolfBall[1].Dead", "get GolfBall[1].Player.NumShotsThisHole" })
-            .Concat(Player0HoleInOne).Concat(new[] { "show" }).ToArray()));
+            .Concat(HoleInOne(0)).Concat(new[] { "show" }).ToArray()));
         int at = System.Array.IndexOf(lines, "Normal");
         // No death: the out-of-bounds rule (its first stroke not counted).
         Assert.Equal(new[] { "Normal", "False", "True", "False", "0" }, lines.Skip(at).Where(l => !l.StartsWith("GA:")).Take(5));
         Assert.Contains("GA: OOB water=False terrain=False", lines);
         // Player 1 is still to hole out: no score yet, player 0's view waits on it.
         Assert.DoesNotContain(lines, l => l.StartsWith("added to score"));
-        Assert.DoesNotContain("view: CompleteLevelUI", lines);
+        Assert.DoesNotContain("view: EndGameView", lines);
     }
 }

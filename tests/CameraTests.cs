@@ -106,19 +106,19 @@ public class CameraTests
     }
 
     [Fact]
-    public void AfterHolingOutInSplitScreenThePlayerSpectatesTheBallStillInPlay()
+    public void AfterHolingOutInSplitScreenTheSecondPlayerSpectatesTheFirstsBallStillInPlay()
     {
-        string[] lines = GameProcess.Run(BattleTests.SplitScreenOnHole1(false).Concat(BattleTests.Player0HoleInOne).Concat(new[]
+        string[] lines = GameProcess.Run(BattleTests.SplitScreenOnHole1(false).Concat(BattleTests.HoleInOne(1)).Concat(new[]
         {
-            "get PlayerCamera[0].SpectatingPlayer", "get PlayerCamera[0].LookTarget.position",
-            "press SpectateNext 0", "frames 2", "get PlayerCamera[0].SpectatingPlayer.Index", "get PlayerCamera[0].LookTarget.position", "show",
+            "get GolfBall[1].Camera.SpectatingPlayer", "get GolfBall[1].Camera.LookTarget.position",
+            "press SpectateNext 1", "frames 2", "get GolfBall[1].Camera.SpectatingPlayer.Index", "get GolfBall[1].Camera.LookTarget.position", "show",
             // With one other player still playing, the previous one is the same player.
-            "press SpectatePrev 0", "frames 2", "get PlayerCamera[0].SpectatingPlayer.Index",
+            "press SpectatePrev 1", "frames 2", "get GolfBall[1].Camera.SpectatingPlayer.Index",
         }).ToArray()).Split('\n').Select(l => l.Trim()).ToArray();
         int at = System.Array.IndexOf(lines, "null");
-        Assert.Equal(new[] { "null", "(0.5, 0.7, 21.5)", "1", "(0.5, 1.3, 0.5)" }, lines.Skip(at).Take(4)); // from the cup to the tee
+        Assert.Equal(new[] { "null", "(0.5, 0.7, 21.5)", "0", "(0.5, 1.3, 0.5)" }, lines.Skip(at).Take(4)); // from the cup to the tee
         Assert.Contains("text: SpectatorText: Player 1", lines);
-        Assert.Equal("1", lines[lines.Length - 2]);
+        Assert.Equal("0", lines[lines.Length - 2]);
     }
     [Fact]
     public void CompletingTheMultiCollectCutsToItsCameraAndBlendsBackToTheBall()

@@ -132,16 +132,18 @@ public class MenuTests
     }
 
     [Fact]
-    public void FinalHoleCupStartsTheEndSequenceThenCreditsThenTheWin()
+    public void FinalHoleHoledByAShotStartsTheEndSequenceThenCreditsThenTheWin()
     {
-        string output = GameProcess.Run("call SplashOverlay.OnPlay", "wait 2", "call GameScene.LoadHole GC02_Hole01", "wait 3",
-            "call GolfBall.EnterHole Hole true", "wait 4", "show", "get GameScene.CanPause", "wait 8", "show");
+        // The final hole is laid out as hole 1: its hole-in-one shot holes out there too.
+        string output = GameProcess.Run(new[] { "call SplashOverlay.OnPlay", "wait 2", "call GameScene.LoadHole GC02_Hole01", "wait 4" }
+            .Concat(MultiplayerTests.HoleInOne).Concat(new[] { "show", "get GameScene.CanPause", "wait 8", "show", "get MasterAudio.History" }).ToArray());
 
         string[] shows = output.Split("scene: ");
         Assert.Contains("view: CreditsUI", shows[^2]);
         Assert.DoesNotContain("view: CompleteLevelUI", shows[^2]);
         Assert.Contains("False\n", shows[^2].Replace("\r", ""));
         Assert.Contains("view: CompleteLevelUI", shows[^1]);
+        Assert.Contains("PlaySound(MUS_Ending", shows[^1]);
     }
 
     static string SavesOnTheMap()

@@ -20,7 +20,7 @@ public class MultiplayerTests
     static string[] Lines(string output) => output.Split('\n').Select(l => l.Trim()).ToArray();
 
     /// <summary>Hole 1 in one stroke: aimed a little left, pulled back hard.</summary>
-    static readonly string[] HoleInOne =
+    internal static readonly string[] HoleInOne =
     {
         "press Shoot", "axis AimHoriz -0.45", "frames 10", "axis AimHoriz 0", "axis AimVert -0.88", "wait 1",
         "press Shoot", "axis AimVert 0", "wait 8",
@@ -39,7 +39,7 @@ public class MultiplayerTests
         .Concat(new[] { "call HotSeatView.AddNewPlayerWithDefaultController" }).Concat(PickHole1)
         .Concat(new[] { "call HotSeatView.Play", "wait 4" }).ToArray();
 
-    /// <summary>Each player's score row on the pause board: its texts from the player's name on.</summary>
+    /// <summary>Each player's score row on the end screen: its texts from the player's name on.</summary>
     static string[] Board(string[] lines, int from) =>
         lines.Skip(from).SkipWhile(l => !l.StartsWith("text: PlayerNameText")).TakeWhile(l => !l.StartsWith("text: TooltipText")).ToArray();
 
@@ -69,39 +69,25 @@ public class MultiplayerTests
     }
 
     [Fact]
-    public void PassAndPlay_EachPlayerFinishesTheHoleWithTheirOwnStrokes()
+    public void PassAndPlay_AfterBothHaveHoledTheEndScreenShowsTheScoresAndItsNextHoleLoadsHole2()
     {
-        string[] lines = Lines(GameProcess.Run(TwoPlayersOnHole1.Concat(TwoStrokes).Concat(new[]
-        {
-            "get GameScene.CurrentPlayer.NumShotsThisHole", "call InGameView.OnNextHole", "wait 2",
-        }).Concat(HoleInOne).Concat(new[]
-        {
-            // The second player's stroke is theirs: the first player's count stays as it was.
-            "get GameScene.CurrentPlayer.PlayerName", "get GameScene.CurrentPlayer.NumShotsThisHole",
-            "call InGameView.OnTogglePause", "frames 2", "show",
-        }).ToArray()));
-        Assert.Equal(new[] { "added to score 2", "added to score 1" }, lines.Where(l => l.StartsWith("added to score"))); // both holed
-        int turn2 = System.Array.IndexOf(lines, "Player 2");
-        Assert.Equal(new[] { "2", "Player 2", "1" }, lines.Where(l => l.StartsWith("Player") || l.Length == 1));
+        string[] lines = Lines(GameProcess.Run(TwoPlayersOnHole1.Concat(TwoStrokes)
+            .Concat(new[] { "get EndGameView.MPNextPlayerButton.gameObject.activeSelf", "call EndGameView.OnNextHole", "wait 2" })
+            .Concat(HoleInOne).Concat(new[] { "show", "call EndGameView.OnNextHole", "wait 4", "get GameScene.CurrentPlayer.PlayerName", "show" })
+            .ToArray()));
+        int end = System.Array.IndexOf(lines, "view: EndGameView");
+        Assert.Equal("True", lines[System.Array.IndexOf(lines, "added to score 2") + 1]); // the first player's screen passes the ball on
+        // The end screen after the last player: both players' rows, each with their own strokes, the next hole chosen,
+        // its Next Hole button.
         Assert.Equal(new[] { "text: PlayerNameText: Player 1", "text: TotalScoreText: 2", "text: Score1: 2",
-            "text: PlayerNameText: Player 2", "text: TotalScoreText: 1", "text: Score1: 1" }, Board(lines, turn2));
-    }
-
-    [Fact]
-    public void PassAndPlay_AfterTheLastPlayerTheFirstPlaysTheNextHoleAndScoresAddUp()
-    {
-        string[] lines = Lines(GameProcess.Run(TwoPlayersOnHole1.Concat(HoleInOne)
-            .Concat(new[] { "call InGameView.OnNextHole", "wait 2" }).Concat(HoleInOne)
-            .Concat(new[] { "call InGameView.OnNextHole", "wait 4", "get GameScene.CurrentPlayer.PlayerName" })
-            .Concat(TwoStrokes).Concat(new[]
-            {
-                "get GameScene.CurrentPlayer.TotalScore", "call InGameView.OnTogglePause", "frames 2", "show",
-            }).ToArray()));
-        int round2 = System.Array.LastIndexOf(lines, "&&&&& Load scene GC01_Hole01");
-        string[] values = lines.Skip(round2).Where(l => l.StartsWith("Player") || l.Length == 1).ToArray();
-        Assert.Equal(new[] { "Player 1", "3" }, values); // the turn wrapped to the first player on a freshly loaded hole; 1 + 2 strokes
-        Assert.Equal(new[] { "text: PlayerNameText: Player 1", "text: TotalScoreText: 3", "text: Score1: 1", "text: Score2: 2",
-            "text: PlayerNameText: Player 2", "text: TotalScoreText: 1", "text: Score1: 1" }, Board(lines, round2));
+            "text: PlayerNameText: Player 2", "text: TotalScoreText: 1", "text: Score1: 1" }, Board(lines, end));
+        Assert.Contains("text: Text: Next Hole", lines.Skip(end));
+        Assert.Contains("text: SecondaryText: Hole 2", lines.Skip(end));
+        int next = System.Array.IndexOf(lines, "&&&&& Load scene GC01_Hole02");
+        Assert.True(next > end);
+        Assert.Equal("Player 1", lines.Skip(next).First(l => l.StartsWith("Player")));
+        Assert.Contains("text: NewTitleText: Hole 2", lines.Skip(next));
+        Assert.DoesNotContain(lines, l => l.Contains("Error") || l.Contains("Exception"));
     }
 
     [Fact]
