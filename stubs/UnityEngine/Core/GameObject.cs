@@ -95,9 +95,10 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            if (Visible(includeInactive)) { var c = GetComponent<T>(); if (c != null) return c; }
+            { var c = GetComponent<T>(); if (c != null) return c; } // the object itself even when inactive, as in Unity
             foreach (var ch in m_Transform.m_Children)
             {
+                if (!ch.m_GameObject.Visible(includeInactive)) continue;
                 var r = ch.m_GameObject.GetComponentInChildren<T>(includeInactive);
                 if (r != null) return r;
             }
@@ -106,9 +107,10 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            if (Visible(includeInactive)) { var c = GetComponent(type); if (c != null) return c; }
+            { var c = GetComponent(type); if (c != null) return c; } // the object itself even when inactive, as in Unity
             foreach (var ch in m_Transform.m_Children)
             {
+                if (!ch.m_GameObject.Visible(includeInactive)) continue;
                 var r = ch.m_GameObject.GetComponentInChildren(type, includeInactive);
                 if (r != null) return r;
             }
