@@ -103,7 +103,7 @@ public class GameHost
     static float Float(string s) => float.Parse(s, CultureInfo.InvariantCulture);
     static int PlayerArg(string[] words, int i) => words.Length > i ? int.Parse(words[i]) : 0;
 
-    /// <summary>Prints the active scene, the open views and the text of every active Text and TMP component.</summary>
+    /// <summary>Prints the active scene, the open views (and the title overlay) and the text of every active Text and TMP component.</summary>
     public void Show()
     {
         output.WriteLine("scene: " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -111,6 +111,8 @@ public class GameHost
         if (viewType != null)
             foreach (Object view in Object.FindObjectsOfType(viewType))
                 output.WriteLine("view: " + view.GetType().Name);
+        if (Object.FindObjectOfType<SplashOverlay>() != null)
+            output.WriteLine("overlay: SplashOverlay"); // the title, until its Play
         foreach (var text in Object.FindObjectsOfType<UnityEngine.UI.Text>())
             if (text.isActiveAndEnabled && !string.IsNullOrEmpty(text.text))
                 output.WriteLine("text: " + text.name + ": " + text.text);

@@ -82,10 +82,10 @@ public static class Prefabs
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>
     public static void Complete(Object placeholder)
     {
-        // Views and popups inside a prefab or scene wait hidden until they are shown; a view's own prefab stays active.
+        // Views, popups and the title overlay inside a prefab or scene wait hidden until they are shown; a view's own prefab stays active.
         if (placeholder is View view)
             view.gameObject.AddComponent<RectTransform>();
-        if ((placeholder is View || placeholder is PopupUI) && ((Component)placeholder).transform.parent != null)
+        if ((placeholder is View || placeholder is PopupUI || placeholder is SplashOverlay) && ((Component)placeholder).transform.parent != null)
             ((Component)placeholder).gameObject.SetActive(false);
         // The hole list carries all its parts (its scroller's content, its items' texts), however deep it sits.
         if (placeholder is HoleSelectionView holeList)
@@ -269,6 +269,14 @@ public static class Prefabs
                 Engine.Prepare(trigger);
                 trigger.TriggerCamera.RevealCamera = trigger.TriggerCamera.gameObject.AddComponent<Camera>();
                 trigger.TriggerCamera.gameObject.SetActive(false);
+                break;
+            case SplashOverlay overlay: // its Play button's label
+                Engine.Prepare(overlay);
+                overlay.PlayButton.Text.text = Localization.Get("LOC_Play");
+                break;
+            case CreditsUI credits: // the text the credits scroll
+                Engine.Prepare(credits);
+                credits.Text.text = Localization.Get("LOC_Credits");
                 break;
             case SecretNoteUI note: // its wrapper fills in its texts before it wakes
                 Engine.Prepare(note);

@@ -24,7 +24,8 @@ public static partial class SceneBuilder
         public PropData[] props;
     }
 
-    static void BuildHole(string scene, HoleData hole, Transform root)
+    /// <summary>The tile set, its blocks' and trees' prefabs complete.</summary>
+    static TerrainConfig TerrainConfig()
     {
         TerrainConfig config = Resources.Load<TerrainConfig>(TerrainConfigPath);
         foreach (TerrainTile tile in config.TerrainTiles)
@@ -32,6 +33,12 @@ public static partial class SceneBuilder
                 Prefabs.Complete(tile.Block);
         foreach (TerrainProp tree in config.TerrainTrees)
             Prefabs.Complete(tree);
+        return config;
+    }
+
+    static void BuildHole(string scene, HoleData hole, Transform root)
+    {
+        TerrainConfig config = TerrainConfig();
         // The scene's own objects stand at its root: the GameScene object that root belongs to hands over to the kept one.
         GameObject terrainObj = new GameObject(TerrainName);
         BlockyTerrain terrain = terrainObj.AddComponent<BlockyTerrain>();

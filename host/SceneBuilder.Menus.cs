@@ -2,6 +2,8 @@
 // hole's end of the game. Both menu scenes hold the splash camera orbiting its title terrain, the course selector's
 // camera and light, and one preview terrain per course, in their order along x, each a scene root marked with its course.
 using System;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.PostProcessing;
 
@@ -18,6 +20,7 @@ public static partial class SceneBuilder
             GameObject terrain = MenuObject(GameData.Courses[i].name, null, typeof(BlockyTerrain), typeof(SceneSelection));
             terrain.GetComponent<SceneSelection>().Course = GameData.Courses[i];
             terrain.transform.position = new Vector3(GameData.Courses[i].DefaultPosition * SceneSelection.X_OFFSET_PER_COURSE, 0, 0);
+            Preview(terrain.GetComponent<BlockyTerrain>(), GameData.Courses[i]);
             Wake(terrain);
         }
 
@@ -28,6 +31,23 @@ public static partial class SceneBuilder
         camera.transform.position = new Vector3(0, 6, -12);
         camera.GetComponent<MenuCamera>().CourseSelectorLight = light.GetComponent<Light>();
         Wake(camera);
+    }
+
+    /// <summary>
+    /// A course's preview: the terrain of its first hole that has a terrain file, as a model half the courses' spacing long,
+    /// turned to run along the row from its tee on the left, so that it rests under its label.
+    /// </summary>
+    static void Preview(BlockyTerrain terrain, CourseData course)
+    {
+        string file = course.Holes.Select(hole => TerrainHelper.GetPath(hole.Scene + "_" + TerrainName)).FirstOrDefault(File.Exists);
+        if (file == null)
+            return;
+        terrain.TerrainConfig = TerrainConfig();
+        terrain.StrippedTerrainData = new TextAsset(File.ReadAllText(file));
+        terrain.STRIPPED = true; // it loads itself from its data
+        DevTerrainData data = JsonUtility.FromJson<DevTerrainData>(terrain.StrippedTerrainData.text);
+        terrain.transform.rotation = Quaternion.Euler(0, 90, 0);
+        terrain.transform.localScale = Vector3.one * SceneSelection.X_OFFSET_PER_COURSE / 2 / (data.MaxZ - data.MinZ + 1);
     }
 
     /// <summary>The title camera: its camera with the post effects, its anchor, and the title terrain with its light.</summary>
@@ -44,6 +64,7 @@ public static partial class SceneBuilder
         splash.CameraHolder = holder.transform;
 
         GameObject terrain = MenuObject("TitleTerrain", splash.transform, typeof(MainMenuTerrainAnchor));
+        terrain.GetComponent<MainMenuTerrainAnchor>().BackgroundAudio = Resources.Load<BackgroundAudioData>("Audio/Splash");
         MenuObject("Light", terrain.transform, typeof(Light));
         terrain.SetActive(false); // the splash camera shows one of its terrains
         splash.Terrains = new[] { terrain.GetComponent<MainMenuTerrainAnchor>() };

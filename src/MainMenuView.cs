@@ -31,6 +31,8 @@ public class MainMenuView : View
 
 	public TextButton WishlistButton;
 
+	public CreditsUI CreditsScreen;
+
 	private void Start()
 	{
 		GameScene.EnterControllerState(EControllerState.Menu);
@@ -111,6 +113,10 @@ public class MainMenuView : View
 
 	public void OnCredits()
 	{
+		MenuButtonsGroup.SetActive(value: false);
+		Logo.gameObject.SetActive(value: false);
+		CreditsScreen.gameObject.SetActive(value: true);
+		StartCoroutine(WaitForMainMenuControl(CreditsScreen.gameObject));
 	}
 
 	public void OnContinue()

@@ -3,13 +3,18 @@ using Xunit;
 public class BootTests
 {
     [Fact]
-    public void FirstStartLeavesStartSceneForTutorialAndOpensInGameView()
+    public void FirstStartWaitsOnTheTitleThenPlayLeavesStartSceneForTutorialAndOpensInGameView()
     {
-        string output = GameProcess.Run("wait 5", "show", "get GameScene.CurrentHole.Scene", "get GameUI.IsLoadingScene");
+        string output = GameProcess.RunFromTitle(GameProcess.NewSaveFolder(), "wait 5", "show", "call SplashOverlay.OnPlay", "wait 5", "show",
+            "get GameScene.CurrentHole.Scene", "get GameUI.IsLoadingScene");
 
+        string[] shows = output.Split("scene: ");
         Assert.Contains("Erased all game data.", output);
-        Assert.Contains("scene: GC01_Tutorial01", output);
-        Assert.Contains("view: InGameView", output);
+        Assert.StartsWith("StartScene", shows[1]);
+        Assert.Contains("overlay: SplashOverlay", shows[1]);
+        Assert.Contains("text: Text: Play", shows[1]);
+        Assert.StartsWith("GC01_Tutorial01", shows[2]);
+        Assert.Contains("view: InGameView", shows[2]);
         Assert.EndsWith("GC01_Tutorial01\nFalse\n", output.Replace("\r", ""));
     }
 

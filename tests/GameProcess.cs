@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 /// <summary>Runs the start (host/) as the player does: a fresh process fed commands, its output read back.</summary>
 static class GameProcess
@@ -13,7 +14,12 @@ static class GameProcess
         return path;
     }
 
-    public static string RunIn(string saveFolder, params string[] commands)
+    /// <summary>A start that goes past its title: Play first, then the commands.</summary>
+    public static string RunIn(string saveFolder, params string[] commands) =>
+        RunFromTitle(saveFolder, commands.Prepend("call SplashOverlay.OnPlay").ToArray());
+
+    /// <summary>A start left on its title (the overlay that every start waits on until its Play).</summary>
+    public static string RunFromTitle(string saveFolder, params string[] commands)
     {
         var start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameHost.dll") + "\"")
         {

@@ -3,9 +3,9 @@ using Xunit;
 
 public class MenuTests
 {
-    // The start waits on the splash overlay until Play; the main menu and course selector are reached through the
-    // developer menu's "Load scene" entry, which calls GameScene.LoadHole with the scene's name.
-    static readonly string[] ToMainMenu = { "call SplashOverlay.OnPlay", "wait 2", "call GameScene.LoadHole SplashScreen", "wait 3" };
+    // The main menu and course selector are reached through the developer menu's "Load scene" entry, which calls
+    // GameScene.LoadHole with the scene's name.
+    static readonly string[] ToMainMenu = { "wait 2", "call GameScene.LoadHole SplashScreen", "wait 3" };
     static readonly string[] ToHoleList = ToMainMenu.Concat(new[] { "call MainMenuView.OnNewGame", "wait 2", "press UISubmit", "wait 1" }).ToArray();
 
     static string[] Lines(string output) => output.Replace("\r", "").Split('\n');
@@ -34,17 +34,21 @@ public class MenuTests
     }
 
     [Fact]
-    public void OptionsAndCustomisePanelsHideTheMenuAndGiveItBackWhenClosed()
+    public void OptionsCustomiseAndCreditsPanelsHideTheMenuAndGiveItBackWhenClosed()
     {
         string output = GameProcess.Run(ToMainMenu.Concat(new[] {
             "call MainMenuView.OnOptions", "wait 0.5", "get OptionsUI.gameObject.activeSelf", "get MainMenuView.MenuButtonsGroup.activeSelf",
             "call OptionsUI.OnBack", "wait 0.5", "get MainMenuView.MenuButtonsGroup.activeSelf",
             "call MainMenuView.OnCustomize", "wait 0.5", "show", "get MainMenuView.MenuButtonsGroup.activeSelf",
-            "call CustomizeUI.OnBack", "wait 0.5", "get MainMenuView.MenuButtonsGroup.activeSelf" }).ToArray());
+            "call CustomizeUI.OnBack", "wait 0.5", "get MainMenuView.MenuButtonsGroup.activeSelf",
+            "call MainMenuView.OnCredits", "wait 0.5", "show", "call CreditsUI.OnBack", "wait 0.5", "get MainMenuView.MenuButtonsGroup.activeSelf" }).ToArray());
 
         Assert.Contains("True\nFalse\nTrue\n", output.Replace("\r", ""));
         Assert.Contains("view: CustomizeUI", output);
-        Assert.EndsWith("False\nTrue\n", output.Replace("\r", ""));
+        Assert.Contains("False\nTrue\n", output.Replace("\r", ""));
+        Assert.Contains("view: CreditsUI", output);
+        Assert.Contains("text: Text: CREDITS", output);
+        Assert.EndsWith("True\n", output.Replace("\r", ""));
     }
 
     [Fact]
@@ -78,20 +82,32 @@ public class MenuTests
         Assert.Contains("scene: SplashScreen", locked);
 
         // Leaving the tutorial from its pause menu completes it, which opens the course's first hole.
-        GameProcess.RunIn(saves, "call SplashOverlay.OnPlay", "wait 3", "call InGameView.OnBackToCourseMenu", "call PopupUI.OnConfirm", "wait 3");
+        GameProcess.RunIn(saves, "wait 3", "call InGameView.OnBackToCourseMenu", "call PopupUI.OnConfirm", "wait 3");
         string open = GameProcess.RunIn(saves, ToHoleList.Concat(new[] { "call HoleSelectionItem[1].SelectHole", "wait 3",
             "get GameScene.CurrentHole.Scene" }).ToArray());
         Assert.EndsWith("GC01_Hole01\n", open.Replace("\r", ""));
     }
 
     [Fact]
-    public void CourseNeedingMoreStarsDoesNotOpenWhileTheFreeOneDoes()
+    public void NewGameMovesTheCameraToTheFirstCourseShowingItsLabelAndInfo()
+    {
+        string output = GameProcess.Run(ToMainMenu.Concat(new[] { "call MainMenuView.OnNewGame", "wait 2", "show",
+            "get MenuCamera.Camera.transform.parent.name", "get MapSelectorView._inCourseSelector" }).ToArray());
+
+        Assert.Contains("text: NameText: Green Meadows", output);
+        Assert.Contains("text: FreePlayStarsText: 0/25", output);
+        Assert.EndsWith("MenuCamera\nTrue\n", output.Replace("\r", ""));
+    }
+
+    [Fact]
+    public void CourseNeedingMoreStarsShowsItsPromptAndDoesNotOpenWhileTheFreeOneDoes()
     {
         string output = GameProcess.Run(ToMainMenu.Concat(new[] { "call MainMenuView.OnNewGame", "wait 2",
-            "axis UIHorizontal 1", "frames 2", "axis UIHorizontal 0", "wait 1", "press UISubmit", "wait 1", "show",
+            "axis UIHorizontal 1", "frames 2", "axis UIHorizontal 0", "wait 1", "show", "press UISubmit", "wait 1", "show",
             "axis UIHorizontal -1", "frames 2", "axis UIHorizontal 0", "wait 1", "press UISubmit", "wait 1", "show" }).ToArray());
 
         string[] shows = output.Split("scene: ");
+        Assert.Contains("text: CourseLockedText: Collect 3 more stars to unlock this course", shows[^3]);
         Assert.DoesNotContain("view: HoleSelectionView", shows[^2]);
         Assert.Contains("view: HoleSelectionView", shows[^1]);
     }
@@ -134,7 +150,7 @@ public class MenuTests
     [Fact]
     public void FinalHoleCupStartsTheEndSequenceThenCreditsThenTheWin()
     {
-        string output = GameProcess.Run("call SplashOverlay.OnPlay", "wait 2", "call GameScene.LoadHole GC02_Hole01", "wait 3",
+        string output = GameProcess.Run("wait 2", "call GameScene.LoadHole GC02_Hole01", "wait 3",
             "call GolfBall.EnterHole Hole true", "wait 4", "show", "get GameScene.CanPause", "wait 8", "show");
 
         string[] shows = output.Split("scene: ");
