@@ -17,7 +17,8 @@ public class ChallengeTests
         return saves;
     }
 
-    static readonly string[] LoadChallengeHole = { "wait 3", "call GameUI.LoadSceneWithFade GC01_Challenge", "wait 5" };
+    // 3 s from the start (the frame that Play on the title takes is one of them): the timed shots depend on the frame.
+    static readonly string[] LoadChallengeHole = { "frames 179", "call GameUI.LoadSceneWithFade GC01_Challenge", "wait 5" };
 
     /// <summary>A shot through the starter: aimed a little left at the given power (-0.88 sinks it, -0.3 stops short).</summary>
     static string[] Shot(string left, string power) => new[]
