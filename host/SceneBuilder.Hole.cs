@@ -62,7 +62,7 @@ public static partial class SceneBuilder
         }
 
         BuildDeadGround();
-        BuildLooks(root);
+        BuildLooks();
         if (scene == GameData.TutorialScene)
             BuildTutorial(root);
         else

@@ -428,6 +428,7 @@ public class GameScene : MonoBehaviour
 				GameData.CurrentLevel = CurrentHole;
 
 			GameData.LastNewlyCompletedLevel = null;
+			ApplySkyForHole();
 			CurrentHole.Lighting.ApplyLighting();
 			ExitControllerState(EControllerState.Menu);
 			EnterControllerState(EControllerState.Game);

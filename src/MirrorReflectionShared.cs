@@ -14,7 +14,8 @@ public class MirrorReflectionShared : MonoBehaviour
 	public static int MinRenderFrameInterval = 1;
 
 	/// <summary>
-	/// The enabled instance, the first one enabled if there are several.
+	/// The enabled instance, the last one enabled if there are several (the kept map's, shown again while a hole's
+	/// ends, takes over from it).
 	/// </summary>
 	public static MirrorReflectionShared Instance { get; private set; }
 
@@ -38,8 +39,7 @@ public class MirrorReflectionShared : MonoBehaviour
 
 	void OnEnable()
 	{
-		if (Instance == null)
-			Instance = this;
+		Instance = this;
 	}
 
 	void OnDisable()

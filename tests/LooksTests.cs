@@ -47,12 +47,13 @@ public class LooksTests
             Lines(highest).SkipWhile(l => l != "Fantastic").Take(10));
         Assert.Contains("view: CompleteLevelUI", highest);
 
-        // Lowest quality: the water hole under its sky, then the main menu.
+        // Lowest quality: the water hole with its live lights and water reflection, under its sky, then the main menu.
         string lowest = GameProcess.RunIn(saves, Commands("wait 3", "call GameUI.LoadSceneWithFade GC01_Hole03", "wait 5", ReadLooks,
-            "call GameScene.ApplySkyForHole", "get RenderSettings.skybox.name", PlayHole("GC01_Hole03").Skip(3).ToArray(),
+            "get MainLightSource.Instance.isActiveAndEnabled", "get BackLightSource.Instance.Light.isActiveAndEnabled",
+            "get MirrorReflectionShared.Instance.isActiveAndEnabled", "get RenderSettings.skybox.name", PlayHole("GC01_Hole03").Skip(3).ToArray(),
             "call GameScene.LoadHole SplashScreen", "wait 4", "show"));
-        Assert.Equal(new[] { "Fastest", "False", "False", "False", "True", "True", "True", "True", "MeadowsSkybox" },
-            Lines(lowest).SkipWhile(l => l != "Fastest").Take(9));
+        Assert.Equal(new[] { "Fastest", "False", "False", "False", "True", "True", "True", "True", "True", "True", "True", "MeadowsSkybox" },
+            Lines(lowest).SkipWhile(l => l != "Fastest").Take(12));
         Assert.Contains("Load hole SkySetupData result = Succeeded [scene = GC01_Hole03]", lowest);
         Assert.Contains("scene: SplashScreen", lowest);
         Assert.Contains("view: MapSelectorView", lowest); // back from a course, the menu opens on its course selector
