@@ -55,6 +55,8 @@ public static class Prefabs
         golfBall.BallRollSound = "SFX_BallRoll";
         golfBall.TreePassSound = "SFX_TreePass";
         golfBall.ShootFromWindHoleSound = "SFX_ShootFromWindHole";
+        golfBall.EnterTronSound = "SFX_EnterTron";
+        golfBall.ExitTronSound = "SFX_ExitTron";
         playerCamera.BallReadySound = "UI_BallReady";
         Engine.PrepareSceneObject(ball);
         return golfBall;
@@ -125,6 +127,22 @@ public static class Prefabs
                     star.transform.SetParent(stars.transform, false);
                     complete.Stars.Add(star.GetComponent<UnityEngine.UI.Image>());
                 }
+                break;
+            case EndGameView endGame: // the sound groups its prefab names
+                endGame.StarSound = "UI_Star";
+                endGame.NewBestSound = "UI_NewBest";
+                endGame.NewCourseSound = "UI_NewCourse";
+                break;
+            case HoleSelectionView holeSelection:
+                holeSelection.PlayGameModeSound = "UI_PlayGameMode";
+                break;
+            case MapSelectorView mapSelector:
+                mapSelector.GameModeScreenClose = "UI_GameModeScreenClose";
+                break;
+            case StarGateWidget gate: // a map gate's widget
+                gate.WooshSound = "UI_StarGateWoosh";
+                gate.ShineSound = "UI_StarGateShine";
+                gate.UnlockSound = "UI_StarGateUnlock";
                 break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();

@@ -42,6 +42,7 @@ public static partial class SceneBuilder
         PlayerStart start = Engine.CreateSceneObject<PlayerStart>("PlayerStart");
         start.transform.position = new Vector3(0, 1, 0);
         GolfHole cup = Engine.CreateSceneObject<GolfHole>("Hole");
+        cup.HoleSuccessSound = "SFX_HoleSuccess";
         cup.transform.position = new Vector3(0, 0, 20);
         SphereCollider cupTrigger = cup.gameObject.AddComponent<SphereCollider>();
         cupTrigger.isTrigger = true;
