@@ -178,6 +178,12 @@ public static class Prefabs
                 ready.ButtonClick = new UnityEngine.Events.UnityEvent();
                 ready.ButtonClick.AddPersistentListener(widget, nameof(PlayerSelectWidget.ToggleReady));
                 break;
+            case CanvasGroup death when death.name == "DeathGroup" && death.transform.parent.GetComponent<InGameView>() != null:
+                death.gameObject.SetActive(false); // the death banner waits hidden until a death
+                break;
+            case GameObject confirmation when confirmation.name == "ConfirmationGroup" && confirmation.transform.parent.GetComponent<SplitScreenView>() != null:
+                confirmation.SetActive(false); // shown once the players are ready
+                break;
             case UnityEngine.UI.ScrollRect scroller:
                 scroller.content = Engine.CreateSceneObject("Content", scroller.transform, typeof(RectTransform)).GetComponent<RectTransform>();
                 break;
