@@ -276,7 +276,8 @@ public static class Prefabs
                 remapping.RemapActions = RemapActions;
                 Engine.Prepare(remapping);
                 break;
-            case ActionGlyphIcon glyph:
+            case ActionGlyphIcon glyph: // GameText lays it over its text by its RectTransform
+                glyph.gameObject.AddComponent<RectTransform>();
                 Engine.Prepare(glyph);
                 break;
             case GolfHole secretCup when secretCup.SecretHole != null && secretCup.transform.Find("CupBottom") == null:
