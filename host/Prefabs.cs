@@ -101,6 +101,7 @@ public static class Prefabs
                 launchTarget.localPosition = new Vector3(0, 1, 1); // a warp point launches along its forward, 45 degrees up
                 break;
             case InputRemapButton remapButton:
+                remapButton.gameObject.AddComponent<RectTransform>(); // a cell of its list's grid
                 remapButton.gameObject.AddComponent<UnityEngine.UI.Button>();
                 Engine.Prepare(remapButton);
                 remapButton.Glyph.HideIfNotController = false; // a remap row shows the key as well as the pad glyph
@@ -271,10 +272,25 @@ public static class Prefabs
             case SplitScreenOptionsUI splitOptions:
                 Engine.Prepare(splitOptions);
                 splitOptions.InvertLookButton.IsToggle = true;
+                // Its player's own navigation group in their viewport: its rows one under another (a row's height, 100, apart), the
+                // top one selected first.
+                splitOptions.gameObject.AddComponent<ButtonNavGroup>();
+                TextButton[] rows = { splitOptions.SensitivityButton, splitOptions.InvertLookButton, splitOptions.FOVButton };
+                for (int i = 0; i < rows.Length; i++)
+                {
+                    rows[i].CheckForViewport = true;
+                    rows[i].transform.localPosition = new Vector3(0, -100 * i, 0);
+                }
+                rows[0].IsDefaultButton = true;
                 break;
             case InputRemappingUI remapping:
                 remapping.RemapActions = RemapActions;
                 Engine.Prepare(remapping);
+                // Its rows in two columns, the first filled top to bottom before the second, as its navigation links them.
+                var grid = remapping.RemapButtonHolder.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+                grid.startAxis = UnityEngine.UI.GridLayoutGroup.Axis.Vertical;
+                grid.constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+                remapping.RemapButtonHolder = grid.transform;
                 break;
             case ActionGlyphIcon glyph: // GameText lays it over its text by its RectTransform
                 glyph.gameObject.AddComponent<RectTransform>();

@@ -68,6 +68,15 @@ public class OptionsTests
     }
 
     [Fact]
+    public void UIVerticalReachesALowerRemapRowThatSubmitRemaps()
+    {
+        string[] down = { "axis UIVertical -1", "frames 2", "axis UIVertical 0", "frames 2" };
+        string output = GameProcess.Run(Then(OpenRemapping, down.Concat(down).Concat(new[] { "press UISubmit", "wait 0.5", "key F", "frames 3", "show" }).ToArray()));
+        Assert.Contains("text: TextMesh: SPACE\ntext: Text: Shoot\n", output.Replace("\r", ""));
+        Assert.Contains("text: TextMesh: F\ntext: Text: HoldBreath\n", output.Replace("\r", "")); // the third row
+    }
+
+    [Fact]
     public void SensitivityStaysInItsRangeAndInvertFlipsSettingAndPlayerTogether()
     {
         string[] steps = Enumerable.Repeat("call OptionsUI.IncreasePadLookHorizSensitivity", 25).ToArray();
