@@ -73,7 +73,7 @@ public class OptionsTests
         string[] down = { "axis UIVertical -1", "frames 2", "axis UIVertical 0", "frames 2" };
         string output = GameProcess.Run(Then(OpenRemapping, down.Concat(down).Concat(new[] { "press UISubmit", "wait 0.5", "key F", "frames 3", "show" }).ToArray()));
         Assert.Contains("text: TextMesh: SPACE\ntext: Text: Shoot\n", output.Replace("\r", ""));
-        Assert.Contains("text: TextMesh: F\ntext: Text: HoldBreath\n", output.Replace("\r", "")); // the third row
+        Assert.Contains("text: TextMesh: F\ntext: Text: Hold breath\n", output.Replace("\r", "")); // the third row
     }
 
     [Fact]
