@@ -55,6 +55,8 @@ public static class Prefabs
         golfBall.BallRollSound = "SFX_BallRoll";
         golfBall.TreePassSound = "SFX_TreePass";
         golfBall.ShootFromWindHoleSound = "SFX_ShootFromWindHole";
+        golfBall.EnterTronSound = "SFX_EnterTron";
+        golfBall.ExitTronSound = "SFX_ExitTron";
         playerCamera.BallReadySound = "UI_BallReady";
         Engine.PrepareSceneObject(ball);
         return golfBall;
@@ -99,6 +101,7 @@ public static class Prefabs
                 launchTarget.localPosition = new Vector3(0, 1, 1); // a warp point launches along its forward, 45 degrees up
                 break;
             case InputRemapButton remapButton:
+                remapButton.gameObject.AddComponent<RectTransform>(); // a cell of its list's grid
                 remapButton.gameObject.AddComponent<UnityEngine.UI.Button>();
                 Engine.Prepare(remapButton);
                 remapButton.Glyph.HideIfNotController = false; // a remap row shows the key as well as the pad glyph
@@ -125,6 +128,22 @@ public static class Prefabs
             case ScoreBoard scores: // a battle score row: its texts, the name text with its shadow
                 Engine.Prepare(scores);
                 scores.PlayerNameText.gameObject.AddComponent<UnityEngine.UI.Shadow>();
+                break;
+            case EndGameView endGame: // the sound groups its prefab names
+                endGame.StarSound = "UI_Star";
+                endGame.NewBestSound = "UI_NewBest";
+                endGame.NewCourseSound = "UI_NewCourse";
+                break;
+            case HoleSelectionView holeSelection:
+                holeSelection.PlayGameModeSound = "UI_PlayGameMode";
+                break;
+            case MapSelectorView mapSelector:
+                mapSelector.GameModeScreenClose = "UI_GameModeScreenClose";
+                break;
+            case StarGateWidget gate: // a map gate's widget
+                gate.WooshSound = "UI_StarGateWoosh";
+                gate.ShineSound = "UI_StarGateShine";
+                gate.UnlockSound = "UI_StarGateUnlock";
                 break;
             case TextButton button:
                 button.gameObject.AddComponent<UnityEngine.UI.Button>();
@@ -159,6 +178,12 @@ public static class Prefabs
                 ready.ListenForInputOnlyOncePerEnable = false;
                 ready.ButtonClick = new UnityEngine.Events.UnityEvent();
                 ready.ButtonClick.AddPersistentListener(widget, nameof(PlayerSelectWidget.ToggleReady));
+                break;
+            case CanvasGroup death when death.name == "DeathGroup" && death.transform.parent.GetComponent<InGameView>() != null:
+                death.gameObject.SetActive(false); // the death banner waits hidden until a death
+                break;
+            case GameObject confirmation when confirmation.name == "ConfirmationGroup" && confirmation.transform.parent.GetComponent<SplitScreenView>() != null:
+                confirmation.SetActive(false); // shown once the players are ready
                 break;
             case UnityEngine.UI.ScrollRect scroller:
                 scroller.content = Engine.CreateSceneObject("Content", scroller.transform, typeof(RectTransform)).GetComponent<RectTransform>();
@@ -247,12 +272,28 @@ public static class Prefabs
             case SplitScreenOptionsUI splitOptions:
                 Engine.Prepare(splitOptions);
                 splitOptions.InvertLookButton.IsToggle = true;
+                // Its player's own navigation group in their viewport: its rows one under another (a row's height, 100, apart), the
+                // top one selected first.
+                splitOptions.gameObject.AddComponent<ButtonNavGroup>();
+                TextButton[] rows = { splitOptions.SensitivityButton, splitOptions.InvertLookButton, splitOptions.FOVButton };
+                for (int i = 0; i < rows.Length; i++)
+                {
+                    rows[i].CheckForViewport = true;
+                    rows[i].transform.localPosition = new Vector3(0, -100 * i, 0);
+                }
+                rows[0].IsDefaultButton = true;
                 break;
             case InputRemappingUI remapping:
                 remapping.RemapActions = RemapActions;
                 Engine.Prepare(remapping);
+                // Its rows in two columns, the first filled top to bottom before the second, as its navigation links them.
+                var grid = remapping.RemapButtonHolder.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+                grid.startAxis = UnityEngine.UI.GridLayoutGroup.Axis.Vertical;
+                grid.constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+                remapping.RemapButtonHolder = grid.transform;
                 break;
-            case ActionGlyphIcon glyph:
+            case ActionGlyphIcon glyph: // GameText lays it over its text by its RectTransform
+                glyph.gameObject.AddComponent<RectTransform>();
                 Engine.Prepare(glyph);
                 break;
             case GolfHole secretCup when secretCup.SecretHole != null && secretCup.transform.Find("CupBottom") == null:
