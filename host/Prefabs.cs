@@ -124,15 +124,13 @@ public static class Prefabs
             case EndGameView endGame: // the end-of-hole screen outside the adventure: all its parts, however deep, and its three stars
                 Engine.PrepareSceneObject(endGame.gameObject);
                 endGame.Stars = Stars(endGame.StarsGroup.transform);
+                endGame.StarSound = "UI_Star"; // the sound groups its prefab names
+                endGame.NewBestSound = "UI_NewBest";
+                endGame.NewCourseSound = "UI_NewCourse";
                 break;
             case ScoreBoard scores: // a battle score row: its texts, the name text with its shadow
                 Engine.Prepare(scores);
                 scores.PlayerNameText.gameObject.AddComponent<UnityEngine.UI.Shadow>();
-                break;
-            case EndGameView endGame: // the sound groups its prefab names
-                endGame.StarSound = "UI_Star";
-                endGame.NewBestSound = "UI_NewBest";
-                endGame.NewCourseSound = "UI_NewCourse";
                 break;
             case HoleSelectionView holeSelection:
                 holeSelection.PlayGameModeSound = "UI_PlayGameMode";
