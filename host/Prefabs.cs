@@ -255,10 +255,11 @@ public static class Prefabs
             case ActionGlyphIcon glyph:
                 Engine.Prepare(glyph);
                 break;
-            case GolfHole secretCup when secretCup.SecretHole != null && secretCup.transform.Find("CupBottom") == null:
-                // a secret hole's prop: its cup's bottom, as the hole's model holds one (the main cup's is made with it)
+            case GolfHole cup when cup.transform.Find("CupBottom") == null:
+                // every cup's bottom (the main cup's, a hole prop's), as the hole's model holds one: a ball that drops in fast
+                // keeps its physics and stops there
                 GameObject cupBottom = new GameObject("CupBottom");
-                cupBottom.transform.SetParent(secretCup.transform, false);
+                cupBottom.transform.SetParent(cup.transform, false);
                 cupBottom.transform.localPosition = new Vector3(0, -0.7f, 0);
                 cupBottom.AddComponent<BoxCollider>().size = new Vector3(1, 0.1f, 1);
                 break;

@@ -46,11 +46,7 @@ public static partial class SceneBuilder
         SphereCollider cupTrigger = cup.gameObject.AddComponent<SphereCollider>();
         cupTrigger.isTrigger = true;
         cupTrigger.radius = 0.5f;
-        // The cup's bottom, as the hole's model holds one: a ball that drops in fast keeps its physics and stops there.
-        GameObject bottom = new GameObject("CupBottom");
-        bottom.transform.SetParent(cup.transform, false);
-        bottom.transform.localPosition = new Vector3(0, -0.7f, 0);
-        bottom.AddComponent<BoxCollider>().size = new Vector3(1, 0.1f, 1);
+        Prefabs.Complete(cup); // the cup's bottom
         string file = TerrainHelper.GetPath(scene + "_" + TerrainName);
         if (File.Exists(file))
         {
