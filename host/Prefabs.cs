@@ -210,6 +210,10 @@ public static class Prefabs
             case GameObject column when column.name == "ColliderObject" && column.transform.parent?.GetComponent<RockStorm>() != null: // the storm's column
                 column.AddComponent<BoxCollider>().size = new Vector3(2, 10, 2);
                 break;
+            case SnakingBlockElement element when element.FillerPieces.Count == 0: // the three pieces that fill a trail block's corner
+                for (int i = 0; i < 3; i++)
+                    element.FillerPieces.Add(Engine.CreateSceneObject("FillerPiece" + i, element.transform));
+                break;
             case MapConnector connector:
                 connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };
                 connector.TraversableMaterial = new Material((Shader)null) { name = "Traversable" };
