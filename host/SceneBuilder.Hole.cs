@@ -22,6 +22,7 @@ public static partial class SceneBuilder
         public PropData Tee;
         public PropData MainHole;
         public PropData[] props;
+        public int MinX, MinZ, MaxX, MaxZ;
     }
 
     static void BuildHole(string scene, HoleData hole, Transform root)
@@ -55,6 +56,8 @@ public static partial class SceneBuilder
             placement.MainHole?.To(cup.transform);
             BuildHoleProps(config, placement.props, hole);
             LinkHoleProps(config, terrain);
+            if (UnityEngine.Object.FindObjectOfType<PlayerMoveableObject>() != null)
+                BuildHoleWalls(placement);
         }
 
         BuildDeadGround();
@@ -168,6 +171,29 @@ public static partial class SceneBuilder
         LevelProp nearest = placed.Where(other => other.PropIndexInCategory == index)
             .OrderBy(other => (other.transform.position - copy.transform.position).sqrMagnitude).FirstOrDefault();
         return nearest != null ? nearest.GetComponent(value.GetType()) : null;
+    }
+
+    /// <summary>
+    /// The walls that bound a hole the player moves (PlayerMoveableObject slides it along them): one mesh of upright faces,
+    /// on their own layer, along the terrain's edges. The ball passes them.
+    /// </summary>
+    static void BuildHoleWalls(HolePlacement placement)
+    {
+        GameObject walls = new GameObject("HoleWall");
+        walls.layer = LayerMask.NameToLayer("HoleWall");
+        Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Ball"), walls.layer);
+        Vector3[] corners = { new Vector3(placement.MinX, 0, placement.MinZ), new Vector3(placement.MaxX + 1, 0, placement.MinZ),
+            new Vector3(placement.MaxX + 1, 0, placement.MaxZ + 1), new Vector3(placement.MinX, 0, placement.MaxZ + 1) };
+        var vertices = new System.Collections.Generic.List<Vector3>();
+        var triangles = new System.Collections.Generic.List<int>();
+        for (int i = 0; i < 4; i++)
+        {
+            Vector3 a = corners[i], b = corners[(i + 1) % 4];
+            triangles.AddRange(new[] { vertices.Count, vertices.Count + 1, vertices.Count + 2, vertices.Count + 2, vertices.Count + 1, vertices.Count + 3 });
+            vertices.AddRange(new[] { a, b, a + Vector3.up * 5, b + Vector3.up * 5 });
+        }
+        Mesh mesh = new Mesh { vertices = vertices.ToArray(), triangles = triangles.ToArray() };
+        walls.AddComponent<MeshCollider>().sharedMesh = mesh;
     }
 
     /// <summary>
