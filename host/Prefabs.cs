@@ -76,7 +76,7 @@ public static class Prefabs
 
     /// <summary>A challenge's parts that its code does without when unset: cut cameras, a path chained on, a moving path.</summary>
     static bool OptionalChallengePart(object owner, System.Type type) =>
-        (owner is OrbPathTrigger || owner is TimedMultiCollectTrigger || owner is LavaSwitch || owner is TronBubbleSwitch) &&
+        (owner is OrbPathTrigger || owner is TimedMultiCollectTrigger || owner is LavaSwitch || owner is TronBubbleSwitch || owner is TronBubbleDynamic) &&
         (type == typeof(CutCamera) || type == typeof(OrbPathTrigger) || type == typeof(MoveOnPath));
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>
@@ -213,6 +213,15 @@ public static class Prefabs
             case SnakingBlockElement element when element.FillerPieces.Count == 0: // the three pieces that fill a trail block's corner
                 for (int i = 0; i < 3; i++)
                     element.FillerPieces.Add(Engine.CreateSceneObject("FillerPiece" + i, element.transform));
+                break;
+            case GameObject target when target.name == "TargetObject" && target.transform.parent?.GetComponent<ShaderBubbleObjectToggler>() != null:
+                target.AddComponent<BoxCollider>().size = new Vector3(1, 4, 1); // a post that stands while the bubble does
+                break;
+            case WaterBlockReplacement water: // the water's surface, on its layer
+                water.gameObject.layer = LayerMask.NameToLayer("Water");
+                break;
+            case MeshFilter waterPart when waterPart.transform.parent?.GetComponent<WaterBlockReplacement>() != null: // its meshes are drawn
+                waterPart.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = waterPart.name };
                 break;
             case MapConnector connector:
                 connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };

@@ -214,6 +214,7 @@ public static partial class SceneBuilder
     static GameObject GroundVolume(string name, string layer, Transform parent, bool trigger)
     {
         GameObject ground = new GameObject(name, typeof(MeshRenderer));
+        ground.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = name }; // blank art
         ground.layer = LayerMask.NameToLayer(layer);
         ground.transform.SetParent(parent);
         ground.transform.position = new Vector3(0, -10, 0);
