@@ -223,6 +223,13 @@ public static class Prefabs
             case MeshFilter waterPart when waterPart.transform.parent?.GetComponent<WaterBlockReplacement>() != null: // its meshes are drawn
                 waterPart.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = waterPart.name };
                 break;
+            case Transform blade when blade.name == "SpinTarget" && blade.parent?.GetComponent<Windmill>() != null: // the sail it turns
+                blade.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 1.2f, 0.5f);
+                break;
+            case MovingBlock _: // ground the ball rests on, as a terrain block's
+            case OutOfBoundsCollider _:
+                ((Component)placeholder).gameObject.layer = LayerMask.NameToLayer("Floor");
+                break;
             case MapConnector connector:
                 connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };
                 connector.TraversableMaterial = new Material((Shader)null) { name = "Traversable" };
