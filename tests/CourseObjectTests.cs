@@ -10,16 +10,18 @@ using Xunit;
 /// </summary>
 public class CourseObjectTests
 {
-    static string[] Play(string scene, params string[] after)
+    static string[] Play(string scene, params string[] after) => Play(scene, Shot("-0.45", "-0.88"), after);
+
+    /// <summary>A shot aimed with AimHoriz for 10 frames and pulled back with AimVert, after waiting delay seconds on the tee.</summary>
+    static string[] Shot(string horiz, string pull, string delay = "0") => new[] { "wait " + delay, "press Shoot", "axis AimHoriz " + horiz,
+        "frames 10", "axis AimHoriz 0", "axis AimVert " + pull, "wait 1", "press Shoot", "axis AimVert 0" };
+
+    static string[] Play(string scene, string[] shot, params string[] after)
     {
         string saves = GameProcess.NewSaveFolder();
         GameProcess.RunIn(saves, "wait 1", "call GameData.set_CompletedTutorial true");
-        var commands = new List<string>
-        {
-            "wait 3", "call GameUI.LoadSceneWithFade " + scene, "wait 5",
-            "press Shoot", "axis AimHoriz -0.45", "frames 10", "axis AimHoriz 0", "axis AimVert -0.88", "wait 1",
-            "press Shoot", "axis AimVert 0",
-        };
+        var commands = new List<string> { "wait 3", "call GameUI.LoadSceneWithFade " + scene, "wait 5" };
+        commands.AddRange(shot);
         commands.AddRange(after);
         string output = GameProcess.RunIn(saves, commands.ToArray());
         Assert.Contains("GA: DoShot", output);
@@ -34,26 +36,30 @@ public class CourseObjectTests
     public void CrossWindBlowsShotPastCupAndBlockItFliesThroughFalls()
     {
         // Hole 4's wind blows along +x (the prop's pose is set before the wind fixes its force); its block hangs at
-        // height 3 over z 7.5, where the shot passes at about 3.8.
+        // height 3 over z 7.5, where the shot passes at about 3.8. The green where the ball comes to rest is a hidden
+        // tile: its block is not drawn, but holds the ball.
         string[] values = Play("GC01_Hole04", "wait 1", "get FallWhenHit.transform.position", "wait 6",
             "get GolfBall.transform.position", "get FallWhenHit.Collider.enabled", "get FallWhenHit.Renderer.enabled",
-            "get GameScene.CurrentPlayer.NumShotsThisHole");
+            "get GameScene.CurrentPlayer.NumShotsThisHole", "get GolfBall._currentBlock.IsHidden", "get GolfBall._currentBlock.Renderer.enabled");
 
         Assert.True(Vector(values[0])[1] <= 1f); // fallen to the fairway (height 1)
         float[] ball = Vector(values[1]);
-        Assert.True(ball[0] > 2f && ball[2] > 19f, values[1]); // blown right of the cup at (0.5, 21.5), not in it
-        Assert.Equal(new[] { "False", "False", "1" }, values[2..]);
+        Assert.True(ball[0] > 2f && ball[2] > 19f && ball[1] > 1.2f, values[1]); // blown right of the cup at (0.5, 21.5), not in it
+        Assert.Equal(new[] { "False", "False", "1", "True", "False" }, values[2..]);
     }
 
     [Fact]
     public void BouncyWallThrowsShotBackTowardTee()
     {
         // Hole 5's wall stands across the fairway at z 14.5; the ball meets it at about z 14 and, with the wall's
-        // bounciness of 1.2, comes back past where it was at the top of its flight (z 10.5) to near the tee.
-        string[] values = Play("GC01_Hole05", "wait 7", "get GolfBall.transform.position");
+        // bounciness of 1.2, comes back past where it was at the top of its flight (z 10.5) to near the tee, onto a fake
+        // tile (not drawn, holding the ball).
+        string[] values = Play("GC01_Hole05", "wait 7", "get GolfBall.transform.position", "get GolfBall._currentBlock.IsFake",
+            "get GolfBall._currentBlock.Renderer.enabled");
 
         float[] ball = Vector(values[0]);
-        Assert.True(ball[2] < 7f, values[0]);
+        Assert.True(ball[2] < 7f && ball[1] > 1.2f, values[0]);
+        Assert.Equal(new[] { "True", "False" }, values[1..]);
     }
 
     [Fact]
@@ -166,12 +172,101 @@ public class CourseObjectTests
     [Fact]
     public void LinkedHolesTakeTurnsBeingOpen()
     {
-        // Beyond hole 10's snake, a pair of holes (flipping every second) of which one is blocked while the other is open.
-        string[] values = Play("GC01_Hole10", "get LinkedHolePair.Hole1.IsBlocked", "get LinkedHolePair.Hole2.IsBlocked", "wait 1.2",
-            "get LinkedHolePair.Hole1.IsBlocked", "get LinkedHolePair.Hole2.IsBlocked");
+        // Beyond hole 10's snake, a pair of holes (flipping every second) of which one is blocked while the other is open; a
+        // shot past the snake drops into the right one while it is open and stays in its cup.
+        string[] values = Play("GC01_Hole10", Shot("0.15", "-0.76", "3"), "get LinkedHolePair.Hole1.IsBlocked",
+            "get LinkedHolePair.Hole2.IsBlocked", "wait 1.2", "get LinkedHolePair.Hole1.IsBlocked", "get LinkedHolePair.Hole2.IsBlocked",
+            "wait 5", "get GolfBall.transform.position", "get GameScene.CurrentPlayer.BallInHole");
 
         Assert.NotEqual(values[0], values[1]);
-        Assert.Equal(new[] { values[1], values[0] }, values[2..]);
+        Assert.Equal(new[] { values[1], values[0] }, values[2..4]);
+        Assert.Equal(new[] { "(3.5, 0.7, 18.5)", "True" }, values[4..]);
+    }
+
+    [Fact]
+    public void SnakesTrailFollowsItsHeadBackAndStopsShot()
+    {
+        // On its way back (toward -x) hole 10's snake leaves a trail block behind its head; shot a little later, the ball
+        // meets the trail across its line (x 0.2) where the head has already passed.
+        string[] values = Play("GC01_Hole10", Shot("-0.45", "-0.88", "1.2"), "frames 45", "get SnakingBlock.transform.position",
+            "get SnakingBlock.transform.localScale", "get SnakingBlockElement.transform.position",
+            "get SnakingBlockElement.transform.localScale", "wait 5", "get GolfBall.transform.position");
+
+        float[] head = Vector(values[0]), headSize = Vector(values[1]), trail = Vector(values[2]), trailSize = Vector(values[3]);
+        Assert.True(head[0] - headSize[0] / 2 > 0.5f, string.Join(" ", values));
+        Assert.True(trail[0] - trailSize[0] / 2 < 0.2f && trail[0] + trailSize[0] / 2 > 0.2f, string.Join(" ", values));
+        Assert.True(Vector(values[4])[2] < 10.5f, values[4]); // thrown back from the trail's face
+    }
+
+    [Fact]
+    public void OutOfBoundsPadSendsShortShotBackToTee()
+    {
+        // Hole 10 plays out of bounds at once (InstantOOB); a short shot lands on the pad before the tee (z 3 to 7), stops
+        // there and goes back to the tee.
+        string[] values = Play("GC01_Hole10", Shot("-0.45", "-0.3"), "frames 50", "get GolfBall.transform.position", "wait 5",
+            "get GolfBall.transform.position");
+
+        float[] landed = Vector(values[0]);
+        Assert.True(landed[2] > 3f && landed[2] < 5f, values[0]); // it would roll on to z 4.8
+        Assert.Equal("(0.5, 1.3, 0.5)", values[1]);
+    }
+
+    [Fact]
+    public void MovingHoleSlidesAlongTheCoursesWall()
+    {
+        // Steered right, hole 11's moving hole stops at the wall along the course's edge (x 5) and slides along it.
+        string[] values = Play("GC01_Hole11", "wait 2", "axis AimHoriz 1", "wait 3", "get PlayerMoveableObject.transform.position",
+            "wait 2", "get PlayerMoveableObject.transform.position");
+
+        float[] first = Vector(values[0]), then = Vector(values[1]);
+        Assert.True(first[0] > 3f && first[0] < 4.5f && then[0] < 4.5f && then[2] > first[2], string.Join(" ", values));
+    }
+
+    [Fact]
+    public void MovingBlockCarriesTheBallRestingOnIt()
+    {
+        // Hole 11's moving block slides to and fro along x at z 7.5 (its top at height 1.5); a short shot comes to rest on it
+        // and rides along.
+        string[] values = Play("GC01_Hole11", Shot("-0.45", "-0.45"), "wait 4", "get GolfBall.transform.position",
+            "get GolfBall.transform.parent.position", "get MovingBlock.transform.position", "wait 1", "get GolfBall.transform.position",
+            "get MovingBlock.transform.position");
+
+        float[] ball = Vector(values[0]), block = Vector(values[2]), ballLater = Vector(values[3]), blockLater = Vector(values[4]);
+        Assert.True(ball[1] > 1.7f, values[0]); // on top of the block
+        Assert.Equal(values[1], values[2]); // under the block
+        Assert.NotEqual(block[0], blockLater[0]);
+        Assert.InRange(ballLater[0] - ball[0], blockLater[0] - block[0] - 0.15f, blockLater[0] - block[0] + 0.15f); // as far as it (to 0.1)
+    }
+
+    [Fact]
+    public void WindmillSailStopsShortShotUnderIt()
+    {
+        // Hole 5's windmill turns its sail about a hub at (-0.45, 2.4, 5.4), where a short shot aimed left passes on its way
+        // to z 8; the standard shot flies over it and comes back under it.
+        string[] values = Play("GC01_Hole05", Shot("-0.9", "-0.45"), "get Windmill.SpinTarget.localEulerAngles", "wait 6",
+            "get Windmill.SpinTarget.localEulerAngles", "get GolfBall.transform.position");
+
+        Assert.NotEqual(values[0], values[1]);
+        Assert.True(Vector(values[2])[2] < 5.2f, values[2]);
+    }
+
+    [Fact]
+    public void TronBubbleShrinksAtEachRestAndWhatFollowsItGoesWithIt()
+    {
+        // Hole 9's tron bubble (radius 6 around z 14) halves when the first shot rests and vanishes when the second does.
+        // The first shot passes a bubble-only wall at z 5, outside the bubble; a post beside the fairway stands and the
+        // water is drawn just before transparent things only while there is a bubble.
+        string[] values = Play("GC01_Hole09", "get ShaderBubbleObjectToggler.TargetObject.activeSelf",
+            "get WaterBlockReplacement._meshMat.renderQueue", "wait 7", "get GolfBall.transform.position", "get ShaderBubble.transform.localScale",
+            "press Shoot", "axis AimVert -0.5", "wait 1", "press Shoot", "axis AimVert 0", "wait 8", "get ShaderBubble.NumBubbles",
+            "get ShaderBubbleObjectToggler.TargetObject.activeSelf", "get WaterBlockReplacement._meshMat.renderQueue",
+            "get WaterBlockReplacement._originalMeshMat.renderQueue");
+
+        Assert.Equal(new[] { "True", "2999" }, values[..2]);
+        Assert.True(Vector(values[2])[2] > 6f, values[2]); // through the wall
+        Assert.Equal("(3.0, 3.0, 3.0)", values[3]);
+        Assert.Equal(new[] { "0", "False", values[7] }, values[4..7]);
+        Assert.NotEqual("2999", values[7]);
     }
 
     [Fact]
