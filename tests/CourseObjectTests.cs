@@ -4,9 +4,10 @@ using Xunit;
 
 /// <summary>
 /// Course objects that the holes' terrain files place (TerrainConfig.Props): wind, a falling block, a bouncy wall, a warp
-/// hole, rain, a surface switcher, a moving wall, a snaking block, a moving hole with its exit, a tron block, a rock
-/// storm and a pair of linked holes, met by the same shot that holes in one on hole 1 (holes 4 to 11 have hole 1's
-/// ground, tee and cup).
+/// hole, rain, a surface switcher, a moving wall, a snaking block and its trail, a moving hole with its exit and walls, a
+/// tron block, a rock storm, a pair of linked holes, a tron bubble, a windmill, a moving block, an out-of-bounds pad, and
+/// hidden and fake tiles, met by the same shot that holes in one on hole 1 (holes 4 to 11 have hole 1's ground, tee and
+/// cup) or by a shorter or later one.
 /// </summary>
 public class CourseObjectTests
 {
