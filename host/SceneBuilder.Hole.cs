@@ -15,7 +15,7 @@ public static partial class SceneBuilder
     /// <summary>The tile set and surfaces that every hole's terrain uses.</summary>
     const string TerrainConfigPath = "Terrain/Config";
 
-    /// <summary>Where the terrain file puts the tee and the cup, in the form PlayerTerrainData keeps them.</summary>
+    /// <summary>Where the terrain file puts the tee, the cup and the props, in the form PlayerTerrainData keeps them, and its bounds.</summary>
     [Serializable]
     class HolePlacement
     {
