@@ -78,7 +78,7 @@ public static class Prefabs
 
     /// <summary>A challenge's parts that its code does without when unset: cut cameras, a path chained on, a moving path.</summary>
     static bool OptionalChallengePart(object owner, System.Type type) =>
-        (owner is OrbPathTrigger || owner is TimedMultiCollectTrigger || owner is LavaSwitch || owner is TronBubbleSwitch) &&
+        (owner is OrbPathTrigger || owner is TimedMultiCollectTrigger || owner is LavaSwitch || owner is TronBubbleSwitch || owner is TronBubbleDynamic) &&
         (type == typeof(CutCamera) || type == typeof(OrbPathTrigger) || type == typeof(MoveOnPath));
 
     /// <summary>What a placeholder's prefab carries beside the component its field asks for.</summary>
@@ -233,6 +233,26 @@ public static class Prefabs
             case GameObject column when column.name == "ColliderObject" && column.transform.parent?.GetComponent<RockStorm>() != null: // the storm's column
                 column.AddComponent<BoxCollider>().size = new Vector3(2, 10, 2);
                 break;
+            case SnakingBlockElement element when element.FillerPieces.Count == 0: // the three pieces that fill a trail block's corner
+                for (int i = 0; i < 3; i++)
+                    element.FillerPieces.Add(Engine.CreateSceneObject("FillerPiece" + i, element.transform));
+                break;
+            case GameObject target when target.name == "TargetObject" && target.transform.parent?.GetComponent<ShaderBubbleObjectToggler>() != null:
+                target.AddComponent<BoxCollider>().size = new Vector3(1, 4, 1); // a post that stands while the bubble does
+                break;
+            case WaterBlockReplacement water: // the water's surface, on its layer
+                water.gameObject.layer = LayerMask.NameToLayer("Water");
+                break;
+            case MeshFilter waterPart when waterPart.transform.parent?.GetComponent<WaterBlockReplacement>() != null: // its meshes are drawn
+                waterPart.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = waterPart.name };
+                break;
+            case Transform blade when blade.name == "SpinTarget" && blade.parent?.GetComponent<Windmill>() != null: // the sail it turns
+                blade.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 1.2f, 0.5f);
+                break;
+            case MovingBlock _: // ground the ball rests on, as a terrain block's
+            case OutOfBoundsCollider _:
+                ((Component)placeholder).gameObject.layer = LayerMask.NameToLayer("Floor");
+                break;
             case MapConnector connector:
                 connector.LockedMaterial = new Material((Shader)null) { name = "Locked" };
                 connector.TraversableMaterial = new Material((Shader)null) { name = "Traversable" };
@@ -294,10 +314,11 @@ public static class Prefabs
                 glyph.gameObject.AddComponent<RectTransform>();
                 Engine.Prepare(glyph);
                 break;
-            case GolfHole secretCup when secretCup.SecretHole != null && secretCup.transform.Find("CupBottom") == null:
-                // a secret hole's prop: its cup's bottom, as the hole's model holds one (the main cup's is made with it)
+            case GolfHole cup when cup.transform.Find("CupBottom") == null:
+                // every cup's bottom (the main cup's, a hole prop's), as the hole's model holds one: a ball that drops in fast
+                // keeps its physics and stops there
                 GameObject cupBottom = new GameObject("CupBottom");
-                cupBottom.transform.SetParent(secretCup.transform, false);
+                cupBottom.transform.SetParent(cup.transform, false);
                 cupBottom.transform.localPosition = new Vector3(0, -0.7f, 0);
                 cupBottom.AddComponent<BoxCollider>().size = new Vector3(1, 0.1f, 1);
                 break;

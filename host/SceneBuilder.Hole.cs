@@ -15,13 +15,14 @@ public static partial class SceneBuilder
     /// <summary>The tile set and surfaces that every hole's terrain uses.</summary>
     const string TerrainConfigPath = "Terrain/Config";
 
-    /// <summary>Where the terrain file puts the tee and the cup, in the form PlayerTerrainData keeps them.</summary>
+    /// <summary>Where the terrain file puts the tee, the cup and the props, in the form PlayerTerrainData keeps them, and its bounds.</summary>
     [Serializable]
     class HolePlacement
     {
         public PropData Tee;
         public PropData MainHole;
         public PropData[] props;
+        public int MinX, MinZ, MaxX, MaxZ;
     }
 
     /// <summary>The tile set, its blocks' and trees' prefabs complete.</summary>
@@ -54,11 +55,7 @@ public static partial class SceneBuilder
         SphereCollider cupTrigger = cup.gameObject.AddComponent<SphereCollider>();
         cupTrigger.isTrigger = true;
         cupTrigger.radius = 0.5f;
-        // The cup's bottom, as the hole's model holds one: a ball that drops in fast keeps its physics and stops there.
-        GameObject bottom = new GameObject("CupBottom");
-        bottom.transform.SetParent(cup.transform, false);
-        bottom.transform.localPosition = new Vector3(0, -0.7f, 0);
-        bottom.AddComponent<BoxCollider>().size = new Vector3(1, 0.1f, 1);
+        Prefabs.Complete(cup); // the cup's bottom
         string file = TerrainHelper.GetPath(scene + "_" + TerrainName);
         if (File.Exists(file))
         {
@@ -67,6 +64,8 @@ public static partial class SceneBuilder
             placement.MainHole?.To(cup.transform);
             BuildHoleProps(config, placement.props, hole);
             LinkHoleProps(config, terrain);
+            if (UnityEngine.Object.FindObjectOfType<PlayerMoveableObject>() != null)
+                BuildHoleWalls(placement);
         }
 
         BuildDeadGround();
@@ -183,6 +182,29 @@ public static partial class SceneBuilder
     }
 
     /// <summary>
+    /// The walls that bound a hole the player moves (PlayerMoveableObject slides it along them): one mesh of upright faces,
+    /// on their own layer, along the terrain's edges. The ball passes them.
+    /// </summary>
+    static void BuildHoleWalls(HolePlacement placement)
+    {
+        GameObject walls = new GameObject("HoleWall");
+        walls.layer = LayerMask.NameToLayer("HoleWall");
+        Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Ball"), walls.layer);
+        Vector3[] corners = { new Vector3(placement.MinX, 0, placement.MinZ), new Vector3(placement.MaxX + 1, 0, placement.MinZ),
+            new Vector3(placement.MaxX + 1, 0, placement.MaxZ + 1), new Vector3(placement.MinX, 0, placement.MaxZ + 1) };
+        var vertices = new System.Collections.Generic.List<Vector3>();
+        var triangles = new System.Collections.Generic.List<int>();
+        for (int i = 0; i < 4; i++)
+        {
+            Vector3 a = corners[i], b = corners[(i + 1) % 4];
+            triangles.AddRange(new[] { vertices.Count, vertices.Count + 1, vertices.Count + 2, vertices.Count + 2, vertices.Count + 1, vertices.Count + 3 });
+            vertices.AddRange(new[] { a, b, a + Vector3.up * 5, b + Vector3.up * 5 });
+        }
+        Mesh mesh = new Mesh { vertices = vertices.ToArray(), triangles = triangles.ToArray() };
+        walls.AddComponent<MeshCollider>().sharedMesh = mesh;
+    }
+
+    /// <summary>
     /// The ground at the bottom of the level: out of bounds in normal play, death ground in battles, each a wide volume
     /// under the course on its layer.
     /// </summary>
@@ -200,6 +222,7 @@ public static partial class SceneBuilder
     static GameObject GroundVolume(string name, string layer, Transform parent, bool trigger)
     {
         GameObject ground = new GameObject(name, typeof(MeshRenderer));
+        ground.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = name }; // blank art
         ground.layer = LayerMask.NameToLayer(layer);
         ground.transform.SetParent(parent);
         ground.transform.position = new Vector3(0, -10, 0);
