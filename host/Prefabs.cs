@@ -195,6 +195,10 @@ public static class Prefabs
                     SceneBuilder.AnimatorController("Replay", 0.5f, (0.5f, "FinishReplayAnim")).animationClips[0],
                     SceneBuilder.AnimatorController("LevelLoad", 0.5f, (0.5f, "FinishLevelLoadAnim")).animationClips[0] } };
                 break;
+            case SecretFoundUI found: // its animator's clip, the state it starts in, ends in the call that closes it
+                found.Animator = found.gameObject.AddComponent<Animator>();
+                found.Animator.runtimeAnimatorController = SceneBuilder.AnimatorController("", 2f, (2f, "EndAnim"));
+                break;
             case TronBubbleSwitch tron when tron.Renderer != null && tron.Renderer.sharedMaterial == null: // its glow's own material
                 tron.Renderer.sharedMaterial = new Material((Shader)null) { name = tron.name };
                 break;
@@ -270,7 +274,9 @@ public static class Prefabs
                 trigger.TriggerCamera.RevealCamera = trigger.TriggerCamera.gameObject.AddComponent<Camera>();
                 trigger.TriggerCamera.gameObject.SetActive(false);
                 break;
-            case SecretNoteUI note: // its wrapper fills in its texts before it wakes
+            case SecretNoteUI note: // its wrapper fills in its texts before it wakes; its animator's ContinueVert clip ends in the call that goes on
+                note.Animator = note.gameObject.AddComponent<Animator>();
+                note.Animator.runtimeAnimatorController = SceneBuilder.AnimatorController("ContinueVert", 0.5f, (0.5f, "FinishContinueAnim"));
                 Engine.Prepare(note);
                 note.gameObject.SetActive(true); // a prefab of its own (made inside its wrapper's), not a view waiting in one
                 break;

@@ -138,8 +138,11 @@ public static partial class SceneBuilder
 
     /// <summary>
     /// What a prop's prefab can't hold, set on the placed course objects before they wake: a field naming another prop's
-    /// prefab (a warp hole's exit), or a list of them, gets that prop's copy nearest to it in the scene, and a terrain field left unset (a
-    /// surface switcher's) gets the hole's terrain.
+    /// prefab (a warp hole's exit), or a list of them (a prop's own object among them), gets that prop's copy nearest to it
+    /// in the scene (a list naming one prop again its next nearest), and a terrain field left unset (a surface switcher's)
+    /// gets the hole's terrain. What a prop shows when it acts stands hidden until then, as the scene holds it (the objects
+    /// a switch or trigger activates, the hole a shaky tree group or lava switch grows), and the triggers that a
+    /// multi-trigger counts call it when passed, as the scene wires them.
     /// </summary>
     static void LinkHoleProps(TerrainConfig config, BlockyTerrain terrain)
     {
@@ -150,28 +153,49 @@ public static partial class SceneBuilder
                 {
                     object value = field.GetValue(part);
                     if (value is System.Collections.IList list && !(value is Array)) // a list of props (a cheat's trigger sequence): each entry so
+                    {
+                        var taken = new System.Collections.Generic.List<object>();
                         for (int i = 0; i < list.Count; i++)
-                            list[i] = NearestCopy(config, placed, copy, list[i], true) ?? list[i];
+                            taken.Add(list[i] = NearestCopy(config, placed, copy, list[i], taken) ?? list[i]);
+                    }
                     else if (value is Component target && config.Props.Contains(target.GetComponent<LevelProp>()))
                         field.SetValue(part, NearestCopy(config, placed, copy, value));
                     else if (field.FieldType == typeof(BlockyTerrain) && value == null)
                         field.SetValue(part, terrain);
                 }
+        foreach (LevelProp copy in placed)
+        {
+            var shown = new System.Collections.Generic.List<UnityEngine.Object>();
+            if (copy.GetComponent<ShakyTreeGroup>() is ShakyTreeGroup group)
+                shown.Add(group.Hole);
+            if (copy.GetComponent<LavaSwitch>() is LavaSwitch lava)
+                shown.AddRange(lava.ObjectsToActivate.Append<UnityEngine.Object>(lava.TargetHole));
+            if (copy.GetComponent<Peltelix.Core.TriggerObject>() is Peltelix.Core.TriggerObject trigger)
+                shown.AddRange(trigger.ObjectsToActivate);
+            foreach (UnityEngine.Object hidden in shown)
+                (hidden as GameObject ?? (hidden as Component)?.gameObject)?.SetActive(false);
+            if (copy.GetComponent<MultiTriggerInShot>() is MultiTriggerInShot multi)
+                foreach (Peltelix.Core.TriggerObject counted in multi.Triggers)
+                    counted.TriggerEvent.AddPersistentListener(multi, nameof(MultiTriggerInShot.OnPassThroughTrigger));
+        }
     }
 
     /// <summary>
-    /// For a part of a prop's prefab: that part of the prop's copy nearest to copy in the scene (null when none is placed).
-    /// A list's entries are loaded as their own type, apart from the config's, so they are known by the prefab's name.
+    /// For a part of a prop's prefab (or its object): that part of the prop's copy nearest to copy in the scene, other than
+    /// those a list has taken (null when none is placed). A list's entries are loaded as their own type, apart from the
+    /// config's, so they are known by the prefab's name.
     /// </summary>
-    static Component NearestCopy(TerrainConfig config, LevelProp[] placed, LevelProp copy, object value, bool byName = false)
+    static object NearestCopy(TerrainConfig config, LevelProp[] placed, LevelProp copy, object value, System.Collections.Generic.List<object> taken = null)
     {
-        int index = value is Component target ? byName ? config.Props.FindIndex(prop => prop.name == target.name)
-            : config.Props.IndexOf(target.GetComponent<LevelProp>()) : -1;
+        Component target = value as Component ?? (value as GameObject)?.transform;
+        int index = target == null ? -1 : taken != null ? config.Props.FindIndex(prop => prop.name == target.name)
+            : config.Props.IndexOf(target.GetComponent<LevelProp>());
         if (index < 0)
             return null;
-        LevelProp nearest = placed.Where(other => other.PropIndexInCategory == index)
-            .OrderBy(other => (other.transform.position - copy.transform.position).sqrMagnitude).FirstOrDefault();
-        return nearest != null ? nearest.GetComponent(value.GetType()) : null;
+        return placed.Where(other => other.PropIndexInCategory == index)
+            .OrderBy(other => (other.transform.position - copy.transform.position).sqrMagnitude)
+            .Select(other => value is GameObject ? other.gameObject : (object)other.GetComponent(value.GetType()))
+            .FirstOrDefault(part => taken == null || !taken.Contains(part));
     }
 
     /// <summary>
@@ -185,9 +209,17 @@ public static partial class SceneBuilder
         DeadGround ground = deadGround.AddComponent<DeadGround>();
         ground.NormalGround = GroundVolume("NormalGround", "OutOfBounds", deadGround.transform, true);
         ground.DeathGround = GroundVolume("DeathGround", "Death", deadGround.transform, false);
+        // The death ground's surface stands at its position (where its death effects play): 5 below the course, or on a
+        // hole with lava where its LavaSurface prop stands, the height the lava rises to.
+        LevelProp lava = UnityEngine.Object.FindObjectsOfType<LevelProp>().FirstOrDefault(prop => prop.name.StartsWith(LavaSurface));
+        ground.DeathGround.transform.position = lava != null ? lava.transform.position : new Vector3(0, -5, 0);
+        ground.DeathGround.GetComponent<BoxCollider>().center = new Vector3(0, -5, 0);
         Engine.PrepareSceneObject(deadGround); // its effect prefabs
         deadGround.SetActive(true);
     }
+
+    /// <summary>The empty prop that marks the height of a hole's lava.</summary>
+    const string LavaSurface = "LavaSurface";
 
     static GameObject GroundVolume(string name, string layer, Transform parent, bool trigger)
     {

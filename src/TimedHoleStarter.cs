@@ -138,9 +138,9 @@ public class TimedHoleStarter : MonoBehaviour, IChallengeObject
 		}
 		GameScene.OnInterruptHoleChallenge += OnResetMap;
 		
-		// One extra second matches the one-second delay passed to the challenge timer before it
-		// starts counting.
-		GameTimer timer = new GameTimer(1 + Duration);
+		// The one-second delay and the three-second countdown passed to the challenge timer come
+		// before its Duration.
+		GameTimer timer = new GameTimer(1 + 3 + Duration);
 		while (!timer.Expired)
 		{
 			yield return null;

@@ -59,6 +59,7 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (path == null) throw new ArgumentNullException(nameof(path));
+            if (systemTypeInstance == typeof(GameObject)) return (Load(path, typeof(Transform)) as Transform)?.gameObject; // a prefab's own object
             Type type = systemTypeInstance ?? typeof(Object);
             string key = Normalize(path);
             if (s_cache.TryGetValue(key, out List<Object> cached))
