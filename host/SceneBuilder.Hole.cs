@@ -224,6 +224,7 @@ public static partial class SceneBuilder
     static GameObject GroundVolume(string name, string layer, Transform parent, bool trigger)
     {
         GameObject ground = new GameObject(name, typeof(MeshRenderer));
+        Prefabs.Complete(ground.GetComponent<MeshRenderer>()); // its blank material, keyed while a shader bubble shows
         ground.layer = LayerMask.NameToLayer(layer);
         ground.transform.SetParent(parent);
         ground.transform.position = new Vector3(0, -10, 0);
