@@ -4,7 +4,8 @@ using Xunit;
 
 /// <summary>
 /// Timed challenges on the challenge hole (GC01_Challenge): a timed-hole starter stands by the tee, the first shot flies
-/// through it; sinking the ball within its time sets its flag and spawns a star, running out of time offers a retry.
+/// through it (after the hole's card about it); sinking the ball within its time sets its flag and spawns a star, running out
+/// of time offers a retry.
 /// The second challenge hole (GC01_Challenge2) holds the pad challenges (multi-collect, orb path, lava), a tron bubble
 /// switch and a stroke limit whose overrun fails the level.
 /// </summary>
@@ -17,7 +18,8 @@ public class ChallengeTests
         return saves;
     }
 
-    static readonly string[] LoadChallengeHole = { "wait 3", "call GameUI.LoadSceneWithFade GC01_Challenge", "wait 5" };
+    // The challenge hole opens on its card about the starter; its Continue answers submit.
+    static readonly string[] LoadChallengeHole = { "wait 3", "call GameUI.LoadSceneWithFade GC01_Challenge", "wait 5", "press UISubmit", "frames 89" };
 
     /// <summary>A shot through the starter: aimed a little left at the given power (-0.88 sinks it, -0.3 stops short).</summary>
     static string[] Shot(string left, string power) => new[]
@@ -53,6 +55,31 @@ public class ChallengeTests
         string again = GameProcess.RunIn(saves, Commands(LoadChallengeHole, new[] { "get TimedHoleStarter.name", "show" }));
         Assert.Contains("no active TimedHoleStarter", again);
         Assert.Contains("text: StarsText: 3", again); // the challenge's star and the hole's two for a hole in one
+    }
+
+    [Fact]
+    public void TimedChallengeWonInItsLastSecondsIsWon()
+    {
+        string saves = SavesAfterTutorial();
+        string output = GameProcess.RunIn(saves, Commands(LoadChallengeHole, Shot("0", "-0.3"), new[] { "wait 6.5" },
+            Shot("-0.405", "-0.72"), new[] { "wait 1.5", "get GameScene.ChallengeTimer.TimeRemaining", "wait 4", "show" }));
+
+        float left = float.Parse(Values(output)[0], System.Globalization.CultureInfo.InvariantCulture);
+        Assert.True(left > 1f && left < 3f, Values(output)[0]); // sunk within the last 3 s of its 1 + 3 + 8 s
+        Assert.Contains("view: CompleteLevelUI", output);
+        Assert.DoesNotContain("view: FailChallengeUI", output);
+        Assert.Contains("GC01_Challenge_Timed:1", System.IO.File.ReadAllText(System.IO.Path.Combine(saves, "saves\\gamesave.sav")));
+    }
+
+    [Fact]
+    public void ChallengeHoleShowsItsStarterCardOnStartAndContinueClosesIt()
+    {
+        string output = GameProcess.RunIn(SavesAfterTutorial(), "wait 3", "call GameUI.LoadSceneWithFade GC01_Challenge", "wait 5", "show",
+            "press UISubmit", "wait 1.5", "show");
+
+        int closed = output.LastIndexOf("scene: GC01_Challenge");
+        Assert.Contains("text: TMPText: Roll through the clock to start its timer", output.Substring(0, closed));
+        Assert.DoesNotContain("Roll through the clock", output.Substring(closed));
     }
 
     [Fact]
@@ -104,7 +131,8 @@ public class ChallengeTests
     }
 
     // The second challenge hole (GC01_Challenge2): along the line from the tee a tron bubble switch, then a multi-collect
-    // pad with its two orbs; aside, a lava switch's pad and an orb path's pad with its two orbs. Its stroke limit is 1.
+    // pad with its two orbs; aside, a lava switch's pad with its hole and an orb path's pad with its two orbs; to the right the
+    // switch's bubble and spinner. Its stroke limit is 1.
     static readonly string[] LoadChallengeHole2 = { "wait 3", "call GameUI.LoadSceneWithFade GC01_Challenge2", "wait 5" };
 
     static string[] StraightShot(string power) => new[] { "press Shoot", "axis AimVert " + power, "wait 1", "press Shoot", "axis AimVert 0", "wait 3" };
@@ -115,7 +143,7 @@ public class ChallengeTests
         string saves = SavesAfterTutorial();
         string output = GameProcess.RunIn(saves, Commands(LoadChallengeHole2, StraightShot("-0.35"),
             new[] { "get GolfBall.transform.position", "get InGameView.ChallengeTimerText.gameObject.activeSelf", "get MultiCollectOrb[1].gameObject.activeSelf" },
-            StraightShot("-0.3"), new[] { "get Star.transform.position", "show" }));
+            StraightShot("-0.3")[..5], new[] { "wait 1.5", "show", "wait 1.5", "get Star.transform.position" }));
 
         string[] values = Values(output);
         Assert.Equal(new[] { "(0.9, 1.3, 6.5)", "True", "True" }, values[..3]); // the pad caught the ball at its centre
@@ -140,28 +168,46 @@ public class ChallengeTests
     }
 
     [Fact]
-    public void TronBubbleSwitchStartsItsRotatorWhenTheBallRollsThrough()
+    public void TronBubbleSwitchSendsItsBubbleAlongItsPathAndSpinsItsRotatorWhenTheBallRollsThrough()
     {
-        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2,
-            new[] { "get TronBubbleSwitch.Rotator.enabled" }, StraightShot("-0.15"), new[] { "get TronBubbleSwitch.Rotator.enabled", "get GolfBall.transform.position" }));
+        string[] state = { "get TronBubbleSwitch.Rotator.enabled", "get ShaderBubble.transform.position", "get Rotate.transform.eulerAngles" };
+        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2, state, StraightShot("-0.15"),
+            state, new[] { "get GolfBall.transform.position" }));
 
-        string[] values = Values(output);
-        Assert.Equal(new[] { "False", "True" }, values[..2]);
-        Assert.Equal("(0.7, 1.3, 2.9)", values[2]); // rolled on past it: with no path to put back, the ball is not stopped
+        // The bubble (x 3) moves from z 4 along its path, the spinner turns.
+        Assert.Equal(new[] { "False", "(3.0, 1.0, 4.0)", "(0.0, 0.0, 0.0)", "True", "(3.0, 1.0, 9.8)", "(0.0, 261.0, 0.0)" }, Values(output)[..6]);
+        Assert.Equal("(0.7, 1.3, 2.9)", Values(output)[6]); // rolled on past it: its path was at its start, so the ball is not stopped
+    }
+
+    /// <summary>From the tee onto the lava switch's pad (x -2.5, z 8): the lava rises, its hole (x -3.3, z 9.6) and challenge start.</summary>
+    static readonly string[] ShotOntoLavaPad = {
+        "press Shoot", "axis AimHoriz -0.5", "frames 35", "axis AimHoriz 0", "axis AimVert -0.45", "wait 1", "press Shoot", "axis AimVert 0", "wait 2" };
+
+    [Fact]
+    public void LavaRisesFromBelowAndAPuttIntoItsHoleBeforeItReachesTheBallSavesFlagAndStar()
+    {
+        string saves = SavesAfterTutorial();
+        string output = GameProcess.RunIn(saves, Commands(LoadChallengeHole2, new[] { "get DeadGround.DeathGround.activeSelf" }, ShotOntoLavaPad,
+            new[] { "wait 1", "get GolfBall.transform.position", "get DeadGround.DeathGround.transform.position" },
+            StraightShot("-0.1"), new[] { "get Star.transform.position", "show" }));
+
+        // The lava raised to its surface's height (0.5), below the course (1); the star beside the lava's hole.
+        Assert.Equal(new[] { "False", "(-2.5, 1.3, 8.0)", "(0.0, 0.5, 0.0)", "(-2.3, 1.8, 9.6)" }, Values(output));
+        Assert.DoesNotContain("view: FailChallengeUI", output);
+        Assert.Contains("GC01_Challenge2_Lava:1", System.IO.File.ReadAllText(System.IO.Path.Combine(saves, "saves\\gamesave.sav")));
     }
 
     [Fact]
-    public void LavaSwitchRaisesTheLavaRunsItsTimerAndWithoutAChallengeObjectFailsWithARetry()
+    public void LavaRisingAboveTheRestingBallFailsTheChallengeWithARetry()
     {
-        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2, new[]
-        {
-            "call GameplayActivator[1].Activate GolfBall_0", "get GolfBall.transform.position", "get DeadGround.DeathGround.activeSelf",
-            "get InGameView.ChallengeTimerText.gameObject.activeSelf", "wait 9", "show", "call FailChallengeUI.RetryChallenge", "wait 1",
-            "get GolfBall.transform.position", "get DeadGround.DeathGround.activeSelf", "get InGameView.ChallengeTimerText.gameObject.activeSelf",
-        }));
+        string saves = SavesAfterTutorial();
+        string output = GameProcess.RunIn(saves, Commands(LoadChallengeHole2, ShotOntoLavaPad,
+            new[] { "wait 9.5", "get DeadGround.DeathGround.transform.position", "get GolfBall.transform.position", "wait 3.5", "show" }));
 
         Assert.Contains("view: FailChallengeUI", output);
-        Assert.Equal(new[] { "(-2.5, 1.3, 8.0)", "True", "True", "(-2.5, 1.3, 8.0)", "True", "True" }, Values(output));
+        Assert.True(float.Parse(Values(output)[0].Split(", ")[1], System.Globalization.CultureInfo.InvariantCulture) > 1.3f, Values(output)[0]);
+        Assert.Equal("(-2.5, 1.3, 8.0)", Values(output)[1]); // the lava risen during the challenge past the resting ball
+        Assert.DoesNotContain("GC01_Challenge2_Lava:1", System.IO.File.ReadAllText(System.IO.Path.Combine(saves, "saves\\gamesave.sav")));
     }
 
     [Fact]
@@ -170,7 +216,7 @@ public class ChallengeTests
         string saves = SavesAfterTutorial();
         string output = GameProcess.RunIn(saves, Commands(LoadChallengeHole2,
             new[] { "call GameplayActivator[2].Activate GolfBall_0", "wait 1", "get OrbPathOrb[1].gameObject.activeSelf" },
-            StraightShot("-0.3"), new[] { "get Star.transform.position", "show" }));
+            StraightShot("-0.3")[..5], new[] { "wait 1", "show", "wait 2", "get Star.transform.position" }));
 
         Assert.Equal(new[] { "True", "(-2.5, 1.8, 13.0)" }, Values(output)); // the orbs shown by the activation; the star at the pad
         Assert.Contains("view: SecretFoundUI", output);

@@ -147,24 +147,60 @@ public class CollectTests
         Assert.Contains("no active Star", second);
     }
 
-    /// <summary>Hole 3's straight shot: through the shaky tree group's two trees (z 4.5 and 6.5), into the secret hole (z 9.5).</summary>
-    static readonly string[] ShotIntoSecretHole = { "press Shoot", "axis AimVert -0.5", "wait 1", "press Shoot", "axis AimVert 0", "wait 1", "show", "wait 3" };
+    /// <summary>Hole 3's shot through the shaky tree group's two trees (z 4.5 and 6.5), ending where the secret hole lies (z 13.4).</summary>
+    static readonly string[] ShotIntoSecretHole = { "press Shoot", "axis AimVert -0.6", "wait 1", "press Shoot", "axis AimVert 0", "wait 1", "show", "wait 4" };
 
     [Fact]
-    public void ShakyTreesHitRevealTheSecretHoleWhoseNoteOpensAndFlagIsSaved()
+    public void ShakyTreesHitRevealTheSecretHoleWhoseNoteOpensAndContinueGoesBackToTheMap()
     {
         string saves = SavesAfterTutorial();
         var commands = LoadHole("GC01_Hole03");
+        commands.Add("get GolfHole[1].name"); // the secret hole stands hidden
         commands.AddRange(ShotIntoSecretHole);
-        commands.Add("show");
+        commands.AddRange(new[] { "show", "call SecretNoteUI.OnContinue", "wait 4", "show" });
         string output = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
+        Assert.Contains("no active GolfHole", output);
         Assert.Contains("GA: ClippedTree\nGA: ClippedTree\n", output);
         int found = output.IndexOf("view: SecretFoundUI"); // both trees hit: the secret's found popup, before the hole is entered
         Assert.True(found >= 0 && found < output.IndexOf("added to score"));
-        Assert.Contains("view: SecretNoteUI", output);
+        int note = output.IndexOf("view: SecretNoteUI");
+        Assert.DoesNotContain("view: SecretFoundUI", output.Substring(note)); // the popup's clip has closed it
         Assert.Contains("text: MainTitleText: Secret hole 1\n", output);
         Assert.Contains("text: FlippedTitleText: A hidden path\n", output);
+        Assert.Contains("scene: OverworldDummy", output.Substring(note)); // the note's Continue goes back to the map
         string save = System.IO.File.ReadAllText(System.IO.Directory.GetFiles(saves, "*gamesave.sav", System.IO.SearchOption.AllDirectories)[0]);
         Assert.Contains("GC01_Hole03_Secret:1", save);
+    }
+
+    [Fact]
+    public void OneShakyTreeHitLeavesTheSecretHoleHidden()
+    {
+        var commands = LoadHole("GC01_Hole03");
+        commands.AddRange(new[] { "press Shoot", "axis AimHoriz 0.35", "frames 5", "axis AimHoriz 0", "axis AimVert -0.6", "wait 1",
+            "press Shoot", "axis AimVert 0", "wait 5", "get GolfBall.transform.position", "get GolfHole[1].name", "show" });
+        string output = GameProcess.RunIn(SavesAfterTutorial(), commands.ToArray()).Replace("\r", "");
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, "GA: ClippedTree"));
+        Assert.Contains("(2.4, 1.3, 13.2)\nerror: get GolfHole[1].name: InvalidOperationException: no active GolfHole", output); // at rest beside its spot
+        Assert.DoesNotContain("view: SecretFoundUI", output);
+        Assert.DoesNotContain("view: SecretNoteUI", output);
+    }
+
+    /// <summary>Hole 8's shot to its left, through the trigger that activates its level loader (x -2.5, z 8).</summary>
+    [Fact]
+    public void LevelLoaderMetByTheBallSavesItsSecretShowsThePopupAndItsNoteGoesBackToTheMap()
+    {
+        string saves = SavesAfterTutorial();
+        var commands = LoadHole("GC01_Hole08");
+        commands.AddRange(new[] { "get LevelLoader.name", "press Shoot", "axis AimHoriz -0.5", "frames 35", "axis AimHoriz 0", "axis AimVert -0.45",
+            "wait 1", "press Shoot", "axis AimVert 0", "wait 2", "show", "wait 3", "show", "call SecretNoteUI.OnContinue", "wait 4", "show" });
+        string output = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
+        Assert.Contains("no active LevelLoader", output); // waits hidden for its trigger
+        int note = output.IndexOf("view: SecretNoteUI");
+        Assert.True(output.IndexOf("view: SecretFoundUI") is int found && found >= 0 && found < note);
+        Assert.DoesNotContain("view: SecretFoundUI", output.Substring(note)); // closed by its clip, then the hole is won with the secret
+        Assert.Contains("text: FlippedTitleText: Off the fairway\n", output);
+        Assert.Contains("scene: OverworldDummy", output.Substring(note));
+        string save = System.IO.File.ReadAllText(System.IO.Directory.GetFiles(saves, "*gamesave.sav", System.IO.SearchOption.AllDirectories)[0]);
+        Assert.Contains("GC01_Hole08_Secret:1", save);
     }
 }

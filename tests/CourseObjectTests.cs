@@ -69,6 +69,18 @@ public class CourseObjectTests
         Assert.Equal(new[] { "1", "False" }, values[1..]); // the warp neither counts a shot nor completes the hole
     }
 
+    [Fact]
+    public void PassTriggersCrossedInOneShotSetTheMultiTriggerFlagAndShowATimedSign()
+    {
+        // Hole 6's two pass triggers stand across the fairway (z 8 and 12); each shows the sign once its camera's delay is
+        // over, for its 2 s (the warp's exit sends the ball through them again later). The adventure-only sign stands in the
+        // adventure's holes.
+        string[] values = Play("GC01_Hole06", "get MultiTriggerInShot.Flag.IsSet", "frames 90", "get TimeOutObject.isActiveAndEnabled",
+            "get MultiTriggerInShot.Flag.IsSet", "frames 110", "get TimeOutObject.isActiveAndEnabled", "get AdventureObjectsToggle.isActiveAndEnabled");
+
+        Assert.Equal(new[] { "False", "True", "True", "True" }, values); // the sign gone again (no active one to read)
+    }
+
     [Theory]
     [InlineData("GC01_Hole07")] // rain: more friction on the green, less bounce
     [InlineData("GC01_Hole08")] // the green played as sand
