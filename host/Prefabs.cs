@@ -119,7 +119,7 @@ public static class Prefabs
                 board.PlayerNameText.gameObject.AddComponent<UnityEngine.UI.Shadow>();
                 break;
             case CompleteLevelUI complete when complete.Stars.Count == 0:
-                complete.Stars.AddRange(Stars(complete.transform));
+                complete.Stars.AddRange(Stars(complete.transform, 5)); // as many as a hole offers (Challenge 2: three flags, two for its stroke)
                 break;
             case EndGameView endGame: // the end-of-hole screen outside the adventure: all its parts, however deep, and its three stars
                 Engine.PrepareSceneObject(endGame.gameObject);
@@ -352,12 +352,12 @@ public static class Prefabs
     }
 
     /// <summary>The three star images of a hole's end screen, side by side in one container.</summary>
-    static UnityEngine.UI.Image[] Stars(Transform parent)
+    static UnityEngine.UI.Image[] Stars(Transform parent, int count = 3)
     {
         GameObject stars = new GameObject("Stars", typeof(RectTransform));
         stars.transform.SetParent(parent, false);
-        var images = new UnityEngine.UI.Image[3];
-        for (int i = 0; i < 3; i++)
+        var images = new UnityEngine.UI.Image[count];
+        for (int i = 0; i < count; i++)
         {
             GameObject star = new GameObject("Star" + (i + 1), typeof(RectTransform), typeof(UnityEngine.UI.Image));
             star.transform.SetParent(stars.transform, false);
