@@ -81,15 +81,15 @@ public class LooksTests
     public void QualityPickedInTheOptionsWrapsFromHighestToLowestIsSavedByNameAndAppliedAfterARestart()
     {
         string saves = GameProcess.NewSaveFolder();
-        string picked = GameProcess.RunIn(saves, "wait 3", "call InGameView.OnTogglePause", "call InGameView.ShowOptions", "frames 5",
-            "get OptionsUI.GraphicsQualityButton.SecondaryText.text", "call EventSystem.SetSelectedGameObject GraphicsQualityButton",
-            "axis UIHorizontal 1", "frames 1", "axis UIHorizontal 0", "frames 2", "get OptionsUI.GraphicsQualityButton.SecondaryText.text",
-            "get GolfBall.FakeShadow.gameObject.activeSelf");
-        Assert.Equal(new[] { "High", "Low", "False" }, Lines(picked).TakeLast(3));
+        string[] step = { "axis UIHorizontal 1", "frames 1", "axis UIHorizontal 0", "frames 2", "get OptionsUI.GraphicsQualityButton.SecondaryText.text" };
+        string picked = GameProcess.RunIn(saves, new[] { "wait 3", "call InGameView.OnTogglePause", "call InGameView.ShowOptions", "frames 5",
+            "get OptionsUI.GraphicsQualityButton.SecondaryText.text", "call EventSystem.SetSelectedGameObject GraphicsQualityButton" }
+            .Concat(step).Concat(step).Append("get GolfBall.FakeShadow.gameObject.activeSelf").ToArray());
+        Assert.Equal(new[] { "High", "Low", "Medium", "True" }, Lines(picked).TakeLast(4));
 
         string restarted = GameProcess.RunIn(saves, "wait 2", "get QualitySettingData.CurrentQuality.QualityName",
             "get GolfBall.FakeShadow.gameObject.activeSelf", "get PlayerCamera.ArcLineShadowProjector.gameObject.activeSelf");
-        Assert.Equal(new[] { "Fastest", "False", "False" }, Lines(restarted).TakeLast(3));
+        Assert.Equal(new[] { "Good", "True", "False" }, Lines(restarted).TakeLast(3));
     }
 
     [Fact]

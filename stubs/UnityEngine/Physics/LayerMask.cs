@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine's LayerMask and QueryTriggerInteraction (physics layers), written from the game's callers.
+// Stand-in for UnityEngine's LayerMask and QueryTriggerInteraction (physics layers), written from the game's callers;
+// the layer names are the project's, read from Layers.json under Resources.
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
@@ -7,14 +8,10 @@ namespace UnityEngine
     {
         [SerializeField] int m_Mask;
 
-        // Unity's built-in layers plus every layer name the game asks for, on free indices 8 and up.
-        static readonly string[] s_Names =
-        {
-            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
-            "Floor", "Ball", "Tree", "OutOfBounds", "Death", "TriggerOnly", "LookTest", "Wall",
-            "Walls", "HoleWall", "ReflectOnly", "NoReflect", "WaterEdge", "Wisp", "OOB", "TerrainStamp",
-            "EditorOnly", "Player1", "Player2", "Player3", "Player4", "", "", "",
-        };
+        // The project's 32 layer names (Unity's built-in ones and the game's), from the data file Layers.json under Resources.
+        [System.Serializable] sealed class Names { public string[] layers; }
+        static string[] s_names;
+        static string[] s_Names => s_names ??= JsonUtility.FromJson<Names>(Resources.Load<TextAsset>("Layers").text).layers;
 
         public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;

@@ -105,8 +105,10 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        // The classic built-in levels; the game's own quality asset names "Fantastic" as its standalone default.
-        static readonly string[] s_names = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
+        // The project's levels, lowest first, from QualitySettings.json under Resources; the highest is the default,
+        // as the game's own quality asset names "Fantastic" its standalone default.
+        [Serializable] sealed class Levels { public string[] names; }
+        static readonly string[] s_names = JsonUtility.FromJson<Levels>(Resources.Load<TextAsset>("QualitySettings").text).names;
         static int s_level = s_names.Length - 1;
         public static string[] names => (string[])s_names.Clone();
         public static int GetQualityLevel() => s_level;
