@@ -182,11 +182,9 @@ public class ChallengeTests
     [Fact]
     public void OrbPathTimesOutAfterItsFirstOrbAndOffersARetry()
     {
-        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2, new[]
-        {
-            "call GameplayActivator[2].Activate GolfBall_0", "wait 1", "call OrbPathOrb.OnTriggerEnter GolfBall_0",
-            "get InGameView.ChallengeTimerText.gameObject.activeSelf", "wait 7", "show",
-        }));
+        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2,
+            new[] { "call GameplayActivator[2].Activate GolfBall_0", "wait 1" }, StraightShot("-0.1"), // reaches the first orb only
+            new[] { "get InGameView.ChallengeTimerText.gameObject.activeSelf", "wait 7", "show" }));
 
         Assert.Equal(new[] { "True" }, Values(output));
         Assert.Contains("view: FailChallengeUI", output);
@@ -194,28 +192,20 @@ public class ChallengeTests
     }
 
     [Fact]
-    public void SinkingOverTheStrokeLimitShowsFailLevelAndReplayPutsTheBallBackOnTheTee()
+    public void SinkingOverTheStrokeLimitShowsFailLevelAndReplayFromTheTeeWinsWithinIt()
     {
-        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2, StraightShot("-0.08"), StraightShot("-0.08"), new[]
+        // A short shot, then hole 1's shot from there; after the replay, a shot from the tee aimed a little less left sinks.
+        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2, StraightShot("-0.08"), Shot("-0.45", "-0.82"), new[]
         {
-            "get InGameView._player.NumShotsThisHole", "call GolfBall.EnterHole Hole true", "wait 3", "show",
-            "call FailLevelUI.OnReplay", "wait 1", "get GolfBall.transform.position", "get InGameView._player.NumShotsThisHole", "show",
-        }));
+            "wait 4", "get InGameView._player.NumShotsThisHole", "show",
+            "call FailLevelUI.OnReplay", "wait 1", "get GolfBall.transform.position", "get InGameView._player.NumShotsThisHole",
+        }, Shot("-0.35", "-0.88"), new[] { "wait 4", "show" }));
 
         int replay = output.IndexOf("RetryHole");
         Assert.Contains("view: FailLevelUI", output.Substring(0, replay));
-        Assert.DoesNotContain("view: CompleteLevelUI", output);
+        Assert.DoesNotContain("view: CompleteLevelUI", output.Substring(0, replay));
         Assert.Equal(new[] { "2", "(0.5, 1.3, 0.5)", "0" }, Values(output));
         Assert.DoesNotContain("view: FailLevelUI", output.Substring(replay));
-    }
-
-    [Fact]
-    public void SinkingWithinTheStrokeLimitWins()
-    {
-        string output = GameProcess.RunIn(SavesAfterTutorial(), Commands(LoadChallengeHole2, StraightShot("-0.08"),
-            new[] { "call GolfBall.EnterHole Hole true", "wait 3", "show" }));
-
-        Assert.Contains("view: CompleteLevelUI", output);
-        Assert.DoesNotContain("view: FailLevelUI", output);
+        Assert.Contains("view: CompleteLevelUI", output.Substring(replay));
     }
 }

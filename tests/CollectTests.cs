@@ -29,31 +29,18 @@ public class CollectTests
         Assert.Contains("text: StarsText: 0\n", first);
         Assert.Contains("\nTrue\n", first);
 
-        // After a restart: the map counts it among all the stars, the hole's HUD shows it.
+        // After a restart: the map counts it among all the stars, the hole's HUD shows it; the same shot again finds
+        // no star there, and the count stays at one.
         commands = LoadHole("GC01_Hole02");
         commands.Insert(1, "show");
-        commands.Add("show");
+        commands.AddRange(new[] { "show", "get Star.Flag.IsSet" });
+        commands.AddRange(ShotOverStar);
+        commands.AddRange(new[] { "wait 6", "show" });
         string second = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
         Assert.Contains("text: StarText: 1/", second);
         Assert.Contains("text: StarsText: 1\n", second);
-    }
-
-    [Fact]
-    public void CollectedStarStaysGoneAfterRestartAndCountsOnce()
-    {
-        string saves = SavesAfterTutorial();
-        var commands = LoadHole("GC01_Hole02");
-        commands.AddRange(ShotOverStar);
-        GameProcess.RunIn(saves, commands.ToArray());
-
-        // The same shot again: no star stands there, and the count stays at one.
-        commands = LoadHole("GC01_Hole02");
-        commands.Add("get Star.Flag.IsSet");
-        commands.AddRange(ShotOverStar);
-        commands.Add("wait 6");
-        commands.Add("show");
-        string output = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
-        Assert.Contains("no active Star", output);
+        Assert.Contains("no active Star", second);
+        Assert.DoesNotContain("text: StarsText: 2", second);
     }
 
     /// <summary>On the map: hole 1 and hole 2 (the course's boss hole) completed, time for the boss reveal's tour, then up to hole 3.</summary>

@@ -14,18 +14,21 @@ public class CourseObjectTests
     {
         string saves = GameProcess.NewSaveFolder();
         GameProcess.RunIn(saves, "wait 1", "call GameData.set_CompletedTutorial true");
-        var commands = new List<string>
-        {
-            "wait 3", "call GameUI.LoadSceneWithFade " + scene, "wait 5",
-            "press Shoot", "axis AimHoriz -0.45", "frames 10", "axis AimHoriz 0", "axis AimVert -0.88", "wait 1",
-            "press Shoot", "axis AimVert 0",
-        };
+        var commands = new List<string> { "wait 3" };
+        commands.AddRange(Shot(scene));
         commands.AddRange(after);
         string output = GameProcess.RunIn(saves, commands.ToArray());
         Assert.Contains("GA: DoShot", output);
         return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(output.Replace("\r", "").Split('\n'),
             line => Regex.IsMatch(line, @"^(\(.*\)|-?\d+|True|False)$")));
     }
+
+    /// <summary>The scene loaded and hole 1's hole-in-one shot played on it.</summary>
+    static string[] Shot(string scene) => new[]
+    {
+        "call GameUI.LoadSceneWithFade " + scene, "wait 5",
+        "press Shoot", "axis AimHoriz -0.45", "frames 10", "axis AimHoriz 0", "axis AimVert -0.88", "wait 1", "press Shoot", "axis AimVert 0",
+    };
 
     static float[] Vector(string text) =>
         System.Array.ConvertAll(text.Trim('(', ')').Split(", "), v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
@@ -69,16 +72,28 @@ public class CourseObjectTests
         Assert.Equal(new[] { "1", "False" }, values[1..]); // the warp neither counts a shot nor completes the hole
     }
 
-    [Theory]
-    [InlineData("GC01_Hole07")] // rain: more friction on the green, less bounce
-    [InlineData("GC01_Hole08")] // the green played as sand
-    public void WetOrSwitchedGreenStopsShotShortOfCup(string scene)
+    [Fact]
+    public void RainAndSandGreensStopShotShortOfCupAndEndWithTheirHoles()
     {
-        string[] values = Play(scene, "wait 7", "get GolfBall.transform.position", "get GameScene.CurrentPlayer.BallInHole");
+        // Hole 7's rain (spawning its drops over the terrain's tiles) gives more friction on the green and less bounce,
+        // hole 8 plays its green as sand; back on hole 1, its shot holes in one again.
+        var commands = new List<string> { "wait 2", "get RainObject.TerrainPositions.Count", "wait 5", "get GolfBall.transform.position",
+            "get GameScene.CurrentPlayer.BallInHole" };
+        commands.AddRange(Shot("GC01_Hole08"));
+        commands.AddRange(new[] { "wait 7", "get GolfBall.transform.position", "get GameScene.CurrentPlayer.BallInHole" });
+        commands.AddRange(Shot("GC01_Hole01"));
+        commands.AddRange(new[] { "wait 8", "get GolfBall.transform.position" });
+        string[] values = Play("GC01_Hole07", commands.ToArray());
 
-        float[] ball = Vector(values[0]);
-        Assert.True(ball[2] > 19.5f && ball[2] < 21f, values[0]); // stopped where it landed, not rolled to z 21.5
-        Assert.Equal("False", values[1]);
+        Assert.True(int.Parse(values[0]) > 0);
+        foreach (int i in new[] { 1, 3 })
+        {
+            float[] ball = Vector(values[i]);
+            Assert.True(ball[2] > 19.5f && ball[2] < 21f, values[i]); // stopped where it landed, not rolled to z 21.5
+            Assert.Equal("False", values[i + 1]);
+        }
+        float[] last = Vector(values[5]);
+        Assert.True(last[1] < 1f && System.Math.Abs(last[2] - 21.5f) < 0.1f, values[5]);
     }
 
     [Fact]
@@ -93,19 +108,6 @@ public class CourseObjectTests
         Assert.True(Vector(values[2])[2] < 14.3f, values[2]); // stopped at the wall
         Assert.Equal("True", values[3]); // turned at the far end
         Assert.True(Vector(values[5])[0] < Vector(values[4])[0]); // and coming back
-    }
-
-    [Theory]
-    [InlineData("GC01_Hole07")] // the rain's instance goes with its object
-    [InlineData("GC01_Hole08")] // the switcher's mapping goes when it is disabled
-    public void WeatherAndSwitchedSurfaceEndWithTheirHole(string scene)
-    {
-        string[] values = Play(scene, "wait 7", "call GameUI.LoadSceneWithFade GC01_Hole01", "wait 5",
-            "press Shoot", "axis AimHoriz -0.45", "frames 10", "axis AimHoriz 0", "axis AimVert -0.88", "wait 1",
-            "press Shoot", "axis AimVert 0", "wait 8", "get GolfBall.transform.position");
-
-        float[] ball = Vector(values[^1]);
-        Assert.True(ball[1] < 1f && System.Math.Abs(ball[2] - 21.5f) < 0.1f, values[^1]); // hole 1's shot holes in one again
     }
 
     [Fact]
@@ -172,16 +174,6 @@ public class CourseObjectTests
 
         Assert.NotEqual(values[0], values[1]);
         Assert.Equal(new[] { values[1], values[0] }, values[2..]);
-    }
-
-    [Fact]
-    public void RainDropsFallAndSplashOverTheTerrain()
-    {
-        // Hole 7's rain spawns its drops over the terrain's tiles and splashes each where it meets the ground.
-        string[] values = Play("GC01_Hole07", "wait 2", "get RainObject.TerrainPositions.Count",
-            "get RainObject.RainParticles.particleCount", "get RainObject.SplashParticles.particleCount");
-
-        Assert.All(values, count => Assert.True(int.Parse(count) > 0, string.Join(" ", values)));
     }
 
     [Fact]

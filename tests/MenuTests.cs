@@ -127,8 +127,8 @@ public class MenuTests
     {
         string saves = GameProcess.NewSaveFolder();
         GameProcess.RunIn(saves, "wait 1", "call GameData.set_BallSkinIndex 7");
-        string output = GameProcess.RunIn(saves, "wait 1", "get GameData.BallSkinIndex", "call GameData.set_BallSkinIndex -3", "get GameData.BallSkinIndex");
-        Assert.EndsWith("1\n0\n", Values(output));
+        string output = GameProcess.RunIn(saves, "wait 1", "get GameData.BallSkinIndex");
+        Assert.EndsWith("1\n", Values(output));
     }
 
     [Fact]

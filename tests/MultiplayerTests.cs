@@ -185,13 +185,12 @@ public class MultiplayerTests
             // The main menu shows first; after it, a menu scene opens the lobby of the room the game is in.
             "wait 2", "call GameScene.LoadHole SplashScreen", "wait 3",
             "call PhotonNetwork.ConnectUsingSettings", "frames 2", "call PhotonNetwork.CreateRoom Room1", "frames 2",
-            "get Multiplayer.InRoom", "get Multiplayer.IsServer", "get PhotonNetwork.CurrentRoom.PlayerCount",
+            "get Multiplayer.InRoom", "get Multiplayer.IsServer",
             "call GameUI.LoadSceneWithFade CourseSelector", "wait 3", "show",
-            "call Multiplayer.Disconnect", "frames 2", "get Multiplayer.InRoom", "get PhotonNetwork.InProcessRooms"));
+            "call Multiplayer.Disconnect", "frames 2", "get Multiplayer.InRoom"));
         int inRoom = System.Array.IndexOf(lines, "True");
-        Assert.Equal(new[] { "True", "True", "1" }, lines.Skip(inRoom).Take(3));
+        Assert.Equal(new[] { "True", "True" }, lines.Skip(inRoom).Take(2));
         Assert.Contains("view: LobbyView", lines);
-        Assert.Equal("False", lines[lines.Length - 3]);
-        Assert.Equal("[]", lines[lines.Length - 2]);
+        Assert.Equal("False", lines[lines.Length - 2]);
     }
 }

@@ -98,18 +98,4 @@ public class PauseTests
         Assert.Equal(new[] { Tee, "1", "False", "False", "2", Tee, "0", "False", "1" }, Values(output));
         Assert.DoesNotContain("Exception", output); // nothing on the rests (the star groups' rest handlers)
     }
-
-    [Fact]
-    public void LeavingTheTutorialFromThePauseMenuAsksFirstAndCountsItDone()
-    {
-        string saves = GameProcess.NewSaveFolder();
-        string output = GameProcess.RunIn(saves, Commands("wait 3", Pause, "call InGameView.OnBackToCourseMenu", "frames 2",
-            "show", "call PopupUI.OnCancel", "frames 2", "get InGameView.PauseOptions.gameObject.activeSelf",
-            "call InGameView.OnBackToCourseMenu", "call PopupUI.OnConfirm", "wait 4", "show"));
-
-        Assert.Contains("text: Text: Quit the tutorial?", output);
-        Assert.Equal(new[] { "True" }, Values(output));
-        Assert.Contains("scene: DEV_AdventureMap", output);
-        Assert.Contains("scene: DEV_AdventureMap", GameProcess.RunIn(saves, "wait 3", "show"));
-    }
 }

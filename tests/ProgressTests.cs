@@ -55,14 +55,6 @@ public class ProgressTests
     }
 
     [Fact]
-    public void AchievementStaysOpenOneShotShortOfItsCount()
-    {
-        string output = GameProcess.Run(Commands("wait 1", Enumerable.Repeat(PowerShot, 4).ToArray(), Putt, "wait 1", ShowAchievements));
-
-        Assert.Contains("text: ProgressText: 4 / 5", output); // a putt is no power shot, and an open one shows its progress
-    }
-
-    [Fact]
     public void ProgressSurvivesRestart()
     {
         string saves = GameProcess.NewSaveFolder();

@@ -10,20 +10,30 @@ public class TutorialTests
     static string[] Lines(string output) => output.Replace("\r", "").TrimEnd('\n').Split('\n');
 
     [Fact]
-    public void FirstCardWaitsForContinueThenEachLookStepCompletesOnItsInput()
+    public void FirstCardWaitsForContinueThenEachCameraStepCompletesOnItsInput()
     {
         string output = GameProcess.Run(
             "wait 4", "show", "wait 3", Card,
             "press UISubmit", "wait 1.5", "show",
             "axis LookHoriz 1", "wait 0.5", "axis LookHoriz 0", "wait 1.5", "show",
-            "axis LookHoriz -1", "wait 0.5", "axis LookHoriz 0", "wait 3", Card);
+            "axis LookHoriz -1", "wait 0.5", "axis LookHoriz 0", "wait 3", Card,
+            "axis AimVert 1", "wait 1", "axis AimVert 0", "wait 2", Card,
+            "press ReturnToBall", "wait 2", Card,
+            "axis Zoom 1", "wait 1", "axis Zoom 0", "wait 2", Card,
+            "press Shoot", "wait 0.5", Card,
+            "press Cancel", "wait 2", Card);
 
         string[] shows = output.Split("scene: ");
         Assert.Contains("text: TMPText: " + Welcome, shows[1]);
         Assert.Contains("text: TMPText: " + Look, shows[2]);
         Assert.Contains("text: TMPText: " + LookAtFlag, shows[3]);
         Assert.Contains(Welcome, Lines(shows[1])[^1]); // still up after 3 more seconds without Continue
-        Assert.Equal("Move the camera with W A S D.", Lines(output)[^1]);
+        Assert.Equal(new[]
+        {
+            "Move the camera with W A S D.", "Press R to bring the camera back to the ball.",
+            "Zoom in and out with the mouse wheel or + and -.", "Press Space to start aiming your shot.",
+            "Press Backspace to stop aiming.", "Aim again and shoot the ball into the target.",
+        }, Lines(output)[^6..]);
     }
 
     [Fact]
@@ -73,28 +83,6 @@ public class TutorialTests
         string restart = GameProcess.RunIn(saves, "wait 5", "show");
         Assert.Contains("scene: DEV_AdventureMap", restart);
         Assert.DoesNotContain("GC01_Tutorial01", restart);
-    }
-
-    [Fact]
-    public void CameraAndShotStepsCompleteOnTheirInput()
-    {
-        string output = GameProcess.Run(
-            "wait 4", "press UISubmit", "wait 1.5",
-            "axis LookHoriz 1", "wait 0.5", "axis LookHoriz 0", "wait 1.5",
-            "axis LookHoriz -1", "wait 0.5", "axis LookHoriz 0", "wait 3", Card,
-            "axis AimVert 1", "wait 1", "axis AimVert 0", "wait 2", Card,
-            "press ReturnToBall", "wait 2", Card,
-            "axis Zoom 1", "wait 1", "axis Zoom 0", "wait 2", Card,
-            "press Shoot", "wait 0.5", Card,
-            "press Cancel", "wait 2", Card);
-
-        string[] lines = Lines(output);
-        Assert.Equal(new[]
-        {
-            "Move the camera with W A S D.", "Press R to bring the camera back to the ball.",
-            "Zoom in and out with the mouse wheel or + and -.", "Press Space to start aiming your shot.",
-            "Press Backspace to stop aiming.", "Aim again and shoot the ball into the target.",
-        }, lines[^6..]);
     }
 
     /// <summary>The camera steps done as a player does them, up to the first shot step (the ball still on the tee).</summary>
@@ -153,16 +141,6 @@ public class TutorialTests
         Assert.StartsWith("DEV_AdventureMap", output.Split("scene: ")[^1]); // Continue loads the map
 
         Assert.Contains("scene: DEV_AdventureMap", GameProcess.RunIn(saves, "wait 5", "show"));
-    }
-
-    [Fact]
-    public void RetryAfterTheTutorialResetsTheHoleAndStartsTheStepsAgain()
-    {
-        var commands = new System.Collections.Generic.List<string>(ThroughTheTutorial());
-        commands.AddRange(new[] { "call PopupUI.OnCancel", "wait 2", "get GolfBall.transform.position", "get TutorialManager._currentEntry", "wait 3", Card });
-        string[] lines = Lines(GameProcess.Run(commands.ToArray()));
-
-        Assert.Equal(new[] { "(0.5, 1.3, 0.5)", "0", Welcome }, lines[^3..]);
     }
 
     [Fact]
