@@ -142,11 +142,6 @@ namespace DarkTonic.MasterAudio
             foreach (var v in OfGroup(sType)) v.Unpause();
         }
 
-        public static bool IsSoundGroupPlaying(string sType)
-        {
-            return _active.Exists(v => v.SoundGroupName == sType && v.IsPlaying);
-        }
-
         public static float GetGroupVolume(string sType)
         {
             float vol;

@@ -17,19 +17,6 @@ public class EventDelegate
 
     public EventDelegate() { }
     public EventDelegate(Callback call) { Set(call); }
-    public EventDelegate(MonoBehaviour target, string methodName) { Set(target, methodName); }
-
-    public MonoBehaviour target { get => mTarget; set { mTarget = value; mCachedCallback = null; mMethod = null; } }
-    public string methodName { get => mMethodName; set { mMethodName = value; mCachedCallback = null; mMethod = null; } }
-    public bool isValid => mCachedCallback != null || (mTarget != null && !string.IsNullOrEmpty(mMethodName));
-    public bool isEnabled
-    {
-        get
-        {
-            if (mCachedCallback != null) return !(mCachedCallback.Target is Behaviour b) || b.enabled;
-            return mTarget != null && mTarget.enabled;
-        }
-    }
 
     public void Set(Callback call)
     {
@@ -38,13 +25,6 @@ public class EventDelegate
         mCachedCallback = call;
         mTarget = call.Target as MonoBehaviour;
         mMethodName = call.Method.Name;
-    }
-
-    public void Set(MonoBehaviour target, string methodName)
-    {
-        Clear();
-        mTarget = target;
-        mMethodName = methodName;
     }
 
     public void Clear() { mTarget = null; mMethodName = null; mCachedCallback = null; mMethod = null; }
@@ -91,29 +71,6 @@ public class EventDelegate
             }
             ++i;
         }
-    }
-
-    public static bool IsValid(List<EventDelegate> list)
-    {
-        if (list == null) return false;
-        foreach (EventDelegate del in list) if (del != null && del.isValid) return true;
-        return false;
-    }
-
-    public static EventDelegate Set(List<EventDelegate> list, Callback callback)
-    {
-        if (list == null) return null;
-        var del = new EventDelegate(callback);
-        list.Clear();
-        list.Add(del);
-        return del;
-    }
-
-    public static void Set(List<EventDelegate> list, EventDelegate del)
-    {
-        if (list == null) return;
-        list.Clear();
-        list.Add(del);
     }
 
     public static EventDelegate Add(List<EventDelegate> list, Callback callback) => Add(list, callback, false);

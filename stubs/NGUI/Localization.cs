@@ -26,12 +26,6 @@ public static class Localization
     static string mLanguage;
     static bool mTriedDefaultLoad;
 
-    public static Dictionary<string, string[]> dictionary
-    {
-        get { EnsureLoaded(); return mDictionary; }
-        set { localizationHasBeenSet = value != null; mDictionary = value ?? new Dictionary<string, string[]>(); }
-    }
-
     public static string[] knownLanguages
     {
         get { EnsureLoaded(); return mLanguages ?? Array.Empty<string>(); }
@@ -80,20 +74,6 @@ public static class Localization
         }
         TextAsset asset = Resources.Load<TextAsset>(path);
         return asset != null ? Encoding.UTF8.GetBytes(asset.text ?? string.Empty) : null;
-    }
-
-    public static bool Reload()
-    {
-        localizationHasBeenSet = false;
-        mTriedDefaultLoad = false;
-        mDictionary.Clear();
-        mOldDictionary.Clear();
-        mLanguages = null;
-        EnsureLoaded();
-        string lang = mLanguage;
-        mLanguage = null;
-        bool ok = LoadAndSelect(lang ?? language, true);
-        return ok;
     }
 
     static bool LoadAndSelect(string value, bool notify)
@@ -145,8 +125,6 @@ public static class Localization
         Set(asset.name, ReadDictionary(asset.text));
     }
 
-    public static void Set(string languageName, byte[] asset) => Set(languageName, ReadDictionary(Encoding.UTF8.GetString(asset ?? Array.Empty<byte>())));
-
     public static void Set(string languageName, Dictionary<string, string> dictionary)
     {
         mLanguage = languageName;
@@ -157,19 +135,6 @@ public static class Localization
         mLanguages = new[] { languageName };
         Notify();
     }
-
-    public static void Set(string key, string value)
-    {
-        if (mOldDictionary.ContainsKey(key) || mLanguageIndex < 0) { mOldDictionary[key] = value; return; }
-        if (!mDictionary.TryGetValue(key, out string[] vals))
-        {
-            vals = new string[mLanguages?.Length ?? 1];
-            mDictionary[key] = vals;
-        }
-        if (mLanguageIndex < vals.Length) vals[mLanguageIndex] = value;
-    }
-
-    public static bool LoadCSV(TextAsset asset, bool merge = false) => asset != null && LoadCSVText(asset.text, merge);
     public static bool LoadCSV(byte[] bytes, bool merge = false) => bytes != null && LoadCSVText(Encoding.UTF8.GetString(bytes), merge);
 
     static bool LoadCSVText(string text, bool merge)
@@ -296,22 +261,6 @@ public static class Localization
         }
         return key;
     }
-
-    public static string Format(string key, params object[] parameters)
-    {
-        string s = Get(key);
-        try { return string.Format(s, parameters); }
-        catch (FormatException) { Debug.LogError("string.Format(1): " + s); return s; }
-    }
-
-    public static bool Exists(string key)
-    {
-        if (string.IsNullOrEmpty(key)) return false;
-        EnsureLoaded();
-        return mOldDictionary.ContainsKey(key) || mDictionary.ContainsKey(key);
-    }
-
-    public static bool Has(string key) => Exists(key);
 }
 
 // NGUI's real-time clock, unaffected by Time.timeScale.

@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace AnimationOrTween
 {
-    public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
 }
 
 // Moves tweenFactor from 0 to 1 (forward) or back over duration after delay, in scaled or real time, shaped
@@ -24,7 +23,6 @@ public abstract class UITweener : MonoBehaviour
     public float delay = 0f;
     public float duration = 1f;
     public bool steeperCurves = false;
-    public int tweenGroup = 0;
     public bool useFixedUpdate = false;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
     public GameObject eventReceiver;
@@ -51,10 +49,6 @@ public abstract class UITweener : MonoBehaviour
             return mAmountPerDelta;
         }
     }
-
-    public float tweenFactor { get => mFactor; set => mFactor = Mathf.Clamp01(value); }
-
-    public AnimationOrTween.Direction direction => amountPerDelta < 0f ? AnimationOrTween.Direction.Reverse : AnimationOrTween.Direction.Forward;
 
     protected virtual void Reset() { if (!mStarted) { SetStartToCurrentValue(); SetEndToCurrentValue(); } }
     protected virtual void Start() { DoUpdate(); }
@@ -114,16 +108,6 @@ public abstract class UITweener : MonoBehaviour
         else Sample(mFactor, false);
     }
 
-    public void SetOnFinished(EventDelegate.Callback del) => EventDelegate.Set(onFinished, del);
-    public void SetOnFinished(EventDelegate del) => EventDelegate.Set(onFinished, del);
-    public void AddOnFinished(EventDelegate.Callback del) => EventDelegate.Add(onFinished, del);
-    public void AddOnFinished(EventDelegate del) => EventDelegate.Add(onFinished, del);
-    public void RemoveOnFinished(EventDelegate del)
-    {
-        onFinished?.Remove(del);
-        mTemp?.Remove(del);
-    }
-
     protected virtual void OnDisable() { mStarted = false; }
 
     public void Finish()
@@ -168,8 +152,6 @@ public abstract class UITweener : MonoBehaviour
     }
 
     public void Play() => Play(true);
-    public void PlayForward() => Play(true);
-    public void PlayReverse() => Play(false);
 
     public virtual void Play(bool forward)
     {
@@ -179,46 +161,7 @@ public abstract class UITweener : MonoBehaviour
         DoUpdate();
     }
 
-    public void ResetToBeginning()
-    {
-        mStarted = false;
-        mFactor = amountPerDelta < 0f ? 1f : 0f;
-        Sample(mFactor, false);
-    }
-
-    public void Toggle()
-    {
-        if (mFactor > 0f) mAmountPerDelta = -amountPerDelta;
-        else mAmountPerDelta = Mathf.Abs(amountPerDelta);
-        enabled = true;
-    }
-
     protected abstract void OnUpdate(float factor, bool isFinished);
-
-    public static T Begin<T>(GameObject go, float duration, float delay = 0f) where T : UITweener
-    {
-        T comp = go.GetComponent<T>();
-        if (comp != null && comp.tweenGroup != 0)
-        {
-            comp = null;
-            foreach (T c in go.GetComponents<T>()) if (c != null && c.tweenGroup == 0) { comp = c; break; }
-        }
-        if (comp == null) comp = go.AddComponent<T>();
-        comp.mStarted = false;
-        comp.mFactor = 0f;
-        comp.duration = duration;
-        comp.mDuration = duration;
-        comp.delay = delay;
-        comp.mAmountPerDelta = duration > 0f ? Mathf.Abs(1f / duration) : 1000f;
-        comp.style = Style.Once;
-        comp.animationCurve = new AnimationCurve(new Keyframe(0f, 0f, 0f, 1f), new Keyframe(1f, 1f, 1f, 0f));
-        comp.eventReceiver = null;
-        comp.callWhenFinished = null;
-        comp.onFinished.Clear();
-        if (comp.mTemp != null) comp.mTemp.Clear();
-        comp.enabled = true;
-        return comp;
-    }
 
     public virtual void SetStartToCurrentValue() { }
     public virtual void SetEndToCurrentValue() { }

@@ -20,7 +20,6 @@ namespace UnityEngine.PostProcessing
         {
             public float intensity, threshold, softKnee, radius;
             public bool antiFlicker;
-            public float thresholdLinear { get => (float)Math.Pow(threshold, 2.2); set => threshold = (float)Math.Pow(value, 1.0 / 2.2); }
             public static BloomSettings defaultSettings => new BloomSettings { intensity = 0.5f, threshold = 1.1f, softKnee = 0.5f, radius = 4f, antiFlicker = false };
         }
         [Serializable]
@@ -64,7 +63,6 @@ namespace UnityEngine.PostProcessing
     {
         [Serializable] public struct Settings { public bool excludeSkybox; public static Settings defaultSettings => new Settings { excludeSkybox = true }; }
         [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public Settings settings { get => m_Settings; set => m_Settings = value; }
         public override void Reset() => m_Settings = Settings.defaultSettings;
     }
 
@@ -74,7 +72,6 @@ namespace UnityEngine.PostProcessing
         public enum Method { Fxaa, Taa }
         [Serializable] public struct Settings { public Method method; public static Settings defaultSettings => new Settings { method = Method.Fxaa }; }
         [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public Settings settings { get => m_Settings; set => m_Settings = value; }
         public override void Reset() => m_Settings = Settings.defaultSettings;
     }
 
@@ -84,11 +81,9 @@ namespace UnityEngine.PostProcessing
         [Serializable]
         public struct Settings
         {
-            public Color color; public Vector2 center; public float intensity, smoothness, roundness; public bool rounded;
-            public static Settings defaultSettings => new Settings { color = new Color(0, 0, 0, 1), center = new Vector2(0.5f, 0.5f), intensity = 0.45f, smoothness = 0.2f, roundness = 1f };
+            public Color color; public Vector2 center; public float intensity, smoothness, roundness;             public static Settings defaultSettings => new Settings { color = new Color(0, 0, 0, 1), center = new Vector2(0.5f, 0.5f), intensity = 0.45f, smoothness = 0.2f, roundness = 1f };
         }
         [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public Settings settings { get => m_Settings; set => m_Settings = value; }
         public override void Reset() => m_Settings = Settings.defaultSettings;
     }
 
@@ -97,60 +92,40 @@ namespace UnityEngine.PostProcessing
     {
         [Serializable] public struct Settings { public float shutterAngle; public int sampleCount; public float frameBlending; public static Settings defaultSettings => new Settings { shutterAngle = 270f, sampleCount = 10, frameBlending = 0f }; }
         [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public Settings settings { get => m_Settings; set => m_Settings = value; }
         public override void Reset() => m_Settings = Settings.defaultSettings;
     }
 
     [Serializable]
     public class ChromaticAberrationModel : PostProcessingModel
     {
-        [Serializable] public struct Settings { public Texture2D spectralTexture; public float intensity; public static Settings defaultSettings => new Settings { intensity = 0.1f }; }
+        [Serializable] public struct Settings { public float intensity; public static Settings defaultSettings => new Settings { intensity = 0.1f }; }
         [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public Settings settings { get => m_Settings; set => m_Settings = value; }
         public override void Reset() => m_Settings = Settings.defaultSettings;
     }
 
     [Serializable]
     public class ColorGradingModel : PostProcessingModel
     {
-        [Serializable] public struct Settings { public float postExposure, temperature, tint, saturation, contrast; public static Settings defaultSettings => new Settings { saturation = 1f, contrast = 1f }; }
+        [Serializable] public struct Settings { public float saturation, contrast; public static Settings defaultSettings => new Settings { saturation = 1f, contrast = 1f }; }
         [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public Settings settings { get => m_Settings; set => m_Settings = value; }
         public override void Reset() => m_Settings = Settings.defaultSettings;
     }
 
-    [Serializable] public class AmbientOcclusionModel : PostProcessingModel { public override void Reset() { } }
-    [Serializable] public class ScreenSpaceReflectionModel : PostProcessingModel { public override void Reset() { } }
-    [Serializable] public class EyeAdaptationModel : PostProcessingModel { public override void Reset() { } }
-    [Serializable] public class UserLutModel : PostProcessingModel { public override void Reset() { } }
-    [Serializable] public class GrainModel : PostProcessingModel { public override void Reset() { } }
-    [Serializable] public class DitheringModel : PostProcessingModel { public override void Reset() { } }
-    [Serializable] public class BuiltinDebugViewsModel : PostProcessingModel { public override void Reset() { } }
-
     public class PostProcessingProfile : ScriptableObject
     {
-        public BuiltinDebugViewsModel debugViews = new BuiltinDebugViewsModel();
         public FogModel fog = new FogModel();
         public AntialiasingModel antialiasing = new AntialiasingModel();
-        public AmbientOcclusionModel ambientOcclusion = new AmbientOcclusionModel();
-        public ScreenSpaceReflectionModel screenSpaceReflection = new ScreenSpaceReflectionModel();
         public DepthOfFieldModel depthOfField = new DepthOfFieldModel();
         public MotionBlurModel motionBlur = new MotionBlurModel();
-        public EyeAdaptationModel eyeAdaptation = new EyeAdaptationModel();
         public BloomModel bloom = new BloomModel();
         public ColorGradingModel colorGrading = new ColorGradingModel();
-        public UserLutModel userLut = new UserLutModel();
         public ChromaticAberrationModel chromaticAberration = new ChromaticAberrationModel();
-        public GrainModel grain = new GrainModel();
         public VignetteModel vignette = new VignetteModel();
-        public DitheringModel dithering = new DitheringModel();
     }
 
     [RequireComponent(typeof(Camera))]
     public class PostProcessingBehaviour : MonoBehaviour
     {
         public PostProcessingProfile profile;
-        public Func<Vector2, Matrix4x4> jitteredMatrixFunc;
-        public void ResetTemporalEffects() { }
     }
 }

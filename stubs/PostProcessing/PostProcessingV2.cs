@@ -8,7 +8,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public abstract class ParameterOverride
     {
         public bool overrideState;
-        internal abstract object Boxed { get; }
     }
 
     [Serializable]
@@ -16,42 +15,18 @@ namespace UnityEngine.Rendering.PostProcessing
     {
         public T value;
         public ParameterOverride() : this(default(T), false) { }
-        public ParameterOverride(T value) : this(value, false) { }
         public ParameterOverride(T value, bool overrideState) { this.value = value; this.overrideState = overrideState; }
-        internal override object Boxed => value;
-        public void Override(T x) { overrideState = true; value = x; }
-        public virtual void Interp(T from, T to, float t) => value = t > 0f ? to : from;
         public static implicit operator T(ParameterOverride<T> prop) => prop.value;
     }
 
-    [Serializable] public sealed class FloatParameter : ParameterOverride<float> { public override void Interp(float from, float to, float t) => value = from + (to - from) * t; }
-    [Serializable] public sealed class IntParameter : ParameterOverride<int> { public override void Interp(int from, int to, float t) => value = (int)(from + (to - from) * t); }
+    [Serializable] public sealed class FloatParameter : ParameterOverride<float> { }
     [Serializable] public sealed class BoolParameter : ParameterOverride<bool> { }
-    [Serializable] public sealed class ColorParameter : ParameterOverride<Color> { public override void Interp(Color from, Color to, float t) => value = Color.Lerp(from, to, t); }
-    [Serializable] public sealed class Vector2Parameter : ParameterOverride<Vector2> { }
-    [Serializable] public sealed class Vector3Parameter : ParameterOverride<Vector3> { }
-    [Serializable] public sealed class Vector4Parameter : ParameterOverride<Vector4> { }
-    [Serializable] public sealed class TextureParameter : ParameterOverride<Texture> { }
-
-    public enum KernelSize { Small, Medium, Large, VeryLarge }
-    [Serializable] public sealed class KernelSizeParameter : ParameterOverride<KernelSize> { }
-
-    public sealed class PostProcessRenderContext
-    {
-        public Camera camera { get; set; }
-    }
 
     [Serializable]
     public class PostProcessEffectSettings : ScriptableObject
     {
         public bool active = true;
         public BoolParameter enabled = new BoolParameter { value = false };
-        public virtual bool IsEnabledAndSupported(PostProcessRenderContext context) => enabled.value;
-        public void SetAllOverridesTo(bool state, bool excludeEnabled = true)
-        {
-            foreach (var f in GetType().GetFields())
-                if (f.GetValue(this) is ParameterOverride p && !(excludeEnabled && ReferenceEquals(p, enabled))) p.overrideState = state;
-        }
     }
 
     [Serializable]
@@ -59,15 +34,7 @@ namespace UnityEngine.Rendering.PostProcessing
     {
         public FloatParameter intensity = new FloatParameter { value = 0f };
         public FloatParameter threshold = new FloatParameter { value = 1f };
-        public FloatParameter softKnee = new FloatParameter { value = 0.5f };
-        public FloatParameter clamp = new FloatParameter { value = 65472f };
-        public FloatParameter diffusion = new FloatParameter { value = 7f };
-        public FloatParameter anamorphicRatio = new FloatParameter { value = 0f };
-        public ColorParameter color = new ColorParameter { value = new Color(1, 1, 1, 1) };
         public BoolParameter fastMode = new BoolParameter { value = false };
-        public TextureParameter dirtTexture = new TextureParameter { value = null };
-        public FloatParameter dirtIntensity = new FloatParameter { value = 0f };
-        public override bool IsEnabledAndSupported(PostProcessRenderContext context) => enabled.value && intensity.value > 0f;
     }
 
     [Serializable]
@@ -76,7 +43,6 @@ namespace UnityEngine.Rendering.PostProcessing
         public FloatParameter focusDistance = new FloatParameter { value = 10f };
         public FloatParameter aperture = new FloatParameter { value = 5.6f };
         public FloatParameter focalLength = new FloatParameter { value = 50f };
-        public KernelSizeParameter kernelSize = new KernelSizeParameter { value = KernelSize.Medium };
     }
 
     public class PostProcessProfile : ScriptableObject
@@ -103,21 +69,7 @@ namespace UnityEngine.Rendering.PostProcessing
             isDirty = true;
             return effect;
         }
-        public PostProcessEffectSettings AddSettings(PostProcessEffectSettings effect)
-        {
-            if (HasSettings(effect.GetType())) throw new InvalidOperationException("Effect already exists in the stack");
-            settings.Add(effect); isDirty = true; return effect;
-        }
-        public void RemoveSettings<T>() where T : PostProcessEffectSettings => RemoveSettings(typeof(T));
-        public void RemoveSettings(Type type)
-        {
-            int i = settings.FindIndex(s => s != null && s.GetType() == type);
-            if (i < 0) throw new InvalidOperationException("Effect doesn't exist in the profile");
-            settings.RemoveAt(i); isDirty = true;
-        }
-        public bool HasSettings<T>() where T : PostProcessEffectSettings => HasSettings(typeof(T));
         public bool HasSettings(Type type) => settings.Exists(s => s != null && s.GetType() == type);
-        public T GetSetting<T>() where T : PostProcessEffectSettings { TryGetSettings(out T t); return t; }
         public bool TryGetSettings<T>(out T outSetting) where T : PostProcessEffectSettings
         {
             foreach (var s in settings) if (s is T t && s.GetType() == typeof(T)) { outSetting = t; return true; }
@@ -130,10 +82,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public sealed class PostProcessVolume : MonoBehaviour
     {
         public PostProcessProfile sharedProfile;
-        public bool isGlobal;
-        public float blendDistance;
-        public float weight = 1f;
-        public float priority;
         PostProcessProfile m_Instance;
         /// <summary>Like Unity: the first read copies the shared profile and the volume then uses the copy.</summary>
         public PostProcessProfile profile
@@ -151,19 +99,11 @@ namespace UnityEngine.Rendering.PostProcessing
             }
             set => m_Instance = value;
         }
-        public bool HasInstantiatedProfile() => m_Instance != null;
     }
 
     public sealed class PostProcessLayer : MonoBehaviour
     {
         public enum Antialiasing { None, FastApproximateAntialiasing, SubpixelMorphologicalAntialiasing, TemporalAntialiasing }
-        public Transform volumeTrigger;
-        public LayerMask volumeLayer;
-        public bool stopNaNPropagation = true;
-        public bool finalBlitToCameraTarget;
         public Antialiasing antialiasingMode = Antialiasing.None;
-        public bool breakBeforeColorGrading;
-        public void ResetHistory() { }
-        public void Init(object resources) { }
     }
 }

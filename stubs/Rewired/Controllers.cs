@@ -105,9 +105,6 @@ namespace Rewired
         public ControllerType type { get; }
         public bool enabled { get; set; } = true;
         public bool isConnected { get; internal set; } = true;
-        public string identifier => type + ":" + id;
-        public int buttonCount => defs.Count(e => e.type == ControllerElementType.Button);
-        public int axisCount => defs.Count(e => e.type == ControllerElementType.Axis);
 
         internal abstract float Read(int index);
 
@@ -140,13 +137,7 @@ namespace Rewired
                 if (defs[i].type == ControllerElementType.Button && test(i)) return true;
             return false;
         }
-
-        public bool GetAnyButton() => AnyButton(i => cur[i] > 0.5f);
         public bool GetAnyButtonDown() => AnyButton(ButtonDownAt);
-        public bool GetAnyButtonUp() => AnyButton(i => cur[i] <= 0.5f && prev[i] > 0.5f);
-
-        public bool GetButtonById(int elementIdentifierId) { ReInput.EnsureUpdated(); return ValueById(elementIdentifierId) > 0.5f; }
-        public float GetAxisById(int elementIdentifierId) { ReInput.EnsureUpdated(); return ValueById(elementIdentifierId); }
 
         public override string ToString() => name;
     }
@@ -155,14 +146,6 @@ namespace Rewired
     {
         internal Keyboard() : base(ControllerType.Keyboard, 0, "Keyboard", ElementDefs.Keyboard) { }
         internal override float Read(int index) => Input.GetKey(defs[index].keyCode) ? 1f : 0f;
-
-        public bool GetKey(KeyCode key) { ReInput.EnsureUpdated(); return ValueById((int)key) > 0.5f; }
-        public bool GetKeyDown(KeyCode key)
-        {
-            ReInput.EnsureUpdated();
-            int i = ElementDefs.IndexOf(defs, (int)key);
-            return i >= 0 && ButtonDownAt(i);
-        }
 
         internal ModifierKeyFlags HeldModifiers()
         {
@@ -190,8 +173,6 @@ namespace Rewired
         bool _hasLastPos;
 
         internal Mouse() : base(ControllerType.Mouse, 0, "Mouse", ElementDefs.Mouse) { }
-
-        public Vector2 screenPosition { get { var p = Input.mousePosition; return new Vector2(p.x, p.y); } }
 
         internal override float Read(int index)
         {

@@ -25,8 +25,6 @@ namespace Rewired
 
         public Controller controller { get; }
         public string name => controller.name;
-        public int controllerId => controller.id;
-        public ControllerType controllerType => controller.type;
     }
 
     // What the InputMapper (or a caller) asks a ControllerMap to bind.

@@ -18,7 +18,6 @@ namespace Rewired
             public ControllerMap controllerMap;
             public AxisRange actionRange;
             public ActionElementMap actionElementMapToReplace;
-            public string actionName { get => ReInput.mapping.GetAction(actionId)?.name; set => actionId = ReInput.ActionId(value); }
         }
 
         public sealed class Options

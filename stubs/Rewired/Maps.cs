@@ -12,7 +12,6 @@ namespace Rewired
         public int id { get; internal set; }
         public string name { get; internal set; }
         public string descriptiveName { get; internal set; }
-        public bool userAssignable { get; internal set; } = true;
     }
 
     public class InputMapCategory : InputCategory { }
@@ -26,7 +25,6 @@ namespace Rewired
         public string positiveDescriptiveName { get; internal set; }
         public string negativeDescriptiveName { get; internal set; }
         public int categoryId { get; internal set; }
-        public bool userAssignable { get; internal set; } = true;
         public override string ToString() => name;
     }
 
@@ -46,8 +44,6 @@ namespace Rewired
         public ModifierKeyFlags modifierKeyFlags { get; internal set; }
         public bool enabled { get; set; } = true;
         public ControllerMap controllerMap { get; internal set; }
-        public ControllerType controllerType => controllerMap.controllerType;
-        public bool hasModifiers => modifierKeyFlags != ModifierKeyFlags.None;
 
         // The half of an axis action this binding drives names it ("Move Left"), else the action's name.
         public string actionDescriptiveName
@@ -64,8 +60,6 @@ namespace Rewired
                 return a.descriptiveName;
             }
         }
-
-        internal bool CoversRange(AxisRange r) => axisType == AxisType.Normal || r == AxisRange.Full || axisRange == r;
 
         // Adds this binding's reading of controller c into the action's button sum or axis value.
         internal void Contribute(Controller c, Keyboard keyboard, ref float buttonSum, ref float axis)
@@ -119,19 +113,8 @@ namespace Rewired
         public ControllerType controllerType { get; }
         public int controllerId { get; internal set; }
         public Guid hardwareGuid => controllerType == ControllerType.Joystick ? ReInput.HostGamepadGuid : Guid.Empty;
-        public Controller controller => ReInput.controllers.GetController(controllerType, controllerId);
-
-        public IList<ActionElementMap> AllMaps => maps.AsReadOnly();
-        public IEnumerable<ActionElementMap> ButtonMaps => maps.Where(m => m.elementType == ControllerElementType.Button);
-        public IEnumerable<ActionElementMap> AxisMaps => maps.Where(m => m.elementType == ControllerElementType.Axis);
-        public int elementMapCount => maps.Count;
 
         public IEnumerable<ActionElementMap> ElementMapsWithAction(int actionId) => maps.Where(m => m.actionId == actionId).ToList();
-        public IEnumerable<ActionElementMap> ElementMapsWithAction(string actionName) => ElementMapsWithAction(ReInput.ActionId(actionName));
-        public IEnumerable<ActionElementMap> ButtonMapsWithAction(int actionId) => ElementMapsWithAction(actionId).Where(m => m.elementType == ControllerElementType.Button);
-        public IEnumerable<ActionElementMap> ElementMapsWithElement(int elementIdentifierId) => maps.Where(m => m.elementIdentifierId == elementIdentifierId).ToList();
-
-        public bool ContainsAction(int actionId) => maps.Any(m => m.actionId == actionId);
         public bool ContainsElementMap(int elementMapId) => maps.Any(m => m.id == elementMapId);
         public ActionElementMap GetElementMap(int elementMapId) => maps.FirstOrDefault(m => m.id == elementMapId);
 
@@ -158,8 +141,6 @@ namespace Rewired
         }
 
         public bool DeleteElementMap(int elementMapId) => maps.RemoveAll(m => m.id == elementMapId) > 0;
-        public bool DeleteElementMapsWithAction(int actionId) => maps.RemoveAll(m => m.actionId == actionId) > 0;
-        public void ClearElementMaps() => maps.Clear();
 
         public bool ReplaceOrCreateElementMap(ElementAssignment assignment) => ReplaceOrCreateElementMap(assignment, out _);
 

@@ -42,35 +42,14 @@ namespace Rewired
         int Index(int actionId) { ReInput.EnsureUpdated(); return actionId >= 0 && actionId < value.Length ? actionId : -1; }
         bool Held(int a) => a >= 0 && value[a] > ButtonThreshold;
         bool WasHeld(int a) => a >= 0 && prevValue[a] > ButtonThreshold;
-        bool NegHeld(int a) => a >= 0 && value[a] < -ButtonThreshold;
-        bool NegWasHeld(int a) => a >= 0 && prevValue[a] < -ButtonThreshold;
 
         public bool GetButton(string actionName) => Held(Index(actionName));
-        public bool GetButton(int actionId) => Held(Index(actionId));
         public bool GetButtonDown(string actionName) { int a = Index(actionName); return Held(a) && !WasHeld(a); }
-        public bool GetButtonDown(int actionId) { int a = Index(actionId); return Held(a) && !WasHeld(a); }
         public bool GetButtonUp(string actionName) { int a = Index(actionName); return !Held(a) && WasHeld(a); }
-        public bool GetButtonUp(int actionId) { int a = Index(actionId); return !Held(a) && WasHeld(a); }
-        public bool GetButtonPrev(string actionName) => WasHeld(Index(actionName));
         public bool GetButtonRepeating(string actionName) { int a = Index(actionName); return a >= 0 && repeatNow[a]; }
-        public bool GetButtonRepeating(int actionId) { int a = Index(actionId); return a >= 0 && repeatNow[a]; }
-        public bool GetButtonDoublePressDown(string actionName) { int a = Index(actionName); return a >= 0 && doubleNow[a]; }
-        public float GetButtonTimePressed(string actionName) { int a = Index(actionName); return Held(a) ? Time.unscaledTime - pressStart[a] : 0f; }
-        public bool GetNegativeButton(string actionName) => NegHeld(Index(actionName));
-        public bool GetNegativeButtonDown(string actionName) { int a = Index(actionName); return NegHeld(a) && !NegWasHeld(a); }
-        public bool GetNegativeButtonUp(string actionName) { int a = Index(actionName); return !NegHeld(a) && NegWasHeld(a); }
 
         public float GetAxis(string actionName) { int a = Index(actionName); return a < 0 ? 0f : value[a]; }
-        public float GetAxis(int actionId) { int a = Index(actionId); return a < 0 ? 0f : value[a]; }
-        public float GetAxisRaw(string actionName) => GetAxis(actionName);
-        public float GetAxisPrev(string actionName) { int a = Index(actionName); return a < 0 ? 0f : prevValue[a]; }
-        public float GetAxisDelta(string actionName) { int a = Index(actionName); return a < 0 ? 0f : value[a] - prevValue[a]; }
-        public Vector2 GetAxis2D(string xAction, string yAction) => new Vector2(GetAxis(xAction), GetAxis(yAction));
-
-        // "Any button" looks at the Button-type actions.
-        public bool GetAnyButton() => AnyButton(a => Held(a));
         public bool GetAnyButtonDown() => AnyButton(a => Held(a) && !WasHeld(a));
-        public bool GetAnyButtonUp() => AnyButton(a => !Held(a) && WasHeld(a));
 
         bool AnyButton(Func<int, bool> test)
         {
@@ -148,7 +127,6 @@ namespace Rewired
             public IList<Joystick> Joysticks => joysticks.AsReadOnly();
             public Keyboard Keyboard => hasKeyboard ? ReInput.controllers.Keyboard : null;
             public Mouse Mouse => hasMouse ? ReInput.controllers.Mouse : null;
-            public int controllerCount => Controllers.Count();
 
             public IEnumerable<Controller> Controllers
             {
@@ -172,10 +150,6 @@ namespace Rewired
             }
 
             public bool ContainsController(Controller controller) => controller != null && Controllers.Contains(controller);
-            public bool ContainsController(ControllerType type, int controllerId) => Owned(type, controllerId) != null;
-
-            public void AddController(ControllerType type, int controllerId, bool removeFromOtherPlayers) =>
-                AddController(ReInput.controllers.GetController(type, controllerId), removeFromOtherPlayers);
 
             public void AddController(Controller controller, bool removeFromOtherPlayers)
             {
@@ -212,11 +186,6 @@ namespace Rewired
                 return false;
             }
 
-            public void ClearAllControllers()
-            {
-                foreach (var c in Controllers.ToList()) RemoveController(c);
-            }
-
             public Controller GetLastActiveController() { ReInput.EnsureUpdated(); return lastActive; }
 
             public Controller GetLastActiveController(ControllerType type)
@@ -226,7 +195,6 @@ namespace Rewired
             }
 
             public void AddLastActiveControllerChangedDelegate(PlayerActiveControllerChangedDelegate callback) => _lastActiveChanged += callback;
-            public void RemoveLastActiveControllerChangedDelegate(PlayerActiveControllerChangedDelegate callback) => _lastActiveChanged -= callback;
 
             // Called each frame: a controller that just became active wins, else the current one
             // while it stays active, else the first active one.
@@ -290,7 +258,6 @@ namespace Rewired
             }
 
             public IEnumerable<ControllerMap> GetAllMaps() => all.ToList();
-            public IEnumerable<ControllerMap> GetAllMaps(ControllerType controllerType) => all.Where(m => m.controllerType == controllerType).ToList();
             public IList<ControllerMap> GetMaps(ControllerType controllerType, int controllerId) =>
                 all.Where(m => m.controllerType == controllerType && m.controllerId == controllerId).ToList();
             public IList<ControllerMap> GetMaps(Controller controller) => controller == null ? new List<ControllerMap>() : GetMaps(controller.type, controller.id);
@@ -301,14 +268,6 @@ namespace Rewired
             public ControllerMap GetMap(ControllerType controllerType, int controllerId, string categoryName, string layoutName) =>
                 GetMap(controllerType, controllerId, ReInput.mapping.GetMapCategoryId(categoryName), ReInput.mapping.GetLayoutId(controllerType, layoutName));
 
-            public ControllerMap GetMap(int mapId) => all.FirstOrDefault(m => m.id == mapId);
-
-            public ControllerMap GetFirstMapInCategory(ControllerType controllerType, int controllerId, string categoryName) =>
-                GetFirstMapInCategory(controllerType, controllerId, ReInput.mapping.GetMapCategoryId(categoryName));
-
-            public ControllerMap GetFirstMapInCategory(ControllerType controllerType, int controllerId, int categoryId) =>
-                all.FirstOrDefault(m => m.controllerType == controllerType && m.controllerId == controllerId && m.categoryId == categoryId);
-
             public void SetMapsEnabled(bool state, int categoryId)
             {
                 _categoryEnabled[categoryId] = state;
@@ -317,32 +276,11 @@ namespace Rewired
 
             public void SetMapsEnabled(bool state, string categoryName) => SetMapsEnabled(state, ReInput.mapping.GetMapCategoryId(categoryName));
 
-            public void SetMapsEnabled(bool state, string categoryName, string layoutName)
-            {
-                int cat = ReInput.mapping.GetMapCategoryId(categoryName);
-                foreach (var m in all)
-                    if (m.categoryId == cat && m.layoutId == ReInput.mapping.GetLayoutId(m.controllerType, layoutName)) m.enabled = state;
-            }
-
-            public void SetMapsEnabled(bool state, ControllerType controllerType, string categoryName)
-            {
-                int cat = ReInput.mapping.GetMapCategoryId(categoryName);
-                foreach (var m in all) if (m.controllerType == controllerType && m.categoryId == cat) m.enabled = state;
-            }
-
-            public void SetAllMapsEnabled(bool state)
-            {
-                for (int c = 0; c < ActionTable.MapCategories.Length; c++) SetMapsEnabled(state, c);
-            }
-
             public IEnumerable<ActionElementMap> ElementMapsWithAction(ControllerType controllerType, string actionName, bool skipDisabledMaps) =>
                 WithAction(all.Where(m => m.controllerType == controllerType), ReInput.ActionId(actionName), skipDisabledMaps).ToList();
 
             public IEnumerable<ActionElementMap> ButtonMapsWithAction(ControllerType controllerType, string actionName, bool skipDisabledMaps) =>
                 ElementMapsWithAction(controllerType, actionName, skipDisabledMaps).Where(m => m.elementType == ControllerElementType.Button).ToList();
-
-            public IEnumerable<ActionElementMap> AxisMapsWithAction(ControllerType controllerType, string actionName, bool skipDisabledMaps) =>
-                ElementMapsWithAction(controllerType, actionName, skipDisabledMaps).Where(m => m.elementType == ControllerElementType.Axis).ToList();
 
             public int GetElementMapsWithAction(Controller controller, string actionName, bool skipDisabledMaps, List<ActionElementMap> results) =>
                 GetElementMapsWithAction(controller, ReInput.ActionId(actionName), skipDisabledMaps, results);
@@ -360,9 +298,6 @@ namespace Rewired
                 var list = new List<ActionElementMap>();
                 return GetElementMapsWithAction(controller, actionName, skipDisabledMaps, list) > 0 ? list[0] : null;
             }
-
-            public ActionElementMap GetFirstElementMapWithAction(string actionName, bool skipDisabledMaps) =>
-                _player.controllers.Controllers.Select(c => GetFirstElementMapWithAction(c, actionName, skipDisabledMaps)).FirstOrDefault(m => m != null);
 
             static IEnumerable<ActionElementMap> WithAction(IEnumerable<ControllerMap> maps, int actionId, bool skipDisabledMaps) =>
                 maps.Where(m => !skipDisabledMaps || m.enabled).SelectMany(m => m.maps)

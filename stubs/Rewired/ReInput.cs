@@ -150,28 +150,6 @@ namespace Rewired
             return j;
         }
 
-        public static void HostDetachJoystick(int joystickId)
-        {
-            Joystick j = controllers.GetJoystick(joystickId);
-            if (j == null) return;
-            var args = new ControllerStatusChangedEventArgs(j);
-            ControllerPreDisconnectEvent?.Invoke(args);
-            foreach (Player p in players.AllPlayers) p.controllers.RemoveController(j);
-            j.isConnected = false;
-            _joysticks.Remove(j);
-            if (_lastActive == j) _lastActive = null;
-            ControllerDisconnectedEvent?.Invoke(args);
-        }
-
-        // A joystick element (e.g. "A", "Start", "Left Stick X") held at value until set again.
-        public static void HostSetJoystickElement(int joystickId, string element, float value)
-        {
-            Joystick j = controllers.GetJoystick(joystickId);
-            ElementDef e = j == null ? null : ElementDefs.Find(j.defs, element);
-            if (e == null) { Debug.LogWarning("Rewired: no joystick " + joystickId + " element " + element); return; }
-            j.held[ElementDefs.IndexOf(j.defs, e.id)] = value;
-        }
-
         // A joystick button pressed for one frame.
         public static void HostPressJoystickButton(int joystickId, string element = "A")
         {
@@ -240,8 +218,6 @@ namespace Rewired
 
         public sealed class PlayerHelper
         {
-            public int playerCount => _players.Count;
-            public int allPlayerCount => _players.Count + 1;
             public IList<Player> Players => _players.AsReadOnly();
             public IList<Player> AllPlayers => _players.Concat(new[] { _system }).ToList();
             public Player SystemPlayer => _system;
@@ -249,8 +225,6 @@ namespace Rewired
 
             public Player GetPlayer(int playerId) =>
                 playerId == SystemPlayerId ? _system : playerId >= 0 && playerId < _players.Count ? _players[playerId] : null;
-
-            public Player GetPlayer(string name) => AllPlayers.FirstOrDefault(p => p.name == name);
         }
 
         public sealed class ControllerHelper
@@ -258,8 +232,6 @@ namespace Rewired
             public Keyboard Keyboard => _keyboard;
             public Mouse Mouse => _mouse;
             public IList<Joystick> Joysticks => _joysticks.AsReadOnly();
-            public int joystickCount => _joysticks.Count;
-            public int controllerCount => _joysticks.Count + 2;
 
             public IEnumerable<Controller> Controllers
             {
@@ -277,19 +249,12 @@ namespace Rewired
                 controllerType == ControllerType.Keyboard ? _keyboard
                 : controllerType == ControllerType.Mouse ? (Controller)_mouse
                 : controllerType == ControllerType.Joystick ? GetJoystick(controllerId) : null;
-
-            public Controller GetLastActiveController() { EnsureUpdated(); return _lastActive; }
-            public ControllerType GetLastActiveControllerType() => GetLastActiveController()?.type ?? ControllerType.Keyboard;
-            public bool GetAnyButton() => Controllers.Any(c => c.GetAnyButton());
-            public bool GetAnyButtonDown() => Controllers.Any(c => c.GetAnyButtonDown());
         }
 
         public sealed class MappingHelper
         {
             public IList<InputAction> Actions => _actions.AsReadOnly();
-            public IEnumerable<InputCategory> ActionCategories => _actionCategories;
             public IEnumerable<InputMapCategory> MapCategories => _mapCategories;
-            public int ActionCount => _actions.Count;
 
             public InputAction GetAction(string actionName) { int id = ActionId(actionName); return id < 0 ? null : _actions[id]; }
             public InputAction GetAction(int actionId) => actionId >= 0 && actionId < _actions.Count ? _actions[actionId] : null;
@@ -299,7 +264,6 @@ namespace Rewired
                 _mapCategories.FirstOrDefault(c => string.Equals(c.name, name, StringComparison.OrdinalIgnoreCase));
             public InputMapCategory GetMapCategory(int id) => id >= 0 && id < _mapCategories.Count ? _mapCategories[id] : null;
             public int GetMapCategoryId(string name) => GetMapCategory(name)?.id ?? -1;
-            public string GetMapCategoryName(int id) => GetMapCategory(id)?.name;
 
             public int GetLayoutId(ControllerType controllerType, string name) =>
                 Array.FindIndex(ActionTable.Layouts, l => string.Equals(l, name, StringComparison.OrdinalIgnoreCase));

@@ -11,11 +11,7 @@ namespace TMPro
 {
     [Flags]
     public enum FontStyles { Normal = 0x0, Bold = 0x1, Italic = 0x2, Underline = 0x4, LowerCase = 0x8, UpperCase = 0x10, SmallCaps = 0x20, Strikethrough = 0x40, Superscript = 0x80, Subscript = 0x100, Highlight = 0x200 }
-    public enum FontWeight { Thin = 100, ExtraLight = 200, Light = 300, Regular = 400, Medium = 500, SemiBold = 600, Bold = 700, Heavy = 800, Black = 900 }
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
     public enum TMP_TextElementType { Character, Sprite }
-    public enum HorizontalAlignmentOptions { Left = 0x1, Center = 0x2, Right = 0x4, Justified = 0x8, Flush = 0x10, Geometry = 0x20 }
-    public enum VerticalAlignmentOptions { Top = 0x100, Middle = 0x200, Bottom = 0x400, Baseline = 0x800, Geometry = 0x1000, Capline = 0x2000 }
     public enum TextAlignmentOptions
     {
         TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264, TopFlush = 272, TopGeoAligned = 288,
@@ -29,22 +25,10 @@ namespace TMPro
 
     public abstract class TMP_Asset : ScriptableObject
     {
-        public int hashCode;
-        public Material material;
-        public int materialHashCode;
     }
 
     public class TMP_FontAsset : TMP_Asset
     {
-        [SerializeField] private List<TMP_FontAsset> m_FallbackFontAssetTable = new List<TMP_FontAsset>();
-        public List<TMP_FontAsset> fallbackFontAssetTable { get => m_FallbackFontAssetTable ??= new List<TMP_FontAsset>(); set => m_FallbackFontAssetTable = value; }
-        public bool isMultiAtlasTexturesEnabled { get; set; }
-    }
-
-    public class TMP_SpriteAsset : TMP_Asset
-    {
-        public Texture spriteSheet;
-        public List<TMP_SpriteAsset> fallbackSpriteAssets = new List<TMP_SpriteAsset>();
     }
 
     // The project-wide TMP settings; the fallback font list is shared by every text.
@@ -52,13 +36,6 @@ namespace TMPro
     {
         private static readonly List<TMP_FontAsset> s_FallbackFontAssets = new List<TMP_FontAsset>();
         public static List<TMP_FontAsset> fallbackFontAssets => s_FallbackFontAssets;
-        public static TMP_FontAsset defaultFontAsset { get; set; }
-        public static TMP_SpriteAsset defaultSpriteAsset { get; set; }
-        public static float defaultFontSize { get; set; } = 36f;
-        public static bool enableWordWrapping { get; set; } = true;
-        public static bool enableKerning { get; set; } = true;
-        public static bool enableExtraPadding { get; set; }
-        public static bool warningsDisabled { get; set; } = true;
     }
 
     public struct TMP_CharacterInfo
@@ -86,12 +63,11 @@ namespace TMPro
         public int characterCount;
         public int visibleCharacterCount;
         public int spaceCount;
-        public int wordCount;
         public int firstCharacterIndex;
         public int lastCharacterIndex;
         public float length;
         public float lineHeight;
-        public float ascender, baseline, descender;
+        public float ascender, descender;
         public float width;
     }
 
@@ -105,7 +81,6 @@ namespace TMPro
         public int linkCount;
         public int lineCount;
         public int pageCount;
-        public int materialCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[8];
         public TMP_LineInfo[] lineInfo = new TMP_LineInfo[2];
         public TMP_TextInfo() { }
@@ -121,30 +96,18 @@ namespace TMPro
         static readonly Regex s_Tag = new Regex(@"<\/?[A-Za-z#][^<>]*>", RegexOptions.Compiled);
 
         [SerializeField] protected string m_text = string.Empty;
-        [SerializeField] protected TMP_FontAsset m_fontAsset;
-        [SerializeField] protected Material m_sharedMaterial;
         [SerializeField] protected float m_fontSize = 36f;
         [SerializeField] protected float m_fontSizeMin = 18f;
         [SerializeField] protected float m_fontSizeMax = 72f;
         [SerializeField] protected bool m_enableAutoSizing;
         [SerializeField] protected FontStyles m_fontStyle = FontStyles.Normal;
-        [SerializeField] protected FontWeight m_fontWeight = FontWeight.Regular;
         [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
-        [SerializeField] protected float m_characterSpacing, m_wordSpacing, m_lineSpacing, m_paragraphSpacing;
+        [SerializeField] protected float m_characterSpacing, m_lineSpacing;
         [SerializeField] protected bool m_enableWordWrapping = true;
-        [SerializeField] protected TextOverflowModes m_overflowMode = TextOverflowModes.Overflow;
         [SerializeField] protected bool m_isRichText = true;
-        [SerializeField] protected int m_maxVisibleCharacters = 99999, m_maxVisibleWords = 99999, m_maxVisibleLines = 99999;
+        [SerializeField] protected int m_maxVisibleCharacters = 99999, m_maxVisibleLines = 99999;
         [SerializeField] protected Vector4 m_margin = Vector4.zero;
-        [SerializeField] protected Color32 m_faceColor = new Color32(255, 255, 255, 255);
-        [SerializeField] protected Color32 m_outlineColor = new Color32(0, 0, 0, 255);
-        [SerializeField] protected float m_outlineWidth;
-        [SerializeField] protected bool m_isRightToLeft;
-        [SerializeField] protected TMP_SpriteAsset m_spriteAsset;
-        [SerializeField] protected bool m_enableVertexGradient;
         [SerializeField] protected bool m_parseCtrlCharacters = true;
-        [SerializeField] protected bool m_autoSizeTextContainer;
-        [SerializeField] protected int m_pageToDisplay = 1;
         [NonSerialized] protected TMP_TextInfo m_textInfo;
         [NonSerialized] protected bool m_havePropertiesChanged = true;
         [NonSerialized] private float m_fontSizeUsed = -1f;
@@ -153,51 +116,13 @@ namespace TMPro
         [NonSerialized] private int m_firstOverflowCharacterIndex = -1;
 
         public virtual string text { get => m_text; set { if (m_text == value) return; m_text = value ?? string.Empty; SetChanged(); } }
-        public TMP_FontAsset font { get => m_fontAsset; set { if (m_fontAsset == value) return; m_fontAsset = value; SetChanged(); } }
-        public virtual Material fontSharedMaterial { get => m_sharedMaterial != null ? m_sharedMaterial : (m_fontAsset != null ? m_fontAsset.material : null); set => m_sharedMaterial = value; }
-        public virtual Material fontMaterial { get => fontSharedMaterial; set => m_sharedMaterial = value; }
-        public virtual Material[] fontSharedMaterials { get => new[] { fontSharedMaterial }; set { if (value != null && value.Length > 0) m_sharedMaterial = value[0]; } }
-        public float fontSize { get => m_enableAutoSizing && m_fontSizeUsed > 0f ? m_fontSizeUsed : m_fontSize; set { if (m_fontSize == value) return; m_fontSize = value; if (!m_enableAutoSizing) m_fontSizeUsed = -1f; SetChanged(); } }
-        public float fontSizeMin { get => m_fontSizeMin; set { m_fontSizeMin = value; SetChanged(); } }
-        public float fontSizeMax { get => m_fontSizeMax; set { m_fontSizeMax = value; SetChanged(); } }
         public bool enableAutoSizing { get => m_enableAutoSizing; set { if (m_enableAutoSizing == value) return; m_enableAutoSizing = value; SetChanged(); } }
         public FontStyles fontStyle { get => m_fontStyle; set { if (m_fontStyle == value) return; m_fontStyle = value; SetChanged(); } }
-        public FontWeight fontWeight { get => m_fontWeight; set { m_fontWeight = value; SetChanged(); } }
-        public bool isUsingBold => (m_fontStyle & FontStyles.Bold) != 0;
-        public TextAlignmentOptions alignment { get => m_textAlignment; set { if (m_textAlignment == value) return; m_textAlignment = value; SetChanged(); } }
-        public HorizontalAlignmentOptions horizontalAlignment { get => (HorizontalAlignmentOptions)((int)m_textAlignment & 0xFF); set => alignment = (TextAlignmentOptions)(((int)m_textAlignment & 0xFF00) | (int)value); }
-        public VerticalAlignmentOptions verticalAlignment { get => (VerticalAlignmentOptions)((int)m_textAlignment & 0xFF00); set => alignment = (TextAlignmentOptions)(((int)m_textAlignment & 0xFF) | (int)value); }
-        public float characterSpacing { get => m_characterSpacing; set { m_characterSpacing = value; SetChanged(); } }
-        public float wordSpacing { get => m_wordSpacing; set { m_wordSpacing = value; SetChanged(); } }
-        public float lineSpacing { get => m_lineSpacing; set { m_lineSpacing = value; SetChanged(); } }
-        public float paragraphSpacing { get => m_paragraphSpacing; set { m_paragraphSpacing = value; SetChanged(); } }
-        public bool enableWordWrapping { get => m_enableWordWrapping; set { if (m_enableWordWrapping == value) return; m_enableWordWrapping = value; SetChanged(); } }
-        public TextOverflowModes overflowMode { get => m_overflowMode; set { m_overflowMode = value; SetChanged(); } }
-        public bool richText { get => m_isRichText; set { if (m_isRichText == value) return; m_isRichText = value; SetChanged(); } }
-        public bool parseCtrlCharacters { get => m_parseCtrlCharacters; set { m_parseCtrlCharacters = value; SetChanged(); } }
-        public int maxVisibleCharacters { get => m_maxVisibleCharacters; set { m_maxVisibleCharacters = value; SetChanged(); } }
-        public int maxVisibleWords { get => m_maxVisibleWords; set { m_maxVisibleWords = value; SetChanged(); } }
-        public int maxVisibleLines { get => m_maxVisibleLines; set { m_maxVisibleLines = value; SetChanged(); } }
-        public int pageToDisplay { get => m_pageToDisplay; set => m_pageToDisplay = value; }
         public virtual Vector4 margin { get => m_margin; set { if (m_margin == value) return; m_margin = value; SetChanged(); } }
-        public Color32 faceColor { get => m_faceColor; set => m_faceColor = value; }
-        public Color32 outlineColor { get => m_outlineColor; set => m_outlineColor = value; }
-        public float outlineWidth { get => m_outlineWidth; set => m_outlineWidth = value; }
-        public bool enableVertexGradient { get => m_enableVertexGradient; set => m_enableVertexGradient = value; }
-        public bool isRightToLeftText { get => m_isRightToLeft; set { m_isRightToLeft = value; SetChanged(); } }
-        public TMP_SpriteAsset spriteAsset { get => m_spriteAsset; set => m_spriteAsset = value; }
-        public bool autoSizeTextContainer { get => m_autoSizeTextContainer; set => m_autoSizeTextContainer = value; }
-        public bool extraPadding { get; set; }
-        public bool havePropertiesChanged { get => m_havePropertiesChanged; set { m_havePropertiesChanged = value; if (value) SetVerticesDirty(); } }
         public float alpha { get => color.a; set { Color c = color; if (c.a == value) return; c.a = value; color = c; } }
         public override Color color { get => base.color; set { if (base.color == value) return; base.color = value; m_havePropertiesChanged = true; } }
 
         public TMP_TextInfo textInfo { get { EnsureLayout(); return m_textInfo; } }
-        public bool isTextOverflowing { get { EnsureLayout(); return m_overflowing; } }
-        public int firstOverflowCharacterIndex { get { EnsureLayout(); return m_firstOverflowCharacterIndex; } }
-        public bool isTextTruncated => isTextOverflowing && m_overflowMode == TextOverflowModes.Truncate;
-        public float renderedWidth { get { EnsureLayout(); return m_rendered.x; } }
-        public float renderedHeight { get { EnsureLayout(); return m_rendered.y; } }
         public Bounds textBounds { get { EnsureLayout(); return new Bounds(new Vector3(RectArea().center.x, RectArea().center.y, 0f), new Vector3(m_rendered.x, m_rendered.y, 0f)); } }
         public Bounds bounds => textBounds;
 
@@ -213,46 +138,6 @@ namespace TMPro
 
         protected void SetChanged() { m_havePropertiesChanged = true; SetVerticesDirty(); SetLayoutDirty(); }
 
-        public void SetText(string sourceText) => text = sourceText;
-        public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
-        public void SetText(StringBuilder sourceText) => text = sourceText?.ToString();
-        public void SetText(char[] sourceText) => text = sourceText == null ? string.Empty : new string(sourceText);
-        public void SetText(string sourceText, float arg0) => text = FormatArgs(sourceText, arg0, 0, 0, 0, 0, 0, 0, 0);
-        public void SetText(string sourceText, float arg0, float arg1) => text = FormatArgs(sourceText, arg0, arg1, 0, 0, 0, 0, 0, 0);
-        public void SetText(string sourceText, float arg0, float arg1, float arg2) => text = FormatArgs(sourceText, arg0, arg1, arg2, 0, 0, 0, 0, 0);
-        public void SetText(string sourceText, float arg0, float arg1, float arg2, float arg3) => text = FormatArgs(sourceText, arg0, arg1, arg2, arg3, 0, 0, 0, 0);
-
-        // TMP's own format: {n} or {n:d} with d decimals (no decimals by default).
-        private static string FormatArgs(string format, params float[] args)
-        {
-            if (format == null) return string.Empty;
-            var sb = new StringBuilder();
-            for (int i = 0; i < format.Length; i++)
-            {
-                char c = format[i];
-                int close = c == '{' ? format.IndexOf('}', i) : -1;
-                if (close > i)
-                {
-                    string inner = format.Substring(i + 1, close - i - 1);
-                    string[] parts = inner.Split(':');
-                    if (int.TryParse(parts[0], out int idx) && idx >= 0 && idx < args.Length)
-                    {
-                        int decimals = 0;
-                        if (parts.Length > 1 && parts[1].Length > 0)
-                        {
-                            string d = parts[1];
-                            decimals = int.TryParse(d, out int dn) ? dn : (d.Contains(".") ? d.Length - d.IndexOf('.') - 1 : 0);
-                        }
-                        sb.Append(args[idx].ToString("F" + decimals, CultureInfo.InvariantCulture));
-                        i = close;
-                        continue;
-                    }
-                }
-                sb.Append(c);
-            }
-            return sb.ToString();
-        }
-
         // The text as drawn: rich-text tags removed and the case styles applied.
         public string GetParsedText()
         {
@@ -266,18 +151,6 @@ namespace TMPro
 
         public Vector2 GetPreferredValues() => GetPreferredValues(0f, 0f);
         public Vector2 GetPreferredValues(float width, float height) => Measure(GetParsedText(), width, m_enableAutoSizing ? m_fontSizeMax : m_fontSize);
-        public Vector2 GetPreferredValues(string text) => Measure(Parse(text), 0f, m_enableAutoSizing ? m_fontSizeMax : m_fontSize);
-        public Vector2 GetPreferredValues(string text, float width, float height) => Measure(Parse(text), width, m_enableAutoSizing ? m_fontSizeMax : m_fontSize);
-        public Vector2 GetRenderedValues() { EnsureLayout(); return m_rendered; }
-        public Vector2 GetRenderedValues(bool onlyVisibleCharacters) => GetRenderedValues();
-        public TMP_TextInfo GetTextInfo(string text) { this.text = text; ForceMeshUpdate(); return m_textInfo; }
-
-        private string Parse(string s)
-        {
-            s ??= string.Empty;
-            if (m_isRichText) s = s_Tag.Replace(s, string.Empty);
-            return s;
-        }
 
         private float Spacing(float size) => m_characterSpacing * size * 0.01f;
         private float LineSpacingFactor => 1f + m_lineSpacing * 0.01f;
@@ -381,14 +254,7 @@ namespace TMPro
                     if (glyphs[i].yMin < area.yMin - 0.001f || (!wrap && glyphs[i].xMax > area.xMax + 0.001f)) { m_firstOverflowCharacterIndex = glyphs[i].index; break; }
         }
 
-        public void UpdateMeshPadding() { }
-        public void UpdateVertexData() { }
-        public void UpdateFontAsset() { }
-        public void ClearMesh() { }
-        public void ClearMesh(bool uploadGeometry) { }
-
         protected override void OnEnable() { base.OnEnable(); m_havePropertiesChanged = true; }
-        protected override void OnRectTransformDimensionsChange() { base.OnRectTransformDimensionsChange(); m_havePropertiesChanged = true; }
     }
 
     [DisallowMultipleComponent]
@@ -396,8 +262,6 @@ namespace TMPro
     [RequireComponent(typeof(CanvasRenderer))]
     public class TextMeshProUGUI : TMP_Text
     {
-        public override Material materialForRendering => fontSharedMaterial;
-        public void SetLayoutDirtyNow() => SetLayoutDirty();
     }
 
     // The world-space variant (drawn by a MeshRenderer in Unity); sorting values are kept.
@@ -405,11 +269,5 @@ namespace TMPro
     [RequireComponent(typeof(RectTransform))]
     public class TextMeshPro : TMP_Text
     {
-        [SerializeField] private int m_SortingOrder;
-        [SerializeField] private int m_SortingLayerID;
-        public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-        public int sortingLayerID { get => m_SortingLayerID; set => m_SortingLayerID = value; }
-        public bool isOverlay { get; set; }
-        public Renderer renderer => GetComponent<Renderer>();
     }
 }

@@ -28,7 +28,6 @@ namespace UnityEngine.EventSystems
         private BaseInputModule m_CurrentInputModule;
         [SerializeField] private GameObject m_FirstSelected;
         [SerializeField] private bool m_sendNavigationEvents = true;
-        [SerializeField] private int m_DragThreshold = 10;
         private GameObject m_CurrentSelected;
         private bool m_SelectionGuard;
         private BaseEventData m_DummyData;
@@ -37,12 +36,9 @@ namespace UnityEngine.EventSystems
         public GameObject pointerOverGameObject { get; set; }
 
         public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
-        public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
         public BaseInputModule currentInputModule => m_CurrentInputModule;
         public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
-        public GameObject lastSelectedGameObject => null;
-        public bool isFocused => true;
         public bool alreadySelecting => m_SelectionGuard;
         private BaseEventData baseEventDataCache => m_DummyData ??= new BaseEventData(this);
 
@@ -73,11 +69,6 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, baseEventDataCache);
 
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
-        {
-            raycastResults.Clear();
-        }
-
         public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
         public bool IsPointerOverGameObject(int pointerId)
         {
@@ -104,8 +95,6 @@ namespace UnityEngine.EventSystems
             foreach (BaseInputModule m in m_SystemInputModules)
                 if (m != null) m.UpdateModule();
         }
-
-        protected virtual void OnApplicationFocus(bool hasFocus) { }
 
         protected virtual void Update()
         {
@@ -142,42 +131,12 @@ namespace UnityEngine.EventSystems
         public override string ToString() => "<b>Selected:</b>" + currentSelectedGameObject;
     }
 
-    // Input reads for modules, passed through to UnityEngine.Input.
-    public class BaseInput : UIBehaviour
-    {
-        public virtual Vector2 mousePosition => Input.mousePosition;
-        public virtual Vector2 mouseScrollDelta => Input.mouseScrollDelta;
-        public virtual bool GetMouseButtonDown(int button) => Input.GetMouseButtonDown(button);
-        public virtual bool GetMouseButtonUp(int button) => Input.GetMouseButtonUp(button);
-        public virtual bool GetMouseButton(int button) => Input.GetMouseButton(button);
-        public virtual int touchCount => Input.touchCount;
-        public virtual Touch GetTouch(int index) => Input.GetTouch(index);
-    }
-
     [RequireComponent(typeof(EventSystem))]
     public abstract class BaseInputModule : UIBehaviour
     {
-        protected List<RaycastResult> m_RaycastResultCache = new List<RaycastResult>();
         private AxisEventData m_AxisEventData;
         private EventSystem m_EventSystem;
         private BaseEventData m_BaseEventData;
-        protected BaseInput m_InputOverride;
-        private BaseInput m_DefaultInput;
-
-        public BaseInput input
-        {
-            get
-            {
-                if (m_InputOverride != null) return m_InputOverride;
-                if (m_DefaultInput == null)
-                {
-                    m_DefaultInput = GetComponent<BaseInput>();
-                    if (m_DefaultInput == null) m_DefaultInput = gameObject.AddComponent<BaseInput>();
-                }
-                return m_DefaultInput;
-            }
-        }
-        public BaseInput inputOverride { get => m_InputOverride; set => m_InputOverride = value; }
         protected EventSystem eventSystem => m_EventSystem != null ? m_EventSystem : (m_EventSystem = GetComponent<EventSystem>());
 
         protected override void OnEnable()
@@ -194,62 +153,11 @@ namespace UnityEngine.EventSystems
         }
 
         public abstract void Process();
-
-        protected static RaycastResult FindFirstRaycast(List<RaycastResult> candidates)
-        {
-            foreach (RaycastResult r in candidates)
-                if (r.gameObject != null) return r;
-            return new RaycastResult();
-        }
-
-        protected static MoveDirection DetermineMoveDirection(float x, float y) => DetermineMoveDirection(x, y, 0.6f);
         protected static MoveDirection DetermineMoveDirection(float x, float y, float deadZone)
         {
             if (new Vector2(x, y).sqrMagnitude < deadZone * deadZone) return MoveDirection.None;
             if (Mathf.Abs(x) > Mathf.Abs(y)) return x > 0 ? MoveDirection.Right : MoveDirection.Left;
             return y > 0 ? MoveDirection.Up : MoveDirection.Down;
-        }
-
-        protected static GameObject FindCommonRoot(GameObject g1, GameObject g2)
-        {
-            if (g1 == null || g2 == null) return null;
-            for (Transform t1 = g1.transform; t1 != null; t1 = t1.parent)
-                for (Transform t2 = g2.transform; t2 != null; t2 = t2.parent)
-                    if (t1 == t2) return t1.gameObject;
-            return null;
-        }
-
-        // Sends exit to objects the pointer left and enter to the ones it reached, below their common root.
-        protected void HandlePointerExitAndEnter(PointerEventData currentPointerData, GameObject newEnterTarget)
-        {
-            if (newEnterTarget == null || currentPointerData.pointerEnter == null)
-            {
-                foreach (GameObject h in currentPointerData.hovered.ToArray())
-                    ExecuteEvents.Execute(h, currentPointerData, ExecuteEvents.pointerExitHandler);
-                currentPointerData.hovered.Clear();
-                if (newEnterTarget == null) { currentPointerData.pointerEnter = null; return; }
-            }
-            if (currentPointerData.pointerEnter == newEnterTarget && newEnterTarget) return;
-
-            GameObject commonRoot = FindCommonRoot(currentPointerData.pointerEnter, newEnterTarget);
-            if (currentPointerData.pointerEnter != null)
-            {
-                for (Transform t = currentPointerData.pointerEnter.transform; t != null; t = t.parent)
-                {
-                    if (commonRoot != null && commonRoot.transform == t) break;
-                    ExecuteEvents.Execute(t.gameObject, currentPointerData, ExecuteEvents.pointerExitHandler);
-                    currentPointerData.hovered.Remove(t.gameObject);
-                }
-            }
-            currentPointerData.pointerEnter = newEnterTarget;
-            if (newEnterTarget != null)
-            {
-                for (Transform t = newEnterTarget.transform; t != null && t.gameObject != commonRoot; t = t.parent)
-                {
-                    ExecuteEvents.Execute(t.gameObject, currentPointerData, ExecuteEvents.pointerEnterHandler);
-                    currentPointerData.hovered.Add(t.gameObject);
-                }
-            }
         }
 
         protected virtual AxisEventData GetAxisEventData(float x, float y, float moveDeadZone)
@@ -276,62 +184,9 @@ namespace UnityEngine.EventSystems
         public virtual bool IsModuleSupported() => true;
     }
 
-    // Keyboard navigation only: arrow keys move, Return submits, Escape cancels, to the selected object.
-    public class StandaloneInputModule : BaseInputModule
-    {
-        [SerializeField] private float m_InputActionsPerSecond = 10;
-        [SerializeField] private float m_RepeatDelay = 0.5f;
-        public float inputActionsPerSecond { get => m_InputActionsPerSecond; set => m_InputActionsPerSecond = value; }
-        public float repeatDelay { get => m_RepeatDelay; set => m_RepeatDelay = value; }
-        public string horizontalAxis { get; set; } = "Horizontal";
-        public string verticalAxis { get; set; } = "Vertical";
-        public string submitButton { get; set; } = "Submit";
-        public string cancelButton { get; set; } = "Cancel";
-
-        public override void ActivateModule()
-        {
-            base.ActivateModule();
-            GameObject toSelect = eventSystem.currentSelectedGameObject;
-            if (toSelect == null) toSelect = eventSystem.firstSelectedGameObject;
-            eventSystem.SetSelectedGameObject(toSelect, GetBaseEventData());
-        }
-
-        public override void Process()
-        {
-            GameObject selected = eventSystem.currentSelectedGameObject;
-            if (selected == null) return;
-            ExecuteEvents.Execute(selected, GetBaseEventData(), ExecuteEvents.updateSelectedHandler);
-            if (!eventSystem.sendNavigationEvents) return;
-            float x = (Input.GetKeyDown(KeyCode.RightArrow) ? 1f : 0f) - (Input.GetKeyDown(KeyCode.LeftArrow) ? 1f : 0f);
-            float y = (Input.GetKeyDown(KeyCode.UpArrow) ? 1f : 0f) - (Input.GetKeyDown(KeyCode.DownArrow) ? 1f : 0f);
-            if (x != 0f || y != 0f)
-            {
-                AxisEventData axis = GetAxisEventData(x, y, 0.6f);
-                if (axis.moveDir != MoveDirection.None) ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, axis, ExecuteEvents.moveHandler);
-            }
-            if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
-                ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, GetBaseEventData(), ExecuteEvents.submitHandler);
-            if (Input.GetKeyDown(KeyCode.Escape))
-                ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, GetBaseEventData(), ExecuteEvents.cancelHandler);
-        }
-    }
-
     public abstract class BaseRaycaster : UIBehaviour
     {
-        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
         public abstract Camera eventCamera { get; }
-        public virtual int sortOrderPriority => int.MinValue;
-        public virtual int renderOrderPriority => int.MinValue;
-        public BaseRaycaster rootRaycaster
-        {
-            get
-            {
-                BaseRaycaster root = this;
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                    foreach (BaseRaycaster r in t.GetComponents<BaseRaycaster>()) root = r;
-                return root;
-            }
-        }
         public override string ToString() => "Name: " + gameObject + "\neventCamera: " + eventCamera;
     }
 }

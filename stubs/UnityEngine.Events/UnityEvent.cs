@@ -7,11 +7,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
-
-    public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
     public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
 
     // Base of every UnityEvent: persistent calls (what a scene or prefab would have wired, target + method name,
@@ -38,22 +33,10 @@ namespace UnityEngine.Events
             if (i >= 0) m_Calls.RemoveAt(i);
         }
 
-        public void RemoveAllListeners() => m_Calls?.Clear();
-        public int GetPersistentEventCount() => PCalls.Count;
-        public Object GetPersistentTarget(int index) => index >= 0 && index < PCalls.Count ? PCalls[index].target : null;
-        public string GetPersistentMethodName(int index) => index >= 0 && index < PCalls.Count ? PCalls[index].methodName : string.Empty;
-        public void SetPersistentListenerState(int index, UnityEventCallState state)
-        {
-            if (index >= 0 && index < PCalls.Count) PCalls[index].state = state;
-        }
-
         // What the inspector would serialize: call target.methodName (with the event's arguments, or none,
         // or the given fixed argument) when the event fires. Used by the host to wire absent prefabs.
         public void AddPersistentListener(Object target, string methodName)
             => PCalls.Add(new PersistentCall { target = target, methodName = methodName });
-        public void AddPersistentListener(Object target, string methodName, object argument)
-            => PCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument, hasArgument = true });
-        public void RemovePersistentListener(int index) { if (index >= 0 && index < PCalls.Count) PCalls.RemoveAt(index); }
 
         public static MethodInfo GetValidMethodInfo(object obj, string functionName, Type[] argumentTypes)
         {
@@ -112,7 +95,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddCall(call);
-        public void RemoveListener(UnityAction call) => RemoveCall(call);
         public void Invoke()
         {
             InvokePersistent(Array.Empty<object>(), Type.EmptyTypes);
@@ -135,36 +117,15 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            InvokePersistent(new object[] { arg0, arg1 }, new[] { typeof(T0), typeof(T1) });
-            foreach (Delegate d in SnapshotCalls()) ((UnityAction<T0, T1>)d)(arg0, arg1);
-        }
     }
 
     [Serializable]
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1, T2> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveCall(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-        {
-            InvokePersistent(new object[] { arg0, arg1, arg2 }, new[] { typeof(T0), typeof(T1), typeof(T2) });
-            foreach (Delegate d in SnapshotCalls()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
-        }
     }
 
     [Serializable]
     public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1, T2, T3> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => RemoveCall(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
-        {
-            InvokePersistent(new object[] { arg0, arg1, arg2, arg3 }, new[] { typeof(T0), typeof(T1), typeof(T2), typeof(T3) });
-            foreach (Delegate d in SnapshotCalls()) ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3);
-        }
     }
 }

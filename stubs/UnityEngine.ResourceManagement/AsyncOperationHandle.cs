@@ -34,45 +34,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public void OnDone(Action<OperationState> a) { if (a == null) return; if (IsDone) a(this); else Done += a; }
     }
 
-    public struct AsyncOperationHandle : IEnumerator, IEquatable<AsyncOperationHandle>
-    {
-        internal readonly OperationState m_State;
-        internal AsyncOperationHandle(OperationState s) { m_State = s; }
-
-        public bool IsValid() => m_State != null && !m_State.Released;
-        public bool IsDone => m_State != null && m_State.IsDone;
-        public AsyncOperationStatus Status => m_State?.Status ?? AsyncOperationStatus.None;
-        public object Result => m_State?.Result;
-        public float PercentComplete => m_State?.Percent ?? 0f;
-        public Exception OperationException => m_State?.Error;
-        public string DebugName => m_State?.DebugName ?? "";
-        public Task<object> Task
-        {
-            get
-            {
-                var tcs = new TaskCompletionSource<object>();
-                if (m_State == null) tcs.SetResult(null); else m_State.OnDone(s => tcs.TrySetResult(s.Result));
-                return tcs.Task;
-            }
-        }
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add { var self = this; var v = value; m_State?.OnDone(_ => v?.Invoke(self)); }
-            remove { }
-        }
-        public event Action<AsyncOperationHandle> Destroyed { add { } remove { } }
-        public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>(m_State);
-        public object WaitForCompletion() => Result;
-
-        object IEnumerator.Current => null;
-        bool IEnumerator.MoveNext() => !IsDone;
-        void IEnumerator.Reset() { }
-
-        public bool Equals(AsyncOperationHandle other) => ReferenceEquals(m_State, other.m_State);
-        public override bool Equals(object obj) => obj is AsyncOperationHandle h && Equals(h);
-        public override int GetHashCode() => m_State?.GetHashCode() ?? 0;
-    }
-
     public struct AsyncOperationHandle<TObject> : IEnumerator, IEquatable<AsyncOperationHandle<TObject>>
     {
         internal readonly OperationState m_State;
@@ -82,33 +43,11 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsDone => m_State != null && m_State.IsDone;
         public AsyncOperationStatus Status => m_State?.Status ?? AsyncOperationStatus.None;
         public TObject Result => m_State?.Result is TObject t ? t : default;
-        public float PercentComplete => m_State?.Percent ?? 0f;
-        public Exception OperationException => m_State?.Error;
-        public string DebugName => m_State?.DebugName ?? "";
-        public Task<TObject> Task
-        {
-            get
-            {
-                var tcs = new TaskCompletionSource<TObject>();
-                if (m_State == null) tcs.SetResult(default);
-                else m_State.OnDone(s => tcs.TrySetResult(s.Result is TObject t ? t : default));
-                return tcs.Task;
-            }
-        }
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
             add { var self = this; var v = value; m_State?.OnDone(_ => v?.Invoke(self)); }
             remove { }
         }
-        public event Action<AsyncOperationHandle> CompletedTypeless
-        {
-            add { var self = new AsyncOperationHandle(m_State); var v = value; m_State?.OnDone(_ => v?.Invoke(self)); }
-            remove { }
-        }
-        public event Action<AsyncOperationHandle> Destroyed { add { } remove { } }
-        public TObject WaitForCompletion() => Result;
-
-        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> h) => new AsyncOperationHandle(h.m_State);
 
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => !IsDone;

@@ -7,9 +7,6 @@ namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
-    [Flags]
-    public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
-
     // A root canvas in a screen-space mode drives its RectTransform as Unity does: screen-sized (divided by
     // scaleFactor), centred on the screen (overlay: world units are screen pixels) or in front of its camera.
     [RequireComponent(typeof(RectTransform))]
@@ -26,29 +23,11 @@ namespace UnityEngine
         [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField] private Camera m_Camera;
         [SerializeField] private float m_PlaneDistance = 100f;
-        [SerializeField] private bool m_PixelPerfect;
-        [SerializeField] private bool m_OverrideSorting;
-        [SerializeField] private int m_SortingOrder;
-        [SerializeField] private int m_TargetDisplay;
-        [SerializeField] private int m_SortingLayerID;
         [SerializeField] private float m_ScaleFactor = 1f;
         [SerializeField] private float m_ReferencePixelsPerUnit = 100f;
 
         public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
-        public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
-        public float planeDistance { get => m_PlaneDistance; set => m_PlaneDistance = value; }
-        public bool pixelPerfect { get => m_PixelPerfect; set => m_PixelPerfect = value; }
-        public bool overridePixelPerfect { get; set; }
-        public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
-        public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-        public int targetDisplay { get => m_TargetDisplay; set => m_TargetDisplay = value; }
-        public int sortingLayerID { get => m_SortingLayerID; set => m_SortingLayerID = value; }
-        public string sortingLayerName { get; set; } = "Default";
         public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
-        public float normalizedSortingGridSize { get; set; } = 0.1f;
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
-        public int renderOrder => s_All.IndexOf(this);
-        public int cachedSortingLayerValue => m_SortingLayerID;
 
         public float scaleFactor
         {
@@ -77,12 +56,8 @@ namespace UnityEngine
                 return c;
             }
         }
-        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
-        public Vector2 renderingDisplaySize => new Vector2(Screen.width, Screen.height);
 
         public static void ForceUpdateCanvases() => UICanvasUpdate.Run();
-        public static Material GetDefaultCanvasMaterial() => null;
-        public static Material GetETC1SupportedCanvasMaterial() => null;
 
         // Places, sizes and scales a root screen-space canvas from the screen, its scale factor and camera.
         internal void UpdateRootRect()
@@ -136,7 +111,6 @@ namespace UnityEngine
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
         public bool ignoreParentGroups { get => m_IgnoreParentGroups; set => m_IgnoreParentGroups = value; }
-        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) => blocksRaycasts;
     }
 
     // Keeps the colour and alpha the UI would draw with; nothing is drawn.
@@ -144,45 +118,12 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         private Color m_Color = Color.white;
-        public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public bool hasMoved => false;
-        public bool hasPopInstruction { get; set; }
-        public int materialCount { get; set; }
-        public int popMaterialCount { get; set; }
-        public int absoluteDepth => 0;
-        public int relativeDepth => 0;
-        public bool hasRectClipping { get; private set; }
-        public Rect clipRect { get; private set; }
-        private Material m_Material;
         private Texture m_Texture;
         private Mesh m_Mesh;
 
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;
         public void SetAlpha(float alpha) => m_Color.a = alpha;
-        public float GetAlpha() => m_Color.a;
-        public float GetInheritedAlpha()
-        {
-            float a = m_Color.a;
-            if (gameObject == null) return a;
-            for (Transform t = transform; t != null; t = t.parent)
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
-                {
-                    if (g == null || !g.enabled) continue;
-                    a *= g.alpha;
-                    if (g.ignoreParentGroups) return a;
-                }
-            return a;
-        }
-        public void EnableRectClipping(Rect rect) { hasRectClipping = true; clipRect = rect; }
-        public void DisableRectClipping() { hasRectClipping = false; }
-        public void SetMaterial(Material material, int index) => m_Material = material;
-        public void SetMaterial(Material material, Texture texture) { m_Material = material; m_Texture = texture; }
-        public Material GetMaterial() => m_Material;
-        public Material GetMaterial(int index) => m_Material;
-        public void SetTexture(Texture texture) => m_Texture = texture;
-        public void SetMesh(Mesh mesh) => m_Mesh = mesh;
         public void Clear() { m_Mesh = null; m_Texture = null; }
     }
 
@@ -229,38 +170,6 @@ namespace UnityEngine
             if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local)) return false;
             Rect r = rect.rect;
             return local.x >= r.xMin - offset.x && local.x <= r.xMax + offset.z && local.y >= r.yMin - offset.w && local.y <= r.yMax + offset.y;
-        }
-
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
-        {
-            if (cam == null) return new Vector2(worldPoint.x, worldPoint.y);
-            Vector3 p = cam.WorldToScreenPoint(worldPoint);
-            return new Vector2(p.x, p.y);
-        }
-
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) => point;
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) => rectTransform.rect;
-
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) => CalculateRelativeRectTransformBounds(trans, trans);
-        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
-        {
-            RectTransform[] rects = child.GetComponentsInChildren<RectTransform>(false);
-            if (rects.Length == 0) return new Bounds(Vector3.zero, Vector3.zero);
-            Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-            Vector3 max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-            Vector3[] corners = new Vector3[4];
-            foreach (RectTransform r in rects)
-            {
-                r.GetWorldCorners(corners);
-                for (int j = 0; j < 4; j++)
-                {
-                    Vector3 p = root.InverseTransformPoint(corners[j]);
-                    min = Vector3.Min(p, min); max = Vector3.Max(p, max);
-                }
-            }
-            Bounds b = new Bounds(min, Vector3.zero);
-            b.Encapsulate(max);
-            return b;
         }
     }
 }

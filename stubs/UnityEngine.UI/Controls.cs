@@ -29,10 +29,7 @@ namespace UnityEngine.UI
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
         protected Slider() { }
-
-        public RectTransform fillRect { get => m_FillRect; set { m_FillRect = value; UpdateVisuals(); } }
         public RectTransform handleRect { get => m_HandleRect; set { m_HandleRect = value; UpdateVisuals(); } }
-        public Direction direction { get => m_Direction; set { m_Direction = value; UpdateVisuals(); } }
         public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value); UpdateVisuals(); } }
         public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); UpdateVisuals(); } }
         public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value); UpdateVisuals(); } }
@@ -46,8 +43,6 @@ namespace UnityEngine.UI
         private float stepSize => wholeNumbers ? 1f : (maxValue - minValue) * 0.1f;
         private int axis => (m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft) ? 0 : 1;
         private bool reverseValue => m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         private float ClampValue(float input)
         {
@@ -136,9 +131,6 @@ namespace UnityEngine.UI
         [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
 
         protected Scrollbar() { }
-
-        public RectTransform handleRect { get => m_HandleRect; set { m_HandleRect = value; UpdateVisuals(); } }
-        public Direction direction { get => m_Direction; set { m_Direction = value; UpdateVisuals(); } }
         public float value
         {
             get
@@ -150,7 +142,6 @@ namespace UnityEngine.UI
             set => Set(value);
         }
         public float size { get => m_Size; set { float v = Mathf.Clamp01(value); if (m_Size == v) return; m_Size = v; UpdateVisuals(); } }
-        public int numberOfSteps { get => m_NumberOfSteps; set { if (m_NumberOfSteps == value) return; m_NumberOfSteps = value; Set(m_Value); UpdateVisuals(); } }
         public ScrollEvent onValueChanged { get => m_OnValueChanged ??= new ScrollEvent(); set => m_OnValueChanged = value; }
         private float stepSize => m_NumberOfSteps > 1 ? 1f / (m_NumberOfSteps - 1) : 0.1f;
         private int axis => (m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft) ? 0 : 1;
@@ -232,7 +223,6 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         [SerializeField] private RectTransform m_Content;
@@ -246,10 +236,6 @@ namespace UnityEngine.UI
         [SerializeField] private RectTransform m_Viewport;
         [SerializeField] private Scrollbar m_HorizontalScrollbar;
         [SerializeField] private Scrollbar m_VerticalScrollbar;
-        [SerializeField] private ScrollbarVisibility m_HorizontalScrollbarVisibility;
-        [SerializeField] private ScrollbarVisibility m_VerticalScrollbarVisibility;
-        [SerializeField] private float m_HorizontalScrollbarSpacing;
-        [SerializeField] private float m_VerticalScrollbarSpacing;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         private Vector2 m_PointerStartLocalCursor, m_ContentStartPosition, m_Velocity, m_PrevPosition;
@@ -261,28 +247,8 @@ namespace UnityEngine.UI
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
         public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-        public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
-        public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
-        public bool inertia { get => m_Inertia; set => m_Inertia = value; }
-        public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
-        public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
         public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
-        public Scrollbar horizontalScrollbar
-        {
-            get => m_HorizontalScrollbar;
-            set { if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition); m_HorizontalScrollbar = value; if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.AddListener(SetHorizontalNormalizedPosition); }
-        }
-        public Scrollbar verticalScrollbar
-        {
-            get => m_VerticalScrollbar;
-            set { if (m_VerticalScrollbar != null) m_VerticalScrollbar.onValueChanged.RemoveListener(SetVerticalNormalizedPosition); m_VerticalScrollbar = value; if (m_VerticalScrollbar != null) m_VerticalScrollbar.onValueChanged.AddListener(SetVerticalNormalizedPosition); }
-        }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get => m_HorizontalScrollbarVisibility; set => m_HorizontalScrollbarVisibility = value; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get => m_VerticalScrollbarVisibility; set => m_VerticalScrollbarVisibility = value; }
-        public float horizontalScrollbarSpacing { get => m_HorizontalScrollbarSpacing; set => m_HorizontalScrollbarSpacing = value; }
-        public float verticalScrollbarSpacing { get => m_VerticalScrollbarSpacing; set => m_VerticalScrollbarSpacing = value; }
         public ScrollRectEvent onValueChanged { get => m_OnValueChanged ??= new ScrollRectEvent(); set => m_OnValueChanged = value; }
-        public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
         protected RectTransform viewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
 
         protected override void OnEnable()
@@ -301,8 +267,6 @@ namespace UnityEngine.UI
             m_Velocity = Vector2.zero;
             base.OnDisable();
         }
-
-        public virtual void StopMovement() { m_Velocity = Vector2.zero; }
 
         // Bounds of the view (its rect) and of the content, both in the view's local space.
         protected void UpdateBounds()
@@ -507,9 +471,6 @@ namespace UnityEngine.UI
             public string text { get => m_Text; set => m_Text = value; }
             public Sprite image { get => m_Image; set => m_Image = value; }
             public OptionData() { }
-            public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
         }
 
         [Serializable]
@@ -520,32 +481,17 @@ namespace UnityEngine.UI
         }
 
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
-
-        [SerializeField] private RectTransform m_Template;
         [SerializeField] private Text m_CaptionText;
         [SerializeField] private Image m_CaptionImage;
-        [SerializeField] private Text m_ItemText;
-        [SerializeField] private Image m_ItemImage;
         [SerializeField] private int m_Value;
         [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
-        [SerializeField] private float m_AlphaFadeSpeed = 0.15f;
         private bool m_Expanded;
 
         protected Dropdown() { }
-
-        public RectTransform template { get => m_Template; set { m_Template = value; RefreshShownValue(); } }
-        public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
-        public Text itemText { get => m_ItemText; set { m_ItemText = value; RefreshShownValue(); } }
-        public Image itemImage { get => m_ItemImage; set { m_ItemImage = value; RefreshShownValue(); } }
         public List<OptionData> options { get => (m_Options ??= new OptionDataList()).options; set { (m_Options ??= new OptionDataList()).options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged ??= new DropdownEvent(); set => m_OnValueChanged = value; }
-        public float alphaFadeSpeed { get => m_AlphaFadeSpeed; set => m_AlphaFadeSpeed = value; }
         public int value { get => m_Value; set => Set(value); }
-        public bool IsExpanded => m_Expanded;
-
-        public void SetValueWithoutNotify(int input) => Set(input, false);
 
         private void Set(int value, bool sendCallback = true)
         {
@@ -566,8 +512,6 @@ namespace UnityEngine.UI
         }
 
         public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
-        public void AddOptions(List<string> options) { foreach (string s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> options) { foreach (Sprite s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
         public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
 
         public virtual void OnPointerClick(PointerEventData eventData) => Show();
@@ -588,7 +532,6 @@ namespace UnityEngine.UI
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class EndEditEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
         [SerializeField] protected Text m_TextComponent;
@@ -602,40 +545,19 @@ namespace UnityEngine.UI
         [SerializeField] private int m_CharacterLimit;
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] private Color m_CaretColor = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        [SerializeField] private Color m_SelectionColor = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
         [SerializeField] protected string m_Text = string.Empty;
-        [SerializeField] private float m_CaretBlinkRate = 0.85f;
         private bool m_AllowInput, m_ShouldActivateNextUpdate;
         private int m_CaretPosition;
         private string m_OriginalText = string.Empty;
 
         protected InputField() { }
-
-        public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
-        public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
-        public ContentType contentType { get => m_ContentType; set { m_ContentType = value; UpdateLabel(); } }
-        public InputType inputType { get => m_InputType; set => m_InputType = value; }
-        public char asteriskChar { get => m_AsteriskChar; set { m_AsteriskChar = value; UpdateLabel(); } }
-        public CharacterValidation characterValidation { get => m_CharacterValidation; set => m_CharacterValidation = value; }
-        public LineType lineType { get => m_LineType; set => m_LineType = value; }
-        public bool multiLine => m_LineType != LineType.SingleLine;
-        public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-        public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
         public SubmitEvent onEndEdit { get => m_OnEndEdit ??= new SubmitEvent(); set => m_OnEndEdit = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged ??= new OnChangeEvent(); set => m_OnValueChanged = value; }
         public OnValidateInput onValidateInput { get; set; }
-        public Color caretColor { get => m_CaretColor; set => m_CaretColor = value; }
-        public Color selectionColor { get => m_SelectionColor; set => m_SelectionColor = value; }
-        public float caretBlinkRate { get => m_CaretBlinkRate; set => m_CaretBlinkRate = value; }
         public bool isFocused => m_AllowInput;
         public bool wasCanceled { get; private set; }
-        public int caretPosition { get => m_CaretPosition; set => m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); }
-        public int selectionAnchorPosition { get => m_CaretPosition; set => caretPosition = value; }
-        public int selectionFocusPosition { get => m_CaretPosition; set => caretPosition = value; }
 
         public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         protected virtual void SetText(string value, bool sendCallback)
         {
@@ -655,7 +577,6 @@ namespace UnityEngine.UI
                 m_TextComponent.text = m_ContentType == ContentType.Password || m_InputType == InputType.Password ? new string(m_AsteriskChar, m_Text.Length) : m_Text;
             if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
         }
-        public void ForceLabelUpdate() => UpdateLabel();
 
         protected override void OnEnable() { base.OnEnable(); UpdateLabel(); }
         protected override void OnDisable() { DeactivateInputField(); base.OnDisable(); }
@@ -674,9 +595,6 @@ namespace UnityEngine.UI
             if (wasCanceled) SetText(m_OriginalText, true);
             onEndEdit.Invoke(m_Text);
         }
-
-        public void MoveTextEnd(bool shift) => m_CaretPosition = m_Text.Length;
-        public void MoveTextStart(bool shift) => m_CaretPosition = 0;
 
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }

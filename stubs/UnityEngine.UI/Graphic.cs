@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI graphics (Graphic, MaskableGraphic, Image, RawImage, Text, VertexHelper, Shadow, Outline), written from the game's callers.
+// Stand-in for UnityEngine.UI graphics (Graphic, MaskableGraphic, Image, RawImage, Text, VertexHelper, Shadow), written from the game's callers.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -14,16 +14,12 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected Material m_Material;
         [SerializeField] private Color m_Color = Color.white;
-        [SerializeField] private bool m_RaycastTarget = true;
         [NonSerialized] private CanvasRenderer m_CanvasRenderer;
         [NonSerialized] private UnityAction m_OnDirtyLayoutCallback, m_OnDirtyVertsCallback, m_OnDirtyMaterialCallback;
         [NonSerialized] protected bool m_VertsDirty = true;
 
         public static Material defaultGraphicMaterial => null;
         public virtual Color color { get => m_Color; set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
-        public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-        public Vector4 raycastPadding { get; set; }
-        public int depth => -1;
         public RectTransform rectTransform => transform as RectTransform ?? GetComponent<RectTransform>();
 
         public Canvas canvas
@@ -52,8 +48,6 @@ namespace UnityEngine.UI
 
         public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); } }
-        public virtual Material materialForRendering => material;
-        public virtual Texture mainTexture => null;
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty()
@@ -64,47 +58,10 @@ namespace UnityEngine.UI
         }
         public virtual void SetVerticesDirty() { m_VertsDirty = true; m_OnDirtyVertsCallback?.Invoke(); }
         public virtual void SetMaterialDirty() { m_OnDirtyMaterialCallback?.Invoke(); }
-        public void RegisterDirtyLayoutCallback(UnityAction action) => m_OnDirtyLayoutCallback += action;
-        public void UnregisterDirtyLayoutCallback(UnityAction action) => m_OnDirtyLayoutCallback -= action;
-        public void RegisterDirtyVerticesCallback(UnityAction action) => m_OnDirtyVertsCallback += action;
-        public void UnregisterDirtyVerticesCallback(UnityAction action) => m_OnDirtyVertsCallback -= action;
-        public void RegisterDirtyMaterialCallback(UnityAction action) => m_OnDirtyMaterialCallback += action;
-        public void UnregisterDirtyMaterialCallback(UnityAction action) => m_OnDirtyMaterialCallback -= action;
 
         protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
         protected override void OnDisable() { if (rectTransform != null) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); base.OnDisable(); }
-        protected override void OnRectTransformDimensionsChange() { SetVerticesDirty(); }
-
-        // Fills vh with the quad of the rect (what a plain graphic draws); mesh effects may modify it.
-        protected virtual void OnPopulateMesh(VertexHelper vh)
-        {
-            Rect r = GetPixelAdjustedRect();
-            Color32 c = color;
-            vh.Clear();
-            vh.AddVert(new Vector3(r.xMin, r.yMin), c, new Vector4(0, 0));
-            vh.AddVert(new Vector3(r.xMin, r.yMax), c, new Vector4(0, 1));
-            vh.AddVert(new Vector3(r.xMax, r.yMax), c, new Vector4(1, 1));
-            vh.AddVert(new Vector3(r.xMax, r.yMin), c, new Vector4(1, 0));
-            vh.AddTriangle(0, 1, 2);
-            vh.AddTriangle(2, 3, 0);
-        }
-
-        // Builds the vertices as the canvas would and runs the mesh modifiers; nothing is drawn.
-        public void PopulateMesh(VertexHelper vh)
-        {
-            OnPopulateMesh(vh);
-            foreach (Component c in GetComponents<Component>())
-                if (c is IMeshModifier m && (!(c is Behaviour b) || b.isActiveAndEnabled)) m.ModifyMesh(vh);
-            m_VertsDirty = false;
-        }
-
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
-        public virtual void SetNativeSize() { }
-        public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled;
-        public Vector2 PixelAdjustPoint(Vector2 point) => point;
         public Rect GetPixelAdjustedRect() => rectTransform != null ? rectTransform.rect : new Rect();
-        public void OnRebuildRequested() => SetAllDirty();
 
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB)
@@ -123,22 +80,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic, IMaskable
     {
-        [Serializable] public class CullStateChangedEvent : UnityEvent<bool> { }
-        [SerializeField] private bool m_Maskable = true;
-        [SerializeField] private CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
-        public CullStateChangedEvent onCullStateChanged { get => m_OnCullStateChanged; set => m_OnCullStateChanged = value; }
-        public bool maskable { get => m_Maskable; set { if (m_Maskable == value) return; m_Maskable = value; SetMaterialDirty(); } }
-        public bool isMaskingGraphic { get; set; }
-        public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
-        public virtual void Cull(Rect clipRect, bool validRect)
-        {
-            bool cull = !validRect;
-            if (canvasRenderer.cull == cull) return;
-            canvasRenderer.cull = cull;
-            m_OnCullStateChanged?.Invoke(cull);
-        }
-        public virtual void SetClipRect(Rect clipRect, bool validRect) { if (validRect) canvasRenderer.EnableRectClipping(clipRect); else canvasRenderer.DisableRectClipping(); }
-        public virtual void RecalculateClipping() { }
         public virtual void RecalculateMasking() { SetMaterialDirty(); }
     }
 
@@ -147,27 +88,8 @@ namespace UnityEngine.UI
         private readonly List<UIVertex> m_Verts = new List<UIVertex>();
         private readonly List<int> m_Indices = new List<int>();
         public VertexHelper() { }
-        public int currentVertCount => m_Verts.Count;
-        public int currentIndexCount => m_Indices.Count;
         public void Clear() { m_Verts.Clear(); m_Indices.Clear(); }
         public void Dispose() => Clear();
-        public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = m_Verts[i];
-        public void SetUIVertex(UIVertex vertex, int i) => m_Verts[i] = vertex;
-        public void FillMesh(Mesh mesh) { }
-        public void AddVert(Vector3 position, Color32 color, Vector4 uv0)
-        {
-            UIVertex v = UIVertex.simpleVert; v.position = position; v.color = color; v.uv0 = uv0; m_Verts.Add(v);
-        }
-        public void AddVert(UIVertex v) => m_Verts.Add(v);
-        public void AddTriangle(int idx0, int idx1, int idx2) { m_Indices.Add(idx0); m_Indices.Add(idx1); m_Indices.Add(idx2); }
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int start = currentVertCount;
-            for (int i = 0; i < 4; i++) AddVert(verts[i]);
-            AddTriangle(start, start + 1, start + 2);
-            AddTriangle(start + 2, start + 3, start);
-        }
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices) { int s = m_Verts.Count; m_Verts.AddRange(verts); foreach (int i in indices) m_Indices.Add(s + i); }
         public void AddUIVertexTriangleStream(List<UIVertex> verts)
         {
             if (verts == null) return;
@@ -188,7 +110,6 @@ namespace UnityEngine.UI
         protected Graphic graphic => m_Graphic != null ? m_Graphic : (m_Graphic = GetComponent<Graphic>());
         protected override void OnEnable() { base.OnEnable(); if (graphic != null) graphic.SetVerticesDirty(); }
         protected override void OnDisable() { if (graphic != null) graphic.SetVerticesDirty(); base.OnDisable(); }
-        public virtual void ModifyMesh(Mesh mesh) { }
         public abstract void ModifyMesh(VertexHelper vh);
     }
 
@@ -198,9 +119,6 @@ namespace UnityEngine.UI
         [SerializeField] private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
         [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
         [SerializeField] private bool m_UseGraphicAlpha = true;
-        public Color effectColor { get => m_EffectColor; set { m_EffectColor = value; if (graphic != null) graphic.SetVerticesDirty(); } }
-        public Vector2 effectDistance { get => m_EffectDistance; set { m_EffectDistance = value; if (graphic != null) graphic.SetVerticesDirty(); } }
-        public bool useGraphicAlpha { get => m_UseGraphicAlpha; set { m_UseGraphicAlpha = value; if (graphic != null) graphic.SetVerticesDirty(); } }
 
         public override void ModifyMesh(VertexHelper vh)
         {
@@ -224,46 +142,22 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Outline : Shadow { }
-
     // A sprite drawn in a rect, with fill settings; its preferred size is the sprite's size in canvas units.
     public class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-        public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-        public enum OriginHorizontal { Left = 0, Right = 1 }
-        public enum OriginVertical { Bottom = 0, Top = 1 }
-        public enum Origin90 { BottomLeft = 0, TopLeft = 1, TopRight = 2, BottomRight = 3 }
-        public enum Origin180 { Bottom = 0, Left = 1, Top = 2, Right = 3 }
-        public enum Origin360 { Bottom = 0, Right = 1, Top = 2, Left = 3 }
 
         [SerializeField] private Sprite m_Sprite;
         [NonSerialized] private Sprite m_OverrideSprite;
         [SerializeField] private Type m_Type = Type.Simple;
-        [SerializeField] private bool m_PreserveAspect;
-        [SerializeField] private bool m_FillCenter = true;
-        [SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private bool m_FillClockwise = true;
-        [SerializeField] private int m_FillOrigin;
-        [SerializeField] private bool m_UseSpriteMesh;
         [SerializeField] private float m_PixelsPerUnitMultiplier = 1f;
 
         public Sprite sprite { get => m_Sprite; set { if (m_Sprite == value) return; m_Sprite = value; SetAllDirty(); } }
         public Sprite overrideSprite { get => activeSprite; set { if (m_OverrideSprite == value) return; m_OverrideSprite = value; SetAllDirty(); } }
         private Sprite activeSprite => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite;
         public Type type { get => m_Type; set { if (m_Type == value) return; m_Type = value; SetVerticesDirty(); } }
-        public bool preserveAspect { get => m_PreserveAspect; set { m_PreserveAspect = value; SetVerticesDirty(); } }
-        public bool fillCenter { get => m_FillCenter; set { m_FillCenter = value; SetVerticesDirty(); } }
-        public FillMethod fillMethod { get => m_FillMethod; set { if (m_FillMethod == value) return; m_FillMethod = value; SetVerticesDirty(); m_FillOrigin = 0; } }
         public float fillAmount { get => m_FillAmount; set { float v = Mathf.Clamp01(value); if (m_FillAmount == v) return; m_FillAmount = v; SetVerticesDirty(); } }
-        public bool fillClockwise { get => m_FillClockwise; set { m_FillClockwise = value; SetVerticesDirty(); } }
-        public int fillOrigin { get => m_FillOrigin; set { m_FillOrigin = value; SetVerticesDirty(); } }
-        public bool useSpriteMesh { get => m_UseSpriteMesh; set { m_UseSpriteMesh = value; SetVerticesDirty(); } }
-        public float pixelsPerUnitMultiplier { get => m_PixelsPerUnitMultiplier; set => m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); }
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public bool hasBorder => false;
-        public override Texture mainTexture => activeSprite != null ? activeSprite.texture : null;
 
         public float pixelsPerUnit
         {
@@ -274,17 +168,6 @@ namespace UnityEngine.UI
                 float referencePixelsPerUnit = c != null ? c.referencePixelsPerUnit : 100f;
                 return spritePixelsPerUnit / referencePixelsPerUnit * m_PixelsPerUnitMultiplier;
             }
-        }
-
-        public override void SetNativeSize()
-        {
-            Sprite s = activeSprite;
-            if (s == null || rectTransform == null) return;
-            float ppu = pixelsPerUnit;
-            RectTransform rt = rectTransform;
-            rt.anchorMax = rt.anchorMin;
-            rt.sizeDelta = new Vector2(s.rect.width / ppu, s.rect.height / ppu);
-            SetAllDirty();
         }
 
         public virtual void CalculateLayoutInputHorizontal() { }
@@ -304,7 +187,6 @@ namespace UnityEngine.UI
         [SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
         public Texture texture { get => m_Texture; set { if (m_Texture == value) return; m_Texture = value; SetVerticesDirty(); SetMaterialDirty(); } }
         public Rect uvRect { get => m_UVRect; set { if (m_UVRect == value) return; m_UVRect = value; SetVerticesDirty(); } }
-        public override Texture mainTexture => m_Texture;
     }
 
     // Legacy UI text: keeps every setting; sizes and glyph positions come from TextGenerator's layout.
@@ -323,11 +205,8 @@ namespace UnityEngine.UI
         [SerializeField] private HorizontalWrapMode m_HorizontalOverflow = HorizontalWrapMode.Wrap;
         [SerializeField] private VerticalWrapMode m_VerticalOverflow = VerticalWrapMode.Truncate;
         [SerializeField] private float m_LineSpacing = 1f;
-        [NonSerialized] private TextGenerator m_TextCache, m_TextCacheForLayout;
-
-        public TextGenerator cachedTextGenerator => m_TextCache ??= new TextGenerator();
+        [NonSerialized] private TextGenerator m_TextCacheForLayout;
         public TextGenerator cachedTextGeneratorForLayout => m_TextCacheForLayout ??= new TextGenerator();
-        public override Texture mainTexture => null;
 
         public Font font { get => m_Font; set { if (m_Font == value) return; m_Font = value; SetAllDirty(); } }
         public virtual string text
@@ -343,25 +222,12 @@ namespace UnityEngine.UI
                 else if (m_Text != value) { m_Text = value; SetVerticesDirty(); SetLayoutDirty(); }
             }
         }
-        public bool supportRichText { get => m_RichText; set { if (m_RichText == value) return; m_RichText = value; SetAllDirty(); } }
-        public bool resizeTextForBestFit { get => m_BestFit; set { if (m_BestFit == value) return; m_BestFit = value; SetAllDirty(); } }
-        public int resizeTextMinSize { get => m_MinSize; set { if (m_MinSize == value) return; m_MinSize = value; SetAllDirty(); } }
         public int resizeTextMaxSize { get => m_MaxSize; set { if (m_MaxSize == value) return; m_MaxSize = value; SetAllDirty(); } }
         public TextAnchor alignment { get => m_Alignment; set { if (m_Alignment == value) return; m_Alignment = value; SetAllDirty(); } }
-        public bool alignByGeometry { get => m_AlignByGeometry; set { m_AlignByGeometry = value; SetVerticesDirty(); } }
         public int fontSize { get => m_FontSize; set { if (m_FontSize == value) return; m_FontSize = value; SetAllDirty(); } }
-        public HorizontalWrapMode horizontalOverflow { get => m_HorizontalOverflow; set { if (m_HorizontalOverflow == value) return; m_HorizontalOverflow = value; SetAllDirty(); } }
-        public VerticalWrapMode verticalOverflow { get => m_VerticalOverflow; set { if (m_VerticalOverflow == value) return; m_VerticalOverflow = value; SetAllDirty(); } }
-        public float lineSpacing { get => m_LineSpacing; set { if (m_LineSpacing == value) return; m_LineSpacing = value; SetAllDirty(); } }
         public FontStyle fontStyle { get => m_FontStyle; set { if (m_FontStyle == value) return; m_FontStyle = value; SetAllDirty(); } }
 
         public float pixelsPerUnit { get { Canvas c = canvas; return c != null ? c.scaleFactor : 1f; } }
-
-        public static Vector2 GetTextAnchorPivot(TextAnchor anchor)
-        {
-            int a = (int)anchor;
-            return new Vector2((a % 3) * 0.5f, 1f - (a / 3) * 0.5f);
-        }
 
         public TextGenerationSettings GetGenerationSettings(Vector2 extents)
         {
@@ -388,8 +254,6 @@ namespace UnityEngine.UI
             };
             return s;
         }
-
-        public void FontTextureChanged() => SetAllDirty();
 
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI layout (layout groups, LayoutElement, ContentSizeFitter, LayoutRebuilder, LayoutUtility, CanvasScaler, GraphicRaycaster), written from the game's callers.
+// Stand-in for UnityEngine.UI layout (layout groups, LayoutElement, LayoutRebuilder, LayoutUtility, CanvasScaler), written from the game's callers.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -25,12 +25,6 @@ namespace UnityEngine.UI
     // Unity's RectTransform edge/size setters, done through anchors, sizeDelta and anchoredPosition.
     internal static class RectTools
     {
-        public static void SetSizeWithCurrentAnchors(RectTransform rt, int axis, float size)
-        {
-            Vector2 parentSize = rt.parent is RectTransform p ? p.rect.size : Vector2.zero;
-            float anchorSpan = UIAxis.Get(rt.anchorMax, axis) - UIAxis.Get(rt.anchorMin, axis);
-            rt.sizeDelta = UIAxis.Set(rt.sizeDelta, axis, size - UIAxis.Get(parentSize, axis) * anchorSpan);
-        }
 
         // Places a layout child with its top-left anchor: pos from the left (x) or from the top (y).
         public static void SetChildAlongAxis(RectTransform rect, int axis, float pos, float? size, float scaleFactor)
@@ -108,16 +102,12 @@ namespace UnityEngine.UI
             m_TotalPreferredSize = UIAxis.Set(m_TotalPreferredSize, axis, totalPreferred);
             m_TotalFlexibleSize = UIAxis.Set(m_TotalFlexibleSize, axis, totalFlexible);
         }
-
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos) => RectTools.SetChildAlongAxis(rect, axis, pos, null, 1f);
         protected void SetChildAlongAxisWithScale(RectTransform rect, int axis, float pos, float scaleFactor) => RectTools.SetChildAlongAxis(rect, axis, pos, null, scaleFactor);
         protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size) => RectTools.SetChildAlongAxis(rect, axis, pos, size, 1f);
         protected void SetChildAlongAxisWithScale(RectTransform rect, int axis, float pos, float size, float scaleFactor) => RectTools.SetChildAlongAxis(rect, axis, pos, size, scaleFactor);
 
         protected override void OnEnable() { base.OnEnable(); UICanvasUpdate.Register(this); SetDirty(); }
         protected override void OnDisable() { UICanvasUpdate.Unregister(this); if (rectTransform != null) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); base.OnDisable(); }
-        protected override void OnRectTransformDimensionsChange() { base.OnRectTransformDimensionsChange(); SetDirty(); }
-        protected virtual void OnTransformChildrenChanged() { SetDirty(); }
         protected virtual void LateUpdate() { UICanvasUpdate.TickOncePerFrame(); }
 
         protected void SetProperty<T>(ref T currentValue, T newValue)
@@ -142,13 +132,6 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ReverseArrangement = false;
 
         public float spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
-        public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set => SetProperty(ref m_ChildForceExpandWidth, value); }
-        public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set => SetProperty(ref m_ChildForceExpandHeight, value); }
-        public bool childControlWidth { get => m_ChildControlWidth; set => SetProperty(ref m_ChildControlWidth, value); }
-        public bool childControlHeight { get => m_ChildControlHeight; set => SetProperty(ref m_ChildControlHeight, value); }
-        public bool childScaleWidth { get => m_ChildScaleWidth; set => SetProperty(ref m_ChildScaleWidth, value); }
-        public bool childScaleHeight { get => m_ChildScaleHeight; set => SetProperty(ref m_ChildScaleHeight, value); }
-        public bool reverseArrangement { get => m_ReverseArrangement; set => SetProperty(ref m_ReverseArrangement, value); }
 
         protected void CalcAlongAxis(int axis, bool isVertical)
         {
@@ -405,38 +388,6 @@ namespace UnityEngine.UI
         protected void SetDirty() { if (IsActive() && transform is RectTransform rt) LayoutRebuilder.MarkLayoutForRebuild(rt); }
     }
 
-    [ExecuteAlways]
-    [RequireComponent(typeof(RectTransform))]
-    public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
-    {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        [SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
-        [SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
-
-        protected ContentSizeFitter() { }
-
-        public FitMode horizontalFit { get => m_HorizontalFit; set { m_HorizontalFit = value; SetDirty(); } }
-        public FitMode verticalFit { get => m_VerticalFit; set { m_VerticalFit = value; SetDirty(); } }
-        private RectTransform rectTransform => transform as RectTransform;
-
-        protected override void OnEnable() { base.OnEnable(); UICanvasUpdate.Register(this); SetDirty(); }
-        protected override void OnDisable() { UICanvasUpdate.Unregister(this); if (rectTransform != null) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); base.OnDisable(); }
-        protected override void OnRectTransformDimensionsChange() { SetDirty(); }
-        protected virtual void LateUpdate() { UICanvasUpdate.TickOncePerFrame(); }
-
-        private void HandleSelfFittingAlongAxis(int axis)
-        {
-            FitMode fitting = axis == 0 ? horizontalFit : verticalFit;
-            if (fitting == FitMode.Unconstrained || rectTransform == null) return;
-            float size = fitting == FitMode.MinSize ? LayoutUtility.GetMinSize(rectTransform, axis) : LayoutUtility.GetPreferredSize(rectTransform, axis);
-            RectTools.SetSizeWithCurrentAnchors(rectTransform, axis, size);
-        }
-
-        public virtual void SetLayoutHorizontal() => HandleSelfFittingAlongAxis(0);
-        public virtual void SetLayoutVertical() => HandleSelfFittingAlongAxis(1);
-        protected void SetDirty() { if (IsActive() && rectTransform != null) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
-    }
-
     public static class LayoutUtility
     {
         public static float GetMinSize(RectTransform rect, int axis) => axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect);
@@ -624,14 +575,9 @@ namespace UnityEngine.UI
         [SerializeField] protected Unit m_PhysicalUnit = Unit.Points;
         [SerializeField] protected float m_FallbackScreenDPI = 96;
         [SerializeField] protected float m_DefaultSpriteDPI = 96;
-        [SerializeField] protected float m_DynamicPixelsPerUnit = 1;
         [NonSerialized] private Canvas m_Canvas;
 
         protected CanvasScaler() { }
-
-        public ScaleMode uiScaleMode { get => m_UiScaleMode; set => m_UiScaleMode = value; }
-        public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
-        public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = Mathf.Max(0.01f, value); }
         public Vector2 referenceResolution
         {
             get => m_ReferenceResolution;
@@ -643,12 +589,6 @@ namespace UnityEngine.UI
                 m_ReferenceResolution = value;
             }
         }
-        public ScreenMatchMode screenMatchMode { get => m_ScreenMatchMode; set => m_ScreenMatchMode = value; }
-        public float matchWidthOrHeight { get => m_MatchWidthOrHeight; set => m_MatchWidthOrHeight = value; }
-        public Unit physicalUnit { get => m_PhysicalUnit; set => m_PhysicalUnit = value; }
-        public float fallbackScreenDPI { get => m_FallbackScreenDPI; set => m_FallbackScreenDPI = value; }
-        public float defaultSpriteDPI { get => m_DefaultSpriteDPI; set => m_DefaultSpriteDPI = Mathf.Max(1, value); }
-        public float dynamicPixelsPerUnit { get => m_DynamicPixelsPerUnit; set => m_DynamicPixelsPerUnit = value; }
 
         protected override void OnEnable() { base.OnEnable(); m_Canvas = GetComponent<Canvas>(); UICanvasUpdate.Register(this); Handle(); }
         protected override void OnDisable()
@@ -713,29 +653,5 @@ namespace UnityEngine.UI
 
         protected void SetScaleFactor(float scaleFactor) { if (m_Canvas != null && scaleFactor > 0) m_Canvas.scaleFactor = scaleFactor; }
         protected void SetReferencePixelsPerUnit(float referencePixelsPerUnit) { if (m_Canvas != null) m_Canvas.referencePixelsPerUnit = referencePixelsPerUnit; }
-    }
-
-    // Finds no graphics under the pointer (UI raycasts are not simulated); keeps its settings.
-    [RequireComponent(typeof(Canvas))]
-    public class GraphicRaycaster : BaseRaycaster
-    {
-        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
-        [SerializeField] private bool m_IgnoreReversedGraphics = true;
-        [SerializeField] private BlockingObjects m_BlockingObjects = BlockingObjects.None;
-        public bool ignoreReversedGraphics { get => m_IgnoreReversedGraphics; set => m_IgnoreReversedGraphics = value; }
-        public BlockingObjects blockingObjects { get => m_BlockingObjects; set => m_BlockingObjects = value; }
-        protected GraphicRaycaster() { }
-        public override int sortOrderPriority { get { Canvas c = GetComponent<Canvas>(); return c != null && c.renderMode == RenderMode.ScreenSpaceOverlay ? c.sortingOrder : base.sortOrderPriority; } }
-        public override int renderOrderPriority { get { Canvas c = GetComponent<Canvas>(); return c != null && c.renderMode == RenderMode.ScreenSpaceOverlay ? c.rootCanvas.renderOrder : base.renderOrderPriority; } }
-        public override Camera eventCamera
-        {
-            get
-            {
-                Canvas c = GetComponent<Canvas>();
-                if (c == null || c.renderMode == RenderMode.ScreenSpaceOverlay || (c.renderMode == RenderMode.ScreenSpaceCamera && c.worldCamera == null)) return null;
-                return c.worldCamera;
-            }
-        }
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }
 }

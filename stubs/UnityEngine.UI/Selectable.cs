@@ -64,15 +64,6 @@ namespace UnityEngine.UI
 
         protected static Selectable[] s_Selectables = new Selectable[10];
         protected static int s_SelectableCount = 0;
-        public static Selectable[] allSelectablesArray { get { var a = new Selectable[s_SelectableCount]; Array.Copy(s_Selectables, a, s_SelectableCount); return a; } }
-        public static int allSelectableCount => s_SelectableCount;
-        public static List<Selectable> allSelectables => new List<Selectable>(allSelectablesArray);
-        public static int AllSelectablesNoAlloc(Selectable[] selectables)
-        {
-            int n = Math.Min(selectables.Length, s_SelectableCount);
-            Array.Copy(s_Selectables, selectables, n);
-            return n;
-        }
 
         [SerializeField] private Navigation m_Navigation = Navigation.defaultNavigation;
         [SerializeField] private Transition m_Transition = Transition.ColorTint;
@@ -83,11 +74,7 @@ namespace UnityEngine.UI
         private bool isPointerInside, isPointerDown, hasSelection;
 
         public Navigation navigation { get => m_Navigation; set { m_Navigation = value; OnSetProperty(); } }
-        public Transition transition { get => m_Transition; set { m_Transition = value; OnSetProperty(); } }
         public ColorBlock colors { get => m_Colors; set { m_Colors = value; OnSetProperty(); } }
-        public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; OnSetProperty(); } }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
-        public Animator animator => GetComponent<Animator>();
         public bool interactable
         {
             get => m_Interactable;
@@ -188,9 +175,6 @@ namespace UnityEngine.UI
         }
 
         private void EvaluateAndTransitionToSelectionState() { if (IsActive() && IsInteractable()) DoStateTransition(currentSelectionState, false); }
-
-        protected bool IsHighlighted() => IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection;
-        protected bool IsPressed() => IsActive() && IsInteractable() && isPointerDown;
 
         public Selectable FindSelectable(Vector3 dir)
         {
@@ -340,8 +324,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_IsOn;
 
         protected Toggle() { }
-
-        public ToggleGroup group { get => m_Group; set { SetToggleGroup(value, true); PlayEffect(true); } }
         public bool isOn { get => m_IsOn; set => Set(value); }
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
@@ -439,14 +421,5 @@ namespace UnityEngine.UI
         }
 
         public bool AnyTogglesOn() => m_Toggles.Find(x => x.isOn) != null;
-        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.FindAll(x => x.isOn);
-        public Toggle GetFirstActiveToggle() => m_Toggles.Find(x => x.isOn);
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (Toggle t in m_Toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-            m_AllowSwitchOff = old;
-        }
     }
 }

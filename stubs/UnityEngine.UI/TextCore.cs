@@ -16,12 +16,11 @@ namespace UnityEngine
         public Vector3 normal;
         public Vector4 tangent;
         public Color32 color;
-        public Vector4 uv0, uv1, uv2, uv3;
         public static UIVertex simpleVert = new UIVertex { position = Vector3.zero, normal = Vector3.back, tangent = new Vector4(1f, 0f, 0f, -1f), color = new Color32(255, 255, 255, 255) };
     }
 
     public struct UICharInfo { public Vector2 cursorPos; public float charWidth; }
-    public struct UILineInfo { public int startCharIdx; public int height; public float topY; public float leading; }
+    public struct UILineInfo { public int startCharIdx; public int height; public float topY; }
 
     public struct TextGenerationSettings
     {
@@ -59,20 +58,9 @@ namespace UnityEngine
         public TextGenerator(int initialCapacity) { m_Verts.Capacity = initialCapacity * 4; }
 
         public IList<UIVertex> verts => m_Verts;
-        public IList<UICharInfo> characters => m_Chars;
-        public IList<UILineInfo> lines => m_Lines;
-        public int vertexCount => m_Verts.Count;
-        public int characterCount => m_Chars.Count;
-        public int characterCountVisible => m_Verts.Count / 4;
-        public int lineCount => m_Lines.Count;
-        public Rect rectExtents => m_Extents;
         public int fontSizeUsedForBestFit { get; private set; }
 
         public void Invalidate() { m_Verts.Clear(); m_Chars.Clear(); m_Lines.Clear(); }
-        public UIVertex[] GetVerticesArray() => m_Verts.ToArray();
-        public UICharInfo[] GetCharactersArray() => m_Chars.ToArray();
-        public UILineInfo[] GetLinesArray() => m_Lines.ToArray();
-        public void GetVertices(List<UIVertex> vertices) { vertices.Clear(); vertices.AddRange(m_Verts); }
 
         public float GetPreferredWidth(string str, TextGenerationSettings settings)
         {
@@ -89,8 +77,6 @@ namespace UnityEngine
             bool wrap = settings.horizontalOverflow == HorizontalWrapMode.Wrap && width > 0f;
             return UITextLayout.Measure(plain, settings.fontSize, settings.lineSpacing, width, wrap, 0f).y * scale;
         }
-
-        public bool PopulateWithErrors(string str, TextGenerationSettings settings, GameObject context) => Populate(str, settings);
 
         public bool Populate(string str, TextGenerationSettings settings)
         {

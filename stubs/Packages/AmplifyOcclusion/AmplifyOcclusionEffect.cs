@@ -4,6 +4,4 @@ using UnityEngine;
 
 public class AmplifyOcclusionEffect : MonoBehaviour
 {
-    public float Intensity = 1.0f;
-    public float Radius = 2.0f;
 }

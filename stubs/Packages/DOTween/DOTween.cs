@@ -1,10 +1,6 @@
-// Stand-in for the namespace of Demigiant's DOTween (DG.Tweening): the game only imports it and starts no tween, so
-// it holds just the DOTween entry class with its global settings kept.
+// Stand-in for the namespace of Demigiant's DOTween (DG.Tweening): the game only imports it and uses none of its types.
+// Its one type, empty, carries the namespace into the assembly.
 namespace DG.Tweening
 {
-    public static class DOTween
-    {
-        public static float timeScale = 1f;
-        public static bool useSafeMode = true;
-    }
+    public static class DOTween { }
 }

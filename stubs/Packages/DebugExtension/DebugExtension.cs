@@ -6,7 +6,5 @@ public static class DebugExtension
     public static void DebugCircle(Vector3 position, Color color, float radius = 1.0f, float duration = 0, bool depthTest = true) { }
     public static void DebugWireSphere(Vector3 position, Color color, float radius = 1.0f, float duration = 0, bool depthTest = true) { }
     public static void DrawBounds(Bounds bounds) { }
-    public static void DrawBounds(Bounds bounds, Color color) { }
-    public static void DrawArrow(Vector3 position, Vector3 direction) { }
     public static void DrawArrow(Vector3 position, Vector3 direction, Color color) { }
 }

@@ -1,5 +1,6 @@
-// Stand-in helper (no outside package of its own): one hidden, kept-across-scenes object whose Update gives the
-// package stand-ins (MasterAudio's sound timers, Photon's deferred callbacks) a tick once per frame.
+// Stand-in for the packages' own per-frame drivers (PUN's hidden PhotonHandler object, Master Audio's playing sound
+// variations with their Update): one hidden, kept-across-scenes object whose Update gives MasterAudio's sound timers
+// and Photon's deferred callbacks a tick once per frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -4,8 +4,4 @@ using System;
 
 public class TKPinchRecognizer
 {
-    public float deltaScale;
-    public float accumulatedScale = 1f;
-    public event Action<TKPinchRecognizer> gestureRecognizedEvent;
-    public event Action<TKPinchRecognizer> gestureCompleteEvent;
 }

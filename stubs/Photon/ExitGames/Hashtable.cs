@@ -7,19 +7,11 @@ namespace ExitGames.Client.Photon
     public class Hashtable : Dictionary<object, object>
     {
         public Hashtable() { }
-        public Hashtable(int capacity) : base(capacity) { }
 
         public new object this[object key]
         {
             get { object value; return key != null && TryGetValue(key, out value) ? value : null; }
             set { base[key] = value; }
-        }
-
-        public object Clone()
-        {
-            var copy = new Hashtable(Count);
-            foreach (var pair in this) copy[pair.Key] = pair.Value;
-            return copy;
         }
 
         public override string ToString()

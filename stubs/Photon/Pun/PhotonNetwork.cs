@@ -14,16 +14,11 @@ namespace Photon.Pun
 {
     public static class PhotonNetwork
     {
-        public const string PunVersion = "2 (in-process stand-in)";
         public const int MAX_VIEW_IDS = 1000;
 
         public static string GameVersion { get; set; }
         public static bool AutomaticallySyncScene { get; set; }
-        public static int SendRate { get; set; } = 30;
-        public static int SerializationRate { get; set; } = 10;
-        public static bool IsMessageQueueRunning { get; set; } = true;
         public static Player LocalPlayer { get; } = new Player("", -1, true);
-        public static string NickName { get => LocalPlayer.NickName; set => LocalPlayer.NickName = value ?? ""; }
         public static ClientState NetworkClientState { get; private set; } = ClientState.PeerCreated;
         public static Room CurrentRoom { get; private set; }
         public static TypedLobby CurrentLobby { get; private set; }
@@ -71,29 +66,8 @@ namespace Photon.Pun
             NetworkClientState != ClientState.Disconnected && NetworkClientState != ClientState.ConnectingToMasterServer &&
             NetworkClientState != ClientState.ConnectingToNameServer);
 
-        public static bool IsConnectedAndReady => _offline || NetworkClientState == ClientState.ConnectedToMasterServer ||
-            NetworkClientState == ClientState.JoinedLobby || NetworkClientState == ClientState.Joined;
-
         public static bool InRoom => CurrentRoom != null && NetworkClientState == ClientState.Joined;
-        public static bool InLobby => NetworkClientState == ClientState.JoinedLobby;
         public static bool IsMasterClient => _offline || (CurrentRoom != null && CurrentRoom.MasterClientId == LocalPlayer.ActorNumber);
-        public static Player MasterClient => CurrentRoom?.GetPlayer(CurrentRoom.MasterClientId);
-        public static int CountOfRooms => InProcessRooms.Count;
-
-        public static Player[] PlayerList
-        {
-            get
-            {
-                if (CurrentRoom == null) return new Player[0];
-                var list = new List<Player>(CurrentRoom.Players.Values);
-                list.Sort((a, b) => a.ActorNumber.CompareTo(b.ActorNumber));
-                return list.ToArray();
-            }
-        }
-
-        public static Player[] PlayerListOthers => Array.FindAll(PlayerList, p => !p.IsLocal);
-
-        public static int GetPing() => 0;
 
         // ---- callback targets and deferral
 
@@ -114,9 +88,7 @@ namespace Photon.Pun
         }
 
         internal static void CallConnection(Action<IConnectionCallbacks> call) => Call(call);
-        internal static void CallLobby(Action<ILobbyCallbacks> call) => Call(call);
         internal static void CallMatchmaking(Action<IMatchmakingCallbacks> call) => Call(call);
-        internal static void CallInRoom(Action<IInRoomCallbacks> call) => Call(call);
 
         // Runs an answer "from the server": at once in offline mode, else on the next frame.
         internal static void Defer(Action action)
@@ -177,38 +149,6 @@ namespace Photon.Pun
             });
         }
 
-        // ---- lobby
-
-        public static bool JoinLobby() => JoinLobby(TypedLobby.Default);
-
-        public static bool JoinLobby(TypedLobby typedLobby)
-        {
-            if (_offline || NetworkClientState != ClientState.ConnectedToMasterServer)
-            {
-                Debug.LogError("JoinLobby() failed. Can only join a lobby when connected to the master server. Current state: " + NetworkClientState);
-                return false;
-            }
-            NetworkClientState = ClientState.JoiningLobby;
-            Defer(() =>
-            {
-                CurrentLobby = typedLobby ?? TypedLobby.Default;
-                NetworkClientState = ClientState.JoinedLobby;
-                CallLobby(c => c.OnJoinedLobby());
-                var list = new List<RoomInfo>(InProcessRooms.FindAll(r => r.IsVisible));
-                CallLobby(c => c.OnRoomListUpdate(list));
-            });
-            return true;
-        }
-
-        public static bool LeaveLobby()
-        {
-            if (!InLobby) return false;
-            NetworkClientState = ClientState.ConnectedToMasterServer;
-            CurrentLobby = null;
-            Defer(() => CallLobby(c => c.OnLeftLobby()));
-            return true;
-        }
-
         // ---- rooms
 
         private static bool CanMatchmake(string what)
@@ -247,80 +187,6 @@ namespace Photon.Pun
             return true;
         }
 
-        public static bool JoinRoom(string roomName, string[] expectedUsers = null)
-        {
-            if (_offline)
-            {
-                Debug.LogError("JoinRoom() failed. In offline mode you still have to leave a room to enter another.");
-                return false;
-            }
-            if (!CanMatchmake("JoinRoom()")) return false;
-            NetworkClientState = ClientState.Joining;
-            Defer(() => TryJoin(FindInProcessRoom(roomName), false));
-            return true;
-        }
-
-        public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby, string[] expectedUsers = null)
-        {
-            if (_offline) return CreateRoom(roomName, roomOptions, typedLobby, expectedUsers);
-            if (!CanMatchmake("JoinOrCreateRoom()")) return false;
-            NetworkClientState = ClientState.Joining;
-            Defer(() =>
-            {
-                var room = FindInProcessRoom(roomName);
-                if (room != null) { TryJoin(room, false); return; }
-                room = new Room(roomName, roomOptions);
-                InProcessRooms.Add(room);
-                EnterRoom(room, true);
-            });
-            return true;
-        }
-
-        public static bool JoinRandomRoom() => JoinRandomRoom(null, 0);
-
-        public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, int expectedMaxPlayers)
-        {
-            if (_offline)
-            {
-                EnterRoom(new Room("offline room", null, true), true);
-                return true;
-            }
-            if (!CanMatchmake("JoinRandomRoom()")) return false;
-            NetworkClientState = ClientState.Joining;
-            Defer(() =>
-            {
-                var room = InProcessRooms.Find(r => r.IsOpen && r.IsVisible && !r.IsFull &&
-                    (expectedMaxPlayers <= 0 || r.MaxPlayers == expectedMaxPlayers) &&
-                    PropertyMatch(r.CustomProperties, expectedCustomRoomProperties));
-                TryJoin(room, true);
-            });
-            return true;
-        }
-
-        private static bool PropertyMatch(Hashtable props, Hashtable expected)
-        {
-            if (expected == null) return true;
-            foreach (var pair in expected) if (!Equals(props[pair.Key], pair.Value)) return false;
-            return true;
-        }
-
-        private static void TryJoin(Room room, bool random)
-        {
-            short code = 0;
-            string message = null;
-            if (room == null) { code = random ? ErrorCode.NoRandomMatchFound : ErrorCode.GameDoesNotExist; message = random ? "No match found" : "Game does not exist"; }
-            else if (!room.IsOpen) { code = ErrorCode.GameClosed; message = "Game closed"; }
-            else if (room.IsFull) { code = ErrorCode.GameFull; message = "Game full"; }
-            if (code != 0)
-            {
-                NetworkClientState = ClientState.ConnectedToMasterServer;
-                if (random) CallMatchmaking(c => c.OnJoinRandomFailed(code, message));
-                else CallMatchmaking(c => c.OnJoinRoomFailed(code, message));
-                return;
-            }
-            EnterRoom(room, false);
-        }
-
         private static void EnterRoom(Room room, bool created)
         {
             room.Add(LocalPlayer);
@@ -339,31 +205,6 @@ namespace Photon.Pun
             CurrentRoom = null;
             if (room.PlayerCount == 0) InProcessRooms.Remove(room);
             if (!_offline) LocalPlayer.ActorNumber = -1;
-        }
-
-        public static bool LeaveRoom(bool becomeInactive = true)
-        {
-            if (CurrentRoom == null)
-            {
-                Debug.LogWarning("PhotonNetwork.CurrentRoom is null. You don't have to call LeaveRoom() when you're not in one.");
-                return false;
-            }
-            if (_offline)
-            {
-                LeaveCurrentRoomData();
-                NetworkClientState = ClientState.ConnectedToMasterServer;
-                CallMatchmaking(c => c.OnLeftRoom());
-                return true;
-            }
-            NetworkClientState = ClientState.Leaving;
-            Defer(() =>
-            {
-                LeaveCurrentRoomData();
-                NetworkClientState = ClientState.ConnectedToMasterServer;
-                CallMatchmaking(c => c.OnLeftRoom());
-                CallConnection(c => c.OnConnectedToMaster());
-            });
-            return true;
         }
 
         // ---- objects and scenes
@@ -405,20 +246,5 @@ namespace Photon.Pun
             while (PhotonView.Find(id) != null);
             return id;
         }
-
-        public static void Destroy(PhotonView targetView)
-        {
-            if (targetView != null) Object.Destroy(targetView.gameObject);
-        }
-
-        public static void Destroy(GameObject targetGo)
-        {
-            if (targetGo != null) Object.Destroy(targetGo);
-        }
-
-        public static PhotonView GetPhotonView(int viewID) => PhotonView.Find(viewID);
-
-        public static void LoadLevel(string levelName) => SceneManager.LoadScene(levelName);
-        public static void LoadLevel(int levelNumber) => SceneManager.LoadScene(levelNumber);
     }
 }

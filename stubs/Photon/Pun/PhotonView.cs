@@ -17,7 +17,6 @@ namespace Photon.Pun
         public int OwnerActorNr;
         public object[] InstantiationData { get; set; }
         public bool IsRuntimeInstantiated { get; internal set; }
-        public List<Component> ObservedComponents = new List<Component>();
 
         public int ViewID
         {
@@ -29,14 +28,7 @@ namespace Photon.Pun
                 if (value != 0) _views[value] = this;
             }
         }
-
-        public bool IsRoomView => OwnerActorNr == 0;
-        public bool IsSceneView => IsRoomView;
         public Player Owner => PhotonNetwork.CurrentRoom?.GetPlayer(OwnerActorNr, true);
-        public Player Controller => Owner;
-        public int CreatorActorNr => OwnerActorNr;
-        public bool IsMine => PhotonNetwork.OfflineMode || (Owner != null && Owner.IsLocal);
-        public bool AmOwner => IsMine;
 
         protected virtual void Awake()
         {
@@ -55,12 +47,6 @@ namespace Photon.Pun
             if (v == null) { _views.Remove(viewID); return null; }
             return v;
         }
-
-        public static PhotonView Get(Component component) => component != null ? component.GetComponent<PhotonView>() : null;
-        public static PhotonView Get(GameObject gameObj) => gameObj != null ? gameObj.GetComponent<PhotonView>() : null;
-
-        public void TransferOwnership(Player newOwner) { if (newOwner != null) OwnerActorNr = newOwner.ActorNumber; }
-        public void TransferOwnership(int newOwnerId) { OwnerActorNr = newOwnerId; }
 
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {
@@ -84,16 +70,6 @@ namespace Photon.Pun
                     break;
                 // Others / OthersBuffered: no other client runs in this process.
             }
-        }
-
-        public void RPC(string methodName, Player targetPlayer, params object[] parameters)
-        {
-            if (!PhotonNetwork.InRoom)
-            {
-                Debug.LogWarning("RPCs can only be sent in rooms. Call of \"" + methodName + "\" gets executed locally only, if at all.");
-                return;
-            }
-            if (targetPlayer != null && targetPlayer.IsLocal) Deliver(methodName, parameters);
         }
 
         // Calls every [PunRPC] method of that name (and fitting parameters) on this GameObject's MonoBehaviours; a last
@@ -169,7 +145,6 @@ namespace Photon.Pun
         }
 
         public double SentServerTime => (uint)timeInt / 1000.0;
-        public int SentServerTimestamp => timeInt;
 
         public override string ToString() => "[PhotonMessageInfo: Sender='" + Sender + "' Senttime=" + SentServerTime + "]";
     }
@@ -180,14 +155,7 @@ namespace Photon.Pun
         private readonly List<object> _data;
         private int _read;
 
-        public PhotonStream(bool write, object[] incomingData)
-        {
-            IsWriting = write;
-            _data = incomingData != null ? new List<object>(incomingData) : new List<object>();
-        }
-
         public bool IsWriting { get; private set; }
-        public bool IsReading => !IsWriting;
         public int Count => _data.Count;
 
         public void SendNext(object obj)
@@ -201,34 +169,10 @@ namespace Photon.Pun
             if (IsWriting) { Debug.LogError("Error: you cannot read this stream that you are writing!"); return null; }
             return _read < _data.Count ? _data[_read++] : null;
         }
-
-        public object PeekNext()
-        {
-            if (IsWriting) { Debug.LogError("Error: you cannot read this stream that you are writing!"); return null; }
-            return _read < _data.Count ? _data[_read] : null;
-        }
-
-        public void Serialize<T>(ref T obj)
-        {
-            if (IsWriting) SendNext(obj);
-            else if (_read < _data.Count) obj = (T)ReceiveNext();
-        }
-
-        public object[] ToArray() => _data.ToArray();
     }
 
     public class MonoBehaviourPun : MonoBehaviour
     {
-        private PhotonView pvCache;
-
-        public PhotonView photonView
-        {
-            get
-            {
-                if (pvCache == null) pvCache = PhotonView.Get(this);
-                return pvCache;
-            }
-        }
     }
 
     // Registers itself for the Photon callbacks while enabled; every callback is a virtual no-op to override.

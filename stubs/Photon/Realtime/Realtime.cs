@@ -11,10 +11,6 @@ namespace Photon.Realtime
         public int ActorNumber { get; internal set; }
         public bool IsLocal { get; private set; }
         public string NickName { get; set; }
-        public string UserId { get; set; }
-        public bool IsInactive { get; internal set; }
-        public object TagObject;
-        public Hashtable CustomProperties { get; internal set; } = new Hashtable();
         internal Room RoomReference;
 
         public Player(string nickName, int actorNumber, bool isLocal)
@@ -24,47 +20,11 @@ namespace Photon.Realtime
             IsLocal = isLocal;
         }
 
-        public bool IsMasterClient => RoomReference != null && RoomReference.MasterClientId == ActorNumber;
-
-        // Merges the values (a null value removes its key); in a room the change is reported through
-        // IInRoomCallbacks.OnPlayerPropertiesUpdate.
-        public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null)
-        {
-            if (propertiesToSet == null || propertiesToSet.Count == 0) return false;
-            if (!PropertyUtil.Matches(CustomProperties, expectedValues)) return false;
-            var changed = PropertyUtil.Merge(CustomProperties, propertiesToSet);
-            if (RoomReference != null && RoomReference == PhotonNetwork.CurrentRoom)
-                PhotonNetwork.Defer(() => PhotonNetwork.CallInRoom(c => c.OnPlayerPropertiesUpdate(this, changed)));
-            return true;
-        }
-
-        public Player Get(int id) => RoomReference?.GetPlayer(id);
-        public Player GetNext() => GetNextFor(ActorNumber);
-
-        public Player GetNextFor(int currentPlayerId)
-        {
-            if (RoomReference == null) return null;
-            Player next = null, lowest = null;
-            foreach (var p in RoomReference.Players.Values)
-            {
-                if (p.ActorNumber > currentPlayerId && (next == null || p.ActorNumber < next.ActorNumber)) next = p;
-                if (lowest == null || p.ActorNumber < lowest.ActorNumber) lowest = p;
-            }
-            return next ?? lowest;
-        }
-
         public override string ToString() => "#" + ActorNumber.ToString("00") + " '" + NickName + "'";
     }
 
     internal static class PropertyUtil
     {
-        public static bool Matches(Hashtable props, Hashtable expected)
-        {
-            if (expected == null) return true;
-            foreach (var pair in expected)
-                if (!Equals(props[pair.Key], pair.Value)) return false;
-            return true;
-        }
 
         public static Hashtable Merge(Hashtable target, Hashtable source)
         {
@@ -85,15 +45,10 @@ namespace Photon.Realtime
         protected bool isOpen = true;
         protected bool isVisible = true;
         protected Hashtable customProperties = new Hashtable();
-        public bool RemovedFromList;
         public int masterClientId;
 
         public string Name => name;
         public virtual int PlayerCount { get; protected set; }
-        public int MaxPlayers => maxPlayers;
-        public bool IsOpen => isOpen;
-        public bool IsVisible => isVisible;
-        public Hashtable CustomProperties => customProperties;
 
         public override string ToString() => "Room: '" + name + "' " + (isVisible ? "visible" : "hidden") + "," +
             (isOpen ? "open" : "closed") + " " + PlayerCount + "/" + maxPlayers + " players.";
@@ -119,37 +74,14 @@ namespace Photon.Realtime
         }
 
         public new string Name { get => name; set => name = value; }
-        public new int MaxPlayers { get => maxPlayers; set => maxPlayers = value; }
-        public new bool IsOpen { get => isOpen; set => isOpen = value; }
-        public new bool IsVisible { get => isVisible; set => isVisible = value; }
         public override int PlayerCount { get => Players.Count; protected set { } }
         public int MasterClientId => masterClientId;
-        public bool IsFull => maxPlayers > 0 && Players.Count >= maxPlayers;
 
         public Player GetPlayer(int id, bool findMaster = false)
         {
             if (findMaster && id == 0) id = masterClientId;
             Player p;
             return Players.TryGetValue(id, out p) ? p : null;
-        }
-
-        public bool SetCustomProperties(Hashtable propertiesToChange, Hashtable expectedProperties = null)
-        {
-            if (propertiesToChange == null || propertiesToChange.Count == 0) return false;
-            if (!PropertyUtil.Matches(customProperties, expectedProperties)) return false;
-            var changed = PropertyUtil.Merge(customProperties, propertiesToChange);
-            if (this == PhotonNetwork.CurrentRoom)
-                PhotonNetwork.Defer(() => PhotonNetwork.CallInRoom(c => c.OnRoomPropertiesUpdate(changed)));
-            return true;
-        }
-
-        public bool SetMasterClient(Player masterClientPlayer)
-        {
-            if (masterClientPlayer == null || !Players.ContainsKey(masterClientPlayer.ActorNumber)) return false;
-            masterClientId = masterClientPlayer.ActorNumber;
-            if (this == PhotonNetwork.CurrentRoom)
-                PhotonNetwork.Defer(() => PhotonNetwork.CallInRoom(c => c.OnMasterClientSwitched(masterClientPlayer)));
-            return true;
         }
 
         internal void Add(Player p)
@@ -171,28 +103,6 @@ namespace Photon.Realtime
                 if (masterClientId == 0 || other.ActorNumber < masterClientId) masterClientId = other.ActorNumber;
             return GetPlayer(masterClientId);
         }
-
-        // A stand-in for another client in this in-process room: a remote player that only exists as data.
-        public Player AddStandInPlayer(string nickName)
-        {
-            var p = new Player(nickName, 0, false);
-            Add(p);
-            if (this == PhotonNetwork.CurrentRoom)
-                PhotonNetwork.Defer(() => PhotonNetwork.CallInRoom(c => c.OnPlayerEnteredRoom(p)));
-            return p;
-        }
-
-        public void RemoveStandInPlayer(Player player)
-        {
-            if (player == null || player.IsLocal) return;
-            var newMaster = Remove(player);
-            if (this != PhotonNetwork.CurrentRoom) return;
-            PhotonNetwork.Defer(() =>
-            {
-                PhotonNetwork.CallInRoom(c => c.OnPlayerLeftRoom(player));
-                if (newMaster != null) PhotonNetwork.CallInRoom(c => c.OnMasterClientSwitched(newMaster));
-            });
-        }
     }
 
     public class RoomOptions
@@ -200,10 +110,6 @@ namespace Photon.Realtime
         public int MaxPlayers;
         public bool IsVisible = true;
         public bool IsOpen = true;
-        public int PlayerTtl;
-        public int EmptyRoomTtl;
-        public bool PublishUserId;
-        public bool CleanupCacheOnLeave = true;
         public Hashtable CustomRoomProperties;
         public string[] CustomRoomPropertiesForLobby = new string[0];
     }
@@ -216,8 +122,6 @@ namespace Photon.Realtime
         public LobbyType Type;
         public static readonly TypedLobby Default = new TypedLobby();
         public TypedLobby() { Name = string.Empty; }
-        public TypedLobby(string name, LobbyType type) { Name = name; Type = type; }
-        public bool IsDefault => string.IsNullOrEmpty(Name);
     }
 
     public enum ClientState
@@ -238,12 +142,6 @@ namespace Photon.Realtime
 
     public static class ErrorCode
     {
-        public const short Ok = 0;
-        public const short OperationNotAllowedInCurrentState = -3;
-        public const short GameFull = 32765;
-        public const short GameClosed = 32764;
-        public const short NoRandomMatchFound = 32760;
-        public const short GameDoesNotExist = 32758;
         public const short GameIdAlreadyExists = 32766;
     }
 

@@ -10,7 +10,6 @@ namespace Rewired.Data
         [SerializeField] bool loadDataOnStart = true;
 
         public string PlayerPrefsKeyPrefix { get => playerPrefsKeyPrefix; set => playerPrefsKeyPrefix = value; }
-        public bool IsEnabled => enabled;
 
         // As Rewired does when it starts, the store registers itself and puts back the saved maps.
         void Awake()
@@ -33,17 +32,6 @@ namespace Rewired.Data
         public void Load()
         {
             foreach (Player p in ReInput.players.AllPlayers) LoadPlayer(p);
-        }
-
-        public void SavePlayerData(int playerId) { Player p = ReInput.players.GetPlayer(playerId); if (p != null) { SavePlayer(p); PlayerPrefs.Save(); } }
-        public void LoadPlayerData(int playerId) { Player p = ReInput.players.GetPlayer(playerId); if (p != null) LoadPlayer(p); }
-
-        public void SaveControllerData(int playerId, ControllerType controllerType, int controllerId)
-        {
-            Player p = ReInput.players.GetPlayer(playerId);
-            if (p == null) return;
-            foreach (ControllerMap m in p.controllers.maps.GetMaps(controllerType, controllerId)) PlayerPrefs.SetString(Key(p, m), m.Encode());
-            PlayerPrefs.Save();
         }
 
         public void LoadControllerData(int playerId, ControllerType controllerType, int controllerId)

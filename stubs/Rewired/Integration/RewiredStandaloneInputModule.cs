@@ -24,14 +24,6 @@ namespace Rewired.Integration.UnityUI
         [SerializeField] bool m_allowTouchInput = true;
 
         public int[] RewiredPlayerIds { get => (int[])rewiredPlayerIds.Clone(); set => rewiredPlayerIds = value == null ? new int[0] : (int[])value.Clone(); }
-        public bool UseAllRewiredGamePlayers { get => useAllRewiredGamePlayers; set => useAllRewiredGamePlayers = value; }
-        public bool UseRewiredSystemPlayer { get => useRewiredSystemPlayer; set => useRewiredSystemPlayer = value; }
-        public string horizontalAxis { get => m_HorizontalAxis; set => m_HorizontalAxis = value; }
-        public string verticalAxis { get => m_VerticalAxis; set => m_VerticalAxis = value; }
-        public string submitButton { get => m_SubmitButton; set => m_SubmitButton = value; }
-        public string cancelButton { get => m_CancelButton; set => m_CancelButton = value; }
-        public float inputActionsPerSecond { get => m_InputActionsPerSecond; set => m_InputActionsPerSecond = value; }
-        public float repeatDelay { get => m_RepeatDelay; set => m_RepeatDelay = value; }
         public bool allowMouseInput { get => m_allowMouseInput; set => m_allowMouseInput = value; }
         public bool allowTouchInput { get => m_allowTouchInput; set => m_allowTouchInput = value; }
 

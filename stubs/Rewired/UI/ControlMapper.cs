@@ -1,13 +1,6 @@
-// Stand-in for Rewired.UI.ControlMapper (Rewired's ready-made remapping screen). The game imports
-// the namespace but builds its own remapping screen, so this only keeps its open state.
-using UnityEngine;
-
+// Stand-in for the namespace of Rewired's ready-made remapping screen (Rewired.UI.ControlMapper): the game imports it but builds its own remapping screen.
+// Its one type, empty, carries the namespace into the assembly.
 namespace Rewired.UI.ControlMapper
 {
-    public class ControlMapper : MonoBehaviour
-    {
-        public bool isOpen { get; private set; }
-        public void Open() => isOpen = true;
-        public void Close(bool save) => isOpen = false;
-    }
+    public class ControlMapper { }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's coroutine and yield types (Coroutine, WaitForSeconds, WaitUntil, AsyncOperation, ...), written from the game's callers.
+// Stand-in for UnityEngine's coroutine and yield types (Coroutine, WaitForSeconds, AsyncOperation, ...), written from the game's callers.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -56,20 +56,6 @@ namespace UnityEngine
         public override void Reset() { m_WaitUntilTime = -1f; }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         internal bool m_IsDone;
@@ -77,16 +63,7 @@ namespace UnityEngine
         Action<AsyncOperation> m_Completed;
 
         public virtual bool isDone => m_IsDone;
-        public virtual float progress => m_IsDone ? 1f : m_Progress;
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-
-        // Unity calls a handler added after completion at once.
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_IsDone) value?.Invoke(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
 
         // For the engine and other stand-ins: mark the operation finished and fire completed.
         protected internal void Complete()

@@ -14,7 +14,6 @@ namespace UnityEngine
         public static List<string> BuildScenes = new List<string>(); // the build settings' scene list
         public static bool Quit { get; private set; }
         public static void RequestQuit() => Quit = true;
-        public static int FrameCount => Time.s_FrameCount;
 
         // ---- registries ----
         static readonly List<GameObject> s_GameObjects = new List<GameObject>();
@@ -71,19 +70,6 @@ namespace UnityEngine
                     var so = s_ScriptableObjects[i];
                     if (!so.m_Destroyed && type.IsInstanceOfType(so)) yield return so;
                 }
-        }
-        // Every live object of a type, for other stand-ins (Resources.FindObjectsOfTypeAll and kin); assets included on request.
-        public static List<Object> AllObjects(Type type, bool includeInactive, bool includeAssets)
-        {
-            var list = new List<Object>(FindObjects(type, includeInactive));
-            if (includeAssets)
-                foreach (var g in s_GameObjects)
-                {
-                    if (g.m_Destroyed || !g.m_Asset) continue;
-                    if (type.IsInstanceOfType(g)) list.Add(g);
-                    foreach (var c in g.m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) list.Add(c);
-                }
-            return list;
         }
         public static bool IsPlaceholder(GameObject go) => go != null && go.m_Placeholder;
         public static bool IsAsset(GameObject go) => go != null && go.m_Asset;
@@ -392,22 +378,6 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t); }
         }
 
-        static readonly Dictionary<string, Type> s_TypesByName = new Dictionary<string, Type>();
-        internal static Type FindTypeByName(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            if (s_TypesByName.TryGetValue(name, out var t)) return t;
-            foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types; }
-                foreach (var x in types) if (x != null && (x.FullName == name || x.Name == name)) { t = x; break; }
-                if (t != null) break;
-            }
-            s_TypesByName[name] = t;
-            return t;
-        }
-
         // ---- destroy ----
         internal static void QueueDestroy(Object obj, float t)
         {
@@ -593,24 +563,9 @@ namespace UnityEngine
                 if (ready) Resume(co);
             }
         }
-
-        // ---- Invoke ----
-        internal static void AddInvoke(MonoBehaviour mb, string name, float time, float rate)
-        {
-            if (Object.IsNull(mb)) return;
-            var m = FindMethod(mb.GetType(), name, 0, null);
-            if (m == null) { Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + name + " couldn't be called."); return; }
-            if (rate == 0f || (rate > 0f && rate < 0.00001f)) { Debug.LogError("Invoke repeat rate has to be larger than 0.00001F"); return; }
-            s_Invokes.Add(new InvokeEntry { owner = mb, name = name, method = m, time = Time.s_Time + Math.Max(0f, time), rate = rate });
-        }
         internal static void CancelInvoke(MonoBehaviour mb, string name)
         {
             foreach (var e in s_Invokes) if (e.owner == (object)mb && (name == null || e.name == name)) e.dead = true;
-        }
-        internal static bool IsInvoking(MonoBehaviour mb, string name)
-        {
-            foreach (var e in s_Invokes) if (!e.dead && e.owner == (object)mb && (name == null || e.name == name)) return true;
-            return false;
         }
         static void RunInvokes()
         {
@@ -653,8 +608,6 @@ namespace UnityEngine
                 Call(c, which == 0 ? m.Update : which == 1 ? m.LateUpdate : m.FixedUpdate);
             }
         }
-
-        public static void Step() => Step(Time.captureFramerate > 0 ? 1f / Time.captureFramerate : 1f / 60f);
         public static void Step(float dt)
         {
             if (dt < 0f) dt = 0f;
@@ -697,13 +650,6 @@ namespace UnityEngine
             Compact();
             Input.HostEndFrame();
             Rewired.ReInput.HostEndFrame();
-        }
-
-        // Runs frames for the given simulated seconds at 60 frames a second.
-        public static void Run(float seconds)
-        {
-            int frames = (int)Math.Round(seconds * 60f);
-            for (int i = 0; i < frames && !Quit; i++) Step();
         }
 
         static void Compact()

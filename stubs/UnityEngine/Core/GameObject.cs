@@ -35,7 +35,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_AIH && !m_Destroyed;
-        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
         public void SetActive(bool value)
         {
             if (m_Destroyed || m_ActiveSelf == value) return;
@@ -69,25 +68,12 @@ namespace UnityEngine
             foreach (var c in m_Components) if (Match(c, type)) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (var c in m_Components) if (!c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
-            return null;
-        }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
 
         public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
         public void GetComponents<T>(List<T> results)
         {
             results.Clear();
             foreach (var c in m_Components) if (!c.m_Destroyed && c is T t) results.Add(t);
-        }
-        public Component[] GetComponents(Type type) { var l = new List<Component>(); GetComponents(type, l); return l.ToArray(); }
-        public void GetComponents(Type type, List<Component> results)
-        {
-            results.Clear();
-            foreach (var c in m_Components) if (Match(c, type)) results.Add(c);
         }
 
         bool Visible(bool includeInactive) => includeInactive || m_AIH;
@@ -103,32 +89,13 @@ namespace UnityEngine
             }
             return default;
         }
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            if (Visible(includeInactive)) { var c = GetComponent(type); if (c != null) return c; }
-            foreach (var ch in m_Transform.m_Children)
-            {
-                var r = ch.m_GameObject.GetComponentInChildren(type, includeInactive);
-                if (r != null) return r;
-            }
-            return null;
-        }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); GetComponentsInChildren(includeInactive, l); return l.ToArray(); }
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); CollectChildren(includeInactive, results); }
         void CollectChildren<T>(bool includeInactive, List<T> results)
         {
             if (Visible(includeInactive)) foreach (var c in m_Components) if (!c.m_Destroyed && c is T t) results.Add(t);
             foreach (var ch in m_Transform.m_Children) ch.m_GameObject.CollectChildren(includeInactive, results);
-        }
-        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            var l = new List<Component>();
-            foreach (var c in GetComponentsInChildren<Component>(includeInactive)) if (type.IsInstanceOfType(c)) l.Add(c);
-            return l.ToArray();
         }
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
@@ -142,67 +109,12 @@ namespace UnityEngine
             }
             return default;
         }
-        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
-        public Component GetComponentInParent(Type type, bool includeInactive)
-        {
-            for (var t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (!t.m_GameObject.Visible(includeInactive)) continue;
-                var c = t.m_GameObject.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
-        }
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive) { var l = new List<T>(); GetComponentsInParent(includeInactive, l); return l.ToArray(); }
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            for (var t = m_Transform; t != null; t = t.m_Parent)
-                if (t.m_GameObject.Visible(includeInactive))
-                    foreach (var c in t.m_GameObject.m_Components) if (!c.m_Destroyed && c is T x) results.Add(x);
-        }
-        public Component[] GetComponentsInParent(Type type) => GetComponentsInParent(type, false);
-        public Component[] GetComponentsInParent(Type type, bool includeInactive)
-        {
-            var l = new List<Component>();
-            foreach (var c in GetComponentsInParent<Component>(includeInactive)) if (type.IsInstanceOfType(c)) l.Add(c);
-            return l.ToArray();
-        }
-
-        // ---- messages ----
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool got = m_AIH && Engine.Message(this, methodName, value);
             if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool got = false;
-            for (var t = m_Transform; t != null; t = t.m_Parent)
-                if (t.m_GameObject.m_AIH) got |= Engine.Message(t.m_GameObject, methodName, value);
-            if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool got = Broadcast(methodName, parameter);
-            if (!got && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        bool Broadcast(string methodName, object parameter)
-        {
-            if (!m_AIH) return false;
-            bool got = Engine.Message(this, methodName, parameter);
-            foreach (var ch in m_Transform.m_Children.ToArray()) got |= ch.m_GameObject.Broadcast(methodName, parameter);
-            return got;
         }
 
         // ---- static finds ----
@@ -222,18 +134,6 @@ namespace UnityEngine
                 if (t != null && t.m_GameObject.m_AIH) return t.m_GameObject;
             }
             return null;
-        }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in Engine.LiveGameObjects()) if (go.m_AIH && go.m_Tag == tag) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var l = new List<GameObject>();
-            foreach (var go in Engine.LiveGameObjects()) if (go.m_AIH && go.m_Tag == tag) l.Add(go);
-            return l.ToArray();
         }
     }
 }

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
-    public enum FindObjectsInactive { Exclude = 0, Include = 1 }
 
     public class Object
     {
@@ -47,7 +45,6 @@ namespace UnityEngine
 
         // ---- Instantiate ----
         public static Object Instantiate(Object original) => Engine.Clone(original, null, false, false, false, default, default);
-        public static Object Instantiate(Object original, Transform parent) => Instantiate(original, parent, false);
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
             => Engine.Clone(original, parent, true, instantiateInWorldSpace, false, default, default);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
@@ -72,8 +69,6 @@ namespace UnityEngine
             if (!allowDestroyingAssets && Engine.IsAssetObject(obj)) { Debug.LogError("Destroying assets is not permitted to avoid data loss."); return; }
             Engine.DestroyNow(obj);
         }
-        public static void DestroyObject(Object obj) => Destroy(obj, 0f);
-        public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
         public static void DontDestroyOnLoad(Object target) => Engine.MarkDontDestroyOnLoad(target);
 
         // ---- Find ----
@@ -81,12 +76,6 @@ namespace UnityEngine
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object
         {
             foreach (var o in Engine.FindObjects(typeof(T), includeInactive)) return (T)o;
-            return null;
-        }
-        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
-        public static Object FindObjectOfType(Type type, bool includeInactive)
-        {
-            foreach (var o in Engine.FindObjects(type, includeInactive)) return o;
             return null;
         }
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
@@ -98,14 +87,5 @@ namespace UnityEngine
         }
         public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) => new List<Object>(Engine.FindObjects(type, includeInactive)).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>(false);
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-            => FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>(false);
-        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-            => FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>(false);
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-            => FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
     }
 }

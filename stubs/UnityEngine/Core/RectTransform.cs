@@ -5,15 +5,12 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
         public enum Axis { Horizontal = 0, Vertical = 1 }
 
         internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f);
         internal Vector2 m_AnchoredPosition = Vector2.zero, m_SizeDelta = new Vector2(100f, 100f), m_Pivot = new Vector2(0.5f, 0.5f);
 
         RectTransform() { }
-
-        public static event Action<RectTransform> reapplyDrivenProperties;
 
         // A root canvas is driven to fill the screen, as Unity does for screen-space canvases: its rect is the screen
         // and its position the screen's centre (by pivot). Other roots measure from their own origin.
@@ -55,33 +52,8 @@ namespace UnityEngine
         public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; hasChanged = true; } }
         public Vector2 anchorMax { get => m_AnchorMax; set { m_AnchorMax = value; hasChanged = true; } }
         public Vector2 anchoredPosition { get => IsRootCanvas() ? (Vector2)localPosition : m_AnchoredPosition; set { m_AnchoredPosition = value; hasChanged = true; } }
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z);
-            set { m_AnchoredPosition = new Vector2(value.x, value.y); m_LocalPosition.z = value.z; hasChanged = true; }
-        }
         public Vector2 sizeDelta { get => IsRootCanvas() ? new Vector2(Screen.width, Screen.height) : m_SizeDelta; set { m_SizeDelta = value; hasChanged = true; } }
         public Vector2 pivot { get => m_Pivot; set { m_Pivot = value; hasChanged = true; } }
-        public Vector2 offsetMin
-        {
-            get => m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot);
-            set
-            {
-                var off = value - (m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot));
-                m_SizeDelta -= off;
-                m_AnchoredPosition += Vector2.Scale(off, Vector2.one - m_Pivot);
-            }
-        }
-        public Vector2 offsetMax
-        {
-            get => m_AnchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
-            set
-            {
-                var off = value - (m_AnchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot));
-                m_SizeDelta += off;
-                m_AnchoredPosition += Vector2.Scale(off, m_Pivot);
-            }
-        }
 
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
@@ -106,24 +78,6 @@ namespace UnityEngine
             else m_SizeDelta.y = size - ps.height * (m_AnchorMax.y - m_AnchorMin.y);
             hasChanged = true;
         }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            bool vertical = edge == Edge.Top || edge == Edge.Bottom;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1f : 0f;
-            if (!vertical)
-            {
-                m_AnchorMin.x = a; m_AnchorMax.x = a; m_SizeDelta.x = size;
-                m_AnchoredPosition.x = end ? -inset - size * (1f - m_Pivot.x) : inset + size * m_Pivot.x;
-            }
-            else
-            {
-                m_AnchorMin.y = a; m_AnchorMax.y = a; m_SizeDelta.y = size;
-                m_AnchoredPosition.y = end ? -inset - size * (1f - m_Pivot.y) : inset + size * m_Pivot.y;
-            }
-            hasChanged = true;
-        }
-        public void ForceUpdateRectTransforms() { }
 
         internal override void CopyLayoutFrom(Transform src)
         {

@@ -6,17 +6,6 @@ namespace UnityEngine
     public class ScriptableObject : Object
     {
         internal bool m_Awoken, m_EnabledCalled;
-
-        public static ScriptableObject CreateInstance(string className)
-        {
-            var t = Engine.FindTypeByName(className);
-            if (t == null || !typeof(ScriptableObject).IsAssignableFrom(t))
-            {
-                Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
-                return null;
-            }
-            return CreateInstance(t);
-        }
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = Engine.NewScriptableObject(type);
@@ -24,7 +13,5 @@ namespace UnityEngine
             return so;
         }
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        [Obsolete] public void SetDirty() { }
     }
 }

@@ -11,28 +11,16 @@ namespace UnityEngine
         static float s_TimeScale = 1f, s_FixedDelta = 0.02f;
 
         public static float time => (float)(s_InFixed ? s_FixedTime : s_Time);
-        public static double timeAsDouble => s_InFixed ? s_FixedTime : s_Time;
         public static float unscaledTime => (float)(s_InFixed ? s_FixedUnscaledTime : s_UnscaledTime);
-        public static double unscaledTimeAsDouble => unscaledTime;
         public static float deltaTime => s_InFixed ? s_FixedDelta : s_Delta;
         public static float unscaledDeltaTime => s_InFixed ? fixedUnscaledDeltaTime : s_UnscaledDelta;
-        public static float smoothDeltaTime => s_Smooth;
-        public static float fixedTime => (float)s_FixedTime;
-        public static double fixedTimeAsDouble => s_FixedTime;
-        public static float fixedUnscaledTime => (float)s_FixedUnscaledTime;
         public static float fixedDeltaTime { get => s_FixedDelta; set => s_FixedDelta = value > 0.0001f ? value : 0.0001f; }
         public static float fixedUnscaledDeltaTime => s_TimeScale > 0f ? s_FixedDelta / s_TimeScale : s_FixedDelta;
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = value < 0f ? 0f : value; }
         public static float maximumDeltaTime { get; set; } = 0.33333334f;
-        public static float maximumParticleDeltaTime { get; set; } = 0.03f;
         public static float realtimeSinceStartup => (float)s_Realtime;
-        public static double realtimeSinceStartupAsDouble => s_Realtime;
-        public static float timeSinceLevelLoad => (float)((s_InFixed ? s_FixedTime : s_Time) - s_LevelLoadTime);
         public static int frameCount => s_FrameCount;
-        public static int renderedFrameCount => s_FrameCount;
-        public static bool inFixedTimeStep => s_InFixed;
         public static int captureFramerate { get; set; }
-        public static float captureDeltaTime { get => captureFramerate > 0 ? 1f / captureFramerate : 0f; set => captureFramerate = value > 0f ? (int)System.Math.Round(1f / value) : 0; }
 
         internal static void Reset()
         {

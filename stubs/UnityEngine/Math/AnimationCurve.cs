@@ -81,69 +81,6 @@ namespace UnityEngine
             foreach (var kv in indexed) m_Curve.Add(kv.Value);
         }
 
-        public Keyframe this[int index] => m_Curve[index];
-        public int length => m_Curve.Count;
-        public WrapMode preWrapMode { get => m_PreInfinity; set => m_PreInfinity = value; }
-        public WrapMode postWrapMode { get => m_PostInfinity; set => m_PostInfinity = value; }
-
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index != -1) RecalculateSplineSlope(index, 0.0F);
-            return index;
-        }
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < m_Curve.Count && m_Curve[i].time < key.time) i++;
-            if (i < m_Curve.Count && m_Curve[i].time == key.time) return -1;
-            m_Curve.Insert(i, key);
-            return i;
-        }
-        public int MoveKey(int index, Keyframe key)
-        {
-            if (index < 0 || index >= m_Curve.Count) throw new ArgumentException("Index out of bounds.");
-            m_Curve.RemoveAt(index);
-            int i = 0;
-            while (i < m_Curve.Count && m_Curve[i].time < key.time) i++;
-            m_Curve.Insert(i, key);
-            return i;
-        }
-        public void RemoveKey(int index)
-        {
-            if (index < 0 || index >= m_Curve.Count) throw new ArgumentException("Index out of bounds.");
-            m_Curve.RemoveAt(index);
-        }
-        public void SmoothTangents(int index, float weight)
-        {
-            if (index < 0 || index >= m_Curve.Count) throw new ArgumentException("Index out of bounds.");
-            RecalculateSplineSlope(index, weight);
-        }
-        public void ClearKeys() => m_Curve.Clear();
-
-        void RecalculateSplineSlope(int index, float bias)
-        {
-            int n = m_Curve.Count;
-            if (n < 2) return;
-            Keyframe k = m_Curve[index];
-            float m;
-            if (index == 0)
-                m = SafeDivide(m_Curve[1].value - k.value, m_Curve[1].time - k.time);
-            else if (index == n - 1)
-                m = SafeDivide(k.value - m_Curve[index - 1].value, k.time - m_Curve[index - 1].time);
-            else
-            {
-                Keyframe prev = m_Curve[index - 1], next = m_Curve[index + 1];
-                float m1 = SafeDivide(k.value - prev.value, k.time - prev.time);
-                float m2 = SafeDivide(next.value - k.value, next.time - k.time);
-                m = (1.0F + bias) * 0.5F * m1 + (1.0F - bias) * 0.5F * m2;
-            }
-            k.inTangent = m;
-            k.outTangent = m;
-            m_Curve[index] = k;
-        }
-        static float SafeDivide(float y, float x) => Math.Abs(x) > 0.0001f ? y / x : 0f;
-
         public float Evaluate(float time)
         {
             int n = m_Curve.Count;
@@ -224,11 +161,6 @@ namespace UnityEngine
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0.0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0.0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0.0f, 0.0f), new Keyframe(timeEnd, valueEnd, 0.0f, 0.0f));
         }
 
         public bool Equals(AnimationCurve other)

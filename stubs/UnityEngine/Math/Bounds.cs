@@ -22,9 +22,6 @@ namespace UnityEngine
         public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
         public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
 
-        public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
-        public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
-
         public void SetMinMax(Vector3 min, Vector3 max)
         {
             extents = (max - min) * 0.5F;
@@ -36,12 +33,6 @@ namespace UnityEngine
             Encapsulate(bounds.center - bounds.extents);
             Encapsulate(bounds.center + bounds.extents);
         }
-        public void Expand(float amount)
-        {
-            amount *= .5f;
-            extents += new Vector3(amount, amount, amount);
-        }
-        public void Expand(Vector3 amount) => extents += amount * .5f;
 
         public bool Intersects(Bounds bounds) =>
             min.x <= bounds.max.x && max.x >= bounds.min.x &&
@@ -54,54 +45,7 @@ namespace UnityEngine
             return point.x >= mn.x && point.x <= mx.x && point.y >= mn.y && point.y <= mx.y && point.z >= mn.z && point.z <= mx.z;
         }
 
-        public float SqrDistance(Vector3 point)
-        {
-            float sqr = 0;
-            Vector3 mn = min, mx = max;
-            for (int i = 0; i < 3; i++)
-            {
-                float v = point[i];
-                if (v < mn[i]) { float d = mn[i] - v; sqr += d * d; }
-                else if (v > mx[i]) { float d = v - mx[i]; sqr += d * d; }
-            }
-            return sqr;
-        }
-
-        public Vector3 ClosestPoint(Vector3 point)
-        {
-            Vector3 mn = min, mx = max;
-            return new Vector3(Mathf.Clamp(point.x, mn.x, mx.x), Mathf.Clamp(point.y, mn.y, mx.y), Mathf.Clamp(point.z, mn.z, mx.z));
-        }
-
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            distance = 0;
-            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-            Vector3 o = ray.origin, d = ray.direction, mn = min, mx = max;
-            for (int i = 0; i < 3; i++)
-            {
-                if (Math.Abs(d[i]) < 1e-12f)
-                {
-                    if (o[i] < mn[i] || o[i] > mx[i]) return false;
-                }
-                else
-                {
-                    float inv = 1f / d[i];
-                    float t0 = (mn[i] - o[i]) * inv, t1 = (mx[i] - o[i]) * inv;
-                    if (t0 > t1) { float tmp = t0; t0 = t1; t1 = tmp; }
-                    if (t0 > tmin) tmin = t0;
-                    if (t1 < tmax) tmax = t1;
-                    if (tmin > tmax) return false;
-                }
-            }
-            if (tmax < 0) return false;
-            distance = tmin;
-            return true;
-        }
-
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;

@@ -59,15 +59,5 @@ namespace UnityEngine
             }
             return true;
         }
-
-        public static Bounds CalculateBounds(Vector3[] positions, Matrix4x4 transform)
-        {
-            if (positions == null) throw new ArgumentNullException(nameof(positions));
-            if (positions.Length == 0) throw new ArgumentException("Zero-sized array is not allowed.", nameof(positions));
-            Vector3 p0 = transform.MultiplyPoint3x4(positions[0]);
-            Bounds b = new Bounds(p0, Vector3.zero);
-            for (int i = 1; i < positions.Length; i++) b.Encapsulate(transform.MultiplyPoint3x4(positions[i]));
-            return b;
-        }
     }
 }

@@ -91,11 +91,6 @@ namespace UnityEngine
             return res;
         }
 
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) =>
-            lhs.GetColumn(0) == rhs.GetColumn(0) && lhs.GetColumn(1) == rhs.GetColumn(1) &&
-            lhs.GetColumn(2) == rhs.GetColumn(2) && lhs.GetColumn(3) == rhs.GetColumn(3);
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !(lhs == rhs);
-
         public Vector4 GetColumn(int index)
         {
             switch (index)
@@ -118,15 +113,6 @@ namespace UnityEngine
                 default: throw new IndexOutOfRangeException("Invalid row index!");
             }
         }
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-        }
-        public Vector3 GetPosition() => new Vector3(m03, m13, m23);
 
         public Vector3 MultiplyPoint(Vector3 point)
         {
@@ -156,27 +142,10 @@ namespace UnityEngine
             return res;
         }
 
-        public Plane TransformPlane(Plane plane)
-        {
-            Matrix4x4 ittrans = inverse;
-            float x = plane.normal.x, y = plane.normal.y, z = plane.normal.z, w = plane.distance;
-            float xx = ittrans.m00 * x + ittrans.m10 * y + ittrans.m20 * z + ittrans.m30 * w;
-            float yy = ittrans.m01 * x + ittrans.m11 * y + ittrans.m21 * z + ittrans.m31 * w;
-            float zz = ittrans.m02 * x + ittrans.m12 * y + ittrans.m22 * z + ittrans.m32 * w;
-            float ww = ittrans.m03 * x + ittrans.m13 * y + ittrans.m23 * z + ittrans.m33 * w;
-            return new Plane(new Vector3(xx, yy, zz), ww);
-        }
-
         public static Matrix4x4 Scale(Vector3 vector)
         {
             Matrix4x4 m = zeroMatrix;
             m.m00 = vector.x; m.m11 = vector.y; m.m22 = vector.z; m.m33 = 1F;
-            return m;
-        }
-        public static Matrix4x4 Translate(Vector3 vector)
-        {
-            Matrix4x4 m = identityMatrix;
-            m.m03 = vector.x; m.m13 = vector.y; m.m23 = vector.z;
             return m;
         }
         public static Matrix4x4 Rotate(Quaternion q)
@@ -221,16 +190,6 @@ namespace UnityEngine
             m.m11 = cotangent;
             m.m22 = (zFar + zNear) / deltaZ;
             m.m23 = 2.0F * zNear * zFar / deltaZ;
-            m.m32 = -1.0F;
-            return m;
-        }
-        public static Matrix4x4 Frustum(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = zeroMatrix;
-            float x = 2.0F * zNear / (right - left), y = 2.0F * zNear / (top - bottom);
-            m.m00 = x; m.m02 = (right + left) / (right - left);
-            m.m11 = y; m.m12 = (top + bottom) / (top - bottom);
-            m.m22 = -(zFar + zNear) / (zFar - zNear); m.m23 = -(2.0F * zFar * zNear) / (zFar - zNear);
             m.m32 = -1.0F;
             return m;
         }
@@ -311,62 +270,12 @@ namespace UnityEngine
             for (int r = 0; r < 4; r++) for (int c = 0; c < 4; c++) res[r, c] = (float)b[r * 4 + c];
             return res;
         }
-        public static bool Inverse3DAffine(Matrix4x4 input, ref Matrix4x4 result)
-        {
-            if (input.determinant == 0) return false;
-            result = Inverse(input);
-            return true;
-        }
-
-        public Matrix4x4 transpose => Transpose(this);
-        public static Matrix4x4 Transpose(Matrix4x4 m)
-        {
-            Matrix4x4 r = default;
-            for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = m[j, i];
-            return r;
-        }
-
-        public bool isIdentity
-        {
-            get
-            {
-                for (int i = 0; i < 16; i++) if (Math.Abs(this[i] - identityMatrix[i]) > Vector3.kEpsilon) return false;
-                return true;
-            }
-        }
-        public Quaternion rotation
-        {
-            get
-            {
-                Vector3 c0 = new Vector3(m00, m10, m20), c1 = new Vector3(m01, m11, m21), c2 = new Vector3(m02, m12, m22);
-                if (c0.sqrMagnitude == 0 || c1.sqrMagnitude == 0 || c2.sqrMagnitude == 0) return Quaternion.identity;
-                return Quaternion.LookRotation(c2.normalized, c1.normalized);
-            }
-        }
-        public Vector3 lossyScale
-        {
-            get
-            {
-                float sx = new Vector3(m00, m10, m20).magnitude, sy = new Vector3(m01, m11, m21).magnitude, sz = new Vector3(m02, m12, m22).magnitude;
-                if (determinant < 0) sx = -sx;
-                return new Vector3(sx, sy, sz);
-            }
-        }
-        public bool ValidTRS()
-        {
-            if (m30 != 0 || m31 != 0 || m32 != 0 || m33 != 1) return false;
-            Vector3 c0 = new Vector3(m00, m10, m20), c1 = new Vector3(m01, m11, m21), c2 = new Vector3(m02, m12, m22);
-            float d01 = Vector3.Dot(c0.normalized, c1.normalized), d02 = Vector3.Dot(c0.normalized, c2.normalized), d12 = Vector3.Dot(c1.normalized, c2.normalized);
-            return Math.Abs(d01) < 1e-4f && Math.Abs(d02) < 1e-4f && Math.Abs(d12) < 1e-4f;
-        }
 
         static readonly Matrix4x4 zeroMatrix = new Matrix4x4(new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0), new Vector4(0, 0, 0, 0));
         static readonly Matrix4x4 identityMatrix = new Matrix4x4(new Vector4(1, 0, 0, 0), new Vector4(0, 1, 0, 0), new Vector4(0, 0, 1, 0), new Vector4(0, 0, 0, 1));
-        public static Matrix4x4 zero => zeroMatrix;
         public static Matrix4x4 identity => identityMatrix;
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F5";

@@ -34,12 +34,6 @@ namespace UnityEngine
             s_State.s3 = s_State.s2 * 1812433253U + 1;
         }
 
-        public static State state
-        {
-            get => s_State;
-            set => s_State = value;
-        }
-
         static uint NextUInt()
         {
             uint t = s_State.s0 ^ (s_State.s0 << 11);
@@ -76,64 +70,6 @@ namespace UnityEngine
                 return minInclusive - (int)(NextUInt() % dif);
             }
             return minInclusive;
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f);
-                float a = Range(0f, 2f * Mathf.PI);
-                float r = (float)Math.Sqrt(Math.Max(0f, 1f - z * z));
-                return new Vector3(r * (float)Math.Cos(a), r * (float)Math.Sin(a), z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                Vector3 dir = onUnitSphere;
-                float r = (float)Math.Pow(NextFloat(), 1.0 / 3.0);
-                return dir * r;
-            }
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = Range(0f, 2f * Mathf.PI);
-                float r = (float)Math.Sqrt(NextFloat());
-                return new Vector2(r * (float)Math.Cos(a), r * (float)Math.Sin(a));
-            }
-        }
-
-        public static Quaternion rotationUniform
-        {
-            get
-            {
-                float u1 = NextFloat(), u2 = NextFloat() * 2f * Mathf.PI, u3 = NextFloat() * 2f * Mathf.PI;
-                float a = (float)Math.Sqrt(1f - u1), b = (float)Math.Sqrt(u1);
-                return Quaternion.Normalize(new Quaternion(a * (float)Math.Sin(u2), a * (float)Math.Cos(u2), b * (float)Math.Sin(u3), b * (float)Math.Cos(u3)));
-            }
-        }
-        public static Quaternion rotation => rotationUniform;
-
-        public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax) => ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax)
-            => ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax)
-            => ColorHSV(hueMin, hueMax, saturationMin, saturationMax, valueMin, valueMax, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
-        {
-            float h = Mathf.Lerp(hueMin, hueMax, value);
-            float s = Mathf.Lerp(saturationMin, saturationMax, value);
-            float v = Mathf.Lerp(valueMin, valueMax, value);
-            Color color = Color.HSVToRGB(h, s, v, true);
-            color.a = Mathf.Lerp(alphaMin, alphaMax, value);
-            return color;
         }
     }
 }

@@ -41,8 +41,6 @@ namespace UnityEngine
             }
         }
 
-        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
             t = Mathf.Clamp01(t);
@@ -58,48 +56,6 @@ namespace UnityEngine
             if (sqdist == 0 || (maxDistanceDelta >= 0 && sqdist <= maxDistanceDelta * maxDistanceDelta)) return target;
             float dist = (float)Math.Sqrt(sqdist);
             return new Vector3(current.x + toX / dist * maxDistanceDelta, current.y + toY / dist * maxDistanceDelta, current.z + toZ / dist * maxDistanceDelta);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-            => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
-            => SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-        {
-            smoothTime = Mathf.Max(0.0001F, smoothTime);
-            float omega = 2F / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1F / (1F + x + 0.48F * x * x + 0.235F * x * x * x);
-            float changeX = current.x - target.x, changeY = current.y - target.y, changeZ = current.z - target.z;
-            Vector3 originalTo = target;
-            float maxChange = maxSpeed * smoothTime;
-            float maxChangeSq = maxChange * maxChange;
-            float sqrmag = changeX * changeX + changeY * changeY + changeZ * changeZ;
-            if (sqrmag > maxChangeSq)
-            {
-                float mag = (float)Math.Sqrt(sqrmag);
-                changeX = changeX / mag * maxChange; changeY = changeY / mag * maxChange; changeZ = changeZ / mag * maxChange;
-            }
-            target.x = current.x - changeX; target.y = current.y - changeY; target.z = current.z - changeZ;
-            float tempX = (currentVelocity.x + omega * changeX) * deltaTime;
-            float tempY = (currentVelocity.y + omega * changeY) * deltaTime;
-            float tempZ = (currentVelocity.z + omega * changeZ) * deltaTime;
-            currentVelocity.x = (currentVelocity.x - omega * tempX) * exp;
-            currentVelocity.y = (currentVelocity.y - omega * tempY) * exp;
-            currentVelocity.z = (currentVelocity.z - omega * tempZ) * exp;
-            float outX = target.x + (changeX + tempX) * exp;
-            float outY = target.y + (changeY + tempY) * exp;
-            float outZ = target.z + (changeZ + tempZ) * exp;
-            float ocX = originalTo.x - current.x, ocY = originalTo.y - current.y, ocZ = originalTo.z - current.z;
-            float ooX = outX - originalTo.x, ooY = outY - originalTo.y, ooZ = outZ - originalTo.z;
-            if (ocX * ooX + ocY * ooY + ocZ * ooZ > 0)
-            {
-                outX = originalTo.x; outY = originalTo.y; outZ = originalTo.z;
-                currentVelocity.x = (outX - originalTo.x) / deltaTime;
-                currentVelocity.y = (outY - originalTo.y) / deltaTime;
-                currentVelocity.z = (outZ - originalTo.z) / deltaTime;
-            }
-            return new Vector3(outX, outY, outZ);
         }
 
         // Spherical interpolation of directions, with magnitudes interpolated linearly (Unity's native algorithm).
@@ -120,33 +76,6 @@ namespace UnityEngine
             Vector3 ax = Normalize(Cross(a, b));
             float angle = (float)Math.Acos(dot) * t;
             return RotateAboutAxis(aNorm, ax, angle) * lerpedMag;
-        }
-
-        public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-        {
-            float curMag = current.magnitude, tarMag = target.magnitude;
-            if (curMag > kEpsilon && tarMag > kEpsilon)
-            {
-                Vector3 curNorm = current / curMag, tarNorm = target / tarMag;
-                float dot = Dot(curNorm, tarNorm);
-                if (dot > 1F - kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
-                if (dot < -1F + kEpsilon)
-                {
-                    Vector3 axis = OrthoNormalVectorFast(curNorm);
-                    return RotateAboutAxis(curNorm, axis, maxRadiansDelta) * ClampedMove(curMag, tarMag, maxMagnitudeDelta);
-                }
-                float angle = (float)Math.Acos(dot);
-                Vector3 ax = Normalize(Cross(curNorm, tarNorm));
-                return RotateAboutAxis(curNorm, ax, Math.Min(maxRadiansDelta, angle)) * ClampedMove(curMag, tarMag, maxMagnitudeDelta);
-            }
-            return MoveTowards(current, target, maxMagnitudeDelta);
-        }
-
-        static float ClampedMove(float lhs, float rhs, float clampedDelta)
-        {
-            float delta = rhs - lhs;
-            if (delta > 0.0F) return lhs + Math.Min(delta, clampedDelta);
-            return lhs - Math.Min(-delta, clampedDelta);
         }
 
         // Rodrigues rotation of v about a unit axis by angle radians.
@@ -188,15 +117,6 @@ namespace UnityEngine
             mag = tangent.magnitude;
             if (mag > kEpsilon) tangent /= mag; else tangent = OrthoNormalVectorFast(normal);
         }
-        public static void OrthoNormalize(ref Vector3 normal, ref Vector3 tangent, ref Vector3 binormal)
-        {
-            OrthoNormalize(ref normal, ref tangent);
-            float dot1 = Dot(tangent, binormal);
-            float dot0 = Dot(normal, binormal);
-            binormal -= dot0 * normal + dot1 * tangent;
-            float mag = binormal.magnitude;
-            if (mag > kEpsilon) binormal /= mag; else binormal = Cross(normal, tangent);
-        }
 
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
@@ -237,13 +157,6 @@ namespace UnityEngine
             float dot = Dot(vector, onNormal);
             return new Vector3(onNormal.x * dot / sqrMag, onNormal.y * dot / sqrMag, onNormal.z * dot / sqrMag);
         }
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            float sqrMag = Dot(planeNormal, planeNormal);
-            if (sqrMag < Mathf.Epsilon) return vector;
-            float dot = Dot(vector, planeNormal);
-            return new Vector3(vector.x - planeNormal.x * dot / sqrMag, vector.y - planeNormal.y * dot / sqrMag, vector.z - planeNormal.z * dot / sqrMag);
-        }
 
         public static float Angle(Vector3 from, Vector3 to)
         {
@@ -252,13 +165,6 @@ namespace UnityEngine
             float dot = Mathf.Clamp(Dot(from, to) / denominator, -1F, 1F);
             return ((float)Math.Acos(dot)) * Mathf.Rad2Deg;
         }
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            float unsignedAngle = Angle(from, to);
-            float cx = from.y * to.z - from.z * to.y, cy = from.z * to.x - from.x * to.z, cz = from.x * to.y - from.y * to.x;
-            float sign = Mathf.Sign(axis.x * cx + axis.y * cy + axis.z * cz);
-            return unsignedAngle * sign;
-        }
 
         public static float Distance(Vector3 a, Vector3 b)
         {
@@ -266,20 +172,8 @@ namespace UnityEngine
             return (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
         }
 
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            float sqrmag = vector.sqrMagnitude;
-            if (sqrmag > maxLength * maxLength)
-            {
-                float mag = (float)Math.Sqrt(sqrmag);
-                return new Vector3(vector.x / mag * maxLength, vector.y / mag * maxLength, vector.z / mag * maxLength);
-            }
-            return vector;
-        }
-
         public static float Magnitude(Vector3 vector) => (float)Math.Sqrt(vector.x * vector.x + vector.y * vector.y + vector.z * vector.z);
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
-        public static float SqrMagnitude(Vector3 vector) => vector.x * vector.x + vector.y * vector.y + vector.z * vector.z;
         public float sqrMagnitude => x * x + y * y + z * z;
 
         public static Vector3 Min(Vector3 lhs, Vector3 rhs) => new Vector3(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z));
@@ -295,8 +189,6 @@ namespace UnityEngine
         public static Vector3 down => new Vector3(0F, -1F, 0F);
         public static Vector3 left => new Vector3(-1F, 0F, 0F);
         public static Vector3 right => new Vector3(1F, 0F, 0F);
-        public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -314,7 +206,6 @@ namespace UnityEngine
         public static bool operator !=(Vector3 lhs, Vector3 rhs) => !(lhs == rhs);
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider formatProvider)
         {
             if (string.IsNullOrEmpty(format)) format = "F1";

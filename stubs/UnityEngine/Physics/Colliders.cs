@@ -94,9 +94,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 ClosestPoint(Vector3 position) => Live ? ClosestTo(Sync(), position, out _) : position;
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
-
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = new RaycastHit { m_Collider = this, m_FaceID = -1 };
@@ -173,43 +170,6 @@ namespace UnityEngine
         static readonly List<int> s_Tris = new List<int>();
         static readonly Vector3[] s_Corners = new Vector3[8];
         static readonly Vector3[] s_Tri = new Vector3[3];
-
-        internal static Vector3 ClosestTo(ShapeCache c, Vector3 p, out bool inside)
-        {
-            inside = false;
-            switch (c.Kind)
-            {
-                case ShapeKind.Sphere:
-                case ShapeKind.Capsule:
-                {
-                    Vector3 q = c.Kind == ShapeKind.Sphere ? c.C : Geo.ClosestOnSegment(p, c.A, c.B);
-                    Vector3 d = p - q;
-                    if (d.sqrMagnitude <= c.Rad * c.Rad) { inside = true; return p; }
-                    return q + d.normalized * c.Rad;
-                }
-                case ShapeKind.Box:
-                    return Geo.ClosestOnBox(p, c.C, c.Ax, c.H, out inside);
-                case ShapeKind.Mesh:
-                {
-                    float best = float.MaxValue;
-                    Vector3 bp = p;
-                    float r = 0.5f;
-                    for (int pass = 0; pass < 40 && best == float.MaxValue && !c.Mesh.Empty; pass++, r *= 2f)
-                    {
-                        var e = new Vector3(r, r, r);
-                        c.Mesh.Overlap(p - e, p + e, s_Tris);
-                        foreach (int i in s_Tris)
-                        {
-                            Vector3 q = Geo.ClosestOnTriangle(p, c.Mesh.A(i), c.Mesh.B(i), c.Mesh.C(i));
-                            float d2 = (q - p).sqrMagnitude;
-                            if (d2 < best && d2 <= r * r) { best = d2; bp = q; }
-                        }
-                    }
-                    return bp;
-                }
-            }
-            return p;
-        }
 
         internal static bool RayTest(ShapeCache c, Vector3 o, Vector3 d, float maxT, ref RaycastHit hit)
         {
@@ -567,7 +527,6 @@ namespace UnityEngine
     {
         Mesh m_Mesh;
         int m_Assigned;
-        public bool convex;
         // Assigning (even the same mesh again) rebakes the collider, as in Unity; edits of the mesh are picked up too.
         public Mesh sharedMesh { get => m_Mesh; set { m_Mesh = value; m_Assigned++; Physics.Invalidate(); } }
 

@@ -34,8 +34,6 @@ namespace UnityEngine
 
         public Vector3 point => m_Point;
         public Vector3 normal => m_Normal;
-        public float separation => m_Separation;
-        public Collider thisCollider => m_This;
         public Collider otherCollider => m_Other;
     }
 
@@ -47,13 +45,9 @@ namespace UnityEngine
         internal ContactPoint[] m_Contacts = new ContactPoint[0];
 
         public Collider collider => m_Collider;
-        public Rigidbody rigidbody => m_Rigidbody;
         public GameObject gameObject => m_Rigidbody != null ? m_Rigidbody.gameObject : m_Collider != null ? m_Collider.gameObject : null;
         public Transform transform => m_Rigidbody != null ? m_Rigidbody.transform : m_Collider != null ? m_Collider.transform : null;
-        public Vector3 relativeVelocity => m_RelativeVelocity;
-        public Vector3 impulse => m_Impulse;
         public ContactPoint[] contacts => (ContactPoint[])m_Contacts.Clone();
         public int contactCount => m_Contacts.Length;
-        public ContactPoint GetContact(int index) => m_Contacts[index];
     }
 }

@@ -24,13 +24,6 @@ namespace UnityEngine
             for (int i = 0; i < 32; i++) if (s_Names[i] == layerName) return i;
             return -1;
         }
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            if (layerNames == null) return 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l != -1) mask |= 1 << l; }
-            return mask;
-        }
         public override string ToString() => m_Mask.ToString();
     }
 }

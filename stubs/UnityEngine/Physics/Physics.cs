@@ -22,7 +22,6 @@ namespace UnityEngine
         // As in Unity (2018.3 on, autoSyncTransforms off), queries see colliders where they were at the last simulation step,
         // the start of the frame or the last SyncTransforms; with autoSyncTransforms on they see every change at once.
         public static bool autoSyncTransforms { get; set; }
-        public static void SyncTransforms() => Invalidate();
 
         static readonly List<Collider> s_Colliders = new List<Collider>();
         static readonly List<Rigidbody> s_Bodies = new List<Rigidbody>();
@@ -164,8 +163,6 @@ namespace UnityEngine
             if (collider1 == null || collider2 == null) return;
             if (ignore) s_IgnoredPairs.Add(Key(collider1, collider2)); else s_IgnoredPairs.Remove(Key(collider1, collider2));
         }
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2) =>
-            collider1 != null && collider2 != null && s_IgnoredPairs.Contains(Key(collider1, collider2));
         public static void IgnoreLayerCollision(int layer1, int layer2) => IgnoreLayerCollision(layer1, layer2, true);
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
         {
@@ -173,8 +170,6 @@ namespace UnityEngine
             if (ignore) { s_LayerIgnore[layer1] |= 1 << layer2; s_LayerIgnore[layer2] |= 1 << layer1; }
             else { s_LayerIgnore[layer1] &= ~(1 << layer2); s_LayerIgnore[layer2] &= ~(1 << layer1); }
         }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) =>
-            layer1 >= 0 && layer1 < 32 && layer2 >= 0 && layer2 < 32 && (s_LayerIgnore[layer1] & (1 << layer2)) != 0;
 
         static bool PairCollides(Collider a, Collider b) =>
             (s_LayerIgnore[a.m_GameObject.m_Layer & 31] & (1 << b.m_GameObject.m_Layer)) == 0 && !s_IgnoredPairs.Contains(Key(a, b));
@@ -228,19 +223,11 @@ namespace UnityEngine
             hit = hits.Count > 0 ? hits[0] : default;
             return hits.Count > 0;
         }
-        static int Fill(List<RaycastHit> hits, RaycastHit[] results)
-        {
-            int n = Mathf.Min(hits.Count, results.Length);
-            for (int i = 0; i < n; i++) results[i] = hits[i];
-            return n;
-        }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Cast(origin, direction, -1f, maxDistance, layerMask, queryTriggerInteraction, false).Count > 0;
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => First(Cast(origin, direction, -1f, maxDistance, layerMask, queryTriggerInteraction, false), out hitInfo);
-        public static bool Raycast(Ray ray, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
@@ -248,31 +235,18 @@ namespace UnityEngine
             => Cast(origin, direction, -1f, maxDistance, layerMask, queryTriggerInteraction, false).ToArray();
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Fill(Cast(origin, direction, -1f, maxDistance, layerMask, queryTriggerInteraction, false), results);
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
-
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(start, end - start, (end - start).magnitude, layerMask, queryTriggerInteraction);
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, queryTriggerInteraction);
 
         // As documented, a single sphere cast leaves out colliders the sphere starts in; the All/NonAlloc forms report them at distance 0.
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => First(Cast(origin, direction, Mathf.Max(radius, 0f), maxDistance, layerMask, queryTriggerInteraction, false), out hitInfo);
-        public static bool SphereCast(Ray ray, float radius, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => SphereCast(ray.origin, radius, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Cast(origin, direction, Mathf.Max(radius, 0f), maxDistance, layerMask, queryTriggerInteraction, true).ToArray();
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => SphereCastAll(ray.origin, radius, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Fill(Cast(origin, direction, Mathf.Max(radius, 0f), maxDistance, layerMask, queryTriggerInteraction, true), results);
-        public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => SphereCastNonAlloc(ray.origin, radius, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
 
         static readonly List<Collider> s_Overlaps = new List<Collider>();
         static List<Collider> Overlap(ShapeCache shape, int mask, QueryTriggerInteraction q, bool firstOnly)
@@ -288,37 +262,11 @@ namespace UnityEngine
             return s_Overlaps;
         }
         static ShapeCache SphereShape(Vector3 c, float r) => new ShapeCache { Kind = ShapeKind.Sphere, C = c, Rad = Mathf.Max(r, 0f), Min = c - Vector3.one * r, Max = c + Vector3.one * r };
-        static ShapeCache CapsuleShape(Vector3 a, Vector3 b, float r)
-        {
-            var e = Vector3.one * Mathf.Max(r, 0f);
-            return new ShapeCache { Kind = ShapeKind.Capsule, A = a, B = b, C = (a + b) * 0.5f, Rad = Mathf.Max(r, 0f), Min = Vector3.Min(a, b) - e, Max = Vector3.Max(a, b) + e };
-        }
-        static ShapeCache BoxShape(Vector3 c, Vector3 half, Quaternion q)
-        {
-            var s = new ShapeCache { Kind = ShapeKind.Box, C = c, H = new Vector3(Mathf.Abs(half.x), Mathf.Abs(half.y), Mathf.Abs(half.z)) };
-            s.Ax[0] = q * Vector3.right; s.Ax[1] = q * Vector3.up; s.Ax[2] = q * Vector3.forward;
-            Vector3 e = Vector3.zero;
-            for (int i = 0; i < 3; i++) e += new Vector3(Mathf.Abs(s.Ax[i].x), Mathf.Abs(s.Ax[i].y), Mathf.Abs(s.Ax[i].z)) * s.H[i];
-            s.Min = c - e; s.Max = c + e;
-            return s;
-        }
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Overlap(SphereShape(position, radius), layerMask, queryTriggerInteraction, true).Count > 0;
-        public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Overlap(CapsuleShape(start, end, radius), layerMask, queryTriggerInteraction, true).Count > 0;
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Overlap(SphereShape(position, radius), layerMask, queryTriggerInteraction, false).ToArray();
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            var l = Overlap(SphereShape(position, radius), layerMask, queryTriggerInteraction, false);
-            int n = Mathf.Min(l.Count, results.Length);
-            for (int i = 0; i < n; i++) results[i] = l[i];
-            return n;
-        }
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) => OverlapBox(center, halfExtents, Quaternion.identity);
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Overlap(BoxShape(center, halfExtents, orientation), layerMask, queryTriggerInteraction, false).ToArray();
 
         // ---- simulation ----
         const float Skin = 0.001f;            // gap kept to a surface after a swept stop

@@ -307,8 +307,6 @@ namespace UnityEngine
             Build(0, m_Order.Length, centres);
             m_Keys = null;
         }
-
-        public bool Empty => m_Order.Length == 0;
         public Vector3 A(int tri) => V[T[tri * 3]];
         public Vector3 B(int tri) => V[T[tri * 3 + 1]];
         public Vector3 C(int tri) => V[T[tri * 3 + 2]];

@@ -10,16 +10,10 @@ namespace UnityEngine
         public Mesh mesh { get; set; }
         public int subMeshIndex { get; set; }
         public Matrix4x4 transform { get; set; }
-        public Vector4 lightmapScaleOffset { get; set; }
-        public Vector4 realtimeLightmapScaleOffset { get; set; }
     }
 
     public struct BoneWeight
     {
-        public float weight0 { get; set; }
-        public float weight1 { get; set; }
-        public float weight2 { get; set; }
-        public float weight3 { get; set; }
         public int boneIndex0 { get; set; }
         public int boneIndex1 { get; set; }
         public int boneIndex2 { get; set; }
@@ -45,10 +39,7 @@ namespace UnityEngine
         void Touch() { Version++; }
 
         public Mesh() { }
-
-        public bool isReadable { get; private set; } = true;
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
-        public bool IsDynamic { get; private set; }
         public int vertexCount => _vertices.Length;
 
         public Bounds bounds { get => _bounds; set { _bounds = value; Touch(); } }
@@ -67,21 +58,7 @@ namespace UnityEngine
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set { _normals = Channel(value); Touch(); } }
         public Vector4[] tangents { get => (Vector4[])_tangents.Clone(); set { _tangents = Channel(value); Touch(); } }
         public Color[] colors { get => (Color[])_colors.Clone(); set { _colors = Channel(value); Touch(); } }
-        public Color32[] colors32
-        {
-            get { var r = new Color32[_colors.Length]; for (int i = 0; i < r.Length; i++) r[i] = ToColor32(_colors[i]); return r; }
-            set
-            {
-                if (value == null) { _colors = new Color[0]; Touch(); return; }
-                var c = new Color[value.Length];
-                for (int i = 0; i < c.Length; i++) c[i] = new Color(value[i].r / 255f, value[i].g / 255f, value[i].b / 255f, value[i].a / 255f);
-                _colors = c; Touch();
-            }
-        }
         public Vector2[] uv { get => GetUV(0); set => SetUV(0, value); }
-        public Vector2[] uv2 { get => GetUV(1); set => SetUV(1, value); }
-        public Vector2[] uv3 { get => GetUV(2); set => SetUV(2, value); }
-        public Vector2[] uv4 { get => GetUV(3); set => SetUV(3, value); }
         public BoneWeight[] boneWeights { get => (BoneWeight[])_boneWeights.Clone(); set { _boneWeights = value == null ? new BoneWeight[0] : (BoneWeight[])value.Clone(); Touch(); } }
         public Matrix4x4[] bindposes { get => (Matrix4x4[])_bindposes.Clone(); set { _bindposes = value == null ? new Matrix4x4[0] : (Matrix4x4[])value.Clone(); Touch(); } }
 
@@ -98,10 +75,6 @@ namespace UnityEngine
             if (_boneWeights.Length > 0) Array.Resize(ref _boneWeights, n);
             for (int i = 0; i < _uvs.Length; i++) if (_uvs[i].Length > 0) Array.Resize(ref _uvs[i], n);
         }
-
-        static Color32 ToColor32(Color c) => new Color32(
-            (byte)Math.Round(Math.Clamp(c.r, 0f, 1f) * 255f), (byte)Math.Round(Math.Clamp(c.g, 0f, 1f) * 255f),
-            (byte)Math.Round(Math.Clamp(c.b, 0f, 1f) * 255f), (byte)Math.Round(Math.Clamp(c.a, 0f, 1f) * 255f));
 
         // ---- sub-meshes and indices ----
         public int subMeshCount
@@ -140,17 +113,9 @@ namespace UnityEngine
         }
 
         public int[] GetTriangles(int submesh) { CheckSub(submesh); return _topologies[submesh] == MeshTopology.Triangles ? (int[])_indices[submesh].Clone() : new int[0]; }
-        public int[] GetTriangles(int submesh, bool applyBaseVertex) => GetTriangles(submesh);
-        public void GetTriangles(List<int> triangles, int submesh) { triangles.Clear(); triangles.AddRange(GetTriangles(submesh)); }
         public int[] GetIndices(int submesh) { CheckSub(submesh); return (int[])_indices[submesh].Clone(); }
-        public int[] GetIndices(int submesh, bool applyBaseVertex) => GetIndices(submesh);
-        public void GetIndices(List<int> indices, int submesh) { indices.Clear(); indices.AddRange(GetIndices(submesh)); }
-        public MeshTopology GetTopology(int submesh) { CheckSub(submesh); return _topologies[submesh]; }
-        public uint GetIndexCount(int submesh) { CheckSub(submesh); return (uint)_indices[submesh].Length; }
-        public uint GetIndexStart(int submesh) { CheckSub(submesh); uint s = 0; for (int i = 0; i < submesh; i++) s += (uint)_indices[i].Length; return s; }
 
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true, int baseVertex = 0) => SetIndicesInternal(triangles, MeshTopology.Triangles, submesh, calculateBounds, baseVertex);
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true, int baseVertex = 0) => SetIndicesInternal(triangles?.ToArray(), MeshTopology.Triangles, submesh, calculateBounds, baseVertex);
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0) => SetIndicesInternal(indices, topology, submesh, calculateBounds, baseVertex);
         public void SetIndices(List<int> indices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0) => SetIndicesInternal(indices?.ToArray(), topology, submesh, calculateBounds, baseVertex);
 
@@ -168,25 +133,8 @@ namespace UnityEngine
 
         // ---- List-based setters and getters ----
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
-        public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
         public void SetNormals(List<Vector3> inNormals) => normals = inNormals?.ToArray();
-        public void SetNormals(Vector3[] inNormals) => normals = inNormals;
-        public void SetTangents(List<Vector4> inTangents) => tangents = inTangents?.ToArray();
-        public void SetTangents(Vector4[] inTangents) => tangents = inTangents;
-        public void SetColors(List<Color> inColors) => colors = inColors?.ToArray();
-        public void SetColors(Color[] inColors) => colors = inColors;
-        public void SetColors(List<Color32> inColors) => colors32 = inColors?.ToArray();
-        public void SetColors(Color32[] inColors) => colors32 = inColors;
         public void SetUVs(int channel, List<Vector2> uvs) => SetUV(channel, uvs?.ToArray());
-        public void SetUVs(int channel, Vector2[] uvs) => SetUV(channel, uvs);
-        public void SetUVs(int channel, List<Vector3> uvs) => SetUV(channel, uvs?.ConvertAll(v => new Vector2(v.x, v.y)).ToArray());
-        public void SetUVs(int channel, List<Vector4> uvs) => SetUV(channel, uvs?.ConvertAll(v => new Vector2(v.x, v.y)).ToArray());
-        public void GetVertices(List<Vector3> outVertices) { outVertices.Clear(); outVertices.AddRange(_vertices); }
-        public void GetNormals(List<Vector3> outNormals) { outNormals.Clear(); outNormals.AddRange(_normals); }
-        public void GetTangents(List<Vector4> outTangents) { outTangents.Clear(); outTangents.AddRange(_tangents); }
-        public void GetColors(List<Color> outColors) { outColors.Clear(); outColors.AddRange(_colors); }
-        public void GetColors(List<Color32> outColors) { outColors.Clear(); outColors.AddRange(colors32); }
-        public void GetUVs(int channel, List<Vector2> outUVs) { outUVs.Clear(); outUVs.AddRange(_uvs[channel]); }
 
         // ---- recalculation ----
         public void RecalculateBounds() { RecalculateBoundsInternal(); Touch(); }
@@ -273,13 +221,6 @@ namespace UnityEngine
             Touch();
         }
 
-        public void Optimize() { }
-        public void OptimizeIndexBuffers() { }
-        public void OptimizeReorderVertexBuffer() { }
-        public void MarkDynamic() { IsDynamic = true; }
-        public void MarkModified() { Touch(); }
-        public void UploadMeshData(bool markNoLongerReadable) { if (markNoLongerReadable) isReadable = false; }
-
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)
         {
@@ -291,9 +232,6 @@ namespace UnityEngine
             _bounds = new Bounds(Vector3.zero, Vector3.zero);
             Touch();
         }
-
-        public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true, false);
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) => CombineMeshes(combine, mergeSubMeshes, true, false);
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices) => CombineMeshes(combine, mergeSubMeshes, useMatrices, false);
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices, bool hasLightmapData)
         {

@@ -9,14 +9,11 @@ namespace Rewired.Data.Mapping
     {
         // A new asset describes the simulated gamepad (see ReInput.HostGamepadGuid).
         [SerializeField] string joystickGuid = ReInput.HostGamepadGuid.ToString();
-        [SerializeField] string controllerName = "Generic Gamepad";
 
         public Guid Guid
         {
             get => Guid.TryParse(joystickGuid, out Guid g) ? g : Guid.Empty;
             set => joystickGuid = value.ToString();
         }
-
-        public string ControllerName { get => controllerName; set => controllerName = value; }
     }
 }

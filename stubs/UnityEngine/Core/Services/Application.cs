@@ -1,17 +1,10 @@
-// Stand-in for UnityEngine's Application, RuntimePlatform and SystemLanguage, written from the game's callers.
+// Stand-in for UnityEngine's Application and SystemLanguage, written from the game's callers.
 using System;
 using System.Globalization;
 using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, PS3 = 9, XBOX360 = 10,
-        Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19,
-        WSAPlayerARM = 20, PSP2 = 24, PS4 = 25, XboxOne = 27, WiiU = 30, tvOS = 31, Switch = 32, Lumin = 33, Stadia = 34,
-        GameCoreXboxSeries = 36, GameCoreXboxOne = 37, PS5 = 38,
-    }
 
     public enum SystemLanguage
     {
@@ -36,22 +29,9 @@ namespace UnityEngine
         static string s_created;
 
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isBatchMode => false;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
         public static bool isShowingSplashScreen => false;
-        public static bool isFocused { get; set; } = true;
-        public static bool runInBackground { get; set; }
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static int targetFrameRate { get; set; } = -1;
         public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "UnityGame";
-        public static string companyName { get; set; } = "DefaultCompany";
-        public static string identifier => "com." + companyName + "." + productName;
-        public static string unityVersion => "2019.4.40f1";
-        public static bool genuine => true;
-        public static bool genuineCheckAvailable => false;
 
         public static string persistentDataPath
         {
@@ -82,11 +62,6 @@ namespace UnityEngine
 
         public static string streamingAssetsPath => dataPath + "/StreamingAssets";
 
-        public static string temporaryCachePath
-        {
-            get { string p = Path.Combine(Path.GetTempPath(), "UnityGame"); Directory.CreateDirectory(p); return Slashes(p); }
-        }
-
         public static SystemLanguage systemLanguage
         {
             get
@@ -100,7 +75,6 @@ namespace UnityEngine
         }
 
         public static bool CanStreamedLevelBeLoaded(string levelName) => SceneExists == null || SceneExists(levelName);
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0;
 
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
@@ -111,8 +85,6 @@ namespace UnityEngine
 
         // The exit code last passed to Quit, for the host.
         public static int ExitCode { get; private set; }
-
-        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {

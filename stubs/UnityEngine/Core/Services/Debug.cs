@@ -13,48 +13,15 @@ namespace UnityEngine
         static readonly object s_lock = new object();
         [ThreadStatic] static int s_depth;
 
-        public static bool isDebugBuild => false;
-        public static bool developerConsoleVisible { get; set; }
-
         public static void Log(object message) => Write(LogType.Log, message);
         public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, Format(format, args));
-        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, Format(format, args));
-        public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, Format(format, args));
         public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, Format(format, args));
-        public static void LogAssertion(object message) => Write(LogType.Assert, message);
-        public static void LogAssertion(object message, Object context) => Write(LogType.Assert, message);
-        public static void LogAssertionFormat(string format, params object[] args) => Write(LogType.Assert, Format(format, args));
-        public static void LogAssertionFormat(Object context, string format, params object[] args) => Write(LogType.Assert, Format(format, args));
         public static void LogException(Exception exception) => WriteException(exception);
         public static void LogException(Exception exception, Object context) => WriteException(exception);
-
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, Object context) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
-        public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, message); }
-        public static void Assert(bool condition, string message, Object context) { if (!condition) Write(LogType.Assert, message); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, Format(format, args)); }
-        public static void AssertFormat(bool condition, Object context, string format, params object[] args) { if (!condition) Write(LogType.Assert, Format(format, args)); }
-
-        // Scene-view drawing and the editor pause have no effect in a player.
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
         public static void Break() { }
-        public static void ClearDeveloperConsole() { }
 
         static string Format(string format, object[] args) => args == null || args.Length == 0 ? format : string.Format(format, args);
 

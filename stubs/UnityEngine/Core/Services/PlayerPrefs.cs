@@ -8,7 +8,6 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public sealed class PlayerPrefsException : Exception { public PlayerPrefsException(string error) : base(error) { } }
 
     public static class PlayerPrefs
     {
@@ -16,19 +15,8 @@ namespace UnityEngine
         static readonly Dictionary<string, object> s_values = new Dictionary<string, object>();
         static string s_loadedFrom;
         static bool s_dirty, s_exitHooked;
-
-        public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
-        public static int GetInt(string key) => GetInt(key, 0);
-        public static int GetInt(string key, int defaultValue) => Get(key, defaultValue);
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => Get(key, defaultValue);
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
-
-        public static bool HasKey(string key) { lock (s_lock) { Ensure(); return key != null && s_values.ContainsKey(key); } }
-        public static void DeleteKey(string key) { lock (s_lock) { Ensure(); if (key != null && s_values.Remove(key)) s_dirty = true; } }
         public static void DeleteAll() { lock (s_lock) { Ensure(); s_values.Clear(); s_dirty = true; } }
 
         public static void Save()

@@ -25,8 +25,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
             }
         }
-        public byte[] bytes => (byte[])m_Bytes.Clone();
-        public long dataSize => m_Bytes.Length;
         public override string ToString() => text;
     }
 
@@ -75,40 +73,6 @@ namespace UnityEngine
                 if (!cached.Contains(result)) cached.Add(result);
             }
             return result;
-        }
-
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).OfType<T>().ToArray();
-
-        // Every asset of the type in the folder at path (and below), or the asset at path itself.
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            string key = Normalize(path ?? "");
-            var found = new List<Object>();
-            string dir = Path.Combine(Root, key);
-            if (Directory.Exists(dir))
-            {
-                foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
-                {
-                    if (f.EndsWith(".meta", StringComparison.OrdinalIgnoreCase)) continue;
-                    string rel = Path.GetRelativePath(Root, f).Replace('\\', '/');
-                    int dot = rel.LastIndexOf('.');
-                    if (dot > rel.LastIndexOf('/')) rel = rel.Substring(0, dot);
-                    Object o = Load(rel, systemTypeInstance);
-                    if (o != null && !found.Contains(o)) found.Add(o);
-                }
-            }
-            else
-            {
-                Object o = Load(key, systemTypeInstance);
-                if (o != null) found.Add(o);
-            }
-            return found.ToArray();
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
-            foreach (var list in s_cache.Values) list.RemoveAll(o => ReferenceEquals(o, assetToUnload));
         }
 
         static string Normalize(string path) => path.Replace('\\', '/').Trim('/');

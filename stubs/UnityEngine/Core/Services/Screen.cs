@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's Screen, Resolution, FullScreenMode, ScreenOrientation, SleepTimeout, Cursor and
-// CursorLockMode, written from the game's callers. Size and mode changes take effect at the end of the frame.
+// Stand-in for UnityEngine's Screen, Resolution, FullScreenMode, ScreenOrientation and Cursor,
+// written from the game's callers. Size and mode changes take effect at the end of the frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,10 +8,6 @@ namespace UnityEngine
 {
     public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, Landscape = 3, LandscapeRight = 4, AutoRotation = 5 }
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
-    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
-
-    public sealed class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public struct Resolution
     {
@@ -54,15 +50,12 @@ namespace UnityEngine
             }
         }
         public static Resolution[] resolutions => (Resolution[])s_modes.Clone();
-        public static Rect safeArea => new Rect(0f, 0f, s_width, s_height);
 
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static bool autorotateToPortrait { get; set; } = true;
         public static bool autorotateToPortraitUpsideDown { get; set; } = true;
         public static bool autorotateToLandscapeLeft { get; set; } = true;
         public static bool autorotateToLandscapeRight { get; set; } = true;
-        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static float brightness { get; set; } = 1f;
 
         public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen, 0);
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
@@ -71,21 +64,11 @@ namespace UnityEngine
             FullScreenMode m = fullscreen ? (s_pmode != FullScreenMode.Windowed ? s_pmode : FullScreenMode.FullScreenWindow) : FullScreenMode.Windowed;
             SetResolution(width, height, m, preferredRefreshRate);
         }
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) => SetResolution(width, height, fullscreenMode, 0);
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
         {
             BeginChange();
             s_pw = Math.Max(1, width); s_ph = Math.Max(1, height); s_pmode = fullscreenMode; s_prefRefresh = preferredRefreshRate;
         }
-
-        // Host side: the display (desktop mode and the full-screen modes it offers), the window size, the dpi.
-        public static void HostSetDisplay(Resolution desktop, Resolution[] modes)
-        {
-            s_desktop = desktop;
-            s_modes = (modes ?? DefaultModes(desktop)).OrderBy(r => r.width).ThenBy(r => r.height).ThenBy(r => r.refreshRate).ToArray();
-        }
-        public static void HostSetSize(int width, int height) { s_width = Math.Max(1, width); s_height = Math.Max(1, height); }
-        public static void HostSetDpi(float value) => dpi = value;
 
         // Applies the changes asked for during the frame; Input.HostEndFrame calls it at the end of each frame.
         public static void HostEndFrame()
@@ -124,7 +107,5 @@ namespace UnityEngine
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; } = CursorLockMode.None;
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 }
