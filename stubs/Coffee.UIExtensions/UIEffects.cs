@@ -5,7 +5,6 @@ using UnityEngine.UI;
 
 namespace Coffee.UIExtensions
 {
-
     // Base of the effects: keeps effectFactor, and plays it from 0 to 1 (or back) over duration seconds
     // (scaled or unscaled time), optionally looping; the drawing itself is not done.
     [RequireComponent(typeof(Graphic))]

@@ -24,7 +24,6 @@ namespace DarkTonic.MasterAudio
             public string Group;
             public float Volume;
             public float Time;
-            public int Frame;
             public override string ToString() { return Kind + "(" + Group + ", " + Volume + ") @" + Time; }
         }
 
@@ -60,7 +59,7 @@ namespace DarkTonic.MasterAudio
 
         private static void Record(string kind, string group, float volume)
         {
-            History.Add(new HistoryEntry { Kind = kind, Group = group, Volume = volume, Time = Now, Frame = Time.frameCount });
+            History.Add(new HistoryEntry { Kind = kind, Group = group, Volume = volume, Time = Now });
         }
 
         // Ends the sounds whose time is up and raises their SoundFinished.
@@ -85,7 +84,7 @@ namespace DarkTonic.MasterAudio
             if (!StandInSoundLengths.TryGetValue(sType, out length)) length = StandInSoundLength;
             var v = new SoundGroupVariation(sType, trans, volume, pitch ?? 1f, Now + Mathf.Max(0f, delay) + length);
             _active.Add(v);
-            return new PlaySoundResult { SoundPlayed = true, SoundScheduled = delay > 0f, ActingVariation = v };
+            return new PlaySoundResult { ActingVariation = v };
         }
 
         public static PlaySoundResult PlaySound(string sType, float volume = 1f, float? pitch = null, float delaySoundTime = 0f,
@@ -193,8 +192,6 @@ namespace DarkTonic.MasterAudio
 
     public class PlaySoundResult
     {
-        public bool SoundPlayed;
-        public bool SoundScheduled;
         public SoundGroupVariation ActingVariation;
     }
 

@@ -81,7 +81,8 @@ namespace UnityEngine.PostProcessing
         [Serializable]
         public struct Settings
         {
-            public Color color; public Vector2 center; public float intensity, smoothness, roundness;             public static Settings defaultSettings => new Settings { color = new Color(0, 0, 0, 1), center = new Vector2(0.5f, 0.5f), intensity = 0.45f, smoothness = 0.2f, roundness = 1f };
+            public Color color; public Vector2 center; public float intensity, smoothness, roundness;
+            public static Settings defaultSettings => new Settings { color = new Color(0, 0, 0, 1), center = new Vector2(0.5f, 0.5f), intensity = 0.45f, smoothness = 0.2f, roundness = 1f };
         }
         [SerializeField] Settings m_Settings = Settings.defaultSettings;
         public override void Reset() => m_Settings = Settings.defaultSettings;

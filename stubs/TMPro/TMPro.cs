@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro (TMP_Text, TextMeshProUGUI, TextMeshPro, font/sprite assets, settings, text info), written from the game's callers.
+// Stand-in for TextMesh Pro (TMP_Text, TextMeshProUGUI, TextMeshPro, font assets, settings, text info), written from the game's callers.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +11,6 @@ namespace TMPro
 {
     [Flags]
     public enum FontStyles { Normal = 0x0, Bold = 0x1, Italic = 0x2, Underline = 0x4, LowerCase = 0x8, UpperCase = 0x10, SmallCaps = 0x20, Strikethrough = 0x40, Superscript = 0x80, Subscript = 0x100, Highlight = 0x200 }
-    public enum TMP_TextElementType { Character, Sprite }
     public enum TextAlignmentOptions
     {
         TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264, TopFlush = 272, TopGeoAligned = 288,
@@ -40,55 +39,15 @@ namespace TMPro
 
     public struct TMP_CharacterInfo
     {
-        public char character;
-        public int index;
-        public int stringLength;
-        public TMP_TextElementType elementType;
-        public int lineNumber;
-        public int pageNumber;
-        public int vertexIndex;
-        public bool isVisible;
-        public float pointSize;
-        public float scale;
-        public float xAdvance;
-        public float ascender, baseLine, descender;
-        public Vector3 origin;
-        public Vector3 topLeft, bottomLeft, topRight, bottomRight;
-        public Color32 color;
-        public FontStyles style;
-    }
-
-    public struct TMP_LineInfo
-    {
-        public int characterCount;
-        public int visibleCharacterCount;
-        public int spaceCount;
-        public int firstCharacterIndex;
-        public int lastCharacterIndex;
-        public float length;
-        public float lineHeight;
-        public float ascender, descender;
-        public float width;
+        public Vector3 bottomLeft, topRight;
     }
 
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
-        public int characterCount;
-        public int spriteCount;
-        public int spaceCount;
-        public int wordCount;
-        public int linkCount;
-        public int lineCount;
-        public int pageCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[8];
-        public TMP_LineInfo[] lineInfo = new TMP_LineInfo[2];
-        public TMP_TextInfo() { }
-        public TMP_TextInfo(TMP_Text textComponent) { this.textComponent = textComponent; }
-        public void Clear() { characterCount = spriteCount = spaceCount = wordCount = linkCount = lineCount = 0; pageCount = 1; }
     }
 
-    // Keeps every text setting; the text info (characters with their boxes, lines, words), preferred and
+    // Keeps every text setting; the text info (characters with their boxes), preferred and
     // rendered sizes, overflow and auto-sizing come from a fixed-advance layout of the parsed text.
     [RequireComponent(typeof(RectTransform))]
     public abstract class TMP_Text : MaskableGraphic, ILayoutElement
@@ -110,10 +69,8 @@ namespace TMPro
         [SerializeField] protected bool m_parseCtrlCharacters = true;
         [NonSerialized] protected TMP_TextInfo m_textInfo;
         [NonSerialized] protected bool m_havePropertiesChanged = true;
-        [NonSerialized] private float m_fontSizeUsed = -1f;
         [NonSerialized] private Vector2 m_rendered;
         [NonSerialized] private bool m_overflowing;
-        [NonSerialized] private int m_firstOverflowCharacterIndex = -1;
 
         public virtual string text { get => m_text; set { if (m_text == value) return; m_text = value ?? string.Empty; SetChanged(); } }
         public bool enableAutoSizing { get => m_enableAutoSizing; set { if (m_enableAutoSizing == value) return; m_enableAutoSizing = value; SetChanged(); } }
@@ -176,7 +133,7 @@ namespace TMPro
         public virtual void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false)
         {
             m_havePropertiesChanged = false;
-            m_textInfo ??= new TMP_TextInfo(this);
+            m_textInfo ??= new TMP_TextInfo();
             string parsed = GetParsedText();
             Rect area = RectArea();
             bool wrap = m_enableWordWrapping && area.width > 0f;
@@ -190,7 +147,6 @@ namespace TMPro
                     if (fit.x <= area.width + 0.001f && fit.y <= area.height + 0.001f) break;
                     size = Mathf.Max(m_fontSizeMin, size - 1f);
                 }
-                m_fontSizeUsed = size;
             }
             int a = (int)m_textAlignment;
             float hAlign = (a & 0x4) != 0 ? 1f : (a & 0x2) != 0 ? 0.5f : 0f;
@@ -198,60 +154,23 @@ namespace TMPro
             List<UITextLayout.Glyph> glyphs = UITextLayout.Layout(parsed, size, LineSpacingFactor, area, hAlign, vAlign, wrap, Spacing(size));
 
             TMP_TextInfo info = m_textInfo;
-            info.Clear();
             int count = glyphs.Count;
             if (info.characterInfo == null || info.characterInfo.Length < count + 1)
                 info.characterInfo = new TMP_CharacterInfo[Mathf.NextPowerOfTwo(count + 1)];
             else Array.Clear(info.characterInfo, 0, info.characterInfo.Length);
-            int lines = 0, visible = 0, words = 0;
-            bool inWord = false;
+            int visible = 0;
             float minX = float.MaxValue, maxX = float.MinValue, minY = float.MaxValue, maxY = float.MinValue;
-            Color32 col = color;
             for (int i = 0; i < count; i++)
             {
                 UITextLayout.Glyph g = glyphs[i];
                 bool isVisible = !char.IsWhiteSpace(g.c) && visible < m_maxVisibleCharacters && g.line < m_maxVisibleLines;
                 if (isVisible) visible++;
-                if (char.IsWhiteSpace(g.c)) { info.spaceCount++; inWord = false; }
-                else if (!inWord) { inWord = true; words++; }
-                lines = Mathf.Max(lines, g.line + 1);
-                float descent = size * 0.25f;
-                info.characterInfo[i] = new TMP_CharacterInfo
-                {
-                    character = g.c, index = g.index, stringLength = 1, elementType = TMP_TextElementType.Character, lineNumber = g.line,
-                    pageNumber = 0, vertexIndex = i * 4, isVisible = isVisible, pointSize = size, scale = 1f,
-                    xAdvance = g.xMax + Spacing(size), ascender = g.yMax, descender = g.yMin, baseLine = g.yMin + descent,
-                    origin = new Vector3(g.xMin, g.yMin + descent, 0f),
-                    topLeft = new Vector3(g.xMin, g.yMax, 0f), bottomLeft = new Vector3(g.xMin, g.yMin, 0f),
-                    topRight = new Vector3(g.xMax, g.yMax, 0f), bottomRight = new Vector3(g.xMax, g.yMin, 0f),
-                    color = col, style = m_fontStyle,
-                };
+                info.characterInfo[i] = new TMP_CharacterInfo { bottomLeft = new Vector3(g.xMin, g.yMin, 0f), topRight = new Vector3(g.xMax, g.yMax, 0f) };
                 if (isVisible) { minX = Mathf.Min(minX, g.xMin); maxX = Mathf.Max(maxX, g.xMax); minY = Mathf.Min(minY, g.yMin); maxY = Mathf.Max(maxY, g.yMax); }
-            }
-            info.characterCount = count;
-            info.lineCount = count == 0 ? 0 : lines;
-            info.wordCount = words;
-            info.pageCount = 1;
-            info.lineInfo = new TMP_LineInfo[Mathf.Max(2, info.lineCount + 1)];
-            for (int i = 0; i < count; i++)
-            {
-                ref TMP_LineInfo li = ref info.lineInfo[glyphs[i].line];
-                if (li.characterCount == 0) li.firstCharacterIndex = i;
-                li.characterCount++;
-                li.lastCharacterIndex = i;
-                if (!char.IsWhiteSpace(glyphs[i].c)) li.visibleCharacterCount++; else li.spaceCount++;
-                li.lineHeight = size * UITextLayout.LineHeight;
-                li.ascender = glyphs[i].yMax; li.descender = glyphs[i].yMin;
-                li.width = area.width;
-                li.length = glyphs[i].xMax - glyphs[li.firstCharacterIndex].xMin;
             }
             m_rendered = visible > 0 ? new Vector2(maxX - minX, maxY - minY) : Vector2.zero;
             Vector2 needed = UITextLayout.Measure(parsed, size, LineSpacingFactor, area.width, wrap, Spacing(size));
             m_overflowing = rectTransform != null && (needed.y > area.height + 0.001f || (!wrap && needed.x > area.width + 0.001f)) && parsed.Length > 0;
-            m_firstOverflowCharacterIndex = -1;
-            if (m_overflowing)
-                for (int i = 0; i < count; i++)
-                    if (glyphs[i].yMin < area.yMin - 0.001f || (!wrap && glyphs[i].xMax > area.xMax + 0.001f)) { m_firstOverflowCharacterIndex = glyphs[i].index; break; }
         }
 
         protected override void OnEnable() { base.OnEnable(); m_havePropertiesChanged = true; }

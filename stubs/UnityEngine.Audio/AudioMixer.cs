@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Audio
 {
-
     public class AudioMixer : Object
     {
         public AudioMixer() { }

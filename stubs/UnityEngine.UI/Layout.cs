@@ -25,7 +25,6 @@ namespace UnityEngine.UI
     // Unity's RectTransform edge/size setters, done through anchors, sizeDelta and anchoredPosition.
     internal static class RectTools
     {
-
         // Places a layout child with its top-left anchor: pos from the left (x) or from the top (y).
         public static void SetChildAlongAxis(RectTransform rect, int axis, float pos, float? size, float scaleFactor)
         {

@@ -25,7 +25,6 @@ namespace Photon.Realtime
 
     internal static class PropertyUtil
     {
-
         public static Hashtable Merge(Hashtable target, Hashtable source)
         {
             var changed = new Hashtable();

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-
     public class Object
     {
         static int s_NextId;

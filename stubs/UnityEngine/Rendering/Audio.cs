@@ -4,10 +4,8 @@ using UnityEngine.Audio;
 
 namespace UnityEngine
 {
-
     public sealed class AudioClip : Object
     {
-
         [SerializeField] int m_Samples;
         [SerializeField] int m_Frequency = 44100;
 

@@ -8,7 +8,6 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-
         public float fieldOfView { get; set; } = 60f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;

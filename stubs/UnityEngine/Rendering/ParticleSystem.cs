@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-
     public sealed class ParticleSystem : Component
     {
         // ---------------- value types ----------------

@@ -5,7 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-
     public enum SystemLanguage
     {
         Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7,

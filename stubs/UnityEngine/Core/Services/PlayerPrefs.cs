@@ -8,7 +8,6 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-
     public static class PlayerPrefs
     {
         static readonly object s_lock = new object();
