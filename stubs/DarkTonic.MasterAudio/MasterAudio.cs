@@ -1,6 +1,7 @@
 // Stand-in for Dark Tonic's Master Audio (DarkTonic.MasterAudio.MasterAudio): the static sound API the game calls.
 // Nothing is heard: every call is recorded in MasterAudio.History, a played sound counts as playing for a short time
-// of (unscaled) game time and then finishes and raises SoundFinished; bus and group volumes are kept and read back.
+// of (unscaled) game time and then finishes and raises SoundFinished; group volumes are kept and read back, bus
+// volumes only recorded.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -40,7 +41,7 @@ namespace DarkTonic.MasterAudio
 
         public static MasterAudio Instance { get; private set; }
 
-        private static readonly Dictionary<string, GroupBus> _buses = new Dictionary<string, GroupBus>();
+        private static readonly HashSet<string> _buses = new HashSet<string>();   // bus names, as SetBusVolumeByName gives them
         private static readonly Dictionary<string, float> _groupVolumes = new Dictionary<string, float>();
         private static readonly List<SoundGroupVariation> _active = new List<SoundGroupVariation>();
 
@@ -82,7 +83,7 @@ namespace DarkTonic.MasterAudio
             PackageFrameRunner.Register(Tick);
             float length;
             if (!StandInSoundLengths.TryGetValue(sType, out length)) length = StandInSoundLength;
-            var v = new SoundGroupVariation(sType, trans, volume, pitch ?? 1f, Now + Mathf.Max(0f, delay) + length);
+            var v = new SoundGroupVariation(sType, trans, Now + Mathf.Max(0f, delay) + length);
             _active.Add(v);
             return new PlaySoundResult { ActingVariation = v };
         }
@@ -153,18 +154,10 @@ namespace DarkTonic.MasterAudio
             _groupVolumes[sType ?? ""] = volumeLevel;
         }
 
-        public static GroupBus GrabBusByName(string busName)
-        {
-            GroupBus bus;
-            return _buses.TryGetValue(busName ?? "", out bus) ? bus : null;
-        }
-
         public static void SetBusVolumeByName(string busName, float newVolume)
         {
             Record("SetBusVolumeByName", busName, newVolume);
-            var bus = GrabBusByName(busName);
-            if (bus == null) _buses[busName ?? ""] = bus = new GroupBus { busName = busName };
-            bus.volume = newVolume;
+            _buses.Add(busName ?? "");
         }
 
         public static string BusNameOfGroup(string sType)
@@ -175,7 +168,7 @@ namespace DarkTonic.MasterAudio
             if (cut > 0)
             {
                 string prefix = sType.Substring(0, cut);
-                foreach (var name in _buses.Keys)
+                foreach (var name in _buses)
                     if (string.Equals(name, prefix, StringComparison.OrdinalIgnoreCase)) return name;
             }
             return null;
@@ -193,11 +186,5 @@ namespace DarkTonic.MasterAudio
     public class PlaySoundResult
     {
         public SoundGroupVariation ActingVariation;
-    }
-
-    public class GroupBus
-    {
-        public string busName;
-        public float volume = 1f;
     }
 }

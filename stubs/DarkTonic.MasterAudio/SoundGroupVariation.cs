@@ -12,26 +12,22 @@ namespace DarkTonic.MasterAudio
 
         public string SoundGroupName { get; private set; }
         public Transform ObjectToTriggerFrom { get; private set; }
-        public float VolumePercentage { get; private set; }
-        public float Pitch { get; private set; }
         public bool IsPaused { get; private set; }
         public bool IsFinished { get; private set; }
         internal float EndTime;
         private float _remaining;
 
-        internal SoundGroupVariation(string group, Transform from, float volume, float pitch, float endTime)
+        internal SoundGroupVariation(string group, Transform from, float endTime)
         {
             SoundGroupName = group;
             ObjectToTriggerFrom = from;
-            VolumePercentage = volume;
-            Pitch = pitch;
             EndTime = endTime;
         }
 
         // Like AudioSource.isPlaying: false once finished and while paused.
         public bool IsPlaying => !IsFinished && !IsPaused;
 
-        public void AdjustVolume(float volumePercentage) { VolumePercentage = volumePercentage; }
+        public void AdjustVolume(float volumePercentage) { }
 
         public void Stop(bool stopEndDetection = false, bool skipLinked = false) { Finish(); }
 

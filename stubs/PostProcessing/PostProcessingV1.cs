@@ -18,23 +18,14 @@ namespace UnityEngine.PostProcessing
         [Serializable]
         public struct BloomSettings
         {
-            public float intensity, threshold, softKnee, radius;
-            public bool antiFlicker;
-            public static BloomSettings defaultSettings => new BloomSettings { intensity = 0.5f, threshold = 1.1f, softKnee = 0.5f, radius = 4f, antiFlicker = false };
-        }
-        [Serializable]
-        public struct LensDirtSettings
-        {
-            public Texture texture;
-            public float intensity;
-            public static LensDirtSettings defaultSettings => new LensDirtSettings { texture = null, intensity = 3f };
+            public float intensity, threshold, radius;
+            public static BloomSettings defaultSettings => new BloomSettings { intensity = 0.5f, threshold = 1.1f, radius = 4f };
         }
         [Serializable]
         public struct Settings
         {
             public BloomSettings bloom;
-            public LensDirtSettings lensDirt;
-            public static Settings defaultSettings => new Settings { bloom = BloomSettings.defaultSettings, lensDirt = LensDirtSettings.defaultSettings };
+            public static Settings defaultSettings => new Settings { bloom = BloomSettings.defaultSettings };
         }
         [SerializeField] Settings m_Settings = Settings.defaultSettings;
         public Settings settings { get => m_Settings; set => m_Settings = value; }
@@ -44,14 +35,11 @@ namespace UnityEngine.PostProcessing
     [Serializable]
     public class DepthOfFieldModel : PostProcessingModel
     {
-        public enum KernelSize { Small, Medium, Large, VeryLarge }
         [Serializable]
         public struct Settings
         {
-            public float focusDistance, aperture, focalLength;
-            public bool useCameraFov;
-            public KernelSize kernelSize;
-            public static Settings defaultSettings => new Settings { focusDistance = 10f, aperture = 5.6f, focalLength = 50f, useCameraFov = false, kernelSize = KernelSize.Medium };
+            public float focusDistance;
+            public static Settings defaultSettings => new Settings { focusDistance = 10f };
         }
         [SerializeField] Settings m_Settings = Settings.defaultSettings;
         public Settings settings { get => m_Settings; set => m_Settings = value; }
@@ -61,55 +49,37 @@ namespace UnityEngine.PostProcessing
     [Serializable]
     public class FogModel : PostProcessingModel
     {
-        [Serializable] public struct Settings { public bool excludeSkybox; public static Settings defaultSettings => new Settings { excludeSkybox = true }; }
-        [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public override void Reset() => m_Settings = Settings.defaultSettings;
+        public override void Reset() { }
     }
 
     [Serializable]
     public class AntialiasingModel : PostProcessingModel
     {
-        public enum Method { Fxaa, Taa }
-        [Serializable] public struct Settings { public Method method; public static Settings defaultSettings => new Settings { method = Method.Fxaa }; }
-        [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public override void Reset() => m_Settings = Settings.defaultSettings;
+        public override void Reset() { }
     }
 
     [Serializable]
     public class VignetteModel : PostProcessingModel
     {
-        [Serializable]
-        public struct Settings
-        {
-            public Color color; public Vector2 center; public float intensity, smoothness, roundness;
-            public static Settings defaultSettings => new Settings { color = new Color(0, 0, 0, 1), center = new Vector2(0.5f, 0.5f), intensity = 0.45f, smoothness = 0.2f, roundness = 1f };
-        }
-        [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public override void Reset() => m_Settings = Settings.defaultSettings;
+        public override void Reset() { }
     }
 
     [Serializable]
     public class MotionBlurModel : PostProcessingModel
     {
-        [Serializable] public struct Settings { public float shutterAngle; public int sampleCount; public float frameBlending; public static Settings defaultSettings => new Settings { shutterAngle = 270f, sampleCount = 10, frameBlending = 0f }; }
-        [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public override void Reset() => m_Settings = Settings.defaultSettings;
+        public override void Reset() { }
     }
 
     [Serializable]
     public class ChromaticAberrationModel : PostProcessingModel
     {
-        [Serializable] public struct Settings { public float intensity; public static Settings defaultSettings => new Settings { intensity = 0.1f }; }
-        [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public override void Reset() => m_Settings = Settings.defaultSettings;
+        public override void Reset() { }
     }
 
     [Serializable]
     public class ColorGradingModel : PostProcessingModel
     {
-        [Serializable] public struct Settings { public float saturation, contrast; public static Settings defaultSettings => new Settings { saturation = 1f, contrast = 1f }; }
-        [SerializeField] Settings m_Settings = Settings.defaultSettings;
-        public override void Reset() => m_Settings = Settings.defaultSettings;
+        public override void Reset() { }
     }
 
     public class PostProcessingProfile : ScriptableObject

@@ -7,7 +7,6 @@ namespace UnityEngine.Rendering.PostProcessing
     [Serializable]
     public abstract class ParameterOverride
     {
-        public bool overrideState;
     }
 
     [Serializable]
@@ -15,7 +14,7 @@ namespace UnityEngine.Rendering.PostProcessing
     {
         public T value;
         public ParameterOverride() : this(default(T), false) { }
-        public ParameterOverride(T value, bool overrideState) { this.value = value; this.overrideState = overrideState; }
+        public ParameterOverride(T value, bool overrideState) { this.value = value; }
         public static implicit operator T(ParameterOverride<T> prop) => prop.value;
     }
 
@@ -48,7 +47,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public class PostProcessProfile : ScriptableObject
     {
         public List<PostProcessEffectSettings> settings = new List<PostProcessEffectSettings>();
-        [NonSerialized] public bool isDirty = true;
 
         /// <summary>
         /// The game's profile assets hold the effects it reads; a profile standing in for an absent asset therefore
@@ -66,7 +64,6 @@ namespace UnityEngine.Rendering.PostProcessing
             effect.name = type.Name;
             effect.enabled.value = true;
             settings.Add(effect);
-            isDirty = true;
             return effect;
         }
         public bool HasSettings(Type type) => settings.Exists(s => s != null && s.GetType() == type);

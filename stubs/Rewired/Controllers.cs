@@ -95,13 +95,12 @@ namespace Rewired
 
         internal Controller(ControllerType type, int id, string name, ElementDef[] defs)
         {
-            this.type = type; this.id = id; this.name = name; hardwareName = name; this.defs = defs;
+            this.type = type; this.id = id; this.name = name; this.defs = defs;
             cur = new float[defs.Length]; prev = new float[defs.Length];
         }
 
         public int id { get; internal set; }
         public string name { get; internal set; }
-        public string hardwareName { get; internal set; }
         public ControllerType type { get; }
         public bool enabled { get; set; } = true;
         public bool isConnected { get; internal set; } = true;
@@ -203,7 +202,6 @@ namespace Rewired
         internal Joystick(int id) : base(ControllerType.Joystick, id, "Gamepad " + (id + 1), ElementDefs.Gamepad)
         {
             held = new float[defs.Length];
-            hardwareName = "Generic Gamepad";
         }
 
         public Guid hardwareTypeGuid => ReInput.HostGamepadGuid;

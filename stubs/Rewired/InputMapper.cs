@@ -10,7 +10,6 @@ namespace Rewired
     public sealed class InputMapper
     {
         public enum Status { Idle, Listening }
-        public enum ConflictResponse { Cancel, Replace, Add, Ignore }
 
         public sealed class Context
         {
@@ -33,18 +32,13 @@ namespace Rewired
             public bool allowKeyboardKeysWithModifiers = true;
         }
 
-        public class EventData { public InputMapper inputMapper; public Context context; }
+        public class EventData { }
         public sealed class InputMappedEventData : EventData { public ActionElementMap actionElementMap; }
         public sealed class StoppedEventData : EventData { }
         public sealed class CanceledEventData : EventData { }
         public sealed class TimedOutEventData : EventData { }
-        public sealed class ErrorEventData : EventData { public string message; }
-        public sealed class ConflictFoundEventData : EventData
-        {
-            public ElementAssignment assignment;
-            public IList<ActionElementMap> conflicts;
-            public Action<ConflictResponse> responseCallback;
-        }
+        public sealed class ErrorEventData : EventData { }
+        public sealed class ConflictFoundEventData : EventData { }
 
         public static InputMapper Default { get; } = new InputMapper();
 
@@ -69,7 +63,7 @@ namespace Rewired
                 : ReInput.mapping.GetAction(context.actionId) == null ? "no action " + context.actionId : null;
             if (error != null)
             {
-                ErrorEvent?.Invoke(new ErrorEventData { inputMapper = this, context = context, message = error });
+                ErrorEvent?.Invoke(new ErrorEventData());
                 return false;
             }
             this.context = context;
@@ -87,13 +81,13 @@ namespace Rewired
             status = Status.Idle;
             _awaitingConflictResponse = false;
             ReInput.listening.Remove(this);
-            StoppedEvent?.Invoke(new StoppedEventData { inputMapper = this, context = context });
+            StoppedEvent?.Invoke(new StoppedEventData());
         }
 
         public void Cancel()
         {
             if (status != Status.Listening) return;
-            CanceledEvent?.Invoke(new CanceledEventData { inputMapper = this, context = context });
+            CanceledEvent?.Invoke(new CanceledEventData());
             Stop();
         }
 
@@ -103,7 +97,7 @@ namespace Rewired
             if (status != Status.Listening) return;
             if (options.timeout > 0f && now - _startTime >= options.timeout)
             {
-                TimedOutEvent?.Invoke(new TimedOutEventData { inputMapper = this, context = context });
+                TimedOutEvent?.Invoke(new TimedOutEventData());
                 Stop();
                 return;
             }
@@ -174,42 +168,22 @@ namespace Rewired
                 if (conflicts.Count > 0 && ConflictFoundEvent != null)
                 {
                     _awaitingConflictResponse = true;
-                    ConflictFoundEvent(new ConflictFoundEventData
-                    {
-                        inputMapper = this, context = context, assignment = asg, conflicts = conflicts,
-                        responseCallback = r => OnConflictResponse(r, target, asg, conflicts),
-                    });
+                    ConflictFoundEvent(new ConflictFoundEventData());
                     return;
                 }
             }
             Finish(target, asg);
         }
 
-        void OnConflictResponse(ConflictResponse response, ControllerMap target, ElementAssignment asg, List<ActionElementMap> conflicts)
-        {
-            if (status != Status.Listening || !_awaitingConflictResponse) return;
-            _awaitingConflictResponse = false;
-            switch (response)
-            {
-                case ConflictResponse.Cancel: Cancel(); break;
-                case ConflictResponse.Ignore: break;
-                case ConflictResponse.Replace:
-                    foreach (var m in conflicts) m.controllerMap.DeleteElementMap(m.id);
-                    Finish(target, asg);
-                    break;
-                case ConflictResponse.Add: Finish(target, asg); break;
-            }
-        }
-
         void Finish(ControllerMap target, ElementAssignment asg)
         {
             if (!target.ReplaceOrCreateElementMap(asg, out ActionElementMap aem))
             {
-                ErrorEvent?.Invoke(new ErrorEventData { inputMapper = this, context = context, message = "could not bind element " + asg.elementIdentifierId });
+                ErrorEvent?.Invoke(new ErrorEventData());
                 Stop();
                 return;
             }
-            InputMappedEvent?.Invoke(new InputMappedEventData { inputMapper = this, context = context, actionElementMap = aem });
+            InputMappedEvent?.Invoke(new InputMappedEventData { actionElementMap = aem });
             Stop();
         }
     }

@@ -11,7 +11,6 @@ namespace Rewired
     {
         public int id { get; internal set; }
         public string name { get; internal set; }
-        public string descriptiveName { get; internal set; }
     }
 
     public class InputMapCategory : InputCategory { }
@@ -24,7 +23,6 @@ namespace Rewired
         public InputActionType type { get; internal set; }
         public string positiveDescriptiveName { get; internal set; }
         public string negativeDescriptiveName { get; internal set; }
-        public int categoryId { get; internal set; }
         public override string ToString() => name;
     }
 
@@ -35,7 +33,6 @@ namespace Rewired
         public ControllerElementType elementType { get; internal set; }
         public int elementIdentifierId { get; internal set; }
         public string elementIdentifierName { get; internal set; }
-        public int elementIndex { get; internal set; }
         public AxisRange axisRange { get; internal set; }
         public AxisType axisType { get; internal set; }
         public Pole axisContribution { get; internal set; }
@@ -89,7 +86,7 @@ namespace Rewired
 
     public class ControllerMap
     {
-        static int _nextMapId, _nextElementMapId;
+        static int _nextElementMapId;
         internal static int NewElementMapId() => ++_nextElementMapId;
 
         internal readonly List<ActionElementMap> maps = new List<ActionElementMap>();
@@ -97,7 +94,7 @@ namespace Rewired
 
         internal ControllerMap(ControllerType type, int controllerId, int categoryId, int layoutId)
         {
-            id = ++_nextMapId; controllerType = type; this.controllerId = controllerId;
+            controllerType = type; this.controllerId = controllerId;
             this.categoryId = categoryId; this.layoutId = layoutId;
         }
 
@@ -106,7 +103,6 @@ namespace Rewired
             : type == ControllerType.Mouse ? (ControllerMap)new MouseMap(controllerId, categoryId, layoutId)
             : new JoystickMap(controllerId, categoryId, layoutId);
 
-        public int id { get; }
         public int categoryId { get; }
         public int layoutId { get; }
         public bool enabled { get; set; } = true;
@@ -165,7 +161,6 @@ namespace Rewired
             result.elementType = e.type;
             result.elementIdentifierId = e.id;
             result.elementIdentifierName = e.name;
-            result.elementIndex = index;
             result.keyCode = e.keyCode;
             result.axisContribution = assignment.axisContribution;
             result.modifierKeyFlags = controllerType == ControllerType.Keyboard ? assignment.modifierKeyFlags : ModifierKeyFlags.None;

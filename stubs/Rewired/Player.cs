@@ -17,9 +17,9 @@ namespace Rewired
         float[] _btn, _axis;
         bool[] _inAny, _inEnabled;
 
-        internal Player(int id, string name, string descriptiveName)
+        internal Player(int id, string name)
         {
-            this.id = id; this.name = name; this.descriptiveName = descriptiveName;
+            this.id = id; this.name = name;
             int n = ActionTable.Actions.Length;
             value = new float[n]; prevValue = new float[n]; pressStart = new float[n]; lastDown = new float[n];
             nextRepeat = new float[n]; repeatNow = new bool[n]; doubleNow = new bool[n];
@@ -30,7 +30,6 @@ namespace Rewired
 
         public int id { get; }
         public string name { get; set; }
-        public string descriptiveName { get; set; }
         public bool isPlaying { get; set; } = true;
         public ControllerHelper controllers { get; }
         public override string ToString() => name;

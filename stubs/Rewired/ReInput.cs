@@ -72,8 +72,8 @@ namespace Rewired
             for (int c = 0; c < ActionTable.MapCategories.Length; c++)
             {
                 string n = ActionTable.MapCategories[c];
-                _mapCategories.Add(new InputMapCategory { id = c, name = n, descriptiveName = n });
-                _actionCategories.Add(new InputCategory { id = c, name = n, descriptiveName = n });
+                _mapCategories.Add(new InputMapCategory { id = c, name = n });
+                _actionCategories.Add(new InputCategory { id = c, name = n });
             }
             for (int i = 0; i < ActionTable.Actions.Length; i++)
             {
@@ -81,7 +81,7 @@ namespace Rewired
                 _actions.Add(new InputAction
                 {
                     id = i, name = d.Name, descriptiveName = d.Name, type = d.Type, positiveDescriptiveName = d.Pos ?? "",
-                    negativeDescriptiveName = d.Neg ?? "", categoryId = Array.IndexOf(ActionTable.MapCategories, d.Maps[0]),
+                    negativeDescriptiveName = d.Neg ?? "",
                 });
                 _actionIds[d.Name] = i;
             }
@@ -95,8 +95,8 @@ namespace Rewired
             _feeds = new List<HostFeed>();
             listening = new List<InputMapper>();
             _players = new List<Player>();
-            for (int i = 0; i < PlayerCount; i++) _players.Add(new Player(i, "Player" + i, "Player " + (i + 1)));
-            _system = new Player(SystemPlayerId, "System", "System");
+            for (int i = 0; i < PlayerCount; i++) _players.Add(new Player(i, "Player" + i));
+            _system = new Player(SystemPlayerId, "System");
             foreach (Player p in new[] { _players[0], _system }) p.controllers.hasKeyboard = p.controllers.hasMouse = true;
             _stamp = int.MinValue;
             _dirty = true;

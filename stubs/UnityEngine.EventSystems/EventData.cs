@@ -7,8 +7,7 @@ namespace UnityEngine.EventSystems
 
     public abstract class AbstractEventData
     {
-        protected bool m_Used;
-        public virtual void Reset() { m_Used = false; }
+        public virtual void Reset() { }
     }
 
     public class BaseEventData : AbstractEventData
@@ -24,9 +23,8 @@ namespace UnityEngine.EventSystems
 
     public class AxisEventData : BaseEventData
     {
-        public Vector2 moveVector { get; set; }
         public MoveDirection moveDir { get; set; }
-        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveVector = Vector2.zero; moveDir = MoveDirection.None; }
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveDir = MoveDirection.None; }
     }
 
     public class PointerEventData : BaseEventData
@@ -35,20 +33,18 @@ namespace UnityEngine.EventSystems
 
         private GameObject m_PointerPress;
         public GameObject pointerEnter { get; set; }
-        public GameObject lastPress { get; private set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public Vector2 position { get; set; }
         public Vector2 scrollDelta { get; set; }
-        public bool useDragThreshold { get; set; }
         public InputButton button { get; set; }
         public Camera pressEventCamera => pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null;
         public GameObject pointerPress
         {
             get => m_PointerPress;
-            set { if (m_PointerPress == value) return; lastPress = m_PointerPress; m_PointerPress = value; }
+            set { m_PointerPress = value; }
         }
 
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { useDragThreshold = true; }
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public override string ToString() => "<b>Position</b>: " + position + "\n<b>button</b>: " + button + "\n<b>pointerEnter</b>: " + pointerEnter + "\n<b>pointerPress</b>: " + pointerPress;
     }
 

@@ -164,7 +164,6 @@ namespace UnityEngine.EventSystems
         {
             if (m_AxisEventData == null) m_AxisEventData = new AxisEventData(eventSystem);
             m_AxisEventData.Reset();
-            m_AxisEventData.moveVector = new Vector2(x, y);
             m_AxisEventData.moveDir = DetermineMoveDirection(x, y, moveDeadZone);
             return m_AxisEventData;
         }

@@ -114,7 +114,7 @@ namespace UnityEngine.UI
             normalizedValue = reverseValue ? 1f - v : v;
         }
 
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { }
     }
 
     // value (not clamped, as in Unity; numberOfSteps rounds it), size clamped to [0,1].
@@ -212,7 +212,7 @@ namespace UnityEngine.UI
             float v = Mathf.Clamp01((UIAxis.Get(local - r.position, axis) - UIAxis.Get(r.size, axis) * size * 0.5f) / remaining);
             Set(reverseValue ? 1f - v : v);
         }
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { }
     }
 
     // Content moved inside a viewport: normalized positions from the content and view bounds, clamping or

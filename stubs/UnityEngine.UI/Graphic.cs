@@ -200,10 +200,8 @@ namespace UnityEngine.UI
         [SerializeField] private int m_MinSize = 10;
         [SerializeField] private int m_MaxSize = 40;
         [SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
-        [SerializeField] private bool m_AlignByGeometry;
         [SerializeField] private bool m_RichText = true;
         [SerializeField] private HorizontalWrapMode m_HorizontalOverflow = HorizontalWrapMode.Wrap;
-        [SerializeField] private VerticalWrapMode m_VerticalOverflow = VerticalWrapMode.Truncate;
         [SerializeField] private float m_LineSpacing = 1f;
         [NonSerialized] private TextGenerator m_TextCacheForLayout;
         public TextGenerator cachedTextGeneratorForLayout => m_TextCacheForLayout ??= new TextGenerator();
@@ -234,23 +232,17 @@ namespace UnityEngine.UI
             var s = new TextGenerationSettings
             {
                 generationExtents = extents,
-                font = m_Font,
                 fontSize = m_FontSize,
                 resizeTextMinSize = m_MinSize,
                 resizeTextMaxSize = m_MaxSize,
                 resizeTextForBestFit = m_BestFit,
                 textAnchor = m_Alignment,
-                alignByGeometry = m_AlignByGeometry,
                 scaleFactor = pixelsPerUnit,
                 color = color,
                 pivot = rectTransform != null ? rectTransform.pivot : new Vector2(0.5f, 0.5f),
                 richText = m_RichText,
                 lineSpacing = m_LineSpacing,
-                fontStyle = m_FontStyle,
-                verticalOverflow = m_VerticalOverflow,
                 horizontalOverflow = m_HorizontalOverflow,
-                updateBounds = false,
-                generateOutOfBounds = true,
             };
             return s;
         }

@@ -8,40 +8,31 @@ namespace UnityEngine
     public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
     public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
     public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
-    public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
 
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector3 normal;
-        public Vector4 tangent;
         public Color32 color;
-        public static UIVertex simpleVert = new UIVertex { position = Vector3.zero, normal = Vector3.back, tangent = new Vector4(1f, 0f, 0f, -1f), color = new Color32(255, 255, 255, 255) };
+        public static UIVertex simpleVert = new UIVertex { position = Vector3.zero, color = new Color32(255, 255, 255, 255) };
     }
 
-    public struct UICharInfo { public Vector2 cursorPos; public float charWidth; }
-    public struct UILineInfo { public int startCharIdx; public int height; public float topY; }
+    public struct UICharInfo { }
+    public struct UILineInfo { public int height; }
 
     public struct TextGenerationSettings
     {
-        public Font font;
         public Color color;
         public int fontSize;
         public float lineSpacing;
         public bool richText;
         public float scaleFactor;
-        public FontStyle fontStyle;
         public TextAnchor textAnchor;
-        public bool alignByGeometry;
         public bool resizeTextForBestFit;
         public int resizeTextMinSize;
         public int resizeTextMaxSize;
-        public bool updateBounds;
-        public VerticalWrapMode verticalOverflow;
         public HorizontalWrapMode horizontalOverflow;
         public Vector2 generationExtents;
         public Vector2 pivot;
-        public bool generateOutOfBounds;
     }
 
     // Lays text out with a fixed advance per character, so sizes and character positions follow the text
@@ -52,13 +43,11 @@ namespace UnityEngine
         private readonly List<UIVertex> m_Verts = new List<UIVertex>();
         private readonly List<UICharInfo> m_Chars = new List<UICharInfo>();
         private readonly List<UILineInfo> m_Lines = new List<UILineInfo>();
-        private Rect m_Extents;
 
         public TextGenerator() { }
         public TextGenerator(int initialCapacity) { m_Verts.Capacity = initialCapacity * 4; }
 
         public IList<UIVertex> verts => m_Verts;
-        public int fontSizeUsedForBestFit { get; private set; }
 
         public void Invalidate() { m_Verts.Clear(); m_Chars.Clear(); m_Lines.Clear(); }
 
@@ -88,7 +77,6 @@ namespace UnityEngine
             bool wrap = settings.horizontalOverflow == HorizontalWrapMode.Wrap && size.x > 0f;
             if (settings.resizeTextForBestFit)
                 fontSize = UITextLayout.BestFit(plain, settings.resizeTextMinSize, settings.resizeTextMaxSize, settings.lineSpacing, size, wrap, 0f);
-            fontSizeUsedForBestFit = fontSize;
             Rect rect = new Rect(-settings.pivot.x * size.x, -settings.pivot.y * size.y, size.x, size.y);
             int a = (int)settings.textAnchor;
             float hAlign = (a % 3) * 0.5f, vAlign = 1f - (a / 3) * 0.5f;
@@ -100,9 +88,9 @@ namespace UnityEngine
                 if (g.line != lastLine)
                 {
                     lastLine = g.line;
-                    m_Lines.Add(new UILineInfo { startCharIdx = m_Chars.Count, height = Mathf.RoundToInt((g.yMax - g.yMin) * scale), topY = g.yMax * scale });
+                    m_Lines.Add(new UILineInfo { height = Mathf.RoundToInt((g.yMax - g.yMin) * scale) });
                 }
-                m_Chars.Add(new UICharInfo { cursorPos = new Vector2(g.xMin, g.yMax) * scale, charWidth = (g.xMax - g.xMin) * scale });
+                m_Chars.Add(new UICharInfo());
                 if (char.IsWhiteSpace(g.c)) continue;
                 UIVertex v = UIVertex.simpleVert; v.color = col;
                 v.position = new Vector3(g.xMin, g.yMax, 0f) * scale; m_Verts.Add(v);
@@ -110,8 +98,6 @@ namespace UnityEngine
                 v.position = new Vector3(g.xMax, g.yMin, 0f) * scale; m_Verts.Add(v);
                 v.position = new Vector3(g.xMin, g.yMin, 0f) * scale; m_Verts.Add(v);
             }
-            Vector2 measured = UITextLayout.Measure(plain, fontSize, settings.lineSpacing, size.x, wrap, 0f);
-            m_Extents = new Rect(rect.x * scale, rect.y * scale, measured.x * scale, measured.y * scale);
             return true;
         }
     }

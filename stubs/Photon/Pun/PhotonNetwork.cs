@@ -21,7 +21,6 @@ namespace Photon.Pun
         public static Player LocalPlayer { get; } = new Player("", -1, true);
         public static ClientState NetworkClientState { get; private set; } = ClientState.PeerCreated;
         public static Room CurrentRoom { get; private set; }
-        public static TypedLobby CurrentLobby { get; private set; }
         // Where Instantiate finds a prefab by name before trying Resources.Load<GameObject>.
         public static Func<string, GameObject> PrefabPool;
         // The in-process rooms (what a lobby lists); rooms with nobody left are dropped.
@@ -142,7 +141,6 @@ namespace Photon.Pun
             {
                 bool wasInRoom = CurrentRoom != null;
                 LeaveCurrentRoomData();
-                CurrentLobby = null;
                 NetworkClientState = ClientState.Disconnected;
                 if (wasInRoom) CallMatchmaking(c => c.OnLeftRoom());
                 CallConnection(c => c.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
@@ -168,7 +166,7 @@ namespace Photon.Pun
             if (string.IsNullOrEmpty(roomName)) roomName = Guid.NewGuid().ToString();
             if (_offline)
             {
-                EnterRoom(new Room(roomName, roomOptions, true), true);
+                EnterRoom(new Room(roomName, roomOptions), true);
                 return true;
             }
             NetworkClientState = ClientState.Joining;
@@ -191,7 +189,6 @@ namespace Photon.Pun
         {
             room.Add(LocalPlayer);
             CurrentRoom = room;
-            CurrentLobby = null;
             NetworkClientState = ClientState.Joined;
             if (created) CallMatchmaking(c => c.OnCreatedRoom());
             CallMatchmaking(c => c.OnJoinedRoom());
@@ -232,7 +229,6 @@ namespace Photon.Pun
             {
                 view.OwnerActorNr = LocalPlayer.ActorNumber;
                 view.InstantiationData = data;
-                view.IsRuntimeInstantiated = true;
                 view.ViewID = AllocateViewID(LocalPlayer.ActorNumber);
             }
             go.SetActive(true);

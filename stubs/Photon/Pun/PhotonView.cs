@@ -16,7 +16,6 @@ namespace Photon.Pun
         [SerializeField] private int viewIdField;
         public int OwnerActorNr;
         public object[] InstantiationData { get; set; }
-        public bool IsRuntimeInstantiated { get; internal set; }
 
         public int ViewID
         {
@@ -77,7 +76,7 @@ namespace Photon.Pun
         private void Deliver(string methodName, object[] parameters)
         {
             object[] args = parameters ?? new object[0];
-            var info = new PhotonMessageInfo(PhotonNetwork.LocalPlayer, (int)(Time.unscaledTime * 1000f), this);
+            var info = new PhotonMessageInfo(PhotonNetwork.LocalPlayer, (int)(Time.unscaledTime * 1000f));
             bool found = false;
             foreach (var mb in GetComponents<MonoBehaviour>())
             {
@@ -135,13 +134,11 @@ namespace Photon.Pun
     {
         private readonly int timeInt;
         public readonly Player Sender;
-        public readonly PhotonView photonView;
 
-        public PhotonMessageInfo(Player player, int timestamp, PhotonView view)
+        public PhotonMessageInfo(Player player, int timestamp)
         {
             Sender = player;
             timeInt = timestamp;
-            photonView = view;
         }
 
         public double SentServerTime => (uint)timeInt / 1000.0;

@@ -11,7 +11,6 @@ namespace Photon.Realtime
         public int ActorNumber { get; internal set; }
         public bool IsLocal { get; private set; }
         public string NickName { get; set; }
-        internal Room RoomReference;
 
         public Player(string nickName, int actorNumber, bool isLocal)
         {
@@ -56,19 +55,15 @@ namespace Photon.Realtime
     public class Room : RoomInfo
     {
         public Dictionary<int, Player> Players { get; } = new Dictionary<int, Player>();
-        public bool IsOffline { get; internal set; }
-        public string[] PropertiesListedInLobby { get; internal set; }
         internal int LastActorNumber;
 
-        public Room(string roomName, RoomOptions options, bool isOffline = false)
+        public Room(string roomName, RoomOptions options)
         {
             name = roomName;
-            IsOffline = isOffline;
             if (options == null) options = new RoomOptions();
             maxPlayers = options.MaxPlayers;
             isOpen = options.IsOpen;
             isVisible = options.IsVisible;
-            PropertiesListedInLobby = options.CustomRoomPropertiesForLobby;
             if (options.CustomRoomProperties != null) PropertyUtil.Merge(customProperties, options.CustomRoomProperties);
         }
 
@@ -86,7 +81,6 @@ namespace Photon.Realtime
         internal void Add(Player p)
         {
             p.ActorNumber = ++LastActorNumber;
-            p.RoomReference = this;
             Players[p.ActorNumber] = p;
             if (masterClientId == 0 || !Players.ContainsKey(masterClientId)) masterClientId = p.ActorNumber;
         }
@@ -95,7 +89,6 @@ namespace Photon.Realtime
         internal Player Remove(Player p)
         {
             if (!Players.Remove(p.ActorNumber)) return null;
-            p.RoomReference = null;
             if (p.ActorNumber != masterClientId) return null;
             masterClientId = 0;
             foreach (var other in Players.Values)
@@ -110,7 +103,6 @@ namespace Photon.Realtime
         public bool IsVisible = true;
         public bool IsOpen = true;
         public Hashtable CustomRoomProperties;
-        public string[] CustomRoomPropertiesForLobby = new string[0];
     }
 
     public enum LobbyType : byte { Default = 0, SqlLobby = 2, AsyncRandomLobby = 3 }

@@ -233,7 +233,6 @@ namespace UnityEngine
             go.m_Components[go.m_Components.IndexOf(old)] = rt;
             go.m_Transform = rt;
             rt.localPosition = old.m_LocalPosition;
-            rt.hasChanged = false;
             old.m_Destroyed = true;
             return rt;
         }
@@ -259,7 +258,6 @@ namespace UnityEngine
                 var pl = p != null ? p.lossyScale : Vector3.one;
                 t.m_LocalScale = new Vector3(Div(ls.x, pl.x), Div(ls.y, pl.y), Div(ls.z, pl.z));
             }
-            t.hasChanged = true;
             UpdateHierarchy(t.m_GameObject);
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;

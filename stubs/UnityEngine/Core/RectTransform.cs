@@ -36,7 +36,7 @@ namespace UnityEngine
                 var r = AnchorReference();
                 return new Vector3(r.x + m_AnchoredPosition.x, r.y + m_AnchoredPosition.y, m_LocalPosition.z);
             }
-            set { var r = AnchorReference(); m_AnchoredPosition = new Vector2(value.x - r.x, value.y - r.y); m_LocalPosition = value; hasChanged = true; }
+            set { var r = AnchorReference(); m_AnchoredPosition = new Vector2(value.x - r.x, value.y - r.y); m_LocalPosition = value; }
         }
 
         public Rect rect
@@ -49,11 +49,11 @@ namespace UnityEngine
                 return new Rect(-m_Pivot.x * w, -m_Pivot.y * h, w, h);
             }
         }
-        public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; hasChanged = true; } }
-        public Vector2 anchorMax { get => m_AnchorMax; set { m_AnchorMax = value; hasChanged = true; } }
-        public Vector2 anchoredPosition { get => IsRootCanvas() ? (Vector2)localPosition : m_AnchoredPosition; set { m_AnchoredPosition = value; hasChanged = true; } }
-        public Vector2 sizeDelta { get => IsRootCanvas() ? new Vector2(Screen.width, Screen.height) : m_SizeDelta; set { m_SizeDelta = value; hasChanged = true; } }
-        public Vector2 pivot { get => m_Pivot; set { m_Pivot = value; hasChanged = true; } }
+        public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; } }
+        public Vector2 anchorMax { get => m_AnchorMax; set { m_AnchorMax = value; } }
+        public Vector2 anchoredPosition { get => IsRootCanvas() ? (Vector2)localPosition : m_AnchoredPosition; set { m_AnchoredPosition = value; } }
+        public Vector2 sizeDelta { get => IsRootCanvas() ? new Vector2(Screen.width, Screen.height) : m_SizeDelta; set { m_SizeDelta = value; } }
+        public Vector2 pivot { get => m_Pivot; set { m_Pivot = value; } }
 
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
@@ -76,7 +76,6 @@ namespace UnityEngine
             var ps = ParentRect();
             if (axis == Axis.Horizontal) m_SizeDelta.x = size - ps.width * (m_AnchorMax.x - m_AnchorMin.x);
             else m_SizeDelta.y = size - ps.height * (m_AnchorMax.y - m_AnchorMin.y);
-            hasChanged = true;
         }
 
         internal override void CopyLayoutFrom(Transform src)

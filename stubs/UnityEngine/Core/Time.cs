@@ -20,13 +20,12 @@ namespace UnityEngine
         public static float maximumDeltaTime { get; set; } = 0.33333334f;
         public static float realtimeSinceStartup => (float)s_Realtime;
         public static int frameCount => s_FrameCount;
-        public static int captureFramerate { get; set; }
 
         internal static void Reset()
         {
             s_Time = s_UnscaledTime = s_FixedTime = s_FixedUnscaledTime = s_Realtime = s_LevelLoadTime = 0; s_Delta = s_UnscaledDelta = 0f;
             s_Smooth = 1f / 60f; s_FrameCount = 0; s_InFixed = false; s_TimeScale = 1f; s_FixedDelta = 0.02f;
-            maximumDeltaTime = 0.33333334f; captureFramerate = 0;
+            maximumDeltaTime = 0.33333334f;
         }
     }
 }

@@ -32,7 +32,6 @@ namespace UnityEngine
         public float inWeight;
         public float outWeight;
         public WeightedMode weightedMode;
-        public int tangentMode;
 
         const float kDefaultWeight = 1f / 3f;
 
@@ -48,7 +47,6 @@ namespace UnityEngine
             this.inWeight = inWeight;
             this.outWeight = outWeight;
             weightedMode = WeightedMode.Both;
-            tangentMode = 0;
         }
     }
 

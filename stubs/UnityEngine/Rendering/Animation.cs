@@ -43,9 +43,7 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal int m_Name, m_Path, m_FullPath, m_Tag;
-        internal float m_NormalizedTime, m_Length, m_Speed, m_SpeedMultiplier;
-        internal bool m_Loop;
+        internal float m_Length;
         public float length => m_Length;
     }
 
@@ -166,11 +164,6 @@ namespace UnityEngine
             if (clip != null) return clip.length;
             return StateLengths.TryGetValue(state ?? "", out var l) ? l : DefaultStateLength;
         }
-        bool LoopOf(string state)
-        {
-            var clip = runtimeAnimatorController != null ? runtimeAnimatorController.FindClip(state) : null;
-            return clip != null && clip.isLooping;
-        }
 
         // ---- hashing (Unity hashes names with CRC-32) ----
         static uint[] s_crc;
@@ -216,14 +209,7 @@ namespace UnityEngine
         {
             Sync();
             var s = St;
-            float len = LengthOf(s.StateName);
-            int h = StringToHash(s.StateName);
-            return new AnimatorStateInfo
-            {
-                m_Name = h, m_Path = StringToHash("Base Layer." + s.StateName), m_FullPath = StringToHash("Base Layer." + s.StateName),
-                m_Length = len, m_NormalizedTime = len > 0f ? s.StateTime / len : 0f, m_Speed = 1f, m_SpeedMultiplier = 1f,
-                m_Loop = LoopOf(s.StateName), m_Tag = 0,
-            };
+            return new AnimatorStateInfo { m_Length = LengthOf(s.StateName) };
         }
     }
 }

@@ -14,8 +14,7 @@ namespace UnityEngine
         public virtual int height { get => m_Height; set => m_Height = value; }
         public TextureWrapMode wrapModeU { get; set; }
         public TextureWrapMode wrapModeV { get; set; }
-        public TextureWrapMode wrapModeW { get; set; }
-        public TextureWrapMode wrapMode { get => wrapModeU; set { wrapModeU = wrapModeV = wrapModeW = value; } }
+        public TextureWrapMode wrapMode { get => wrapModeU; set { wrapModeU = wrapModeV = value; } }
         public uint updateCount { get; protected set; }
     }
 
@@ -23,8 +22,6 @@ namespace UnityEngine
     {
         Color[] _pixels; // null until written: reads give clear black
         public TextureFormat format { get; private set; }
-        int _mipCount = 1;
-        bool _readable = true;
 
         /// <summary>A texture asset read from a data file (Resources): a small blank image.</summary>
         public Texture2D() : this(4, 4) { }
@@ -33,7 +30,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             m_Width = Math.Max(0, width); m_Height = Math.Max(0, height); format = textureFormat;
-            _mipCount = mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(width, height)), 2)) : 1;
             wrapMode = TextureWrapMode.Repeat;
         }
 
@@ -95,7 +91,7 @@ namespace UnityEngine
         }
 
         public void Apply() => Apply(true, false);
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { updateCount++; if (makeNoLongerReadable) _readable = false; }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { updateCount++; }
 
         /// <summary>Copies from the active RenderTexture (which holds only its clear colour, since nothing is drawn).</summary>
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
@@ -111,21 +107,17 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         static RenderTexture s_active;
-        bool _created;
         internal Color ClearColor = new Color(0, 0, 0, 0);
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
         {
-            m_Width = width; m_Height = height; this.depth = depth; this.format = format; sRGB = readWrite != RenderTextureReadWrite.Linear;
+            m_Width = width; m_Height = height;
             wrapMode = TextureWrapMode.Clamp;
         }
 
         public static RenderTexture active { get => s_active; set => s_active = value; }
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-        public bool sRGB { get; private set; }
         public bool enableRandomWrite { get; set; }
 
-        public bool Create() { _created = true; return true; }
+        public bool Create() { return true; }
 
         internal Color ReadPixel(int x, int y) => ClearColor;
     }

@@ -75,15 +75,7 @@ namespace UnityEngine
 
         public static bool CanStreamedLevelBeLoaded(string levelName) => SceneExists == null || SceneExists(levelName);
 
-        public static void Quit() => Quit(0);
-        public static void Quit(int exitCode)
-        {
-            ExitCode = exitCode;
-            Engine.RequestQuit();
-        }
-
-        // The exit code last passed to Quit, for the host.
-        public static int ExitCode { get; private set; }
+        public static void Quit() => Engine.RequestQuit();
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {

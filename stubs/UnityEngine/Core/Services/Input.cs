@@ -13,7 +13,6 @@ namespace UnityEngine
     public struct Touch
     {
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
         public TouchType type { get; set; }
         public float radius { get; set; }
@@ -69,7 +68,7 @@ namespace UnityEngine
             {
                 Touch t = s_touches[i];
                 if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) { s_touches.RemoveAt(i); continue; }
-                t.phase = TouchPhase.Stationary; t.deltaPosition = Vector2.zero;
+                t.phase = TouchPhase.Stationary;
                 s_touches[i] = t;
             }
             Screen.HostEndFrame();
