@@ -48,7 +48,7 @@ namespace TMPro
     }
 
     // Keeps every text setting; the text info (characters with their boxes), preferred and
-    // rendered sizes, overflow and auto-sizing come from a fixed-advance layout of the parsed text.
+    // rendered sizes and auto-sizing come from a fixed-advance layout of the parsed text.
     [RequireComponent(typeof(RectTransform))]
     public abstract class TMP_Text : MaskableGraphic, ILayoutElement
     {
@@ -70,7 +70,6 @@ namespace TMPro
         [NonSerialized] protected TMP_TextInfo m_textInfo;
         [NonSerialized] protected bool m_havePropertiesChanged = true;
         [NonSerialized] private Vector2 m_rendered;
-        [NonSerialized] private bool m_overflowing;
 
         public virtual string text { get => m_text; set { if (m_text == value) return; m_text = value ?? string.Empty; SetChanged(); } }
         public bool enableAutoSizing { get => m_enableAutoSizing; set { if (m_enableAutoSizing == value) return; m_enableAutoSizing = value; SetChanged(); } }
@@ -169,8 +168,6 @@ namespace TMPro
                 if (isVisible) { minX = Mathf.Min(minX, g.xMin); maxX = Mathf.Max(maxX, g.xMax); minY = Mathf.Min(minY, g.yMin); maxY = Mathf.Max(maxY, g.yMax); }
             }
             m_rendered = visible > 0 ? new Vector2(maxX - minX, maxY - minY) : Vector2.zero;
-            Vector2 needed = UITextLayout.Measure(parsed, size, LineSpacingFactor, area.width, wrap, Spacing(size));
-            m_overflowing = rectTransform != null && (needed.y > area.height + 0.001f || (!wrap && needed.x > area.width + 0.001f)) && parsed.Length > 0;
         }
 
         protected override void OnEnable() { base.OnEnable(); m_havePropertiesChanged = true; }

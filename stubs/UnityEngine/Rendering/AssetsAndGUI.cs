@@ -42,13 +42,12 @@ namespace UnityEngine
     /// <summary>The obsolete WWW: there is no network or bundle cache here, so every request ends at once with an error.</summary>
     public class WWW : CustomYieldInstruction, IDisposable
     {
-        public WWW(string url) { this.url = url; error = "WWW is not available: no network access for '" + url + "'"; }
+        public WWW(string url) { error = "WWW is not available: no network access for '" + url + "'"; }
 
         public static WWW LoadFromCacheOrDownload(string url, int version) => LoadFromCacheOrDownload(url, version, 0u);
         public static WWW LoadFromCacheOrDownload(string url, int version, uint crc)
             => new WWW(url) { error = "Cannot load AssetBundle '" + url + "' (version " + version + "): asset bundles are not available" };
 
-        public string url { get; }
         public string error { get; private set; }
         public bool isDone => true;
         public string text => "";

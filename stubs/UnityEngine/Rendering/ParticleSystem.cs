@@ -36,26 +36,10 @@ namespace UnityEngine
         public struct MinMaxGradient
         {
             public ParticleSystemGradientMode mode { get; set; }
-            public Color colorMin { get; set; }
             public Color colorMax { get; set; }
             public Color color { get => colorMax; set => colorMax = value; }
-            public Gradient gradientMin { get; set; }
-            public Gradient gradientMax { get; set; }
 
             public MinMaxGradient(Color color) : this() { mode = ParticleSystemGradientMode.Color; colorMax = color; }
-            public Color Evaluate(float time, float lerpFactor)
-            {
-                switch (mode)
-                {
-                    case ParticleSystemGradientMode.Color: return colorMax;
-                    case ParticleSystemGradientMode.TwoColors: return Color.Lerp(colorMin, colorMax, lerpFactor);
-                    case ParticleSystemGradientMode.Gradient:
-                    case ParticleSystemGradientMode.RandomColor: return gradientMax != null ? gradientMax.Evaluate(time) : new Color(1, 1, 1, 1);
-                    default:
-                        Color a = gradientMin != null ? gradientMin.Evaluate(time) : new Color(1, 1, 1, 1), b = gradientMax != null ? gradientMax.Evaluate(time) : new Color(1, 1, 1, 1);
-                        return Color.Lerp(a, b, lerpFactor);
-                }
-            }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
 
@@ -70,37 +54,21 @@ namespace UnityEngine
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
             public float remainingLifetime { get; set; }
-            public float startLifetime { get; set; }
-            public Color32 startColor { get; set; }
-            public float startSize { get; set; }
-            public Vector3 startSize3D { get; set; }
-            public float rotation { get; set; }
-            public Vector3 rotation3D { get; set; }
-            public float angularVelocity { get; set; }
-            public Vector3 angularVelocity3D { get; set; }
-            public uint randomSeed { get; set; }
         }
 
-        /// <summary>Each value that is set here overrides the system's own start value for the emitted particles.</summary>
+        /// <summary>A position, velocity or lifetime set here overrides the system's own start value for the emitted particles.</summary>
         public struct EmitParams
         {
-            internal bool hasPosition, hasVelocity, hasLifetime, hasColor, hasSize, hasSize3D, hasRotation, hasRotation3D, hasAngular, hasAngular3D, hasSeed;
-            Vector3 m_Position, m_Velocity, m_Size3D, m_Rotation3D, m_Angular3D;
-            float m_Lifetime, m_Size, m_Rotation, m_Angular;
-            Color32 m_Color;
-            uint m_Seed;
+            internal bool hasPosition, hasVelocity, hasLifetime;
+            Vector3 m_Position, m_Velocity;
+            float m_Lifetime;
             public Vector3 position { get => m_Position; set { m_Position = value; hasPosition = true; } }
             public bool applyShapeToPosition { get; set; }
             public Vector3 velocity { get => m_Velocity; set { m_Velocity = value; hasVelocity = true; } }
             public float startLifetime { get => m_Lifetime; set { m_Lifetime = value; hasLifetime = true; } }
-            public float startSize { get => m_Size; set { m_Size = value; hasSize = true; } }
-            public Vector3 startSize3D { get => m_Size3D; set { m_Size3D = value; hasSize3D = true; } }
-            public float rotation { get => m_Rotation; set { m_Rotation = value; hasRotation = true; } }
-            public Vector3 rotation3D { get => m_Rotation3D; set { m_Rotation3D = value; hasRotation3D = true; } }
-            public float angularVelocity { get => m_Angular; set { m_Angular = value; hasAngular = true; } }
-            public Vector3 angularVelocity3D { get => m_Angular3D; set { m_Angular3D = value; hasAngular3D = true; } }
-            public Color32 startColor { get => m_Color; set { m_Color = value; hasColor = true; } }
-            public uint randomSeed { get => m_Seed; set { m_Seed = value; hasSeed = true; } }
+            public float startSize { get; set; }
+            public Vector3 rotation3D { get; set; }
+            public Color32 startColor { get; set; }
         }
 
         // ---------------- settings (copied per system when an Instantiate clone first touches them) ----------------
@@ -117,7 +85,6 @@ namespace UnityEngine
             public MinMaxCurve startLifetime = 5f;
             public MinMaxCurve startSpeed = 5f;
             public MinMaxCurve startSize = 1f;
-            public MinMaxCurve startRotation = 0f;
             public MinMaxGradient startColor = new Color(1, 1, 1, 1);
             public float simulationSpeed = 1f;
             public bool useUnscaledTime;
@@ -251,30 +218,18 @@ namespace UnityEngine
             {
                 float life = s.startLifetime.Evaluate(norm, Rnd());
                 var dir = transform != null && s.simulationSpace == ParticleSystemSimulationSpace.World ? transform.forward : new Vector3(0, 0, 1);
-                var c = s.startColor.Evaluate(norm, Rnd());
                 var p = new Particle
                 {
                     position = EmitOrigin,
                     velocity = dir * s.startSpeed.Evaluate(norm, Rnd()),
-                    startLifetime = life, remainingLifetime = life,
-                    startSize = s.startSize.Evaluate(norm, Rnd()),
-                    startColor = new Color32((byte)Math.Round(Math.Clamp(c.r, 0f, 1f) * 255f), (byte)Math.Round(Math.Clamp(c.g, 0f, 1f) * 255f), (byte)Math.Round(Math.Clamp(c.b, 0f, 1f) * 255f), (byte)Math.Round(Math.Clamp(c.a, 0f, 1f) * 255f)),
-                    rotation = s.startRotation.Evaluate(norm, Rnd()),
+                    remainingLifetime = life,
                 };
                 if (ep.HasValue)
                 {
                     var e = ep.Value;
                     if (e.hasPosition) p.position = e.position;
                     if (e.hasVelocity) p.velocity = e.velocity;
-                    if (e.hasLifetime) { p.startLifetime = e.startLifetime; p.remainingLifetime = e.startLifetime; }
-                    if (e.hasSize) p.startSize = e.startSize;
-                    if (e.hasSize3D) p.startSize3D = e.startSize3D;
-                    if (e.hasColor) p.startColor = e.startColor;
-                    if (e.hasRotation) p.rotation = e.rotation;
-                    if (e.hasRotation3D) p.rotation3D = e.rotation3D;
-                    if (e.hasAngular) p.angularVelocity = e.angularVelocity;
-                    if (e.hasAngular3D) p.angularVelocity3D = e.angularVelocity3D;
-                    if (e.hasSeed) p.randomSeed = e.randomSeed;
+                    if (e.hasLifetime) p.remainingLifetime = e.startLifetime;
                 }
                 if (p.remainingLifetime > 0f) r.Particles.Add(p);
             }
