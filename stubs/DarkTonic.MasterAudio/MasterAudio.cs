@@ -1,6 +1,7 @@
 // Stand-in for Dark Tonic's Master Audio (DarkTonic.MasterAudio.MasterAudio): the static sound API the game calls.
 // Nothing is heard: every call is recorded in MasterAudio.History, a played sound counts as playing for a short time
-// of (unscaled) game time and then finishes and raises SoundFinished; bus and group volumes are kept and read back.
+// of (unscaled) game time and then finishes and raises SoundFinished; group volumes are kept and read back, bus
+// volumes only recorded.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -24,7 +25,6 @@ namespace DarkTonic.MasterAudio
             public string Group;
             public float Volume;
             public float Time;
-            public int Frame;
             public override string ToString() { return Kind + "(" + Group + ", " + Volume + ") @" + Time; }
         }
 
@@ -41,7 +41,7 @@ namespace DarkTonic.MasterAudio
 
         public static MasterAudio Instance { get; private set; }
 
-        private static readonly Dictionary<string, GroupBus> _buses = new Dictionary<string, GroupBus>();
+        private static readonly HashSet<string> _buses = new HashSet<string>();   // bus names, as SetBusVolumeByName gives them
         private static readonly Dictionary<string, float> _groupVolumes = new Dictionary<string, float>();
         private static readonly List<SoundGroupVariation> _active = new List<SoundGroupVariation>();
 
@@ -60,7 +60,7 @@ namespace DarkTonic.MasterAudio
 
         private static void Record(string kind, string group, float volume)
         {
-            History.Add(new HistoryEntry { Kind = kind, Group = group, Volume = volume, Time = Now, Frame = Time.frameCount });
+            History.Add(new HistoryEntry { Kind = kind, Group = group, Volume = volume, Time = Now });
         }
 
         // Ends the sounds whose time is up and raises their SoundFinished.
@@ -83,9 +83,9 @@ namespace DarkTonic.MasterAudio
             PackageFrameRunner.Register(Tick);
             float length;
             if (!StandInSoundLengths.TryGetValue(sType, out length)) length = StandInSoundLength;
-            var v = new SoundGroupVariation(sType, trans, volume, pitch ?? 1f, Now + Mathf.Max(0f, delay) + length);
+            var v = new SoundGroupVariation(sType, trans, Now + Mathf.Max(0f, delay) + length);
             _active.Add(v);
-            return new PlaySoundResult { SoundPlayed = true, SoundScheduled = delay > 0f, ActingVariation = v };
+            return new PlaySoundResult { ActingVariation = v };
         }
 
         public static PlaySoundResult PlaySound(string sType, float volume = 1f, float? pitch = null, float delaySoundTime = 0f,
@@ -142,11 +142,6 @@ namespace DarkTonic.MasterAudio
             foreach (var v in OfGroup(sType)) v.Unpause();
         }
 
-        public static bool IsSoundGroupPlaying(string sType)
-        {
-            return _active.Exists(v => v.SoundGroupName == sType && v.IsPlaying);
-        }
-
         public static float GetGroupVolume(string sType)
         {
             float vol;
@@ -159,18 +154,10 @@ namespace DarkTonic.MasterAudio
             _groupVolumes[sType ?? ""] = volumeLevel;
         }
 
-        public static GroupBus GrabBusByName(string busName)
-        {
-            GroupBus bus;
-            return _buses.TryGetValue(busName ?? "", out bus) ? bus : null;
-        }
-
         public static void SetBusVolumeByName(string busName, float newVolume)
         {
             Record("SetBusVolumeByName", busName, newVolume);
-            var bus = GrabBusByName(busName);
-            if (bus == null) _buses[busName ?? ""] = bus = new GroupBus { busName = busName };
-            bus.volume = newVolume;
+            _buses.Add(busName ?? "");
         }
 
         public static string BusNameOfGroup(string sType)
@@ -181,7 +168,7 @@ namespace DarkTonic.MasterAudio
             if (cut > 0)
             {
                 string prefix = sType.Substring(0, cut);
-                foreach (var name in _buses.Keys)
+                foreach (var name in _buses)
                     if (string.Equals(name, prefix, StringComparison.OrdinalIgnoreCase)) return name;
             }
             return null;
@@ -198,14 +185,6 @@ namespace DarkTonic.MasterAudio
 
     public class PlaySoundResult
     {
-        public bool SoundPlayed;
-        public bool SoundScheduled;
         public SoundGroupVariation ActingVariation;
-    }
-
-    public class GroupBus
-    {
-        public string busName;
-        public float volume = 1f;
     }
 }

@@ -95,19 +95,15 @@ namespace Rewired
 
         internal Controller(ControllerType type, int id, string name, ElementDef[] defs)
         {
-            this.type = type; this.id = id; this.name = name; hardwareName = name; this.defs = defs;
+            this.type = type; this.id = id; this.name = name; this.defs = defs;
             cur = new float[defs.Length]; prev = new float[defs.Length];
         }
 
         public int id { get; internal set; }
         public string name { get; internal set; }
-        public string hardwareName { get; internal set; }
         public ControllerType type { get; }
         public bool enabled { get; set; } = true;
         public bool isConnected { get; internal set; } = true;
-        public string identifier => type + ":" + id;
-        public int buttonCount => defs.Count(e => e.type == ControllerElementType.Button);
-        public int axisCount => defs.Count(e => e.type == ControllerElementType.Axis);
 
         internal abstract float Read(int index);
 
@@ -140,13 +136,7 @@ namespace Rewired
                 if (defs[i].type == ControllerElementType.Button && test(i)) return true;
             return false;
         }
-
-        public bool GetAnyButton() => AnyButton(i => cur[i] > 0.5f);
         public bool GetAnyButtonDown() => AnyButton(ButtonDownAt);
-        public bool GetAnyButtonUp() => AnyButton(i => cur[i] <= 0.5f && prev[i] > 0.5f);
-
-        public bool GetButtonById(int elementIdentifierId) { ReInput.EnsureUpdated(); return ValueById(elementIdentifierId) > 0.5f; }
-        public float GetAxisById(int elementIdentifierId) { ReInput.EnsureUpdated(); return ValueById(elementIdentifierId); }
 
         public override string ToString() => name;
     }
@@ -155,14 +145,6 @@ namespace Rewired
     {
         internal Keyboard() : base(ControllerType.Keyboard, 0, "Keyboard", ElementDefs.Keyboard) { }
         internal override float Read(int index) => Input.GetKey(defs[index].keyCode) ? 1f : 0f;
-
-        public bool GetKey(KeyCode key) { ReInput.EnsureUpdated(); return ValueById((int)key) > 0.5f; }
-        public bool GetKeyDown(KeyCode key)
-        {
-            ReInput.EnsureUpdated();
-            int i = ElementDefs.IndexOf(defs, (int)key);
-            return i >= 0 && ButtonDownAt(i);
-        }
 
         internal ModifierKeyFlags HeldModifiers()
         {
@@ -190,8 +172,6 @@ namespace Rewired
         bool _hasLastPos;
 
         internal Mouse() : base(ControllerType.Mouse, 0, "Mouse", ElementDefs.Mouse) { }
-
-        public Vector2 screenPosition { get { var p = Input.mousePosition; return new Vector2(p.x, p.y); } }
 
         internal override float Read(int index)
         {
@@ -222,7 +202,6 @@ namespace Rewired
         internal Joystick(int id) : base(ControllerType.Joystick, id, "Gamepad " + (id + 1), ElementDefs.Gamepad)
         {
             held = new float[defs.Length];
-            hardwareName = "Generic Gamepad";
         }
 
         public Guid hardwareTypeGuid => ReInput.HostGamepadGuid;

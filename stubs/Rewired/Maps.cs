@@ -11,8 +11,6 @@ namespace Rewired
     {
         public int id { get; internal set; }
         public string name { get; internal set; }
-        public string descriptiveName { get; internal set; }
-        public bool userAssignable { get; internal set; } = true;
     }
 
     public class InputMapCategory : InputCategory { }
@@ -25,8 +23,6 @@ namespace Rewired
         public InputActionType type { get; internal set; }
         public string positiveDescriptiveName { get; internal set; }
         public string negativeDescriptiveName { get; internal set; }
-        public int categoryId { get; internal set; }
-        public bool userAssignable { get; internal set; } = true;
         public override string ToString() => name;
     }
 
@@ -37,7 +33,6 @@ namespace Rewired
         public ControllerElementType elementType { get; internal set; }
         public int elementIdentifierId { get; internal set; }
         public string elementIdentifierName { get; internal set; }
-        public int elementIndex { get; internal set; }
         public AxisRange axisRange { get; internal set; }
         public AxisType axisType { get; internal set; }
         public Pole axisContribution { get; internal set; }
@@ -46,8 +41,6 @@ namespace Rewired
         public ModifierKeyFlags modifierKeyFlags { get; internal set; }
         public bool enabled { get; set; } = true;
         public ControllerMap controllerMap { get; internal set; }
-        public ControllerType controllerType => controllerMap.controllerType;
-        public bool hasModifiers => modifierKeyFlags != ModifierKeyFlags.None;
 
         // The half of an axis action this binding drives names it ("Move Left"), else the action's name.
         public string actionDescriptiveName
@@ -64,8 +57,6 @@ namespace Rewired
                 return a.descriptiveName;
             }
         }
-
-        internal bool CoversRange(AxisRange r) => axisType == AxisType.Normal || r == AxisRange.Full || axisRange == r;
 
         // Adds this binding's reading of controller c into the action's button sum or axis value.
         internal void Contribute(Controller c, Keyboard keyboard, ref float buttonSum, ref float axis)
@@ -95,7 +86,7 @@ namespace Rewired
 
     public class ControllerMap
     {
-        static int _nextMapId, _nextElementMapId;
+        static int _nextElementMapId;
         internal static int NewElementMapId() => ++_nextElementMapId;
 
         internal readonly List<ActionElementMap> maps = new List<ActionElementMap>();
@@ -103,7 +94,7 @@ namespace Rewired
 
         internal ControllerMap(ControllerType type, int controllerId, int categoryId, int layoutId)
         {
-            id = ++_nextMapId; controllerType = type; this.controllerId = controllerId;
+            controllerType = type; this.controllerId = controllerId;
             this.categoryId = categoryId; this.layoutId = layoutId;
         }
 
@@ -112,26 +103,14 @@ namespace Rewired
             : type == ControllerType.Mouse ? (ControllerMap)new MouseMap(controllerId, categoryId, layoutId)
             : new JoystickMap(controllerId, categoryId, layoutId);
 
-        public int id { get; }
         public int categoryId { get; }
         public int layoutId { get; }
         public bool enabled { get; set; } = true;
         public ControllerType controllerType { get; }
         public int controllerId { get; internal set; }
         public Guid hardwareGuid => controllerType == ControllerType.Joystick ? ReInput.HostGamepadGuid : Guid.Empty;
-        public Controller controller => ReInput.controllers.GetController(controllerType, controllerId);
-
-        public IList<ActionElementMap> AllMaps => maps.AsReadOnly();
-        public IEnumerable<ActionElementMap> ButtonMaps => maps.Where(m => m.elementType == ControllerElementType.Button);
-        public IEnumerable<ActionElementMap> AxisMaps => maps.Where(m => m.elementType == ControllerElementType.Axis);
-        public int elementMapCount => maps.Count;
 
         public IEnumerable<ActionElementMap> ElementMapsWithAction(int actionId) => maps.Where(m => m.actionId == actionId).ToList();
-        public IEnumerable<ActionElementMap> ElementMapsWithAction(string actionName) => ElementMapsWithAction(ReInput.ActionId(actionName));
-        public IEnumerable<ActionElementMap> ButtonMapsWithAction(int actionId) => ElementMapsWithAction(actionId).Where(m => m.elementType == ControllerElementType.Button);
-        public IEnumerable<ActionElementMap> ElementMapsWithElement(int elementIdentifierId) => maps.Where(m => m.elementIdentifierId == elementIdentifierId).ToList();
-
-        public bool ContainsAction(int actionId) => maps.Any(m => m.actionId == actionId);
         public bool ContainsElementMap(int elementMapId) => maps.Any(m => m.id == elementMapId);
         public ActionElementMap GetElementMap(int elementMapId) => maps.FirstOrDefault(m => m.id == elementMapId);
 
@@ -158,8 +137,6 @@ namespace Rewired
         }
 
         public bool DeleteElementMap(int elementMapId) => maps.RemoveAll(m => m.id == elementMapId) > 0;
-        public bool DeleteElementMapsWithAction(int actionId) => maps.RemoveAll(m => m.actionId == actionId) > 0;
-        public void ClearElementMaps() => maps.Clear();
 
         public bool ReplaceOrCreateElementMap(ElementAssignment assignment) => ReplaceOrCreateElementMap(assignment, out _);
 
@@ -184,7 +161,6 @@ namespace Rewired
             result.elementType = e.type;
             result.elementIdentifierId = e.id;
             result.elementIdentifierName = e.name;
-            result.elementIndex = index;
             result.keyCode = e.keyCode;
             result.axisContribution = assignment.axisContribution;
             result.modifierKeyFlags = controllerType == ControllerType.Keyboard ? assignment.modifierKeyFlags : ModifierKeyFlags.None;
