@@ -92,6 +92,7 @@ public class CourseObjectTests
         Assert.Equal(new[] { "False", "True", "True", "True" }, values); // the sign gone again (no active one to read)
     }
 
+    [Fact]
     public void RainAndSandGreensStopShotShortOfCupAndEndWithTheirHoles()
     {
         // Hole 7's rain (spawning its drops over the terrain's tiles) gives more friction on the green and less bounce,
