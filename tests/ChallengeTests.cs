@@ -181,8 +181,7 @@ public class ChallengeTests
     }
 
     /// <summary>From the tee onto the lava switch's pad (x -2.5, z 8): the lava rises, its hole (x -3.3, z 9.6) and challenge start.</summary>
-    static readonly string[] ShotOntoLavaPad = {
-        "press Shoot", "axis AimHoriz -0.5", "frames 35", "axis AimHoriz 0", "axis AimVert -0.45", "wait 1", "press Shoot", "axis AimVert 0", "wait 2" };
+    static readonly string[] ShotOntoLavaPad = GameProcess.Shot("-0.5", 35, "-0.45", "wait 2");
 
     [Fact]
     public void LavaRisesFromBelowAndAPuttIntoItsHoleBeforeItReachesTheBallSavesFlagAndStar()

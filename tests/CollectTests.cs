@@ -51,8 +51,7 @@ public class CollectTests
         "axis MoveVert 1", "wait 0.2", "axis MoveVert 0", "wait 2" };
 
     /// <summary>Hole 3's shot that ends on its gem (x 1.5, z 11.5).</summary>
-    static readonly string[] ShotOverGem = {
-        "press Shoot", "axis AimHoriz 0.15", "frames 5", "axis AimHoriz 0", "axis AimVert -0.6", "wait 1", "press Shoot", "axis AimVert 0", "wait 3" };
+    static readonly string[] ShotOverGem = GameProcess.Shot("0.15", 5, "-0.6", "wait 3");
 
     [Fact]
     public void GemShowsAfterItsBossHoleAndIsCollectedSavedAndCounted()
@@ -80,8 +79,7 @@ public class CollectTests
     }
 
     /// <summary>Hole 3's shot to its right that rolls through both jars (at z 8.3 and 9.3).</summary>
-    static readonly string[] ShotThroughJars = {
-        "press Shoot", "axis AimHoriz 0.45", "frames 10", "axis AimHoriz 0", "axis AimVert -0.5", "wait 1", "press Shoot", "axis AimVert 0", "wait 2" };
+    static readonly string[] ShotThroughJars = GameProcess.Shot("0.45", 10, "-0.5", "wait 2");
 
     [Fact]
     public void JarsSmashedByOneShotGiveTheirStarAndAchievementAndOnlyThePlainJarComesBack()
@@ -163,8 +161,7 @@ public class CollectTests
     public void OneShakyTreeHitLeavesTheSecretHoleHidden()
     {
         var commands = LoadHole("GC01_Hole03");
-        commands.AddRange(new[] { "press Shoot", "axis AimHoriz 0.35", "frames 5", "axis AimHoriz 0", "axis AimVert -0.6", "wait 1",
-            "press Shoot", "axis AimVert 0", "wait 5", "get GolfBall.transform.position", "get GolfHole[1].name", "show" });
+        commands.AddRange(GameProcess.Shot("0.35", 5, "-0.6", "wait 5", "get GolfBall.transform.position", "get GolfHole[1].name", "show"));
         string output = GameProcess.RunIn(SavesAfterTutorial(), commands.ToArray()).Replace("\r", "");
         Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, "GA: ClippedTree"));
         Assert.Contains("(2.4, 1.3, 13.2)\nerror: get GolfHole[1].name: InvalidOperationException: no active GolfHole", output); // at rest beside its spot
@@ -178,8 +175,8 @@ public class CollectTests
     {
         string saves = SavesAfterTutorial();
         var commands = LoadHole("GC01_Hole08");
-        commands.AddRange(new[] { "get LevelLoader.name", "press Shoot", "axis AimHoriz -0.5", "frames 35", "axis AimHoriz 0", "axis AimVert -0.45",
-            "wait 1", "press Shoot", "axis AimVert 0", "wait 2", "show", "wait 3", "show", "call SecretNoteUI.OnContinue", "wait 4", "show" });
+        commands.Add("get LevelLoader.name");
+        commands.AddRange(GameProcess.Shot("-0.5", 35, "-0.45", "wait 2", "show", "wait 3", "show", "call SecretNoteUI.OnContinue", "wait 4", "show"));
         string output = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
         Assert.Contains("no active LevelLoader", output); // waits hidden for its trigger
         int note = output.IndexOf("view: SecretNoteUI");

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -14,8 +15,7 @@ public class CourseObjectTests
     static string[] Play(string scene, params string[] after) => Play(scene, Shot("-0.45", "-0.88"), after);
 
     /// <summary>A shot aimed with AimHoriz for 10 frames and pulled back with AimVert, after waiting delay seconds on the tee.</summary>
-    static string[] Shot(string horiz, string pull, string delay = "0") => new[] { "wait " + delay, "press Shoot", "axis AimHoriz " + horiz,
-        "frames 10", "axis AimHoriz 0", "axis AimVert " + pull, "wait 1", "press Shoot", "axis AimVert 0" };
+    static string[] Shot(string horiz, string pull, string delay = "0") => GameProcess.Shot(horiz, 10, pull).Prepend("wait " + delay).ToArray();
 
     static string[] Play(string scene, string[] shot, params string[] after)
     {
@@ -32,7 +32,7 @@ public class CourseObjectTests
 
     /// <summary>The scene loaded and hole 1's hole-in-one shot played on it.</summary>
     static string[] Shot(string scene) =>
-        System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(new[] { "call GameUI.LoadSceneWithFade " + scene, "wait 5" }, Shot("-0.45", "-0.88")));
+        new[] { "call GameUI.LoadSceneWithFade " + scene, "wait 5" }.Concat(Shot("-0.45", "-0.88")).ToArray();
 
     static float[] Vector(string text) =>
         System.Array.ConvertAll(text.Trim('(', ')').Split(", "), v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));

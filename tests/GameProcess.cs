@@ -44,4 +44,8 @@ static class GameProcess
     }
 
     public static string Run(params string[] commands) => RunIn(NewSaveFolder(), commands);
+
+    /// <summary>A shot: aimed with AimHoriz for aimFrames frames, pulled back with AimVert for a second, then released.</summary>
+    public static string[] Shot(string horiz, int aimFrames, string pull, params string[] after) => new[] { "press Shoot", "axis AimHoriz " + horiz,
+        "frames " + aimFrames, "axis AimHoriz 0", "axis AimVert " + pull, "wait 1", "press Shoot", "axis AimVert 0" }.Concat(after).ToArray();
 }
