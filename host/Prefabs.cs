@@ -248,7 +248,7 @@ public static class Prefabs
                 water.gameObject.layer = LayerMask.NameToLayer("Water");
                 break;
             case MeshFilter waterPart when waterPart.transform.parent?.GetComponent<WaterBlockReplacement>() != null: // its meshes are drawn
-                waterPart.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = waterPart.name };
+                Complete(waterPart.gameObject.AddComponent<MeshRenderer>());
                 break;
             case Transform blade when blade.name == "SpinTarget" && blade.parent?.GetComponent<Windmill>() != null: // the sail it turns
                 blade.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 1.2f, 0.5f);
@@ -351,7 +351,7 @@ public static class Prefabs
         }
     }
 
-    /// <summary>The three star images of a hole's end screen, side by side in one container.</summary>
+    /// <summary>The star images of a hole's end screen (three unless told), side by side in one container.</summary>
     static UnityEngine.UI.Image[] Stars(Transform parent, int count = 3)
     {
         GameObject stars = new GameObject("Stars", typeof(RectTransform));
