@@ -338,9 +338,10 @@ public static class Prefabs
                 Engine.Prepare(overlay);
                 overlay.PlayButton.Text.text = Localization.Get("LOC_Play");
                 break;
-            case CreditsUI credits: // the text the credits scroll
+            case CreditsUI credits: // the text the credits scroll; its skip button hidden until its code shows it
                 Engine.Prepare(credits);
                 credits.Text.text = Localization.Get("LOC_Credits");
+                credits.SkipButton?.gameObject.SetActive(false);
                 break;
             case SecretNoteUI note: // its wrapper fills in its texts before it wakes; its animator's ContinueVert clip ends in the call that goes on
                 note.Animator = note.gameObject.AddComponent<Animator>();
@@ -420,8 +421,8 @@ public static class Prefabs
             if (page == null || control == null)
                 continue;
             control.transform.SetParent(page, false);
-            if (control is CycleButton cycle)
-                cycle.IsToggle = !OptionLists.Contains(field.Name);
+            if (control is CycleButton cycle && !(cycle.IsToggle = !OptionLists.Contains(field.Name)))
+                cycle.ToggleTextOn = cycle.ToggleTextOff = null; // a list or its own text, kept on a language change
         }
         options.Pages = pages.ToArray();
     }

@@ -240,6 +240,7 @@ public class InGameView : View
 		GameScene.OnResetMap += OnResetMap;
 
 		SpecialCollectible.OnGotGem += OnCollectibleCollected;
+		Star.OnStarCollected += OnStarCollected;
 
 		ChallengeTimerText.gameObject.SetActive(false);
 		ChallengeCountdownText.gameObject.SetActive(false);
@@ -353,6 +354,7 @@ public class InGameView : View
 		GameData.OnAssistModeChanged -= OnAssistModeChanged;
 
 		SpecialCollectible.OnGotGem -= OnCollectibleCollected;
+		Star.OnStarCollected -= OnStarCollected;
 
 		_winUIActive = false;
 

@@ -735,6 +735,7 @@ public class OptionsUI : View
 
 	void OnLanguageChanged()
 	{
+		UpdateGraphicsQualityText();
 	}
 	
 	/// <summary>

@@ -44,7 +44,7 @@ public class ChallengeTests
     {
         string saves = SavesAfterTutorial();
         string output = GameProcess.RunIn(saves, Commands(LoadChallengeHole, Shot("-0.45", "-0.88"),
-            new[] { "get GameScene.ChallengeTimer.TimeRemaining", "wait 4", "show", "get Star.transform.position" }));
+            new[] { "get GameScene.ChallengeTimer.TimeRemaining", "wait 3", "show", "get Star.transform.position" }));
 
         // The starter's timer: 1 s intro, 3 s countdown and its 8 s, less the 20 frames since the touch.
         Assert.Equal("11.71", Values(output)[0]);
@@ -177,7 +177,7 @@ public class ChallengeTests
 
         // The bubble (x 3) moves from z 4 along its path, the spinner turns.
         Assert.Equal(new[] { "False", "(3.0, 1.0, 4.0)", "(0.0, 0.0, 0.0)", "True", "(3.0, 1.0, 9.8)", "(0.0, 261.0, 0.0)" }, Values(output)[..6]);
-        Assert.Equal("(0.7, 1.3, 2.9)", Values(output)[6]); // rolled on past it: its path was at its start, so the ball is not stopped
+        Assert.Equal("(0.7, 1.3, 3.1)", Values(output)[6]); // rolled on past it: its path was at its start, so the ball is not stopped
     }
 
     /// <summary>From the tee onto the lava switch's pad (x -2.5, z 8): the lava rises, its hole (x -3.3, z 9.6) and challenge start.</summary>
@@ -192,7 +192,7 @@ public class ChallengeTests
             StraightShot("-0.1"), new[] { "get Star.transform.position", "show" }));
 
         // The lava raised to its surface's height (0.5), below the course (1); the star beside the lava's hole.
-        Assert.Equal(new[] { "False", "(-2.5, 1.3, 8.0)", "(0.0, 0.5, 0.0)", "(-2.3, 1.8, 9.6)" }, Values(output));
+        Assert.Equal(new[] { "False", "(-2.5, 1.3, 8.1)", "(0.0, 0.5, 0.0)", "(-2.3, 1.8, 9.6)" }, Values(output));
         Assert.DoesNotContain("view: FailChallengeUI", output);
         Assert.Contains("GC01_Challenge2_Lava:1", System.IO.File.ReadAllText(System.IO.Path.Combine(saves, "saves\\gamesave.sav")));
     }
@@ -206,7 +206,7 @@ public class ChallengeTests
 
         Assert.Contains("view: FailChallengeUI", output);
         Assert.True(float.Parse(Values(output)[0].Split(", ")[1], System.Globalization.CultureInfo.InvariantCulture) > 1.3f, Values(output)[0]);
-        Assert.Equal("(-2.5, 1.3, 8.0)", Values(output)[1]); // the lava risen during the challenge past the resting ball
+        Assert.Equal("(-2.5, 1.3, 8.1)", Values(output)[1]); // the lava risen during the challenge past the resting ball
         Assert.DoesNotContain("GC01_Challenge2_Lava:1", System.IO.File.ReadAllText(System.IO.Path.Combine(saves, "saves\\gamesave.sav")));
     }
 

@@ -164,7 +164,7 @@ public class CollectTests
         commands.AddRange(GameProcess.Shot("0.35", 5, "-0.6", "wait 5", "get GolfBall.transform.position", "get GolfHole[1].name", "show"));
         string output = GameProcess.RunIn(SavesAfterTutorial(), commands.ToArray()).Replace("\r", "");
         Assert.Single(System.Text.RegularExpressions.Regex.Matches(output, "GA: ClippedTree"));
-        Assert.Contains("(2.4, 1.3, 13.2)\nerror: get GolfHole[1].name: InvalidOperationException: no active GolfHole", output); // at rest beside its spot
+        Assert.Contains("(2.5, 1.3, 13.4)\nerror: get GolfHole[1].name: InvalidOperationException: no active GolfHole", output); // at rest beside its spot
         Assert.DoesNotContain("view: SecretFoundUI", output);
         Assert.DoesNotContain("view: SecretNoteUI", output);
     }

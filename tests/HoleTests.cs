@@ -87,4 +87,24 @@ public class HoleTests
         Assert.Equal(values[1], values[3]); // back where the second shot left from
         Assert.Equal("2", values[4]);
     }
+
+    [Fact]
+    public void PuttRollsAsFarAsItsPullGivesOnTheGreensFriction()
+    {
+        // Hole 2: a full shot and a short one rest on the green (z 27.5); a full putt aimed right of the cup, then a lighter one.
+        var commands = new List<string>(LoadHole("GC01_Hole02"));
+        commands.AddRange(GameProcess.Shot("0", 1, "-1", "wait 8"));
+        commands.AddRange(GameProcess.Shot("0", 1, "-0.2", "wait 8", "get GolfBall.transform.position"));
+        commands.AddRange(GameProcess.Shot("0.45", 10, "-1", "wait 6", "get GolfBall.transform.position"));
+        commands.AddRange(GameProcess.Shot("0", 1, "-0.5", "wait 6", "get GolfBall.transform.position"));
+        string output = GameProcess.RunIn(SavesAfterTutorial(), commands.ToArray());
+
+        // Speed 5 (full) or 2 + 3 x strength, less friction cubed x 25 a second (the green's 0.3 and the ball's 0.6): about 1.9 and 1.4.
+        Assert.Contains("DoShot strength=1 risky=False putt=True", output);
+        var rests = System.Array.ConvertAll(Values(output), v => System.Array.ConvertAll(v.Trim('(', ')').Split(", "),
+            c => float.Parse(c, System.Globalization.CultureInfo.InvariantCulture)));
+        float Rolled(int i) => System.MathF.Sqrt(System.MathF.Pow(rests[i + 1][0] - rests[i][0], 2) + System.MathF.Pow(rests[i + 1][2] - rests[i][2], 2));
+        Assert.InRange(Rolled(0), 1.6f, 2.2f);
+        Assert.InRange(Rolled(1), 1.1f, 1.6f);
+    }
 }

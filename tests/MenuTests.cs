@@ -152,12 +152,14 @@ public class MenuTests
     {
         // The final hole is laid out as hole 1: its hole-in-one shot holes out there too.
         string output = GameProcess.Run(new[] { "wait 2", "call GameScene.LoadHole GC02_Hole01", "wait 4" }
-            .Concat(MultiplayerTests.HoleInOne).Concat(new[] { "show", "get GameScene.CanPause", "wait 8", "show", "get MasterAudio.History" }).ToArray());
+            .Concat(MultiplayerTests.HoleInOne).Concat(new[] { "show", "get GameScene.CanPause", "wait 3", "show", "wait 8", "show", "get MasterAudio.History" }).ToArray());
 
+        // The credits roll on past their first wrap (about 3.5 s in): they end only once their skip shows, after 5 s.
         string[] shows = output.Split("scene: ");
+        Assert.Contains("view: CreditsUI", shows[^3]);
         Assert.Contains("view: CreditsUI", shows[^2]);
+        Assert.Contains("False\n", shows[^3].Replace("\r", ""));
         Assert.DoesNotContain("view: CompleteLevelUI", shows[^2]);
-        Assert.Contains("False\n", shows[^2].Replace("\r", ""));
         Assert.Contains("view: CompleteLevelUI", shows[^1]);
         Assert.Contains("PlaySound(MUS_Ending", shows[^1]);
     }

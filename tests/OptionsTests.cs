@@ -17,11 +17,13 @@ public class OptionsTests
     public void OptionsSetInTheMenuAreAppliedSavedAndShownAfterRestart()
     {
         string saves = GameProcess.NewSaveFolder();
-        GameProcess.RunIn(saves, Then(OpenOptions,
+        string first = GameProcess.RunIn(saves, Then(OpenOptions,
+            "call EventSystem.SetSelectedGameObject ScreenResButton", "axis UIHorizontal -1", "frames 1", "axis UIHorizontal 0", "frames 2",
             "call OptionsUI.SelectPageIndex 1",
             "call EventSystem.SetSelectedGameObject VignetteButton", "press UISubmit",
             "call EventSystem.SetSelectedGameObject FOVButton", "axis UIHorizontal 1", "frames 1", "axis UIHorizontal 0", "frames 2",
-            "call OptionsUI.IncreaseLanguage"));
+            "call OptionsUI.IncreaseLanguage", "get OptionsUI.ScreenResButton.SecondaryText.text", "get OptionsUI.GraphicsQualityButton.SecondaryText.text"));
+        Assert.Equal("1680 x 1050\nHaute", Tail(first, 2)); // the labels that set their own text, in the new language
 
         string settings = File.ReadAllText(Path.Combine(saves, "settings\\playerprefs.sav"));
         Assert.Contains("Vignette", settings);
@@ -30,9 +32,9 @@ public class OptionsTests
         string output = GameProcess.RunIn(saves, Then(OpenOptions,
             "get GameData.VignetteOn", "get OptionsUI.VignetteButton.IsOn",
             "get OptionsUI.FOVButton.SecondaryText.text", "get InGameView._player.DefaultFov",
-            "get OptionsUI.LanguageButton.SecondaryText.text"));
+            "get OptionsUI.LanguageButton.SecondaryText.text", "get Screen.width", "get OptionsUI.ScreenResButton.SecondaryText.text"));
 
-        Assert.Equal("False\nFalse\n75\n75\nFrançais", Tail(output, 5));
+        Assert.Equal("False\nFalse\n75\n75\nFrançais\n1680\n1680 x 1050", Tail(output, 7));
     }
 
     [Fact]

@@ -27,14 +27,14 @@ namespace UnityEngine
             }
         }
 
-        static void Set(string key, object value)
+        internal static void Set(string key, object value)
         {
             if (key == null) throw new ArgumentNullException(nameof(key));
             lock (s_lock) { Ensure(); s_values[key] = value; s_dirty = true; }
         }
 
         // A key stored with another type answers the default, as in Unity.
-        static T Get<T>(string key, T defaultValue)
+        internal static T Get<T>(string key, T defaultValue)
         {
             lock (s_lock)
             {

@@ -137,7 +137,7 @@ namespace UnityEngine
                 if (type.IsAbstract || typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject) || type.GetConstructor(Type.EmptyTypes) == null) return null;
                 var art = (Object)Activator.CreateInstance(type);
                 art.name = name;
-                JsonUtility.FromJsonOverwrite(json, art);
+                FillEngineComponent(art, json);
                 return art;
             }
             type = FindType(ScriptName(json), type) ?? type;
@@ -160,9 +160,9 @@ namespace UnityEngine
 
         static bool IsEngineType(Type t) => t.Assembly == typeof(Resources).Assembly && (t.Namespace ?? "").StartsWith("UnityEngine", StringComparison.Ordinal);
 
-        // An engine component in a prefab (a collider's shape, a renderer) keeps the public fields its JSON sets, as a
-        // prefab holds them; JsonUtility, like Unity's, fills none of an engine object's fields.
-        static void FillEngineComponent(Component component, string json)
+        // An engine component in a prefab (a collider's shape, a renderer), or engine art (a physic material's friction),
+        // keeps the public fields its JSON sets, as the asset holds them; JsonUtility, like Unity's, fills none of an engine object's fields.
+        static void FillEngineComponent(Object component, string json)
         {
             var options = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
             using var doc = System.Text.Json.JsonDocument.Parse(json);

@@ -21,8 +21,9 @@ namespace UnityEngine
     {
         static Resolution s_desktop = Res(1920, 1080);
         static Resolution[] s_modes = DefaultModes(s_desktop);
-        static int s_width = 1920, s_height = 1080, s_refresh = 60;
-        static FullScreenMode s_mode = FullScreenMode.FullScreenWindow;
+        // As on desktop, the size and mode last set are kept in the player's settings and the next start opens with them.
+        static int s_width = PlayerPrefs.Get("Screenmanager Resolution Width", 1920), s_height = PlayerPrefs.Get("Screenmanager Resolution Height", 1080), s_refresh = 60;
+        static FullScreenMode s_mode = (FullScreenMode)PlayerPrefs.Get("Screenmanager Fullscreen mode", (int)FullScreenMode.FullScreenWindow);
         static bool s_pending;
         static int s_pw, s_ph, s_prefRefresh;
         static FullScreenMode s_pmode;
@@ -76,6 +77,9 @@ namespace UnityEngine
             if (!s_pending) return;
             s_pending = false;
             s_width = s_pw; s_height = s_ph; s_mode = s_pmode;
+            PlayerPrefs.Set("Screenmanager Resolution Width", s_width);
+            PlayerPrefs.Set("Screenmanager Resolution Height", s_height);
+            PlayerPrefs.Set("Screenmanager Fullscreen mode", (int)s_mode);
             s_refresh = s_desktop.refreshRate;
             if (s_mode != FullScreenMode.Windowed)
             {
