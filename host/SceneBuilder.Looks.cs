@@ -6,9 +6,17 @@ public static partial class SceneBuilder
 {
     static void BuildLooks()
     {
-        GameObject sun = new GameObject("MainLight", typeof(Light), typeof(MainLightSource));
+        GameObject sun = Sun("MainLight", typeof(MainLightSource));
         sun.transform.eulerAngles = new Vector3(50, -30, 0);
-        new GameObject("BackLight", typeof(Light), typeof(BackLightSource));
+        Sun("BackLight", typeof(BackLightSource));
         new GameObject("WaterReflection", typeof(MirrorReflectionShared));
+    }
+
+    /// <summary>A light that the lighting drives as the sun: a directional light.</summary>
+    static GameObject Sun(string name, System.Type source)
+    {
+        GameObject light = new GameObject(name, typeof(Light), source);
+        light.GetComponent<Light>().type = LightType.Directional;
+        return light;
     }
 }

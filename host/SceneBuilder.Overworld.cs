@@ -22,8 +22,8 @@ public static partial class SceneBuilder
         manager.transform.SetParent(world.transform);
         manager.BaseFlagMaterial = new Material((Shader)null) { name = "Flag" };
         manager.FlagWithStarMaterial = new Material((Shader)null) { name = "FlagWithStar" };
-        new GameObject("MainLight", typeof(Light), typeof(MainLightSource)).transform.SetParent(world.transform);
-        new GameObject("BackLight", typeof(Light), typeof(BackLightSource)).transform.SetParent(world.transform);
+        Sun("MainLight", typeof(MainLightSource)).transform.SetParent(world.transform);
+        Sun("BackLight", typeof(BackLightSource)).transform.SetParent(world.transform);
         new GameObject("WaterReflection", typeof(MirrorReflectionShared)).transform.SetParent(world.transform);
         if (RenderSettings.skybox == null)
             RenderSettings.skybox = new Material((Shader)null) { name = "Skybox" };

@@ -42,10 +42,11 @@ public class LooksTests
         string highest = GameProcess.RunIn(saves, Commands("wait 3", "call GameUI.LoadSceneWithFade GC01_Hole01", "wait 5", ReadLooks,
             "get MainLightSource.Instance.Light.intensity", "get RenderSettings.fogEndDistance",
             PlayHole("GC01_Hole01").Skip(3).ToArray(), "show", "call GameUI.LoadSceneWithFade DEV_AdventureMap", "wait 4",
-            "call GameData.set_QualityName Fastest"));
+            "call GameUI.LoadSceneWithFade GC02_Hole01", "wait 5", "get RenderSettings.skybox.name", "call GameData.set_QualityName Fastest"));
         Assert.Equal(new[] { "Fantastic", "True", "True", "False", "True", "True", "True", "True", "1.3", "250" },
             Lines(highest).SkipWhile(l => l != "Fantastic").Take(10));
         Assert.Contains("view: CompleteLevelUI", highest);
+        Assert.Contains("\nHillsSkybox\n", highest.Replace("\r", "")); // the second course's last hole under that course's sky
 
         // Lowest quality: the water hole with its live lights and water reflection, under its sky, then the main menu.
         string lowest = GameProcess.RunIn(saves, Commands("wait 3", "call GameUI.LoadSceneWithFade GC01_Hole03", "wait 5", ReadLooks,

@@ -12,7 +12,7 @@ public class MenuTests
 
     /// <summary>The output without the game's load log lines, which can fall between the values read.</summary>
     static string Values(string output) => string.Join("\n", Lines(output).Where(l =>
-        !l.StartsWith("&&&&&") && !l.StartsWith("GA: ") && !l.StartsWith("RESTORED ") && l != "finishing load"));
+        !l.StartsWith("&&&&&") && !l.StartsWith("GA: ") && !l.StartsWith("RESTORED ") && !l.StartsWith("Load hole SkySetupData") && l != "finishing load"));
 
     [Fact]
     public void MainMenuOpensInSplashSceneAndNewGameIsSavedSoContinueReplacesIt()

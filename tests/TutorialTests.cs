@@ -4,7 +4,7 @@ public class TutorialTests
 {
     const string Card = "get GameUI.TutorialUI.TempText";
     const string Welcome = "Welcome to the course! This short tutorial shows you how to play.";
-    const string Look = "Look around with the mouse or the arrow keys.";
+    const string Look = "Look around with the mouse or [Look Up] [Look Left] [Look Down] [Look Right].";
     const string LookAtFlag = "Now look at the flag and hold your view on it.";
 
     static string[] Lines(string output) => output.Replace("\r", "").TrimEnd('\n').Split('\n');
@@ -12,28 +12,32 @@ public class TutorialTests
     [Fact]
     public void FirstCardWaitsForContinueThenEachCameraStepCompletesOnItsInput()
     {
-        string output = GameProcess.Run(
+        // Shoot remapped to K in the options (pause menu), then the tutorial again: its cards show the bound key.
+        string saves = GameProcess.NewSaveFolder();
+        GameProcess.RunIn(saves, "wait 3", "call InGameView.OnTogglePause", "call InGameView.ShowOptions", "frames 5",
+            "call OptionsUI.SelectPageIndex 7", "frames 3", "press UISubmit", "wait 0.5", "key K", "frames 3");
+        string output = GameProcess.RunIn(saves,
             "wait 4", "show", "wait 3", Card,
             "press UISubmit", "wait 1.5", "show",
             "axis LookHoriz 1", "wait 0.5", "axis LookHoriz 0", "wait 1.5", "show",
             "axis LookHoriz -1", "wait 0.5", "axis LookHoriz 0", "wait 3", Card,
             "axis AimVert 1", "wait 1", "axis AimVert 0", "wait 2", Card,
             "press ReturnToBall", "wait 2", Card,
-            "axis Zoom 1", "wait 1", "axis Zoom 0", "wait 2", Card,
+            "axis Zoom 1", "wait 1", "axis Zoom 0", "wait 2", Card, "get ActionGlyphIcon.Text.text",
             "press Shoot", "wait 0.5", Card,
             "press Cancel", "wait 2", Card);
 
         string[] shows = output.Split("scene: ");
         Assert.Contains("text: TMPText: " + Welcome, shows[1]);
-        Assert.Contains("text: TMPText: " + Look, shows[2]);
+        Assert.Contains("text: TMPText: Look around with the mouse or <color=#00000000>X", shows[2]); // the keys' glyphs laid over it
         Assert.Contains("text: TMPText: " + LookAtFlag, shows[3]);
         Assert.Contains(Welcome, Lines(shows[1])[^1]); // still up after 3 more seconds without Continue
         Assert.Equal(new[]
         {
-            "Move the camera with W A S D.", "Press R to bring the camera back to the ball.",
-            "Zoom in and out with the mouse wheel or + and -.", "Press Space to start aiming your shot.",
-            "Press Backspace to stop aiming.", "Aim again and shoot the ball into the target.",
-        }, Lines(output)[^6..]);
+            "Move the camera with [Aim Up] [Aim Left] [Aim Down] [Aim Right].", "Press [ReturnToBall] to bring the camera back to the ball.",
+            "Zoom in and out with the mouse wheel or [Zoom In] and [Zoom Out].", "Press [Shoot] to start aiming your shot.", "K",
+            "Press [Cancel] to stop aiming.", "Aim again and shoot the ball into the target.",
+        }, Lines(output)[^7..]);
     }
 
     [Fact]
@@ -51,7 +55,7 @@ public class TutorialTests
         string[] lines = Lines(output);
         Assert.Equal(Look, lines[^3]);
         Assert.Equal(LookAtFlag, lines[^2]);
-        Assert.Equal("Move the camera with W A S D.", lines[^1]);
+        Assert.Equal("Move the camera with [Aim Up] [Aim Left] [Aim Down] [Aim Right].", lines[^1]);
     }
 
     [Fact]
@@ -127,12 +131,12 @@ public class TutorialTests
         string output = GameProcess.RunIn(saves, commands.ToArray());
 
         string[] lines = System.Array.FindAll(Lines(output), line => !line.StartsWith("GA: ") && !line.StartsWith("&") && !line.StartsWith("RESTORED") && line != "finishing load");
-        int first = System.Array.IndexOf(lines, "Press Space to aim.");
+        int first = System.Array.IndexOf(lines, "Press [Shoot] to aim.");
         Assert.Equal(new[]
         {
-            "Press Space to aim.", // the target reached, the hold breath step asks for an aim
-            "Hold Ctrl to hold your breath and steady your aim, then shoot.", "Press Space to aim.",
-            "Press V to look behind you, then shoot.", "Hold Shift while aiming for a risky shot.",
+            "Press [Shoot] to aim.", // the target reached, the hold breath step asks for an aim
+            "Hold [HoldBreath] to hold your breath and steady your aim, then shoot.", "Press [Shoot] to aim.",
+            "Press [LookBehind] to look behind you, then shoot.", "Hold [PowerShot] while aiming for a risky shot.",
             "Now shoot!", "Near the hole, aim gently for a putt.",
             "13", "True", // the putt step done on aiming; the cup won
         }, lines[first..(first + 9)]);
