@@ -34,7 +34,7 @@ public class CourseObjectTests
     static string[] Shot(string scene) =>
         new[] { "call GameUI.LoadSceneWithFade " + scene, "wait 5" }.Concat(Shot("-0.45", "-0.88")).ToArray();
 
-    static float[] Vector(string text) =>
+    internal static float[] Vector(string text) =>
         System.Array.ConvertAll(text.Trim('(', ')').Split(", "), v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
 
     [Fact]

@@ -101,8 +101,7 @@ public class HoleTests
 
         // Speed 5 (full) or 2 + 3 x strength, less friction cubed x 25 a second (the green's 0.3 and the ball's 0.6): about 1.9 and 1.4.
         Assert.Contains("DoShot strength=1 risky=False putt=True", output);
-        var rests = System.Array.ConvertAll(Values(output), v => System.Array.ConvertAll(v.Trim('(', ')').Split(", "),
-            c => float.Parse(c, System.Globalization.CultureInfo.InvariantCulture)));
+        var rests = System.Array.ConvertAll(Values(output), CourseObjectTests.Vector);
         float Rolled(int i) => System.MathF.Sqrt(System.MathF.Pow(rests[i + 1][0] - rests[i][0], 2) + System.MathF.Pow(rests[i + 1][2] - rests[i][2], 2));
         Assert.InRange(Rolled(0), 1.6f, 2.2f);
         Assert.InRange(Rolled(1), 1.1f, 1.6f);

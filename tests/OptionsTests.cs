@@ -7,7 +7,7 @@ public class OptionsTests
     // The pause menu's Options button: the options screen opens over the hole.
     static readonly string[] OpenOptions = { "wait 3", "call InGameView.OnTogglePause", "call InGameView.ShowOptions", "frames 5" };
     // Its Controls page holds the key remapping list (Shoot is its first row).
-    static readonly string[] OpenRemapping = OpenOptions.Concat(new[] { "call OptionsUI.SelectPageIndex 7", "frames 3" }).ToArray();
+    internal static readonly string[] OpenRemapping = OpenOptions.Concat(new[] { "call OptionsUI.SelectPageIndex 7", "frames 3" }).ToArray();
 
     static string[] Then(string[] first, params string[] commands) => first.Concat(commands).ToArray();
     static string[] Lines(string output) => output.Replace("\r", "").Split('\n');

@@ -14,8 +14,8 @@ public class TutorialTests
     {
         // Shoot remapped to K in the options (pause menu), then the tutorial again: its cards show the bound key.
         string saves = GameProcess.NewSaveFolder();
-        GameProcess.RunIn(saves, "wait 3", "call InGameView.OnTogglePause", "call InGameView.ShowOptions", "frames 5",
-            "call OptionsUI.SelectPageIndex 7", "frames 3", "press UISubmit", "wait 0.5", "key K", "frames 3");
+        GameProcess.RunIn(saves, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(OptionsTests.OpenRemapping,
+            new[] { "press UISubmit", "wait 0.5", "key K", "frames 3" })));
         string output = GameProcess.RunIn(saves,
             "wait 4", "show", "wait 3", Card,
             "press UISubmit", "wait 1.5", "show",
