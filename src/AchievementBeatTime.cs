@@ -24,7 +24,7 @@ public class AchievementBeatTime : Achievement {
                         CourseData c = GameScene.Instance.GameData.Courses[i];
                         // The tally uses a strict less-than against bronze, while the trigger
                         // check uses at-or-under.
-                        if (c.BestTime < c.TargetTimeBronze) {
+                        if (c.BestTime > 0 && c.BestTime < c.TargetTimeBronze) {
                             completed++;
                         }
                     }
