@@ -49,6 +49,7 @@ public class AchievementCompleteHoles : Achievement {
                     // Each failed filter zeroes acc, so a hole counts only when every enabled
                     // filter passes.
                     acc = (InSecretHoles ? check.IsSecret: true) ? acc : 0;
+                    acc = (check.BestScore > 0) ? acc : 0;
                     acc = (HoleInOne ? check.BestScore == 1 : true) ? acc : 0;
                     acc = (BelowPar ? check.BestScore < check.Par : true) ? acc : 0;
                     acc = (InCourse == null || InCourse == c) ? acc : 0;
