@@ -22,16 +22,17 @@ public class AchievementsView : View
     if (firstTime)
       _achievements = new List<AchievementItem>();
 
+    int itemIndex = 0;
     for (int i=0; i<allAchievements.Length; ++i)
     {
       Achievement achievement = allAchievements[i];
       if (achievement != null)
       {
-        // Items are created only on the first enable. Index i is shared with the achievement
-        // array, so a null entry leaves no item and shifts later indices.
+        // Items are created only on the first enable. A null entry leaves no item, so items
+        // are indexed by their own counter rather than by i.
         if (firstTime)
           _achievements.Add(Object.Instantiate(ItemPrefab, ItemHolder));
-        _achievements[i].Init(achievement);
+        _achievements[itemIndex++].Init(achievement);
       }
     } // end i
   }

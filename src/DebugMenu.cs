@@ -130,6 +130,10 @@ public class DebugMenu
             for (int i = 0; i < GameData.Instance.Achievements.Achievements.Length; i++)
             {
                 Achievement achievement = GameData.Instance.Achievements.Achievements[i];
+                if (achievement == null)
+                {
+                    continue;
+                }
                 // The achievement itself is passed as the object parameter, so the toggle handler
                 // can act on the right entry.
                 SmartConsole.RegisterMenuItem(achievement.name + (achievement.Completed ? " <COMPLETE>" : " <incomplete>"), OnToggleAchievement, "", achievement, achievementParent);
