@@ -117,6 +117,14 @@ public class ActionGlyphIcon : MonoBehaviour
 
         bool usingKeyIcon = false;
 
+        // An icon that is not hidden for keyboard is shown again once a sprite is available.
+        if (sprite != null && !HideIfNotController)
+        {
+            Icon.color = Icon.color.SetAlpha(1);
+            if (Icon.gameObject != this.gameObject)
+                Icon.gameObject.SetActive(true);
+        }
+
         // Just hide the icon if there is nothing to show
         if (sprite == null)
         {
