@@ -75,6 +75,7 @@ public class AssetBundleManager : MonoBehaviour
             if (www.error != null)
             {
                 Debug.LogError("WWW download error:" + www.error);
+                yield break;
             }
             AssetBundleRef abRef = new AssetBundleRef(url, version);
             abRef.assetBundle = www.assetBundle;
