@@ -249,6 +249,10 @@ public class ButtonMapper : ScriptableObject
                     // If the player's live mouse maps have no binding, the mouse map in the
                     // "Default" category and layout is searched.
                     var hardwareMap  = player.controllers.maps.GetMap( ControllerType.Mouse, 0, "Default", "Default" );
+                    if (hardwareMap == null)
+                    {
+                        return null;
+                    }
 
                     var mouseMaps   = hardwareMap.ElementMapsWithAction( action.id );
                     foreach (var map in mouseMaps)

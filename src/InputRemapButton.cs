@@ -186,6 +186,10 @@ public class InputRemapButton : TextButton
             for (int i = 0; i < 2; i++)
             {
                 ControllerMap controllerMap3 = ((i == 0) ? controllerMap : controllerMap2);
+                if (controllerMap3 == null)
+                {
+                    continue;
+                }
                 foreach (ActionElementMap item2 in controllerMap3.ElementMapsWithAction(action.id))
                 {
                     if (item2.actionDescriptiveName == Glyph.Action)
