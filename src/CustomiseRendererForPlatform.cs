@@ -33,9 +33,9 @@ public class CustomiseRendererForPlatform : CustomiseForPlatform
                 // Without swaps the shared materials are left untouched.
                 if (platformParam.MaterialSwaps.Length > 0)
                 {
-                    // The new array starts all null, so any slot without a swap ends up with no
-                    // material, not its previous one.
-                    Material[] materials = new Material[renderer.sharedMaterials.Length];
+                    // The array starts as a copy of the current materials, so any slot without a
+                    // swap keeps its previous one.
+                    Material[] materials = renderer.sharedMaterials;
 
                     foreach (var materialSwap in platformParam.MaterialSwaps)
                     {
