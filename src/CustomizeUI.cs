@@ -16,7 +16,7 @@ public class CustomizeUI : View
 
     protected override void OnEnable()
     {
-        base.OnDisable();
+        base.OnEnable();
 
         SkinsGroup.SetActive(SkinsButton.Selected);
 
