@@ -67,7 +67,7 @@ public class DeadGround : MonoBehaviour
             // While any shader bubble exists, either the tron ground shows or the ground material
             // gets the override keyword; the hole setting chooses which. Using .material gives
             // this renderer its own material copy.
-            if (GameScene.CurrentHole.DisableTronGround)
+            if (GameScene.CurrentHole != null && GameScene.CurrentHole.DisableTronGround)
             {
                 TronGround.SetActive( false );
                 if (groundRdr)
