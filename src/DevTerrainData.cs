@@ -229,7 +229,7 @@ public class PlayerTerrainData
         foreach (LevelProp prop in GameObject.FindObjectsOfType<LevelProp>())
         {
             // destroy all level props belonging to the terrain, except the current template
-            if (prop.transform.parent != terrain.transform || currentPropTemplate == prop.gameObject) {
+            if (prop.transform.parent != terrain.transform || currentPropTemplate == prop) {
                 continue;
             }
             UnityEngine.Object.DestroyImmediate(prop.gameObject);
