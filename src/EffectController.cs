@@ -18,7 +18,10 @@ public class EffectController : MonoBehaviour
     particles = GetComponent<ParticleSystem>();
 
     if (Active)
+    {
+      Active = false;
       StartEffect();
+    }
     else
       gameObject.SetActive(false);
   }
