@@ -39,7 +39,7 @@ public class FailChallengeUI : View
         // Rebind resets the Animator to its default state, so a reused screen replays its intro
         // instead of resuming the last clip.
         Animator.Rebind();
-        GameScene.ExitControllerState(Peltelix.Core.EControllerState.Menu);
+        GameScene.EnterControllerState(Peltelix.Core.EControllerState.Menu);
     }
 
     public void RetryChallenge()

@@ -90,6 +90,7 @@ public class ChallengeTests
         string output = GameProcess.RunIn(saves, Commands(LoadChallengeHole, Shot("0", "-0.3"), new[]
         {
             "get InGameView._challengeBallPos", "wait 13", "show", "get GolfBall.transform.position",
+            "press Shoot", "frames 5", "get PlayerCamera.IsAimingBall",
             "call FailChallengeUI.RetryChallenge", "wait 1", "get GolfBall.transform.position", "show",
         }));
 
@@ -97,8 +98,9 @@ public class ChallengeTests
         Assert.Contains("view: FailChallengeUI", output.Substring(0, retry));
         string[] values = Values(output);
         Assert.NotEqual(values[0], values[1]); // the ball rested short of the cup
+        Assert.Equal("False", values[2]); // the fail screen holds the menu state: Shoot starts no aim behind it
         // The replay clip's end hands over to the retry: the screen closes and the ball is back at the touch point.
-        Assert.Equal(values[0], values[2]);
+        Assert.Equal(values[0], values[3]);
         Assert.DoesNotContain("view: FailChallengeUI", output.Substring(retry));
         Assert.DoesNotContain("GC01_Challenge_Timed:1", System.IO.File.ReadAllText(System.IO.Path.Combine(saves, "saves\\gamesave.sav")));
     }
