@@ -1935,7 +1935,7 @@ public class GameData : ScriptableObject
 		tile = null;
 		if (material != null && _surfaceLookUp.TryGetValue(material, out SurfaceLookUpData value))
 		{
-			tile = value.Tiles.Find((TerrainTile t) => t.GrassPrefabOverride == prefab);
+			tile = value.Tiles.Find((TerrainTile t) => t != null && t.GrassPrefabOverride == prefab);
 			if (tile != null)
 			{
 				return true;
