@@ -94,6 +94,7 @@ public class GameplayActivator : MonoBehaviour
             // Activating counts as being in the trigger, so Update does not report an exit right
             // away.
             _lastFrameInTrigger = TimeHelper.FrameCount;
+            _lastTimeInTrigger = Time.time;
             _lastActivationTime = Time.time;
             Hide();
 
@@ -115,6 +116,7 @@ public class GameplayActivator : MonoBehaviour
             if (ball != null)
             {
                 _lastFrameInTrigger = TimeHelper.FrameCount;
+                _lastTimeInTrigger = Time.time;
                 Activate( ball );
             }
         }
@@ -158,6 +160,7 @@ public class GameplayActivator : MonoBehaviour
             }
 
             _lastFrameInTrigger = TimeHelper.FrameCount;
+            _lastTimeInTrigger = Time.time;
 
             if (OnStayTrigger != null)
             {
