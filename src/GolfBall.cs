@@ -2322,7 +2322,7 @@ public class GolfBall : MonoBehaviour, IPunObservable
             if (!_isReplay)
             {
                 AddShotTimeData();
-                StartCoroutine(DoOutOfBounds(_currentBlock.gameObject));
+                StartCoroutine(DoOutOfBounds(_currentBlock != null ? _currentBlock.gameObject : null));
             }
         }
         else
