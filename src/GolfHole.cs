@@ -81,6 +81,7 @@ public class GolfHole : BaseHole
 	public float MaxActualRadius = 0.9f;
 	private Coroutine _blockedHoleCoroutine;
 	private UnityEngine.Vector3 _lastScenePos;
+	private bool _listensForFlagEvents;
 	protected override void Awake()
 	{
 		bool flag = this.UseHoleDataSecretFlag && Application.isPlaying;
@@ -219,9 +220,9 @@ public class GolfHole : BaseHole
 		base.OnEnable();
 		this.StartLoopSound();
 		// Only a plain flagged hole listens for map reset and ball rest, which drive the adventure
-		// flag hiding. Unsubscribing from an event that was never joined does nothing, so the
-		// wider test in OnDisable still pairs up.
+		// flag hiding. OnDisable removes these handlers whenever they were joined here.
 		bool flag3 = this.SecretHole == null && this.WarpPoint == null && this.FlagPole != null;
+		this._listensForFlagEvents = flag3;
 		if (flag3)
 		{
 			GameScene.OnResetMap += this.OnResetMap;
@@ -236,9 +237,10 @@ public class GolfHole : BaseHole
 	{
 		base.OnDisable();
 		this.StopLoopSound();
-		bool flag = this.SecretHole == null && this.WarpPoint == null;
+		bool flag = this._listensForFlagEvents;
 		if (flag)
 		{
+			this._listensForFlagEvents = false;
 			GameScene.OnResetMap -= this.OnResetMap;
 			GolfBall.OnAnyBallRest -= this.OnBallRest;
 		}
