@@ -233,6 +233,7 @@ public class GrassPointCloudRenderer : MonoBehaviour
         int numValidSamples = 0;
         float distPerGrass = DistPerGrass;
         float variationDist = VariationDist;
+        Random.InitState(seed);
         for (float h = -TerrainSize.y; h < TerrainSize.y; h += distPerGrass)
         {
             for (float w = -TerrainSize.x; w < TerrainSize.x; w += distPerGrass)
@@ -1184,7 +1185,7 @@ public class GrassPointCloudRenderer : MonoBehaviour
     public void SetRevealFXVisibility(MeshRenderer renderer, MapNode node, Vector3 sourcePos, float radius, bool playFX)
     {
         // Only chunks whose XZ bounds overlap this rect are checked.
-        var circleRect = new Rect(sourcePos.ToVector2FromXZ(), new Vector2(radius * 2, radius * 2));
+        var circleRect = new Rect(sourcePos.ToVector2FromXZ() - new Vector2(radius, radius), new Vector2(radius * 2, radius * 2));
         var squareRadius = radius * radius;
 
         _subMeshes.ForEach((data) =>
