@@ -227,10 +227,9 @@ public class HoleSelectionView : View
                 // first normal hole, so they sit above the starting view.
                 itemToUse.transform.SetAsFirstSibling();
             }
-            else if (numCreated == 0)
+            else if (firstItem == null)
             {
-                // Only the first item, when it is not secret, becomes firstItem. If the first
-                // existing hole is secret, firstItem stays null at ForceSelection.
+                // The first item that is not secret becomes firstItem.
                 firstItem = itemToUse;
             }
             itemToUse.gameObject.SetActive(true);
