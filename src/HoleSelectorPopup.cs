@@ -98,7 +98,7 @@ public class HoleSelectorPopup : MonoBehaviour
         _selectedHole = widget.CurrentHole;
         for (int i = 0; i < _holeItems.Count; i++)
         {
-            if (_holeItems[i].Hole == _selectedHole)
+            if (_selectedHole != null && _holeItems[i].Hole == _selectedHole)
             {
                 _holeItems[i].ForceSelection();
                 HoleScroller.ScrollTo(_holeItems[i].transform, 0);
@@ -122,6 +122,7 @@ public class HoleSelectorPopup : MonoBehaviour
             if (hole.Exists && !hole.IsSecret && hole.GivesStars)
             {
                 var item = _holeItems[index];
+                item.gameObject.SetActive(true);
                 item.InitHole(course, hole);
 
                 var nav = item.Button.navigation;
@@ -149,6 +150,10 @@ public class HoleSelectorPopup : MonoBehaviour
             }
 
         }
+        for (int i = index; i < _holeItems.Count; i++)
+        {
+            _holeItems[i].gameObject.SetActive(false);
+        }
         // Taken before _selectedItem is overwritten below so a hole selection can be restored when
         // AutoSelectHole is set.
         HoleSelectionItem selectedHoleItem = _selectedItem as HoleSelectionItem;
@@ -167,7 +172,7 @@ public class HoleSelectorPopup : MonoBehaviour
         // A course change drops the hole choice until a hole item raises OnSelectHole again.
         _selectedHole = null;
 
-        if (AutoSelectHole && selectedHoleItem != null)
+        if (AutoSelectHole && selectedHoleItem != null && selectedHoleItem.gameObject.activeSelf)
         {
             selectedHoleItem.ForceSelection();
 
@@ -194,6 +199,9 @@ public class HoleSelectorPopup : MonoBehaviour
     public void OnConfirm()
     {
         var holeItem = _selectedItem as HoleSelectionItem;
+        // The course index is set before the hole index; both setters only react when the value
+        // changes.
+        _widget.CurrentCourseIndex = GameData.Instance.GetCourseIndex(_selectedCourseItem.Course);
         if (holeItem != null)
         {
             // A selected hole item sets a real hole index; otherwise -1 stands for all holes of
@@ -204,9 +212,6 @@ public class HoleSelectorPopup : MonoBehaviour
         {
             _widget.CurrentHoleIndex = -1;
         }
-        // The course index is set after the hole index; both setters only react when the value
-        // changes.
-        _widget.CurrentCourseIndex = GameData.Instance.GetCourseIndex(_selectedCourseItem.Course);
         _widget.UpdateHole();
 
         this.gameObject.SetActive(false);
