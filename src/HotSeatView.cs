@@ -83,7 +83,7 @@ public class HotSeatView : View
         {
             AddPlayerEntry(GameScene.Players[0]);
         }
-        StartButton.SetInteractible(false);
+        StartButton.SetInteractible(GameScene.InPassAndPlay && GameScene.NumPlayers >= 2);
         UpdateSelection();
     }
 
