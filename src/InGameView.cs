@@ -268,6 +268,11 @@ public class InGameView : View
 
 		// One par board per player is made up front and kept hidden. They are shown only on the
 		// multiplayer pause board.
+		for (int i = 0; i < _parBoards.Count; ++i)
+		{
+			Destroy(_parBoards[i].gameObject);
+		}
+		_parBoards.Clear();
 		for (int i = 0; i < GameScene.NumPlayers; ++i)
 		{
 
@@ -313,6 +318,11 @@ public class InGameView : View
 		OnShowHUDChanged();
 
 		AdventureScoreGroup.SetActive(GameScene.InAdventureGame && GameScene.CurrentHole.GivesStars);
+		for (int i = 0; i < _starGroups.Count; ++i)
+		{
+			Destroy(_starGroups[i].gameObject);
+		}
+		_starGroups.Clear();
 		if (GameScene.InAdventureGame)
 		{
 			// Star groups are built from the last StrokeStars entry back to the first. Each one
@@ -606,11 +616,11 @@ public class InGameView : View
 	{
 		if(player == _player)
         {
-			// Only an increase animates, and only while there were shots left under the adventure
-			// requirement. A decrease or reset snaps the text to the new value.
+			// Only an increase animates, and in an adventure game only while there were shots left
+			// under its requirement. A decrease or reset snaps the text to the new value.
 			if (newScore > _cachedScore)
             {
-                if (GameScene.CurrentHole.StrokeRequirementForAdventure - _cachedScore > 0)
+                if (!GameScene.InAdventureGame || GameScene.CurrentHole.StrokeRequirementForAdventure - _cachedScore > 0)
                 {
 					StartGameCoroutine(UpdateScore(newScore));
 				}

@@ -91,6 +91,18 @@ public class MultiplayerTests
     }
 
     [Fact]
+    public void PassAndPlay_StrokesPastTheAdventureLimitStillCountOnTheHud()
+    {
+        // Nine short putts: the hole's stroke limit for adventure play (8) does not stop the score text outside it.
+        var commands = TwoPlayersOnHole1.ToList();
+        for (int i = 0; i < 9; i++)
+            commands.AddRange(new[] { "press Shoot", "axis AimVert -0.05", "wait 1", "press Shoot", "axis AimVert 0", "wait 2" });
+        commands.Add("get InGameView.ScoreText.text");
+        string[] lines = Lines(GameProcess.Run(commands.ToArray()));
+        Assert.Equal("9", lines[lines.Length - 2]);
+    }
+
+    [Fact]
     public void PassAndPlay_NeedsTwoPlayersAndStopsAtTheLimit()
     {
         var commands = HotSeatSetup.Concat(new[] { "get HotSeatView.StartButton.Button.interactable" }).ToList();
