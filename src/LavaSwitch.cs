@@ -355,10 +355,10 @@ public class LavaSwitch : MonoBehaviour
                         }
                     }
                 }
-                else
+                else if (!Flag.IsSet)
                 {
-                    // With no challenge object, reaching this point means the timer ran out,
-                    // because a set flag breaks out earlier and then lands here as well.
+                    // With no challenge object, reaching this point without the flag set means the
+                    // timer ran out.
                     failedChallenge = true;
                     if (_activatedHoleForChallenge)
                     {
@@ -438,6 +438,13 @@ public class LavaSwitch : MonoBehaviour
         {
             StopAllCoroutines();
             StartCoroutine(CancelChallenge());
+            if (_activatedHoleForChallenge)
+            {
+                if (TargetHole)
+                {
+                    TargetHole.Shrink(true);
+                }
+            }
             for (int i = 0; i < ObjectsToActivate.Count; i++)
             {
                 if (ObjectsToActivate[i] != null)
