@@ -107,7 +107,7 @@ public class ManualTrail : MonoBehaviour
             // Forward drawing keeps points within LifeTime of the oldest point, walking to the
             // buffer end then wrapping to slot 0.
             float num9 = Points[num2].Time + LifeTime;
-            for (int i = num2; i <= pointCnt && i < NumPoints && num3 < _lineRenderer.positionCount; i++)
+            for (int i = num2; (num2 > pointCnt || i <= pointCnt) && i < NumPoints && num3 < _lineRenderer.positionCount; i++)
             {
                 if (Points[i].Time < num9 && MyExtensions.SquareDistance(Points[i].Pos, vector) >= num8)
                 {
