@@ -175,8 +175,8 @@ public class MaskMarkerSplit : MaskMarker {
                     // since we are painting the opposite color that is
                     return;
                 }
-                // The whole FoundBlock is repainted here, not splitToPaint.
-                PaintInternal(FoundBlock, index);
+                // Only the targeted half, splitToPaint, is repainted here.
+                PaintInternal(splitToPaint, index);
                 return; // done
             }
             else {
