@@ -287,7 +287,7 @@ public class MatchData
 		public bool IsPutting()
 		{
 			// A risky putt (at least 110) reports not putting, as the risky test comes first.
-			return !IsRisky () && Strength >= 9;
+			return !IsRisky () && Strength >= 10;
 		}
 
 		public float ActualStrength()
