@@ -504,7 +504,7 @@ public class MenuCamera : MonoBehaviour
 			GameScene.Instance.SetMusicVolumeOverride(1f);
 			GameScene.Instance.StartSoundsForHole(_splashCamera.CurrentTerrain.BackgroundAudio);
 		}
-		else if (_closestSelector != null)
+		else if (_closestSelector != null && _closestSelector.Course != null)
 		{
 			_targetLighting = _closestSelector.Course.Lighting;
 
