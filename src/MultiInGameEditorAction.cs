@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Grouped step. Sub-steps run in insertion order for both undo and redo.
+/// Grouped step. Sub-steps run in insertion order for redo and in reverse order for undo.
 /// </summary>
 public class MultiInGameEditorAction : InGameEditorAction
 {
@@ -37,9 +37,9 @@ public class MultiInGameEditorAction : InGameEditorAction
 
     public override void Undo(BlockyTerrain terrain, TerrainEditorController ctrler)
     {
-        foreach (var action in Actions)
+        for (int i = Actions.Count - 1; i >= 0; i--)
         {
-            action.Undo(terrain, ctrler);
+            Actions[i].Undo(terrain, ctrler);
         }
     }
 
