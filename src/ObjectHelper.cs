@@ -192,9 +192,9 @@ public static class ObjectHelper
 		if ((bool)component)
 		{
 			Vector3 position = obj.transform.position;
-			// Example: height 2, radius 0.5, center.y 1 gives max(1, 0.5) - 1 = 0; the capsule
+			// Example: height 2, radius 0.5, center.y 1 gives 1 - max(1, 0.5) = 0; the capsule
 			// never has less half-height than its radius.
-			float offset = Mathf.Max(component.height * 0.5f, component.radius) - component.center.y;
+			float offset = component.center.y - Mathf.Max(component.height * 0.5f, component.radius);
 			// The extra 0.05 lifts the point slightly above the computed value.
 			position.y += offset + 0.05f;
 			return position;
