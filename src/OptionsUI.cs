@@ -226,7 +226,7 @@ public class OptionsUI : View
 
 	protected override void OnEnable()
 	{
-		base.OnDisable();
+		base.OnEnable();
 		InitValues();
 
 		// If several pages were left active, only the first active one is kept and the rest are
