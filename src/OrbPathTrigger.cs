@@ -390,6 +390,10 @@ public class OrbPathTrigger : GameObjectExt
                 // The timer UI gets whole seconds; 4.4 shows as 4 while the logic still uses 4.4.
                 GameScene.StartTimedHoleChallenge(Mathf.RoundToInt(_challengeDuration), 0f, null, true, false, RetryChallenge);
             }
+            else if (!_activatedFromParent)
+            {
+                _startCollectionTime = TimeHelper.GameTime.CurrentTime;
+            }
         }
 
 
