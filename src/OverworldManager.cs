@@ -310,6 +310,11 @@ public class OverworldManager : MonoBehaviour
 
             // Read here but not used further in this method.
             var unlockedNow = MapNode.NumUnlockedNodes == 0;
+            usedNodes.ForEach(n =>
+            {
+                if (n != null)
+                    n.FindUnlockedNodesFromStart();
+            });
 
             if (GameData.LastNewlyCompletedLevel != null && GameData.LastNewlyCompletedLevel.IsBossLevel)
             {
