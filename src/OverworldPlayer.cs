@@ -1195,8 +1195,8 @@ public class OverworldPlayer : MonoBehaviour
 			_currentLighting.LightIntensity = MainLightSource.Instance.Light.intensity;
 			_currentLighting.BackLightColor = BackLightSource.Instance.Light.color;
 			_currentLighting.BackLightIntensity = BackLightSource.Instance.Light.intensity;
-			// This read has no null check for the skybox, unlike the other skybox access.
-			_currentLighting.MultiTexBlend = RenderSettings.skybox.GetFloat("_TexBlend");
+			// Without a skybox the previous blend value is kept, as with the other skybox access.
+			_currentLighting.MultiTexBlend = RenderSettings.skybox != null ? RenderSettings.skybox.GetFloat("_TexBlend") : _currentLighting.MultiTexBlend;
 			_currentLighting.MinRenderFrameInterval = newLighting.MinRenderFrameInterval;
 			_currentLighting.WaterReflectionExtraYOffset = MirrorReflectionShared.SharedExtraHeightOffset;
 			_currentLighting.Bloom = newLighting.Bloom;
