@@ -161,10 +161,13 @@ public class OverworldUI : View
         WishlistButton.gameObject.SetActive(false);
 
         _player.Init();
+        _player.OnPlayerStartMoving -= OnPlayerStartMoving;
         _player.OnPlayerStartMoving += OnPlayerStartMoving;
+        _player.OnPlayerStopMoving -= OnPlayerStopMoving;
         _player.OnPlayerStopMoving += OnPlayerStopMoving;
-        // Init can run more than once (Start, then each map scene change) and adds these handlers
-        // and gate widgets each time.
+        // Init can run more than once (Start, then each map scene change); each handler stays
+        // added once and the gate widgets are rebuilt each time.
+        Star.OnStarCollected -= OnStarCollected;
         Star.OnStarCollected += OnStarCollected;
 
         // Only the first player's info is kept for the map screen.
@@ -180,6 +183,20 @@ public class OverworldUI : View
 
         int numStars = GameScene.Instance.GameData.GetNumStars();
         int numCollected = GameScene.Instance.GameData.GetNumCollectibles();
+        for (int i = 0; i < _starGates.Count; ++i)
+        {
+            if (_starGates[i] != null)
+                Destroy(_starGates[i].gameObject);
+        }
+        for (int i = 0; i < _collectibleGates.Count; ++i)
+        {
+            if (_collectibleGates[i] != null)
+                Destroy(_collectibleGates[i].gameObject);
+        }
+        _starGates.Clear();
+        _starGatesToUnlock.Clear();
+        _collectibleGates.Clear();
+        _collectibleGatesToUnlock.Clear();
         for (int i = 0; i < OverworldManager.MapNodes.Count; ++i)
         {
             MapNode mapNode = OverworldManager.MapNodes[i];
