@@ -187,6 +187,13 @@ public class OverworldWorldGroup : MonoBehaviour
                 }
             }
         }
+        else
+        {
+            for (int i = 0; i < terrains.Length; i++)
+            {
+                terrains[i].SurfaceMesh.sharedMaterial.SetVector("_MaskStartAndScale", startAndScale);
+            }
+        }
     }
 
     void AddLine(Vector3 start, Vector3 end, ref float minX, ref float minZ, ref float maxX, ref float maxZ)
