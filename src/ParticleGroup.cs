@@ -36,6 +36,7 @@ public class ParticleGroup : GameObjectExt
     /// </summary>
     private bool _wantsStopped = true;
     private bool _wantsActive;
+    private int _stopRequest;
     public bool CanRotate = true;
     public float Duration;
 
@@ -119,6 +120,7 @@ public class ParticleGroup : GameObjectExt
     public void StopParticlesAfterTime(float durationOverride = 0.0f)
     {
         this._wantsStopped = true;
+        ++this._stopRequest;
         // Zero or a negative override falls back to Duration.
         StartGameCoroutine(StopParticlesDelayed(durationOverride > 0.0f ? durationOverride : Duration));
     }
@@ -128,9 +130,10 @@ public class ParticleGroup : GameObjectExt
         var prevTime = 0.0f;
         var timeSinceStart = 0.0f;
         var timer = new GameTimer(duration);
+        var request = this._stopRequest;
         // The loop ends early if StartParticles clears _wantsStopped, which cancels this timed
-        // stop.
-        while (this._wantsStopped && !timer.Expired)
+        // stop. A newer timed stop also replaces this one.
+        while (this._wantsStopped && request == this._stopRequest && !timer.Expired)
         {
             yield return null;
 
@@ -141,7 +144,7 @@ public class ParticleGroup : GameObjectExt
             prevTime = timeSinceStart;
         }
 
-        if (this._wantsStopped)
+        if (this._wantsStopped && request == this._stopRequest)
         {
             this._wantsStopped = false;
             StopParticles(timeSinceStart);
