@@ -66,6 +66,10 @@ public class PathMesh : iTweenPath
             {
                 current = transform.InverseTransformPoint(current);
             }
+            if (numIterations == 0)
+            {
+                AddShapeForPos(last, current-last, false, 0f, ref verts, ref tris, ref UVs);
+            }
             distance += Vector3.Distance(last, current);
             AddShapeForPos(current, current-last, true, distance, ref verts, ref tris, ref UVs);
         }
