@@ -57,7 +57,7 @@ namespace Peltelix.Core
 
         public static bool Near(this float A, float other)
         {
-            return Mathf.Abs(A - other) < Mathf.Epsilon;
+            return Mathf.Approximately(A, other);
         }
 
         public static bool Overlaps(this Rect A, Rect other)
