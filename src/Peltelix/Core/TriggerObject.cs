@@ -94,6 +94,11 @@ namespace Peltelix.Core
             GameScene.OnResetMap += OnResetHole;
         }
 
+        private void OnDestroy()
+        {
+            GameScene.OnResetMap -= OnResetHole;
+        }
+
         /// <summary>
         /// Restores Start-time object states and hides the camera. _triggeredOnce is not cleared,
         /// so a TriggerOnce trigger stays spent.
