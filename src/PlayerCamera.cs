@@ -1126,7 +1126,7 @@ public class PlayerCamera : GameObjectExt
                 targetResult = hit.point;
             }
         }
-        else
+        else if (!foundTarget)
         {
             layerMask |= MiscHelper.GetLayerMask("Default");
             if (Physics.SphereCast(camPos, 0.3f, camDir, out hit, 20, layerMask))
