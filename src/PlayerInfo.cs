@@ -40,7 +40,7 @@ public class PlayerInfo
     /// </summary>
     public bool IsLocal => Owner == null;
     private bool _exists = true;
-    public bool Exists => Owner == null || !_exists;
+    public bool Exists => Owner == null || _exists;
     public bool ExistsOnline => Owner != null && _exists;
 
     /// <summary>
