@@ -50,6 +50,7 @@ public class PlayerMoveableObject : UnityEngine.MonoBehaviour {
         _ball = ball;
         // Subscribed here rather than in Start, so only a hole that has held a ball reacts to map
         // resets.
+        GameScene.OnResetMap -= new GameScene.OnResetMapDelegate(OnResetMap);
         GameScene.OnResetMap += new GameScene.OnResetMapDelegate(OnResetMap);
         
         PlayerCamera.Instance.LookAtTarget(base.transform, true);

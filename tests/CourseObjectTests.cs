@@ -239,6 +239,18 @@ public class CourseObjectTests
     }
 
     [Fact]
+    public void HoleResetWhileTheBallSitsInTheMovingHoleLeavesTheNextHolesResetWhole()
+    {
+        // Reset twice with the ball in hole 11's moving hole, then on to hole 1: its reset clears the short shot taken there.
+        string[] reset = { "wait 4", "key Escape", "frames 2", "call InGameView.OnReset", "wait 2" };
+        string[] values = Play("GC01_Hole11", reset.Concat(Shot("-0.45", "-0.88")).Concat(reset)
+            .Concat(new[] { "call GameUI.LoadSceneWithFade GC01_Hole01", "wait 5" }).Concat(Shot("0", "-0.3")).Concat(reset)
+            .Append("get GameScene.CurrentPlayer.NumShotsThisHole").ToArray());
+
+        Assert.Equal("0", values[^1]);
+    }
+
+    [Fact]
     public void MovingBlockCarriesTheBallRestingOnIt()
     {
         // Hole 11's moving block slides to and fro along x at z 7.5 (its top at height 1.5); a short shot comes to rest on it
