@@ -2,6 +2,7 @@ using System;
 using Peltelix.Core;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -32,6 +33,14 @@ public class PopupUI : MonoBehaviour
         CancelButton.gameObject.SetActive(!string.IsNullOrEmpty(cancelText));
         _onConfirm = onConfirm;
         _onCancel = onCancel;
+
+        if (EventSystem.current != null)
+        {
+            GameObject previous = EventSystem.current.currentSelectedGameObject;
+            _previouslySelectedButton = previous != null ? previous.GetComponent<Button>() : null;
+            TextButton toSelect = SelectConfirm || !CancelButton.gameObject.activeSelf ? ConfirmButton : CancelButton;
+            EventSystem.current.SetSelectedGameObject(toSelect.gameObject);
+        }
     }
 
     public void Hide()

@@ -75,11 +75,13 @@ public class TutorialTests
     {
         string saves = GameProcess.NewSaveFolder();
         string output = GameProcess.RunIn(saves,
-            "wait 4", "call InGameView.OnBackToCourseMenu", "show", "call PopupUI.OnCancel", "wait 1", "get GameData.CompletedTutorial",
+            "wait 4", "call InGameView.OnBackToCourseMenu", "show", "get EventSystem.currentSelectedGameObject.name",
+            "call PopupUI.OnCancel", "wait 1", "get GameData.CompletedTutorial",
             "call InGameView.OnBackToCourseMenu", "call PopupUI.OnConfirm", "wait 5", "show", "get GameData.CompletedTutorial");
 
         Assert.Contains("text: Text: Quit the tutorial?", output);
         string[] lines = Lines(output);
+        Assert.Contains("CancelButton", lines); // the popup takes the focus, on its "No"
         Assert.Contains("False", lines); // "No" keeps the tutorial going
         Assert.Contains("scene: DEV_AdventureMap", lines);
         Assert.Equal("True", lines[^1]);
