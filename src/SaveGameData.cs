@@ -153,8 +153,8 @@ public class SaveGameData {
     }
 
     private static byte[] Compress(string text) {
-        // ASCII encoding turns any non-ASCII character into '?', and Decompress reads ASCII back.
-        var encodedText = Encoding.ASCII.GetBytes(text);
+        // UTF-8 encoding keeps every character, and Decompress reads UTF-8 back.
+        var encodedText = Encoding.UTF8.GetBytes(text);
         using (var target = new MemoryStream()) {
             // leaveOpen is true so the gzip footer is flushed on dispose before the buffer is
             // read.
@@ -179,7 +179,7 @@ public class SaveGameData {
                 }
                 while (count > 0);
                 byte[] uncompressedData = memory.ToArray();
-                return Encoding.ASCII.GetString(uncompressedData);
+                return Encoding.UTF8.GetString(uncompressedData);
             }
         }
     }
