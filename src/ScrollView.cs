@@ -199,7 +199,8 @@ public class ScrollView : View
         var moveSpeeds = new Queue<float>();
 
         var activatedMask = false;
-        GameUI.Instance.InputMask.gameObject.SetActive(false);
+        if (GameUI.Instance.InputMask != null)
+            GameUI.Instance.InputMask.gameObject.SetActive(false);
 
         // Uses the layout's preferred size here, unlike SetPosForSelection, which multiplies cell
         // size by widget count.
