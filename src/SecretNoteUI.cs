@@ -79,8 +79,10 @@ public class SecretNoteUI : View {
 			// "{0}" in the localized title becomes the note's Id.
 			mainTitleText = mainTitleText.Replace("{0}", note.Id.ToString());
 
-			// This overwrites the title set from MainTitleOverride above.
-			MainTitleText.text = mainTitleText;
+			// The shared title is only used when there is no MainTitleOverride.
+			if (string.IsNullOrEmpty(note.MainTitleOverride)) {
+				MainTitleText.text = mainTitleText;
+			}
 
 			if (!string.IsNullOrEmpty(note.MainBodyOverride)) {
 				MainBodyText.text = Localization.Get(note.MainBodyOverride);
