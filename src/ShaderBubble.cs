@@ -182,9 +182,8 @@ public class ShaderBubble : UnityEngine.MonoBehaviour {
             // Check the multibubbles first.
             bool areInside = false;
             for(int i = 0; i < _numMultiBubblesRegistered; i++) {
-                // Bounds takes a size, so the box here is w wide, half as wide as the sphere's
-                // diameter.
-                UnityEngine.Bounds bubbleBounds = new UnityEngine.Bounds(_registeredMultiBubbles[i], UnityEngine.Vector3.one * _registeredMultiBubbles[i].w);
+                // Bounds takes a size, so the box here is as wide as the sphere's diameter.
+                UnityEngine.Bounds bubbleBounds = new UnityEngine.Bounds(_registeredMultiBubbles[i], UnityEngine.Vector3.one * UnityEngine.Mathf.Abs(_registeredMultiBubbles[i].w) * 2f);
                 areInside = bubbleBounds.Intersects(bounds);
                 if(areInside) {
                     break;
@@ -195,10 +194,10 @@ public class ShaderBubble : UnityEngine.MonoBehaviour {
             // check if we're within any of the subtracted spheres.
             if(areInside) {
                 for(int i = 0; i < _numSubMultiBubblesRegistered; i++) {
-                    UnityEngine.Bounds bubbleBounds = new UnityEngine.Bounds(_registeredSubMultiBubbles[i], UnityEngine.Vector3.one * _registeredSubMultiBubbles[i].w);
-                    // Unlike the point test, this keeps areInside only while the bounds also
-                    // overlap every subtractive box.
-                    areInside = bubbleBounds.Intersects(bounds);
+                    UnityEngine.Bounds bubbleBounds = new UnityEngine.Bounds(_registeredSubMultiBubbles[i], UnityEngine.Vector3.one * UnityEngine.Mathf.Abs(_registeredSubMultiBubbles[i].w) * 2f);
+                    // Like the point test, this keeps areInside only while the bounds stay clear
+                    // of every subtractive box.
+                    areInside = !bubbleBounds.Intersects(bounds);
                     if(!areInside) {
                         break;
                     }
@@ -208,7 +207,7 @@ public class ShaderBubble : UnityEngine.MonoBehaviour {
             return areInside;
         }
 
-        UnityEngine.Bounds mainBubbleBounds = new UnityEngine.Bounds(_bubbles[0].transform.position, _bubbles[0].transform.localScale);
+        UnityEngine.Bounds mainBubbleBounds = new UnityEngine.Bounds(_bubbles[0].transform.position, _bubbles[0].transform.localScale * 2f);
 
         return mainBubbleBounds.Intersects(bounds);
     }
@@ -260,14 +259,14 @@ public class ShaderBubble : UnityEngine.MonoBehaviour {
         // A bright bubble stores a negative radius, which the shaders read as its brightness flag.
         int modifier = IsBright ? -1 : 1;
         if(IsSubtractiveBubble) {
-            if(_multiBubbleIndex < _numSubMultiBubblesRegistered) {
+            if(_multiBubbleIndex < _numSubMultiBubblesRegistered && _SubMultiBubbleLookup[_multiBubbleIndex] == this) {
                 UnityEngine.Vector4 vec = new UnityEngine.Vector4(transform.position.x, transform.position.y, transform.position.z, transform.localScale.x * modifier);
                 _registeredSubMultiBubbles[_multiBubbleIndex] = vec;
                 UnityEngine.Shader.SetGlobalVectorArray(_SHADER_SUBMULTIBUBBLEPOINTS, _registeredSubMultiBubbles);
                 UnityEngine.Shader.SetGlobalInt(_SHADER_SUBMULTIBUBBLEPOINTS_LENGTH, _numSubMultiBubblesRegistered);
             }
         } else {
-            if(_multiBubbleIndex < _numMultiBubblesRegistered) {
+            if(_multiBubbleIndex < _numMultiBubblesRegistered && _MultiBubbleLookup[_multiBubbleIndex] == this) {
                 UnityEngine.Vector4 vec = new UnityEngine.Vector4(transform.position.x, transform.position.y, transform.position.z, transform.localScale.x * modifier);
                 _registeredMultiBubbles[_multiBubbleIndex] = vec;
                 UnityEngine.Shader.SetGlobalVectorArray(_SHADER_MULTIBUBBLEPOINTS, _registeredMultiBubbles);
