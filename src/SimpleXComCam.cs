@@ -83,12 +83,12 @@ public class SimpleXComCam : MonoBehaviour
             myCamera.position += (cameraPullVelocity) * PullInOutSpeed * Time.deltaTime;
 
             Vector3 edit = rotation.eulerAngles;
-            if (PlayerInput.GetButton("SwivelLeft")) {
-                // The swivel is applied on every frame the button is held, not only when it is
-                // pressed.
+            if (PlayerInput.GetButtonDown("SwivelLeft")) {
+                // The swivel is applied once when the button is pressed, not on every frame it
+                // is held.
                 edit.y += 90;
             }
-            if (PlayerInput.GetButton("SwivelRight")) {
+            if (PlayerInput.GetButtonDown("SwivelRight")) {
                 edit.y -= 90;
             }
             // rotation can also be done manually with the CamRotate axis
