@@ -573,6 +573,7 @@ public class SmartConsole : MonoBehaviour
             s_commandDictionary.Clear();
             s_variableDictionary.Clear();
             s_masterDictionary.Clear();
+            Application.logMessageReceived -= LogHandler;
 
             _instance = null;
         }
@@ -817,7 +818,7 @@ public class SmartConsole : MonoBehaviour
 
         if(_selectedMenu == null)
         {
-            SetSelectedMenuItem(_rootMenu.SubMenu.Count > 1 ? _rootMenu.SubMenu[0] : _rootMenu);
+            SetSelectedMenuItem(_rootMenu.SubMenu.Count > 0 ? _rootMenu.SubMenu[0] : _rootMenu);
         }
 
         SmartMenuItem item = _selectedMenu;
