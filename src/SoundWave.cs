@@ -69,7 +69,7 @@ public abstract class SoundWave : MonoBehaviour {
 			float off1z = radius * Mathf.Sin (theta);
 			Vector3 p1 = FindProjectionOnTerrain (transform.TransformPoint(new Vector3 (off1x, 1.0f, off1z)));
 			// Only the outer point is tested. Its result hides both vertices of the pair.
-			bool LOS = !StoppedByGeometry || HasLOSToPropagator (p1);
+			bool LOS = !StoppedByGeometry || HasLOSToPropagator (terrain != null ? p1 + new Vector3 (0.0f, transform.position.y, 0.0f) : p1);
 			vertices.Add (new Vector3 (off1x, p1.y + offset, off1z));
 			colors.Add (waveColor);
 			float off2x = innerRadius * Mathf.Cos (theta);
