@@ -908,6 +908,7 @@ public class TerrainEditorController : MonoBehaviour
 					{
 						// Save in case we cancel
 						originalPropElevationOffset 		= manipLevel.elevationOffset;
+						propElevationOffsetForMod			= manipLevel.elevationOffset;
 					}
 
 					originalPropScale				= manipulatedProp.transform.localScale;
@@ -976,7 +977,10 @@ public class TerrainEditorController : MonoBehaviour
 				}
 
 				// Remove from brush
-				manipulatedProp.transform.parent = originalPropParent;
+				if (treeProp == null)
+				{
+					manipulatedProp.transform.parent = originalPropParent;
+				}
 
 				// Save how much changing the prop changed things
 				history.Add(new ChangeProp(manipulatedProp.gameObject, originalPropPosition, originalPropScale, originalPropRotation, treeParentBlock));
@@ -1489,7 +1493,7 @@ public class TerrainEditorController : MonoBehaviour
 
         if (currentPropTemplate != null)
 		{
-			DestroyImmediate(currentPropTemplate);
+			DestroyImmediate(currentPropTemplate.gameObject);
 			currentPropTemplate = null;
 		}
 	}
@@ -2019,9 +2023,9 @@ public class TerrainEditorController : MonoBehaviour
 		
 		Physics.Raycast(ray, out hit, 10000f, terrainMask);
 
-        // Only hits whose normal has a positive Z component are used. Otherwise the brush falls
+        // Only hits whose normal has a positive Y component are used. Otherwise the brush falls
         // back to the plane y = 1.
-        if (hit.normal.z > Mathf.Epsilon)
+        if (hit.normal.y > Mathf.Epsilon)
         {
             _paintAreaPos = hit.point;
             _paintAreaPos = ray.origin + ray.direction * hit.distance;

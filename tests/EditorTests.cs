@@ -41,7 +41,7 @@ public class EditorTests
 
         lines = Run(saves, Height, "press OpenSaveLoad", "press OpenLoadMenu", "frames 2", "press Load", "wait 1", Height,
             "press Undo", "wait 1", Height);
-        Assert.Equal(new[] { "1", "2.5", "1" }, Last(lines, 3)); // the saved heights, then the saved history's undo
+        Assert.Equal(new[] { "1", "2.5107427", "1" }, Last(lines, 3)); // the saved heights, then the saved history's undo
     }
 
     [Fact]
