@@ -1417,7 +1417,7 @@ public class TerrainHelper
 										bool canDelete = true;
 										if(terrain.DeleteSelectedTreeTypeOnly == true)
 										{
-											if(!(terrain.PaintTreeIndex >= 0 && terrain.PaintTreeIndex < terrain.TerrainConfig.TerrainTrees.Count && canDelete == true))
+											if(!(terrain.PaintTreeIndex >= 0 && terrain.PaintTreeIndex < terrain.TerrainConfig.TerrainTrees.Count && canDelete == true && prop.PropIndexInCategory == terrain.PaintTreeIndex))
 											{
 												continue;
 											}
@@ -1441,7 +1441,7 @@ public class TerrainHelper
 						{
 							if(block.SurfaceType == terrain.PaintTileFilter || terrain.PaintTileFilter == TerrainTile.ETileType.None)
 							{
-								pos += new Vector3(0.5f, 0.0f, 0.5f);
+								pos = block.transform.position + new Vector3(0.5f, 0.0f, 0.5f);
 								
 								// make sure we're in the circle
 								float distToCenter = pos.DistanceXZ(_paintAreaPos);
@@ -1794,12 +1794,12 @@ public class TerrainHelper
 
 	public static string ToJsonStringLessPrecision(float val)
 	{
-		return string.Format("{0:0.###}", val);
+		return string.Format(CultureInfo.InvariantCulture, "{0:0.###}", val);
 	}
 
 	public static string ToJsonString(float val)
 	{
-		return string.Format("{0:0.#####}", val);
+		return string.Format(CultureInfo.InvariantCulture, "{0:0.#####}", val);
 	}
 
 	/// <summary>
