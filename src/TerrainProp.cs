@@ -37,9 +37,12 @@ public class TerrainProp : MonoBehaviour {
 
     void Awake()
     {
-        if(CanWobble && MainMesh != null)
+        if(MainMesh != null)
         {
-            WobbleProps.Add(this);
+            if(CanWobble)
+            {
+                WobbleProps.Add(this);
+            }
             // The rest pose is stored so every animation frame can reset before rotating, which
             // stops rotations from piling up.
             _originalRot = MainMesh.transform.rotation;
@@ -48,7 +51,7 @@ public class TerrainProp : MonoBehaviour {
         Pos = transform.position;
 
         // The idle shake runs only while a star can still be released from this prop.
-        if (StarFlag.IsValid && !StarFlag.IsSet && StarSpawnTransform != null)
+        if (StarFlag.IsValid && !StarFlag.IsSet && StarSpawnTransform != null && MainMesh != null)
         {
             StartCoroutine(DoSecretShake());
         }

@@ -116,10 +116,11 @@ public class CollectTests
         string saves = SavesAfterTutorial();
         var commands = LoadHole("GC01_Hole05");
         commands.AddRange(ShotThroughTree);
-        commands.Add("get Star.name");
+        commands.AddRange(new[] { "get Star.name", "get TerrainProp.MainMesh.transform.rotation" });
         string first = GameProcess.RunIn(saves, commands.ToArray()).Replace("\r", "");
         Assert.Contains("GA: ClippedTree\n", first);
         Assert.Contains("\nStar(Clone)\n", first);
+        Assert.DoesNotContain("(0.0, 0.0, 0.0, 0.0)", first); // its idle shake (it cannot wobble) ends on its rest pose
 
         // After a restart the tree's star is the hole's, counted; the tree still stands but gives no second star.
         commands = LoadHole("GC01_Hole05");
