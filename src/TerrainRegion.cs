@@ -87,7 +87,7 @@ public class TerrainRegion : MonoBehaviour
 		bool oddNodes = false;
 		int j = _transformedPoints.Count - 1;
 
-		for (int i = 0; i < Points.Count; ++i)
+		for (int i = 0; i < _transformedPoints.Count; ++i)
 		{
 			if ((_transformedPoints[i].z < pos.z && _transformedPoints[j].z >= pos.z)
 				|| (_transformedPoints[j].z < pos.z && _transformedPoints[i].z >= pos.z))
@@ -184,8 +184,11 @@ public class TerrainRegion : MonoBehaviour
 			Collider = GetComponent<MeshCollider>();
 		}
 		// Nulling the collider first makes it take the new mesh data.
-		Collider.sharedMesh = null;
-		Collider.sharedMesh = MeshData;
+		if (Collider != null)
+		{
+			Collider.sharedMesh = null;
+			Collider.sharedMesh = MeshData;
+		}
 
 	}
 
