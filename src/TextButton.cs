@@ -594,7 +594,7 @@ public class TextButton : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
 	}
 
 	protected virtual void UpdateContentsColours(bool highlighted) {
-		if(RecolorTextOnSelection) {
+		if(RecolorTextOnSelection && Text != null) {
 			if(_interactible) {
 				Text.color = highlighted ? SelectedColor : _baseColor;
 			} else {
