@@ -246,6 +246,27 @@ public class TimedHoleStarter : MonoBehaviour, IChallengeObject
         if (!_completed)
         {
             StopAllCoroutines();
+            if (_isBeingCollected)
+            {
+                for (int i = 0; i < ObjectsToActivate.Count; i++)
+                {
+                    if (ObjectsToActivate[i] != null)
+                        ObjectsToActivate[i].SetActive(false);
+                }
+
+                for (int i = 0; i < ObjectsToDeactivate.Count; i++)
+                {
+                    if (ObjectsToDeactivate[i] != null)
+                        ObjectsToDeactivate[i].SetActive(true);
+                }
+
+                if (_activatedHoleForChallenge)
+                {
+                    if (TargetHole.gameObject.activeInHierarchy)
+                        TargetHole.Shrink(true);
+                    _holeGrown = false;
+                }
+            }
             _isBeingCollected = false;
             Graphics.gameObject.SetActive(true);
         }
