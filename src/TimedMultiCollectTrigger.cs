@@ -123,7 +123,7 @@ public class TimedMultiCollectTrigger : MonoBehaviour, IChallengeObject
 
         // With timers disabled the duration is 999999, and values at or above 99999 hide the timer
         // display.
-        _duration = GameData.DisableChallengeTimers ? 999999 : Duration;
+        _duration = GameData.DisableChallengeTimers ? 999999 : (normalStart ? Duration : _duration);
 		// Start the timer
 		if (normalStart)
 		{
@@ -253,7 +253,7 @@ public class TimedMultiCollectTrigger : MonoBehaviour, IChallengeObject
 
     public bool HasCompletedChallenge()
     {
-        return _collectedOrbs.Count == _orbs.Length;
+        return _orbs == null ? Flag.IsSet : _collectedOrbs.Count == _orbs.Length;
     }
 
     public void StartChallenge(StateFlagRef flag, int duration)
