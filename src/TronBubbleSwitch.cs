@@ -426,5 +426,10 @@ public class TronBubbleSwitch : MonoBehaviour, IAimable
             Rotator.transform.localEulerAngles = _startAngles;
             Rotator.enabled = false;
         }
+
+        TransformScripts.ForEach((MonoBehaviour script) =>
+        {
+            script.enabled = false;
+        });
     }
 }
