@@ -47,6 +47,8 @@ public class TutorialHandler : MonoBehaviour {
 	
 	private void OnFinishTutorial()
     {
+		GameUI.Instance.TutorialUI.OnContinuePressed -= OnCompletedTutorial;
+		GameUI.Instance.TutorialUI.OnFinishCompletely -= OnFinishTutorial;
 		OnFinishedCompletely.Invoke();
     }
 
