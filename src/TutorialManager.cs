@@ -114,6 +114,7 @@ public class TutorialManager : MonoBehaviour
             return;
         }
         GameData.CompletedTutorial = true;
+        StopAllCoroutines();
         AdvanceTutorialPhase();
         ShowTutorial();
     }
