@@ -532,9 +532,9 @@ public class TutorialUI : MonoBehaviour
             OnContinuePressed();
         }
 
-        _data.CompletionFlag.SetBool(true, true);
+        tmp.CompletionFlag.SetBool(true, true);
 
-        if(_data.NextTutorial != null)
+        if(_data == tmp && _data.NextTutorial != null)
         {
             if (_data.ButtonBehaviour == TutorialData.EButtonBehaviour.Flip && !_doingFlip)
             {
