@@ -102,7 +102,17 @@ public class View : GameObjectExt
 
     public static bool IsPointerOverAnyButton()
     {
-        return EventSystem.current.IsPointerOverGameObject() && EventSystem.current.currentSelectedGameObject != null && EventSystem.current.currentSelectedGameObject.GetComponent<Button>() != null;
+        GameObject hovered = GetTopObjectUnderPointer();
+        return EventSystem.current.IsPointerOverGameObject() && hovered != null && hovered.GetComponentInParent<Button>() != null;
+    }
+
+    private static GameObject GetTopObjectUnderPointer()
+    {
+        PointerEventData data = new PointerEventData(EventSystem.current);
+        data.position = Input.mousePosition;
+        List<RaycastResult> results = new List<RaycastResult>();
+        EventSystem.current.RaycastAll(data, results);
+        return results.Count > 0 ? results[0].gameObject : null;
     }
 
     public static bool IsPointerOverAnyUI()
@@ -112,7 +122,8 @@ public class View : GameObjectExt
 
     public static bool IsPointerOverButton(Button button)
     {
-        return EventSystem.current.IsPointerOverGameObject() && EventSystem.current.currentSelectedGameObject == button.gameObject;
+        GameObject hovered = GetTopObjectUnderPointer();
+        return EventSystem.current.IsPointerOverGameObject() && hovered != null && hovered.transform.IsChildOf(button.transform);
     }
 
     public void PlayScreenSlideOnSound()

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace UnityEngine.EventSystems
 {
     // Keeps the selection (sending OnDeselect/OnSelect), and each frame lets the first input module that
-    // wants to run Process() its input. No UI raycasts are made: RaycastAll gives nothing, and the pointer is
-    // over a GameObject only when the host says so (pointerOverGameObject).
+    // wants to run Process() its input. No UI raycasts are made: the pointer is over a GameObject only when the
+    // host says so (pointerOverGameObject), and RaycastAll gives that object alone.
     [DisallowMultipleComponent]
     public class EventSystem : UIBehaviour
     {
@@ -68,6 +68,13 @@ namespace UnityEngine.EventSystems
         }
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, baseEventDataCache);
+
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            if (pointerOverGameObject != null && pointerOverGameObject.activeInHierarchy)
+                raycastResults.Add(new RaycastResult { gameObject = pointerOverGameObject });
+        }
 
         public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
         public bool IsPointerOverGameObject(int pointerId)
