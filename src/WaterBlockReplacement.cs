@@ -76,6 +76,10 @@ public class WaterBlockReplacement : MonoBehaviour
     {
         // With any bubble present the water moves to 2999, just below the transparent queue, and
         // goes back to the original otherwise.
+        if (_meshMat == null)
+        {
+            return;
+        }
         _meshMat.renderQueue = ShaderBubble.NumBubbles > 0 ? 2999 : _originalMeshMat.renderQueue;
     }
 
