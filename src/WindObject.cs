@@ -11,6 +11,8 @@ public class WindObject : MonoBehaviour
 {
     private static WindObject _windInstance;
 
+    private static WindObject _globalWindInstance;
+
     public float Strength = 7f;
 
     public float ParticleScalar = 1f;
@@ -62,7 +64,10 @@ public class WindObject : MonoBehaviour
     private void Awake()
     {
         if (!IsTriggerWind)
+        {
             _windInstance = this;
+            _globalWindInstance = this;
+        }
         // The force is fixed at Awake, so later changes to Strength or rotation do not affect
         // GetWindStrength.
         _force = base.transform.forward * Strength;
@@ -76,6 +81,8 @@ public class WindObject : MonoBehaviour
     {
         if (_windInstance == this)
             _windInstance = null;
+        if (_globalWindInstance == this)
+            _globalWindInstance = null;
     }
 
     private void ApplyWindToShaders()
@@ -158,10 +165,9 @@ public class WindObject : MonoBehaviour
             return;
         if (other.GetComponent<GolfBall>() != null)
         {
-            // Only clears the instance if this trigger still owns it. It clears to null and does
-            // not restore the global wind.
+            // Only changes the instance if this trigger still owns it. It restores the global wind.
             if (_windInstance == this)
-                _windInstance = null;
+                _windInstance = _globalWindInstance;
         }
     }
 }
