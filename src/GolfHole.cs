@@ -84,13 +84,11 @@ public class GolfHole : BaseHole
 	private bool _listensForFlagEvents;
 	protected override void Awake()
 	{
-		bool flag = this.UseHoleDataSecretFlag && Application.isPlaying;
-		if (flag)
+		if (this.UseHoleDataSecretFlag && Application.isPlaying)
 		{
 			// Falls back to the current hole's secret flag only when no valid flag was set in the
 			// inspector. This runs before base.Awake, which may read StateFlag.
-			bool flag2 = !this.StateFlag.IsValid && GameScene.CurrentHole != null;
-			if (flag2)
+			if (!this.StateFlag.IsValid && GameScene.CurrentHole != null)
 			{
 				this.StateFlag = GameScene.CurrentHole.SecretHoleFlag;
 			}
@@ -101,38 +99,31 @@ public class GolfHole : BaseHole
 	{
 		base.OnStart();
 		bool canShowWaitingParticles = false;
-		bool isPlaying = Application.isPlaying;
-		if (isPlaying)
+		if (Application.isPlaying)
 		{
-			bool isBlocked = this.IsBlocked;
-			if (isBlocked)
+			if (this.IsBlocked)
 			{
 				this.BlockHole();
 			}
 			this._tweener = base.GetComponent<UITweener>();
-			bool useDefaultFlagYOffset = this.UseDefaultFlagYOffset;
-			if (useDefaultFlagYOffset)
+			if (this.UseDefaultFlagYOffset)
 			{
 				this._flagYPos = this.DefaultFlagYOffset;
 			}
 			else
 			{
-				bool flag = this.FlagPole != null;
-				if (flag)
+				if (this.FlagPole != null)
 				{
 					this._flagYPos = this.FlagPole.transform.localPosition.y;
 				}
 			}
-			bool flag2 = this.WarpHole != null;
-			if (flag2)
+			if (this.WarpHole != null)
 			{
 				this.WarpPoint = this.WarpHole.GetComponentInChildren<PlayerStart>();
-				bool flag3 = this.BlockedHoleFX != null;
-				if (flag3)
+				if (this.BlockedHoleFX != null)
 				{
 					PlayerStart warpPoint = base.GetComponentInChildren<PlayerStart>();
-					bool flag4 = warpPoint != null;
-					if (flag4)
+					if (warpPoint != null)
 					{
 						Vector3 dirToWarpPoint = warpPoint.LaunchTarget.position - base.transform.position;
 						// Aims the blocked-hole effect along the line toward the launch target of
@@ -140,8 +131,7 @@ public class GolfHole : BaseHole
 						this.BlockedHoleTransform.up = dirToWarpPoint;
 						// The warp-point null check repeats the enclosing one. The waiting
 						// particles fit the cup radius in world scale, using the x scale only.
-						bool flag5 = warpPoint != null && warpPoint.StayInUntilShotTaken && this.WaitingInHoleFX;
-						if (flag5)
+						if (warpPoint != null && warpPoint.StayInUntilShotTaken && this.WaitingInHoleFX)
 						{
 							ParticleSystem.ShapeModule waitShape = this.WaitingInHoleFX.shape;
 							waitShape.radius = this.Radius * base.transform.localScale.x;
@@ -151,35 +141,29 @@ public class GolfHole : BaseHole
 				}
 			}
 		}
-		bool flag6 = this.WaitingInHoleFX != null;
-		if (flag6)
+		if (this.WaitingInHoleFX != null)
 		{
 			this.WaitingInHoleFX.gameObject.SetActive(canShowWaitingParticles);
 		}
-		bool isHubFlag = this.IsHubFlag;
-		if (isHubFlag)
+		if (this.IsHubFlag)
 		{
 			base.enabled = false;
 		}
 		// This counter is incremented on every start, including in edit mode. OnStop floors it at
 		// zero so it cannot go negative.
 		GolfHole._numFlagsInScene++;
-		bool isPlaying2 = Application.isPlaying;
-		if (isPlaying2)
+		if (Application.isPlaying)
 		{
-			bool flag7 = this.SecretHole != null;
-			if (flag7)
+			if (this.SecretHole != null)
 			{
 				// Secret holes are hidden in championship, timed and multiplayer modes.
-				bool flag8 = GameScene.InChampionshipMode || GameScene.InTimedMode || GameScene.InMultiplayerGame;
-				if (flag8)
+				if (GameScene.InChampionshipMode || GameScene.InTimedMode || GameScene.InMultiplayerGame)
 				{
 					base.gameObject.SetActive(false);
 				}
 			}
 		}
-		bool flag9 = this.DarkWorldObjects != null && Application.isPlaying;
-		if (flag9)
+		if (this.DarkWorldObjects != null && Application.isPlaying)
 		{
 			this.DarkWorldObjects.SetActive(GameScene.CurrentLevelIsDark);
 			GameScene.OnDarkWorldChanged += this.OnDarkWorldChanged;
@@ -188,8 +172,7 @@ public class GolfHole : BaseHole
 	protected override void OnStop()
 	{
 		base.OnStop();
-		bool flag = this.DarkWorldObjects != null;
-		if (flag)
+		if (this.DarkWorldObjects != null)
 		{
 			GameScene.OnDarkWorldChanged -= this.OnDarkWorldChanged;
 		}
@@ -200,16 +183,14 @@ public class GolfHole : BaseHole
 		// The radius must be captured before OnHoleSizeChanged, because UpdateHoleSize scales from
 		// it.
 		this._sphereCollider = base.GetComponent<SphereCollider>();
-		bool flag = this._sphereCollider != null;
-		if (flag)
+		if (this._sphereCollider != null)
 		{
 			this._defaultColliderRadius = this._sphereCollider.radius;
 		}
 		this.OnHoleSizeChanged();
 		// Holes enabled more than 4 seconds into the scene animate open. Earlier ones appear at
 		// full size at once, since scene start shows them already in place.
-		bool flag2 = GameScene.CurrentSceneTime > 4f;
-		if (flag2)
+		if (GameScene.CurrentSceneTime > 4f)
 		{
 			this.Grow(0f);
 		}
@@ -221,9 +202,8 @@ public class GolfHole : BaseHole
 		this.StartLoopSound();
 		// Only a plain flagged hole listens for map reset and ball rest, which drive the adventure
 		// flag hiding. OnDisable removes these handlers whenever they were joined here.
-		bool flag3 = this.SecretHole == null && this.WarpPoint == null && this.FlagPole != null;
-		this._listensForFlagEvents = flag3;
-		if (flag3)
+		this._listensForFlagEvents = this.SecretHole == null && this.WarpPoint == null && this.FlagPole != null;
+		if (this._listensForFlagEvents)
 		{
 			GameScene.OnResetMap += this.OnResetMap;
 			GolfBall.OnAnyBallRest += this.OnBallRest;
@@ -237,8 +217,7 @@ public class GolfHole : BaseHole
 	{
 		base.OnDisable();
 		this.StopLoopSound();
-		bool flag = this._listensForFlagEvents;
-		if (flag)
+		if (this._listensForFlagEvents)
 		{
 			this._listensForFlagEvents = false;
 			GameScene.OnResetMap -= this.OnResetMap;
@@ -252,8 +231,7 @@ public class GolfHole : BaseHole
 	}
 	private void OnBallCollide()
 	{
-		bool ballIsInAir = this._ballIsInAir;
-		if (ballIsInAir)
+		if (this._ballIsInAir)
 		{
 			this._ballIsInAir = false;
 			this.UpdateHoleSize(GameData.HoleSize);
@@ -261,8 +239,7 @@ public class GolfHole : BaseHole
 	}
 	private void OnBallLaunched(bool isPutting)
 	{
-		bool flag = !isPutting;
-		if (flag)
+		if (!isPutting)
 		{
 			this._ballIsInAir = true;
 			this.UpdateHoleSize(GameData.HoleSize);
@@ -273,8 +250,7 @@ public class GolfHole : BaseHole
 		float holeSize = Application.isPlaying ? GameData.HoleSize : 1f;
 		// Only a changed size is applied, and never in the overworld. In edit mode the size is
 		// always 1.
-		bool flag = holeSize != this._assistRadiusScalar && !GameScene.InOverworld;
-		if (flag)
+		if (holeSize != this._assistRadiusScalar && !GameScene.InOverworld)
 		{
 			this.UpdateHoleSize(holeSize);
 		}
@@ -290,8 +266,7 @@ public class GolfHole : BaseHole
 		// DesiredRadius 0.6 and HoleSize 2 give 1.2, clamped to 0.9, so the scalar becomes 2 * 0.9
 		// / 1.2 = 1.5.
 		this._assistRadiusScalar *= clampedRadius / desiredRadius;
-		bool flag2 = this._sphereCollider != null;
-		if (flag2)
+		if (this._sphereCollider != null)
 		{
 			// While a non-putt shot is in the air and the assist size is about 1, the trigger
 			// sphere is 30% larger than the drawn cup. Sizes above 1.01 already enlarge the hole,
@@ -312,23 +287,19 @@ public class GolfHole : BaseHole
 	}
 	private void StartLoopSound()
 	{
-		bool flag = Application.isPlaying && GameScene.CurrentHole != null && !GameScene.CurrentHole.IsMapLevel && !string.IsNullOrEmpty(this.WindyFlagSound) && this.WindyFlagSound != "[None]" && this.FlagPole != null && this.FlagPole.gameObject.activeSelf;
-		if (flag)
+		if (Application.isPlaying && GameScene.CurrentHole != null && !GameScene.CurrentHole.IsMapLevel && !string.IsNullOrEmpty(this.WindyFlagSound) && this.WindyFlagSound != "[None]" && this.FlagPole != null && this.FlagPole.gameObject.activeSelf)
 		{
 			// The wind loop needs a WindObject somewhere in the scene. It never plays in the
 			// overworld, the dummy overworld, or objects moved to DontDestroyOnLoad.
 			bool overworldScene = base.gameObject.scene.name == GameData.Instance.OverworldScene || base.gameObject.scene.name == GameData.Instance.DummyOverworldScene;
 			if (!overworldScene)
 			{
-				bool flag2 = base.gameObject.scene.name != "DontDestroyOnLoad";
-				if (flag2)
+				if (base.gameObject.scene.name != "DontDestroyOnLoad")
 				{
-					bool flag3 = UnityEngine.Object.FindObjectOfType<WindObject>() != null;
-					if (flag3)
+					if (UnityEngine.Object.FindObjectOfType<WindObject>() != null)
 					{
 						PlaySoundResult windResult = MasterAudio.PlaySound3DAtTransform(this.WindyFlagSound, base.transform, 1f, null, 0f, null, default(double?), false, false);
-						bool flag4 = windResult != null;
-						if (flag4)
+						if (windResult != null)
 						{
 							this._loopSound = windResult.ActingVariation;
 						}
@@ -339,14 +310,12 @@ public class GolfHole : BaseHole
 	}
 	private void StopLoopSound()
 	{
-		bool flag = this._loopSound != null && this._loopSound.IsPlaying;
-		if (flag)
+		if (this._loopSound != null && this._loopSound.IsPlaying)
 		{
 			this._loopSound.Stop(false, false);
 			this._loopSound = null;
 		}
-		bool flag2 = this._blockedHoleSound != null && this._blockedHoleSound.IsPlaying;
-		if (flag2)
+		if (this._blockedHoleSound != null && this._blockedHoleSound.IsPlaying)
 		{
 			this._blockedHoleSound.Stop(false, false);
 			this._blockedHoleSound = null;
@@ -354,19 +323,16 @@ public class GolfHole : BaseHole
 	}
 	public void SetFlagActive(bool active)
 	{
-		bool flag2 = !this.IsHubFlag;
-		if (flag2)
+		if (!this.IsHubFlag)
 		{
-			bool flag = GolfHole.KeepFlagPoleInPlaceOnGreen;
-			if (flag)
+			if (GolfHole.KeepFlagPoleInPlaceOnGreen)
 			{
 				// The static override keeps the pole shown whatever the caller asks for. Hub flags
 				// are never touched.
 				active = true;
 			}
 			this.FlagPole.SetActive(active);
-			bool flag3 = !active;
-			if (flag3)
+			if (!active)
 			{
 				this.StopLoopSound();
 			}
@@ -378,8 +344,7 @@ public class GolfHole : BaseHole
 	}
 	public void SetHasStar()
 	{
-		bool flag = this.FlagMaterialWithStar != null;
-		if (flag)
+		if (this.FlagMaterialWithStar != null)
 		{
 			this.FlagRenderer.sharedMaterial = this.FlagMaterialWithStar;
 		}
@@ -390,8 +355,7 @@ public class GolfHole : BaseHole
 	}
 	public void PlayEnterAnim()
 	{
-		bool flag = this.HoleSuccessGraphics != null;
-		if (flag)
+		if (this.HoleSuccessGraphics != null)
 		{
 			this.HoleSuccessGraphics.SetActive(true);
 			this.HoleSuccessGraphics.transform.localScale = new UnityEngine.Vector3(this.ActualRadius, this.ActualRadius, this.ActualRadius);
@@ -431,8 +395,7 @@ public class GolfHole : BaseHole
 		this._sphereCollider.enabled = false;
 		// After a ball enters, the warp point's launch delay is waited out before the 0.5 s shrink
 		// starts.
-		bool flag = ballEntered && this.WarpPoint != null && this.WarpPoint.LaunchDelay > 0f;
-		if (flag)
+		if (ballEntered && this.WarpPoint != null && this.WarpPoint.LaunchDelay > 0f)
 		{
 			GameTimer gameTimer = new GameTimer(this.WarpPoint.LaunchDelay);
 			while (!gameTimer.Expired)
@@ -452,8 +415,7 @@ public class GolfHole : BaseHole
 		this._radiusScalar = 1f;
 		this.CylinderFilter.transform.localScale = new UnityEngine.Vector3(this._radiusScalar, 1f, this._radiusScalar);
 		GameScene.UpdateHole(this);
-		bool flag2 = turnOffatEnd;
-		if (flag2)
+		if (turnOffatEnd)
 		{
 			base.gameObject.SetActive(false);
 		}
@@ -466,8 +428,7 @@ public class GolfHole : BaseHole
 		base.gameObject.SetActive(true);
 		base.GetComponent<SphereCollider>().enabled = true;
 		base.StopAllCoroutines();
-		bool isPlaying = Application.isPlaying;
-		if (isPlaying)
+		if (Application.isPlaying)
 		{
 			base.StartCoroutine(this.DoGrow(growDelay));
 		}
@@ -495,8 +456,7 @@ public class GolfHole : BaseHole
 	}
 	private void OnResetMap()
 	{
-		bool flag = this._flagHidden;
-		if (flag)
+		if (this._flagHidden)
 		{
 			this._flagHidden = false;
 			base.StopAllCoroutines();
@@ -509,15 +469,13 @@ public class GolfHole : BaseHole
 		// In adventure mode, once the shot count reaches the stroke requirement, the flag sinks. A
 		// requirement of 0 turns this off. If shots drop back below the requirement, for example
 		// after an undo, the flag reappears at once.
-		bool flag = !this._flagHidden && GameScene.InAdventureGame && GameScene.CurrentHole.StrokeRequirementForAdventure > 0 && GameScene.CurrentPlayer.NumShotsThisHole >= GameScene.CurrentHole.StrokeRequirementForAdventure;
-		if (flag)
+		if (!this._flagHidden && GameScene.InAdventureGame && GameScene.CurrentHole.StrokeRequirementForAdventure > 0 && GameScene.CurrentPlayer.NumShotsThisHole >= GameScene.CurrentHole.StrokeRequirementForAdventure)
 		{
 			base.StartCoroutine(this.HideFlag());
 		}
 		else
 		{
-			bool flag2 = this._flagHidden && GameScene.CurrentPlayer.NumShotsThisHole < GameScene.CurrentHole.StrokeRequirementForAdventure;
-			if (flag2)
+			if (this._flagHidden && GameScene.CurrentPlayer.NumShotsThisHole < GameScene.CurrentHole.StrokeRequirementForAdventure)
 			{
 				this._flagHidden = false;
 				base.StopAllCoroutines();
@@ -554,8 +512,7 @@ public class GolfHole : BaseHole
 	{
 		this._flagHidden = false;
 		GameTimer flagTimer = new GameTimer(0.7f);
-		bool useDefaultFlagYOffset = this.UseDefaultFlagYOffset;
-		if (useDefaultFlagYOffset)
+		if (this.UseDefaultFlagYOffset)
 		{
 			this._flagYPos = this.DefaultFlagYOffset;
 		}
@@ -574,8 +531,7 @@ public class GolfHole : BaseHole
 		this.IsBlocked = false;
 		this.BlockedHoleFX.Stop();
 		this.CircleFilter.gameObject.SetActive(true);
-		bool flag = this._blockedHoleCoroutine == null;
-		if (flag)
+		if (this._blockedHoleCoroutine == null)
 		{
 			this._blockedHoleCoroutine = base.StartCoroutine(this.UpdateBlockedHole());
 		}
@@ -585,16 +541,14 @@ public class GolfHole : BaseHole
 		this.IsBlocked = true;
 		this.BlockedHoleFX.Play();
 		this.CircleFilter.gameObject.SetActive(false);
-		bool flag = this._blockedHoleCoroutine == null;
-		if (flag)
+		if (this._blockedHoleCoroutine == null)
 		{
 			this._blockedHoleCoroutine = base.StartCoroutine(this.UpdateBlockedHole());
 		}
 	}
 	private IEnumerator UpdateBlockedHole()
 	{
-		bool flag = !this._hasBlockedHoleMaterial;
-		if (flag)
+		if (!this._hasBlockedHoleMaterial)
 		{
 			// Reading .material makes a per-renderer instance. Assigning it back, then using
 			// sharedMaterial, fades only this hole without editing the shared asset.
@@ -625,41 +579,34 @@ public class GolfHole : BaseHole
 		base.OnUpdate();
 		// The mesh is rebuilt only when the camera is within 40 units on the XZ plane, since 40
 		// squared is 1600. The scene registration is updated wherever the camera is.
-		bool flag = this.IsMoving && this._lastPos != base.transform.position;
-		if (flag)
+		if (this.IsMoving && this._lastPos != base.transform.position)
 		{
 			PlayerCamera pc = PlayerCamera.Instance;
-			bool flag2 = pc != null && pc.CameraObj.transform.position.SquareDistanceXZ(base.transform.position) < 1600f;
-			if (flag2)
+			if (pc != null && pc.CameraObj.transform.position.SquareDistanceXZ(base.transform.position) < 1600f)
 			{
 				this._lastPos = base.transform.position;
 				this.UpdateMesh();
 			}
-			bool flag3 = this._lastScenePos != base.transform.position;
-			if (flag3)
+			if (this._lastScenePos != base.transform.position)
 			{
 				GameScene.UpdateHole(this);
 				this._lastScenePos = base.transform.position;
 			}
 		}
 		float targetSoundVol = 0f;
-		bool flag5 = this.IsBlocked;
-		if (flag5)
+		if (this.IsBlocked)
 		{
 			PlayerCamera pc2 = PlayerCamera.Instance;
-			bool flag6 = pc2 != null;
-			if (flag6)
+			if (pc2 != null)
 			{
 				Vector3 camPos = pc2.CameraObj.transform.position;
 				bool playSound = camPos.SquareDistance(base.transform.position) < this.BlockedHoleSoundRadius * this.BlockedHoleSoundRadius;
 				// The sound is restarted when the pooled variation has stopped or was taken over
 				// by another transform. It starts almost silent and then fades.
-				bool flag7 = (this._blockedHoleSound == null || !this._blockedHoleSound.IsPlaying || this._blockedHoleSound.ObjectToTriggerFrom != base.transform) && playSound;
-				if (flag7)
+				if ((this._blockedHoleSound == null || !this._blockedHoleSound.IsPlaying || this._blockedHoleSound.ObjectToTriggerFrom != base.transform) && playSound)
 				{
 					PlaySoundResult windResult = MasterAudio.PlaySound3DAtTransform(this.BlockedHoleSound, base.transform, 1f, null, 0f, null, default(double?), false, false);
-					bool flag8 = windResult != null;
-					if (flag8)
+					if (windResult != null)
 					{
 						this._blockedHoleSound = windResult.ActingVariation;
 						this._blockedHoleSoundVolume = 0.001f;
@@ -670,8 +617,7 @@ public class GolfHole : BaseHole
 			}
 			else
 			{
-				bool flag10 = this._blockedHoleSound != null && this._blockedHoleSound.IsPlaying;
-				if (flag10)
+				if (this._blockedHoleSound != null && this._blockedHoleSound.IsPlaying)
 				{
 					this._blockedHoleSound.Stop(false, false);
 					this._blockedHoleSound = null;
@@ -682,15 +628,13 @@ public class GolfHole : BaseHole
 		{
 			targetSoundVol = 0f;
 		}
-		bool flag11 = this._blockedHoleSound != null && this._blockedHoleSound.IsPlaying;
-		if (flag11)
+		if (this._blockedHoleSound != null && this._blockedHoleSound.IsPlaying)
 		{
 			// The volume moves at 1 per second toward its target. The loop stops once it reaches
 			// zero, for example when the camera leaves the radius or the hole opens.
 			this._blockedHoleSoundVolume = Mathf.MoveTowards(this._blockedHoleSoundVolume, targetSoundVol, Time.deltaTime);
 			this._blockedHoleSound.AdjustVolume(this._blockedHoleSoundVolume);
-			bool flag12 = this._blockedHoleSoundVolume == 0f;
-			if (flag12)
+			if (this._blockedHoleSoundVolume == 0f)
 			{
 				this._blockedHoleSound.Stop(false, false);
 				this._blockedHoleSound = null;
