@@ -255,11 +255,11 @@ public class TerrainBlock : MonoBehaviour
 			// that % yields a non-negative index. For example, BlockX = -1 with Width 3 becomes
 			// 2999, giving column 2. Coordinates below -1000 pattern widths would still go
 			// negative.
-			int num = ((BlockX >= 0) ? BlockX : (BlockX + terrainPattern.Width * 1000));
-			int num2 = num % terrainPattern.Width;
-			int num3 = ((BlockZ >= 0) ? BlockZ : (BlockZ + terrainPattern.Height * 1000));
-			int num4 = num3 % terrainPattern.Height;
-			TileIndex = terrainPattern.Matrix[num4].Tiles[num2];
+			int shiftedX = ((BlockX >= 0) ? BlockX : (BlockX + terrainPattern.Width * 1000));
+			int patternX = shiftedX % terrainPattern.Width;
+			int shiftedZ = ((BlockZ >= 0) ? BlockZ : (BlockZ + terrainPattern.Height * 1000));
+			int patternZ = shiftedZ % terrainPattern.Height;
+			TileIndex = terrainPattern.Matrix[patternZ].Tiles[patternX];
 			TileIndex = Mathf.Clamp(TileIndex, 0, Config.TerrainTiles.Count - 1);
 		}
 		TerrainTile terrainTile = Config.TerrainTiles[TileIndex];
@@ -354,24 +354,24 @@ public class TerrainBlock : MonoBehaviour
 				{
 					return;
 				}
-				Vector2 vector = Filter.sharedMesh.uv[0];
-				Vector2 vector2 = Filter.sharedMesh.uv[EdgeVertStartIdx - 1];
+				Vector2 firstUV = Filter.sharedMesh.uv[0];
+				Vector2 lastUV = Filter.sharedMesh.uv[EdgeVertStartIdx - 1];
 				baseUVs = Filter.sharedMesh.uv.Clone() as Vector2[];
 				for (int i = 0; i < EdgeVertStartIdx; i++)
 				{
-					baseUVs[i] = new Vector2(Mathf.InverseLerp(vector.x, vector2.x, baseUVs[i].x), Mathf.InverseLerp(vector.y, vector2.y, baseUVs[i].y));
+					baseUVs[i] = new Vector2(Mathf.InverseLerp(firstUV.x, lastUV.x, baseUVs[i].x), Mathf.InverseLerp(firstUV.y, lastUV.y, baseUVs[i].y));
 				}
-				vector = Filter.sharedMesh.uv[EdgeVertStartIdx];
-				vector2 = Filter.sharedMesh.uv[baseUVs.Length - 1];
+				firstUV = Filter.sharedMesh.uv[EdgeVertStartIdx];
+				lastUV = Filter.sharedMesh.uv[baseUVs.Length - 1];
 				for (int j = EdgeVertStartIdx; j < baseUVs.Length; j++)
 				{
-					baseUVs[j] = new Vector2(Mathf.InverseLerp(vector.x, vector2.x, baseUVs[j].x), Mathf.InverseLerp(vector.y, vector2.y, baseUVs[j].y));
+					baseUVs[j] = new Vector2(Mathf.InverseLerp(firstUV.x, lastUV.x, baseUVs[j].x), Mathf.InverseLerp(firstUV.y, lastUV.y, baseUVs[j].y));
 				}
 			}
 			Vector3[] vertices = Filter.sharedMesh.vertices;
-			Vector2[] array = new Vector2[baseUVs.Length];
-			ApplyTileUVs(vertices, baseUVs, ref array);
-			Filter.sharedMesh.uv = array;
+			Vector2[] tileUVs = new Vector2[baseUVs.Length];
+			ApplyTileUVs(vertices, baseUVs, ref tileUVs);
+			Filter.sharedMesh.uv = tileUVs;
 		}
 	}
 
@@ -381,31 +381,31 @@ public class TerrainBlock : MonoBehaviour
 		{
 			baseUVs = BaseUVs;
 		}
-		float num = Config.TerrainTiles[TileIndex].Scale;
+		float tileScale = Config.TerrainTiles[TileIndex].Scale;
 		// A tile scale below 1 is treated as 1, so one block never maps to more than the whole
 		// texture.
-		num = Mathf.Max(num, 1f);
-		float num2 = 1f / num;
+		tileScale = Mathf.Max(tileScale, 1f);
+		float uvSize = 1f / tileScale;
 		for (int i = EdgeVertStartIdx; i < baseUVs.Length; i++)
 		{
 			uvs[i] = baseUVs[i];
 		}
-		float num3 = 0f;
-		float num4 = 0f;
+		float uvX = 0f;
+		float uvY = 0f;
 		// A two-texel inset on each axis keeps sampling off the texture border. The V origin is
 		// then flipped to measure from the top.
-		num3 += 2f / (float)Config.SourceTexture.width;
-		num4 -= 2f / (float)Config.SourceTexture.height;
-		num4 = 2f - num4 - 1f;
-		if (num2 != 1f)
+		uvX += 2f / (float)Config.SourceTexture.width;
+		uvY -= 2f / (float)Config.SourceTexture.height;
+		uvY = 2f - uvY - 1f;
+		if (uvSize != 1f)
 		{
 			// The same positive shift as the pattern lookup keeps the tile offset in [0, 1) when
 			// the block coordinate is negative. For example, with Scale 2, BlockX = -3 becomes
 			// 1997, 1997 % 2 = 1, times 0.5 gives an offset of 0.5.
-			num3 += (((float)BlockX >= 0f) ? ((float)BlockX) : ((float)BlockX + num * 1000f)) % num * num2;
-			num4 += (((float)BlockZ >= 0f) ? ((float)BlockZ) : ((float)BlockZ + num * 1000f)) % num * num2;
+			uvX += (((float)BlockX >= 0f) ? ((float)BlockX) : ((float)BlockX + tileScale * 1000f)) % tileScale * uvSize;
+			uvY += (((float)BlockZ >= 0f) ? ((float)BlockZ) : ((float)BlockZ + tileScale * 1000f)) % tileScale * uvSize;
 		}
-		Rect uVRect = new Rect(num3, num4, num2, num2);
+		Rect uVRect = new Rect(uvX, uvY, uvSize, uvSize);
 		for (int j = 0; j < EdgeVertStartIdx; j++)
 		{
 			uvs[j] = new Vector2(Mathf.Lerp(uVRect.xMin, uVRect.xMax, verts[j].x), Mathf.Lerp(uVRect.yMin, uVRect.yMax, verts[j].z));
@@ -425,36 +425,36 @@ public class TerrainBlock : MonoBehaviour
 	public void PatchBlock(BlockyTerrain terrain)
 	{
 		Terrain = terrain;
-		WaterBlock componentInChildren = base.transform.GetComponentInChildren<WaterBlock>();
-		HiddenBlock componentInChildren2 = base.transform.GetComponentInChildren<HiddenBlock>();
-		FakeBlock componentInChildren3 = base.transform.GetComponentInChildren<FakeBlock>();
-		if (componentInChildren != null)
+		WaterBlock childWater = base.transform.GetComponentInChildren<WaterBlock>();
+		HiddenBlock childHidden = base.transform.GetComponentInChildren<HiddenBlock>();
+		FakeBlock childFake = base.transform.GetComponentInChildren<FakeBlock>();
+		if (childWater != null)
 		{
-			TerrainBlock component = componentInChildren.transform.parent.GetComponent<TerrainBlock>();
-			if (component != null)
+			TerrainBlock waterOwner = childWater.transform.parent.GetComponent<TerrainBlock>();
+			if (waterOwner != null)
 			{
-				if (Water != componentInChildren || component.Renderer.enabled)
+				if (Water != childWater || waterOwner.Renderer.enabled)
 				{
-					component.Renderer.enabled = false;
-					component.MeshHits.enabled = false;
-					component.Water = componentInChildren;
+					waterOwner.Renderer.enabled = false;
+					waterOwner.MeshHits.enabled = false;
+					waterOwner.Water = childWater;
 				}
-				component.SurfaceType = TerrainTile.ETileType.Water;
+				waterOwner.SurfaceType = TerrainTile.ETileType.Water;
 				for (int i = 0; i < terrain.TerrainConfig.TerrainTiles.Count; i++)
 				{
 					TerrainTile terrainTile = terrain.TerrainConfig.TerrainTiles[i];
-					if (terrainTile.TileType == TerrainTile.ETileType.Water && terrainTile.Block.UID == componentInChildren.UID)
+					if (terrainTile.TileType == TerrainTile.ETileType.Water && terrainTile.Block.UID == childWater.UID)
 					{
-						component.TileIndex = i;
+						waterOwner.TileIndex = i;
 						break;
 					}
 				}
 			}
 		}
-		if (componentInChildren2 != null)
+		if (childHidden != null)
 		{
-			TerrainBlock component2 = componentInChildren2.transform.parent.GetComponent<TerrainBlock>();
-			if (component2 != null)
+			TerrainBlock hiddenOwner = childHidden.transform.parent.GetComponent<TerrainBlock>();
+			if (hiddenOwner != null)
 			{
 				// A split half whose sibling carries the fake object adopts it, so a fake block is
 				// not typed as hidden.
@@ -462,58 +462,58 @@ public class TerrainBlock : MonoBehaviour
 				{
 					FakeBlock = OtherSplitBlock.FakeBlock;
 				}
-				if ((HiddenBlock != componentInChildren2 && FakeBlock != componentInChildren2) || component2.Renderer.enabled)
+				if ((HiddenBlock != childHidden && FakeBlock != childHidden) || hiddenOwner.Renderer.enabled)
 				{
-					component2.Renderer.enabled = false;
-					component2.MeshHits.enabled = false;
-					component2.HiddenBlock = componentInChildren2;
+					hiddenOwner.Renderer.enabled = false;
+					hiddenOwner.MeshHits.enabled = false;
+					hiddenOwner.HiddenBlock = childHidden;
 				}
-				component2.SurfaceType = ((FakeBlock != null) ? TerrainTile.ETileType.Fake : TerrainTile.ETileType.Hidden);
+				hiddenOwner.SurfaceType = ((FakeBlock != null) ? TerrainTile.ETileType.Fake : TerrainTile.ETileType.Hidden);
 				for (int j = 0; j < terrain.TerrainConfig.TerrainTiles.Count; j++)
 				{
 					if (terrain.TerrainConfig.TerrainTiles[j].TileType == TerrainTile.ETileType.Hidden)
 					{
-						component2.TileIndex = j;
+						hiddenOwner.TileIndex = j;
 						break;
 					}
 				}
 			}
 		}
-		TerrainBlock componentInChildrenIgnoring = ObjectHelper.GetComponentInChildrenIgnoring<TerrainBlock>(base.transform, this);
+		TerrainBlock otherHalf = ObjectHelper.GetComponentInChildrenIgnoring<TerrainBlock>(base.transform, this);
 		// The split link is only re-pointed to the child found when this block is not itself the
 		// child of its current partner. Otherwise the parent link is kept.
-		if (componentInChildrenIgnoring != OtherSplitBlock)
+		if (otherHalf != OtherSplitBlock)
 		{
 			if (OtherSplitBlock == null || base.transform.parent != OtherSplitBlock.transform)
 			{
-				OtherSplitBlock = componentInChildrenIgnoring;
+				OtherSplitBlock = otherHalf;
 			}
 			else
 			{
-				componentInChildrenIgnoring = OtherSplitBlock;
+				otherHalf = OtherSplitBlock;
 			}
 		}
-		if (componentInChildrenIgnoring != null)
+		if (otherHalf != null)
 		{
-			if (componentInChildrenIgnoring.OtherSplitBlock != this)
+			if (otherHalf.OtherSplitBlock != this)
 			{
-				componentInChildrenIgnoring.OtherSplitBlock = this;
+				otherHalf.OtherSplitBlock = this;
 			}
 			// The collider and filter must share one mesh. Whichever side is set is copied onto
 			// the other.
-			if (componentInChildrenIgnoring.MeshHits != null && componentInChildrenIgnoring.MeshHits.sharedMesh != componentInChildrenIgnoring.Filter.sharedMesh)
+			if (otherHalf.MeshHits != null && otherHalf.MeshHits.sharedMesh != otherHalf.Filter.sharedMesh)
 			{
-				if (componentInChildrenIgnoring.Filter.sharedMesh != null)
+				if (otherHalf.Filter.sharedMesh != null)
 				{
-					componentInChildrenIgnoring.MeshHits.sharedMesh = componentInChildrenIgnoring.Filter.sharedMesh;
+					otherHalf.MeshHits.sharedMesh = otherHalf.Filter.sharedMesh;
 				}
-				else if (componentInChildrenIgnoring.MeshHits.sharedMesh != null)
+				else if (otherHalf.MeshHits.sharedMesh != null)
 				{
-					componentInChildrenIgnoring.Filter.sharedMesh = componentInChildrenIgnoring.MeshHits.sharedMesh;
+					otherHalf.Filter.sharedMesh = otherHalf.MeshHits.sharedMesh;
 				}
 			}
 			UpdateSplitCorner();
-			componentInChildrenIgnoring.UpdateSplitCorner();
+			otherHalf.UpdateSplitCorner();
 		}
 		// When both halves hold water the child half is redundant and is destroyed, leaving an
 		// unsplit water block.
@@ -528,9 +528,9 @@ public class TerrainBlock : MonoBehaviour
 		}
 		// The loop iterates backwards because children are destroyed during it. It removes
 		// duplicate water, hidden, fake or split children left beside the tracked one.
-		for (int num = base.transform.childCount - 1; num >= 0; num--)
+		for (int childIdx = base.transform.childCount - 1; childIdx >= 0; childIdx--)
 		{
-			Transform child = base.transform.GetChild(num);
+			Transform child = base.transform.GetChild(childIdx);
 			if (!(child != null))
 			{
 				continue;
@@ -565,9 +565,9 @@ public class TerrainBlock : MonoBehaviour
 		}
 		// Split halves with the same tile and height layer carry no visible split, so the terrain
 		// merges them back into one block.
-		if (componentInChildrenIgnoring != null && componentInChildrenIgnoring.TileIndex == TileIndex && componentInChildrenIgnoring.transform.parent == base.transform && componentInChildrenIgnoring.HeightLayer == HeightLayer)
+		if (otherHalf != null && otherHalf.TileIndex == TileIndex && otherHalf.transform.parent == base.transform && otherHalf.HeightLayer == HeightLayer)
 		{
-			terrain.MergeBlocks(this, componentInChildrenIgnoring);
+			terrain.MergeBlocks(this, otherHalf);
 		}
 	}
 
@@ -580,33 +580,33 @@ public class TerrainBlock : MonoBehaviour
 		Vector3[] vertices = Filter.sharedMesh.vertices;
 		for (int i = 0; i < 4; i++)
 		{
-			Vector3 vector = vertices[BlockyTerrain.Corners[i]];
-			Vector3 zero = Vector3.zero;
+			Vector3 cornerPos = vertices[BlockyTerrain.Corners[i]];
+			Vector3 squareCornerPos = Vector3.zero;
 			switch (i)
 			{
 			case 0:
-				zero = new Vector3(0f, 0f, 0f);
+				squareCornerPos = new Vector3(0f, 0f, 0f);
 				break;
 			case 1:
-				zero = new Vector3(BlockyTerrain.TILE_SIZE, 0f, 0f);
+				squareCornerPos = new Vector3(BlockyTerrain.TILE_SIZE, 0f, 0f);
 				break;
 			case 2:
-				zero = new Vector3(BlockyTerrain.TILE_SIZE, 0f, BlockyTerrain.TILE_SIZE);
+				squareCornerPos = new Vector3(BlockyTerrain.TILE_SIZE, 0f, BlockyTerrain.TILE_SIZE);
 				break;
 			case 3:
-				zero = new Vector3(0f, 0f, BlockyTerrain.TILE_SIZE);
+				squareCornerPos = new Vector3(0f, 0f, BlockyTerrain.TILE_SIZE);
 				break;
 			}
 			// The first corner whose XZ position moved off its square corner marks the fold. The
 			// upper corner lies opposite it, two steps round.
-			if (vector.SquareDistanceXZ(zero) > 0.1f)
+			if (cornerPos.SquareDistanceXZ(squareCornerPos) > 0.1f)
 			{
-				int num = IncCorner(i, 2);
-				if (num == SplitUpperCorner)
+				int upperCorner = IncCorner(i, 2);
+				if (upperCorner == SplitUpperCorner)
 				{
 					break;
 				}
-				SplitUpperCorner = num;
+				SplitUpperCorner = upperCorner;
 				return true;
 			}
 		}
@@ -617,32 +617,32 @@ public class TerrainBlock : MonoBehaviour
 	{
 		Vector3[] vertices = Filter.sharedMesh.vertices;
 		Vector3 position = base.transform.position;
-		float num = outerRadius - innerRadius;
+		float falloffWidth = outerRadius - innerRadius;
 		bool result = false;
 		for (int i = 0; i < EdgeVertStartIdx; i++)
 		{
 			// The weight is 1 inside innerRadius and falls to 0 at outerRadius. The per-call step
 			// is a tenth of the opacity times that weight.
-			float num2 = Mathf.Clamp01(MathHelper.GetFraction(sourcePos.DistanceXZ(position + vertices[i]), outerRadius, innerRadius));
+			float weight = Mathf.Clamp01(MathHelper.GetFraction(sourcePos.DistanceXZ(position + vertices[i]), outerRadius, innerRadius));
 			if (smooth)
 			{
-				num2 = MathHelper.SmoothLerp(0f, 1f, num2);
+				weight = MathHelper.SmoothLerp(0f, 1f, weight);
 			}
-			float num3 = opacity * 0.1f * num2;
+			float step = opacity * 0.1f * weight;
 			// Vertices closer than the falloff width to the editable boundary are damped linearly
 			// to 0 at the boundary, so the edge stays put.
 			if (VertDistToBoundary != null)
 			{
-				float num4 = VertDistToBoundary[i];
-				if (num4 < num)
+				float distToBoundary = VertDistToBoundary[i];
+				if (distToBoundary < falloffWidth)
 				{
-					num3 *= MathHelper.GetFraction(num4, 0f, num);
+					step *= MathHelper.GetFraction(distToBoundary, 0f, falloffWidth);
 				}
 			}
-			if (num3 != 0f)
+			if (step != 0f)
 			{
 				result = true;
-				vertices[i].y += num3;
+				vertices[i].y += step;
 				// Heights never drop below 0.5 after any brush.
 				vertices[i].y = Mathf.Max(vertices[i].y, 0.5f);
 			}
@@ -654,13 +654,13 @@ public class TerrainBlock : MonoBehaviour
 			// The outer ring of skirt vertices comes in groups of 8 per edge; positions 4 to 7 of
 			// each group copy a surface edge vertex. For example, j = 29 gives group (29-16)/8 = 1
 			// and slot 5, so it copies Edges[1][1], surface vertex 7.
-			int num5 = j - EdgeVertStartIdx;
-			int num6 = num5 % 8;
-			if (num6 >= 4)
+			int skirtIdx = j - EdgeVertStartIdx;
+			int slot = skirtIdx % 8;
+			if (slot >= 4)
 			{
-				int num7 = Mathf.FloorToInt(num5 / 8);
-				int num8 = Edges[num7][num6 - 4];
-				vertices[j] = vertices[num8];
+				int edgeIdx = Mathf.FloorToInt(skirtIdx / 8);
+				int surfaceIdx = Edges[edgeIdx][slot - 4];
+				vertices[j] = vertices[surfaceIdx];
 			}
 		}
 		Filter.sharedMesh.vertices = vertices;
@@ -673,7 +673,7 @@ public class TerrainBlock : MonoBehaviour
 	{
 		Vector3[] vertices = Filter.sharedMesh.vertices;
 		Vector3 position = base.transform.position;
-		float num = outerRadius - innerRadius;
+		float falloffWidth = outerRadius - innerRadius;
 		bool result = false;
 		// The base heights are snapshotted at stroke start, so repeated calls approach the base
 		// plus the height instead of stacking. A call without a prior snapshot would index null.
@@ -690,40 +690,40 @@ public class TerrainBlock : MonoBehaviour
 		}
 		for (int j = 0; j < vertices.Length; j++)
 		{
-			int num2 = j - EdgeVertStartIdx;
+			int skirtIdx = j - EdgeVertStartIdx;
 			if (j < EdgeVertStartIdx)
 			{
-				float num3 = Mathf.Clamp01(MathHelper.GetFraction(sourcePos.DistanceXZ(position + vertices[j]), outerRadius, innerRadius));
+				float weight = Mathf.Clamp01(MathHelper.GetFraction(sourcePos.DistanceXZ(position + vertices[j]), outerRadius, innerRadius));
 				if (smooth)
 				{
-					num3 = MathHelper.SmoothLerp(0f, 1f, num3);
+					weight = MathHelper.SmoothLerp(0f, 1f, weight);
 				}
-				float num4 = opacity * 0.1f * num3;
+				float step = opacity * 0.1f * weight;
 				if (VertDistToBoundary != null)
 				{
-					float num5 = VertDistToBoundary[j];
-					if (num5 < num)
+					float distToBoundary = VertDistToBoundary[j];
+					if (distToBoundary < falloffWidth)
 					{
-						num4 *= MathHelper.GetFraction(num5, 0f, num);
+						step *= MathHelper.GetFraction(distToBoundary, 0f, falloffWidth);
 					}
 				}
-				if (num4 != 0f)
+				if (step != 0f)
 				{
 					result = true;
 					// MoveTowards never overshoots the target; each call moves at most the
 					// weighted step.
-					vertices[j].y = Mathf.MoveTowards(vertices[j].y, _additiveBaseHeights[j] + height, num4);
+					vertices[j].y = Mathf.MoveTowards(vertices[j].y, _additiveBaseHeights[j] + height, step);
 					vertices[j].y = Mathf.Max(vertices[j].y, 0.5f);
 				}
 			}
 			else
 			{
-				int num6 = num2 % 8;
-				if (num6 >= 4)
+				int slot = skirtIdx % 8;
+				if (slot >= 4)
 				{
-					int num7 = Mathf.FloorToInt(num2 / 8);
-					int num8 = Edges[num7][num6 - 4];
-					vertices[j] = vertices[num8];
+					int edgeIdx = Mathf.FloorToInt(skirtIdx / 8);
+					int surfaceIdx = Edges[edgeIdx][slot - 4];
+					vertices[j] = vertices[surfaceIdx];
 				}
 			}
 		}
@@ -738,41 +738,41 @@ public class TerrainBlock : MonoBehaviour
 		Vector3[] vertices = Filter.sharedMesh.vertices;
 		Vector3 position = base.transform.position;
 		bool result = false;
-		float[] array = new float[vertices.Length];
-		float[] array2 = new float[vertices.Length];
+		float[] nearestDist = new float[vertices.Length];
+		float[] nearestHeight = new float[vertices.Length];
 		for (int i = 0; i < vertices.Length; i++)
 		{
-			array[i] = float.MaxValue;
+			nearestDist[i] = float.MaxValue;
 		}
 		_ = position - sourcePos;
 		// Only blocks whose origins lie within outerRadius + 2 in XZ are considered, and only
 		// blocks on another height layer.
-		float num = MathHelper.Square(outerRadius + 2f);
+		float searchRadiusSq = MathHelper.Square(outerRadius + 2f);
 		for (int j = 0; j < otherBlocks.Length; j++)
 		{
-			TerrainBlock terrainBlock = otherBlocks[j];
-			if (this == terrainBlock || terrainBlock.HeightLayer == HeightLayer)
+			TerrainBlock otherBlock = otherBlocks[j];
+			if (this == otherBlock || otherBlock.HeightLayer == HeightLayer)
 			{
 				continue;
 			}
-			Vector3 position2 = terrainBlock.transform.position;
-			if (position2.SquareDistanceXZ(position) >= num)
+			Vector3 otherPos = otherBlock.transform.position;
+			if (otherPos.SquareDistanceXZ(position) >= searchRadiusSq)
 			{
 				continue;
 			}
-			Vector3[] vertices2 = terrainBlock.Filter.sharedMesh.vertices;
+			Vector3[] otherVerts = otherBlock.Filter.sharedMesh.vertices;
 			for (int k = 0; k < EdgeVertStartIdx; k++)
 			{
-				Vector3 vector = position + vertices[k];
-				float num2 = array[k];
+				Vector3 worldVert = position + vertices[k];
+				float bestDist = nearestDist[k];
 				for (int l = 0; l < EdgeVertStartIdx; l++)
 				{
-					Vector3 vector2 = vertices2[l];
-					float num3 = vector.DistanceXZ(vector2 + position2);
-					if (num3 < num2)
+					Vector3 otherVert = otherVerts[l];
+					float dist = worldVert.DistanceXZ(otherVert + otherPos);
+					if (dist < bestDist)
 					{
-						array[k] = (num2 = num3);
-						array2[k] = vector2.y;
+						nearestDist[k] = (bestDist = dist);
+						nearestHeight[k] = otherVert.y;
 						result = true;
 					}
 				}
@@ -785,16 +785,16 @@ public class TerrainBlock : MonoBehaviour
 				{
 					continue;
 				}
-				Vector3 vector3 = position + vertices[m];
-				float num4 = array[m];
+				Vector3 worldVert = position + vertices[m];
+				float bestDist = nearestDist[m];
 				for (int n = 0; n < EdgeVertStartIdx; n++)
 				{
-					Vector3 vector4 = vertices2[n];
-					float num5 = vector3.DistanceXZ(vector4 + position2);
-					if (num5 < num4)
+					Vector3 otherVert = otherVerts[n];
+					float dist = worldVert.DistanceXZ(otherVert + otherPos);
+					if (dist < bestDist)
 					{
-						array[m] = (num4 = num5);
-						array2[m] = vector4.y;
+						nearestDist[m] = (bestDist = dist);
+						nearestHeight[m] = otherVert.y;
 						result = true;
 					}
 				}
@@ -802,21 +802,21 @@ public class TerrainBlock : MonoBehaviour
 		}
 		if (result)
 		{
-			for (int num6 = 0; num6 < vertices.Length; num6++)
+			for (int i = 0; i < vertices.Length; i++)
 			{
-				if (array[num6] < outerRadius)
+				if (nearestDist[i] < outerRadius)
 				{
-					float num7 = Mathf.Clamp01(MathHelper.GetFraction(array[num6], outerRadius, innerRadius));
+					float weight = Mathf.Clamp01(MathHelper.GetFraction(nearestDist[i], outerRadius, innerRadius));
 					if (smooth)
 					{
-						num7 = MathHelper.SmoothLerp(0f, 1f, num7);
+						weight = MathHelper.SmoothLerp(0f, 1f, weight);
 					}
-					float num8 = opacity * num7 * 0.1f;
-					float num9 = sourcePos.DistanceXZ(vertices[num6] + position);
+					float step = opacity * weight * 0.1f;
+					float brushDist = sourcePos.DistanceXZ(vertices[i] + position);
 					// The pull is weighted twice, by the distance to the nearest foreign vertex
 					// and by the distance to the brush centre.
-					num8 *= Mathf.InverseLerp(outerRadius, innerRadius, num9);
-					vertices[num6].y = Mathf.Lerp(vertices[num6].y, array2[num6], num8);
+					step *= Mathf.InverseLerp(outerRadius, innerRadius, brushDist);
+					vertices[i].y = Mathf.Lerp(vertices[i].y, nearestHeight[i], step);
 				}
 			}
 			Filter.sharedMesh.vertices = vertices;
@@ -830,42 +830,42 @@ public class TerrainBlock : MonoBehaviour
 	{
 		Vector3[] vertices = Filter.sharedMesh.vertices;
 		Vector3 position = base.transform.position;
-		float num = outerRadius - innerRadius;
+		float falloffWidth = outerRadius - innerRadius;
 		bool result = false;
 		for (int i = 0; i < vertices.Length; i++)
 		{
-			int num2 = i - EdgeVertStartIdx;
+			int skirtIdx = i - EdgeVertStartIdx;
 			if (i < EdgeVertStartIdx)
 			{
-				float num3 = Mathf.Clamp01(MathHelper.GetFraction(sourcePos.DistanceXZ(position + vertices[i]), outerRadius, innerRadius));
+				float weight = Mathf.Clamp01(MathHelper.GetFraction(sourcePos.DistanceXZ(position + vertices[i]), outerRadius, innerRadius));
 				if (smooth)
 				{
-					num3 = MathHelper.SmoothLerp(0f, 1f, num3);
+					weight = MathHelper.SmoothLerp(0f, 1f, weight);
 				}
-				float num4 = opacity * 0.1f * num3;
+				float step = opacity * 0.1f * weight;
 				if (VertDistToBoundary != null)
 				{
-					float num5 = VertDistToBoundary[i];
-					if (num5 < num)
+					float distToBoundary = VertDistToBoundary[i];
+					if (distToBoundary < falloffWidth)
 					{
-						num4 *= MathHelper.GetFraction(num5, 0f, num);
+						step *= MathHelper.GetFraction(distToBoundary, 0f, falloffWidth);
 					}
 				}
-				if (num4 != 0f)
+				if (step != 0f)
 				{
 					result = true;
-					vertices[i].y = Mathf.MoveTowards(vertices[i].y, height, num4);
+					vertices[i].y = Mathf.MoveTowards(vertices[i].y, height, step);
 					vertices[i].y = Mathf.Max(vertices[i].y, 0.5f);
 				}
 			}
 			else
 			{
-				int num6 = num2 % 8;
-				if (num6 >= 4)
+				int slot = skirtIdx % 8;
+				if (slot >= 4)
 				{
-					int num7 = Mathf.FloorToInt(num2 / 8);
-					int num8 = Edges[num7][num6 - 4];
-					vertices[i] = vertices[num8];
+					int edgeIdx = Mathf.FloorToInt(skirtIdx / 8);
+					int surfaceIdx = Edges[edgeIdx][slot - 4];
+					vertices[i] = vertices[surfaceIdx];
 				}
 			}
 		}
@@ -879,54 +879,54 @@ public class TerrainBlock : MonoBehaviour
 	{
 		Vector3[] vertices = Filter.sharedMesh.vertices;
 		Vector3 position = base.transform.position;
-		float num = outerRadius - innerRadius;
+		float falloffWidth = outerRadius - innerRadius;
 		bool result = false;
 		for (int i = 0; i < vertices.Length; i++)
 		{
-			int num2 = i - EdgeVertStartIdx;
+			int skirtIdx = i - EdgeVertStartIdx;
 			if (i < EdgeVertStartIdx)
 			{
-				float num3 = Mathf.Clamp01(MathHelper.GetFraction(sourcePos.DistanceXZ(position + vertices[i]), outerRadius, innerRadius));
+				float weight = Mathf.Clamp01(MathHelper.GetFraction(sourcePos.DistanceXZ(position + vertices[i]), outerRadius, innerRadius));
 				if (smooth)
 				{
-					num3 = MathHelper.SmoothLerp(0f, 1f, num3);
+					weight = MathHelper.SmoothLerp(0f, 1f, weight);
 				}
-				float num4 = opacity * 0.1f * num3;
+				float step = opacity * 0.1f * weight;
 				if (VertDistToBoundary != null)
 				{
-					float num5 = VertDistToBoundary[i];
-					if (num5 < num)
+					float distToBoundary = VertDistToBoundary[i];
+					if (distToBoundary < falloffWidth)
 					{
-						num4 *= MathHelper.GetFraction(num5, 0f, num);
+						step *= MathHelper.GetFraction(distToBoundary, 0f, falloffWidth);
 					}
 				}
-				if (!(num4 != 0f))
+				if (!(step != 0f))
 				{
 					continue;
 				}
-				int num6 = BlockyTerrain.MapsToSurface[i];
-				float num7 = StampHeights[num6];
+				int surfaceIdx = BlockyTerrain.MapsToSurface[i];
+				float stampHeight = StampHeights[surfaceIdx];
 				// Stamp heights at or below -100 mark no stamp, and that vertex is skipped.
-				if (num7 > -100f)
+				if (stampHeight > -100f)
 				{
-					float num8 = vertices[i].y;
+					float currentHeight = vertices[i].y;
 					// In additive mode the brush only raises toward the stamp; otherwise it only
 					// lowers.
-					if ((additiveOnly && num7 > num8) || (!additiveOnly && num7 < num8))
+					if ((additiveOnly && stampHeight > currentHeight) || (!additiveOnly && stampHeight < currentHeight))
 					{
 						result = true;
-						vertices[i].y = Mathf.MoveTowards(num8, num7, num4);
+						vertices[i].y = Mathf.MoveTowards(currentHeight, stampHeight, step);
 						vertices[i].y = Mathf.Max(vertices[i].y, 0.5f);
 					}
 				}
 			}
 			else
 			{
-				int num9 = num2 % 8;
-				if (num9 >= 4)
+				int slot = skirtIdx % 8;
+				if (slot >= 4)
 				{
-					int num10 = BlockyTerrain.MapsToSurface[i];
-					vertices[i] = vertices[num10];
+					int surfaceIdx = BlockyTerrain.MapsToSurface[i];
+					vertices[i] = vertices[surfaceIdx];
 				}
 			}
 		}
@@ -939,12 +939,12 @@ public class TerrainBlock : MonoBehaviour
 	public float GetAverageHeight()
 	{
 		Vector3[] vertices = Filter.sharedMesh.vertices;
-		float num = 0f;
+		float heightSum = 0f;
 		for (int i = 0; i < _corners.Length; i++)
 		{
-			num += vertices[_corners[i]].y;
+			heightSum += vertices[_corners[i]].y;
 		}
-		return num / 4f;
+		return heightSum / 4f;
 	}
 
 	public void GetCorners(out Vector3 corner1, out Vector3 corner2, out Vector3 corner3, out Vector3 corner4)
@@ -961,22 +961,22 @@ public class TerrainBlock : MonoBehaviour
 	/// </summary>
 	public static int IncCorner(int corner, int inc = 1)
 	{
-		int num = corner + inc;
-		if (num <= 3)
+		int newCorner = corner + inc;
+		if (newCorner <= 3)
 		{
-			return num;
+			return newCorner;
 		}
-		return num - 4;
+		return newCorner - 4;
 	}
 
 	public static int DecCorner(int corner, int dec = 1)
 	{
-		int num = corner - dec;
-		if (num >= 0)
+		int newCorner = corner - dec;
+		if (newCorner >= 0)
 		{
-			return num;
+			return newCorner;
 		}
-		return num + 4;
+		return newCorner + 4;
 	}
 
 	public bool BlockNeighboursSelf(int edgeNumber, int diagSide1, int diagSide2)
@@ -1011,9 +1011,9 @@ public class TerrainBlock : MonoBehaviour
 		// of that edge is the upper corner.
 		if (IsSplit && otherDiagSide1 != otherEdgeNumber && otherDiagSide2 != otherEdgeNumber)
 		{
-			int num = DecCorner(otherEdgeNumber, 1);
-			int num2 = DecCorner(num, 1);
-			if (num != SplitUpperCorner && num2 != SplitUpperCorner)
+			int edgeCorner1 = DecCorner(otherEdgeNumber, 1);
+			int edgeCorner2 = DecCorner(edgeCorner1, 1);
+			if (edgeCorner1 != SplitUpperCorner && edgeCorner2 != SplitUpperCorner)
 			{
 				return OtherSplitBlock;
 			}
@@ -1094,16 +1094,14 @@ public class TerrainBlock : MonoBehaviour
 	public Vector3 GetSplitDirFromFoldToUpperCorner()
 	{
 		int foldedCorner = GetFoldedCorner();
-		Vector3 normalized = (_cornerPositions[SplitUpperCorner] - _cornerPositions[foldedCorner]).normalized;
-		return normalized;
+		return (_cornerPositions[SplitUpperCorner] - _cornerPositions[foldedCorner]).normalized;
 	}
 
 	public Vector3 GetDirAlongSplit()
 	{
-		int num = DecCorner(SplitUpperCorner, 1);
-		int num2 = IncCorner(SplitUpperCorner, 1);
-		Vector3 normalized = (_cornerPositions[num] - _cornerPositions[num2]).normalized;
-		return normalized;
+		int prevCorner = DecCorner(SplitUpperCorner, 1);
+		int nextCorner = IncCorner(SplitUpperCorner, 1);
+		return (_cornerPositions[prevCorner] - _cornerPositions[nextCorner]).normalized;
 	}
 
 	public void UpdateTrees()
@@ -1128,15 +1126,15 @@ public class TerrainBlock : MonoBehaviour
 
 	private bool SurfaceBlockExists(IntPoint pos, Dictionary<IntPoint, TerrainBlock> blockLocs)
 	{
-		if (blockLocs.TryGetValue(pos, out var value))
+		if (blockLocs.TryGetValue(pos, out var block))
 		{
 			// A water or hidden split half defers to its land sibling when checking for adjacent
 			// ground.
-			if (!value.IsLandBlock && value.IsSplit && value.OtherSplitBlock.IsLandBlock)
+			if (!block.IsLandBlock && block.IsSplit && block.OtherSplitBlock.IsLandBlock)
 			{
-				value = value.OtherSplitBlock;
+				block = block.OtherSplitBlock;
 			}
-			if (value.IsLandBlock && value.HeightLayer >= HeightLayer)
+			if (block.IsLandBlock && block.HeightLayer >= HeightLayer)
 			{
 				return true;
 			}
@@ -1146,130 +1144,130 @@ public class TerrainBlock : MonoBehaviour
 
 	public void AddGrassParticles(ParticleSystem Particles, ParticleSystem ReflectiveParticles, SurfaceData surface, Transform mainLight, Vector3 mainLightPos, Dictionary<IntPoint, TerrainBlock> blockLocs)
 	{
-		Vector3[] array = CachedVerts ?? Filter.sharedMesh.vertices;
+		Vector3[] verts = CachedVerts ?? Filter.sharedMesh.vertices;
 		// The centre height is the midpoint of surface vertices 5 and 10, the two inner diagonal
 		// points of the 4x4 grid.
-		float num = Mathf.Lerp(array[5].y, array[10].y, 0.5f);
-		Vector3 rayOrigin = base.transform.position + new Vector3(0f, num + 1f, 0f);
+		float centerHeight = Mathf.Lerp(verts[5].y, verts[10].y, 0.5f);
+		Vector3 rayOrigin = base.transform.position + new Vector3(0f, centerHeight + 1f, 0f);
 		Vector3 offset = new Vector3(0f, surface.ParticleHeightOffset, 0f);
 		Quaternion rotation = base.transform.rotation;
-		float num2 = 0f;
-		int layerMask = MiscHelper.GetLayerMask("Floor");
-		int layerMask2 = MiscHelper.GetLayerMask("Default") | MiscHelper.GetLayerMask("Tree");
-		Color color = Particles.main.startColor.color;
-		color.r *= 0.5f;
-		color.g *= 0.5f;
-		color.b *= 0.5f;
+		float yawOffset = 0f;
+		int floorMask = MiscHelper.GetLayerMask("Floor");
+		int shadowCasterMask = MiscHelper.GetLayerMask("Default") | MiscHelper.GetLayerMask("Tree");
+		Color shadowColor = Particles.main.startColor.color;
+		shadowColor.r *= 0.5f;
+		shadowColor.g *= 0.5f;
+		shadowColor.b *= 0.5f;
 		// A particle counts as shadowed when a ray cast from 100 units back along the light hits
 		// default or tree geometry.
-		Vector3 vector = ((mainLight != null) ? (mainLight.forward * 100f) : Vector3.forward);
+		Vector3 lightRayOffset = ((mainLight != null) ? (mainLight.forward * 100f) : Vector3.forward);
 		IntPoint blockPoint = new IntPoint(BlockX, BlockZ);
-		bool flag = SurfaceBlockExists(blockPoint.Add(-1, 0), blockLocs);
-		bool flag2 = SurfaceBlockExists(blockPoint.Add(1, 0), blockLocs);
-		bool flag3 = SurfaceBlockExists(blockPoint.Add(0, 1), blockLocs);
-		bool flag4 = SurfaceBlockExists(blockPoint.Add(0, -1), blockLocs);
-		float num3 = (surface.ParticleRandomRotation ? 1 : 0);
-		TerrainParticles component = Particles.GetComponent<TerrainParticles>();
-		TerrainParticles terrainParticles = null;
+		bool landNegX = SurfaceBlockExists(blockPoint.Add(-1, 0), blockLocs);
+		bool landPosX = SurfaceBlockExists(blockPoint.Add(1, 0), blockLocs);
+		bool landPosZ = SurfaceBlockExists(blockPoint.Add(0, 1), blockLocs);
+		bool landNegZ = SurfaceBlockExists(blockPoint.Add(0, -1), blockLocs);
+		float randomRotationFactor = (surface.ParticleRandomRotation ? 1 : 0);
+		TerrainParticles mainTerrainParticles = Particles.GetComponent<TerrainParticles>();
+		TerrainParticles reflectiveTerrainParticles = null;
 		if (ReflectiveParticles != null)
 		{
-			terrainParticles = ReflectiveParticles.GetComponent<TerrainParticles>();
+			reflectiveTerrainParticles = ReflectiveParticles.GetComponent<TerrainParticles>();
 		}
 		if (IsSplit)
 		{
 			Vector3 splitCenter = rayOrigin + rotation * new Vector3(0.5f, 0f, 0.5f);
 			// Split blocks get one centre cluster rotated toward the upper corner, 90 degrees per
 			// corner step plus 45.
-			float num4 = (float)(-SplitUpperCorner * 90) + 45f + num2;
-			Vector3 vector2 = Quaternion.Euler(0f, num4, 0f) * Vector3.back;
-			if (RaycastExt.SafeRaycast(splitCenter + vector2 * 0.15f, Vector3.down, out var hitInfo, 3f, layerMask) && !GameScene.PointIsInHole(hitInfo.point))
+			float splitYaw = (float)(-SplitUpperCorner * 90) + 45f + yawOffset;
+			Vector3 vector2 = Quaternion.Euler(0f, splitYaw, 0f) * Vector3.back;
+			if (RaycastExt.SafeRaycast(splitCenter + vector2 * 0.15f, Vector3.down, out var hitInfo, 3f, floorMask) && !GameScene.PointIsInHole(hitInfo.point))
 			{
 				ParticleSystem.EmitParams emitParams = default(ParticleSystem.EmitParams);
-				Vector3 vector3 = Particles.transform.InverseTransformPoint(hitInfo.point + offset);
-				emitParams.position = vector3;
+				Vector3 localPos = Particles.transform.InverseTransformPoint(hitInfo.point + offset);
+				emitParams.position = localPos;
 				emitParams.velocity = Vector3.zero;
 				emitParams.startSize = Particles.main.startSize.constant;
 				emitParams.startLifetime = float.MaxValue;
 				emitParams.startColor = Particles.main.startColor.color;
-				if (mainLight != null && RaycastExt.SafeRaycast(emitParams.position - vector, mainLight.forward, 100f, layerMask2))
+				if (mainLight != null && RaycastExt.SafeRaycast(emitParams.position - lightRayOffset, mainLight.forward, 100f, shadowCasterMask))
 				{
-					emitParams.startColor = color;
+					emitParams.startColor = shadowColor;
 				}
 				if (surface.AlignParticlesUp)
 				{
-					emitParams.rotation3D = new Vector3(90f, (float)UnityEngine.Random.Range(-180, 180) * num3, 0f);
+					emitParams.rotation3D = new Vector3(90f, (float)UnityEngine.Random.Range(-180, 180) * randomRotationFactor, 0f);
 				}
 				else
 				{
-					emitParams.rotation3D = new Vector3(UnityEngine.Random.Range(-10, 10) * num3, num4, 0f);
+					emitParams.rotation3D = new Vector3(UnityEngine.Random.Range(-10, 10) * randomRotationFactor, splitYaw, 0f);
 				}
 				if (UnityEngine.Random.value <= surface.GrassParticlesProbability)
 				{
-					if (component != null)
+					if (mainTerrainParticles != null)
 					{
-						component.AddSpawnPoint(vector3, emitParams.rotation3D, emitParams.startColor);
+						mainTerrainParticles.AddSpawnPoint(localPos, emitParams.rotation3D, emitParams.startColor);
 					}
 					Particles.Emit(emitParams, 1);
 					if (ReflectiveParticles != null)
 					{
 						ReflectiveParticles.Emit(emitParams, 1);
-						if (terrainParticles != null)
+						if (reflectiveTerrainParticles != null)
 						{
-							terrainParticles.AddSpawnPoint(vector3, emitParams.rotation3D, emitParams.startColor);
+							reflectiveTerrainParticles.AddSpawnPoint(localPos, emitParams.rotation3D, emitParams.startColor);
 						}
 					}
 				}
-				vector2 = Quaternion.Euler(0f, num4 + 45f, 0f) * Vector3.back;
-				Vector3 vector4 = Quaternion.Euler(0f, num4 - 45f, 0f) * Vector3.back;
+				vector2 = Quaternion.Euler(0f, splitYaw + 45f, 0f) * Vector3.back;
+				Vector3 vector4 = Quaternion.Euler(0f, splitYaw - 45f, 0f) * Vector3.back;
 				if (UnityEngine.Random.value <= surface.GrassParticlesProbability)
 				{
-					emitParams.position = vector3 + vector2 * -0.1f + vector4 * 0.3f;
+					emitParams.position = localPos + vector2 * -0.1f + vector4 * 0.3f;
 					if (surface.AlignParticlesUp)
 					{
-						emitParams.rotation3D = new Vector3(90f, (float)UnityEngine.Random.Range(-180, 180) * num3, 0f);
+						emitParams.rotation3D = new Vector3(90f, (float)UnityEngine.Random.Range(-180, 180) * randomRotationFactor, 0f);
 					}
 					else
 					{
-						emitParams.rotation3D = new Vector3(0f, num2, 0f);
+						emitParams.rotation3D = new Vector3(0f, yawOffset, 0f);
 					}
 					Particles.Emit(emitParams, 1);
-					if (component != null)
+					if (mainTerrainParticles != null)
 					{
-						component.AddSpawnPoint(emitParams.position, emitParams.rotation3D, emitParams.startColor);
+						mainTerrainParticles.AddSpawnPoint(emitParams.position, emitParams.rotation3D, emitParams.startColor);
 					}
 				}
 				if (UnityEngine.Random.value <= surface.GrassParticlesProbability)
 				{
-					emitParams.position = vector3 + vector4 * -0.1f + vector2 * 0.3f;
+					emitParams.position = localPos + vector4 * -0.1f + vector2 * 0.3f;
 					if (surface.AlignParticlesUp)
 					{
-						emitParams.rotation3D = new Vector3(90f, (float)UnityEngine.Random.Range(-180, 180) * num3, 0f);
+						emitParams.rotation3D = new Vector3(90f, (float)UnityEngine.Random.Range(-180, 180) * randomRotationFactor, 0f);
 					}
 					else
 					{
-						emitParams.rotation3D = new Vector3(0f, 90f + num2, 0f);
+						emitParams.rotation3D = new Vector3(0f, 90f + yawOffset, 0f);
 					}
 					Particles.Emit(emitParams, 1);
-					if (component != null)
+					if (mainTerrainParticles != null)
 					{
-						component.AddSpawnPoint(emitParams.position, emitParams.rotation3D, emitParams.startColor);
+						mainTerrainParticles.AddSpawnPoint(emitParams.position, emitParams.rotation3D, emitParams.startColor);
 					}
 				}
 				if (UnityEngine.Random.value <= surface.GrassParticlesProbability)
 				{
-					emitParams.position = vector3 + vector4 * 0.3f + vector2 * 0.3f;
+					emitParams.position = localPos + vector4 * 0.3f + vector2 * 0.3f;
 					if (surface.AlignParticlesUp)
 					{
-						emitParams.rotation3D = new Vector3(90f, (float)UnityEngine.Random.Range(-180, 180) * num3, 0f);
+						emitParams.rotation3D = new Vector3(90f, (float)UnityEngine.Random.Range(-180, 180) * randomRotationFactor, 0f);
 					}
 					else
 					{
-						emitParams.rotation3D = new Vector3(0f, 90f + num2, 0f);
+						emitParams.rotation3D = new Vector3(0f, 90f + yawOffset, 0f);
 					}
 					Particles.Emit(emitParams, 1);
-					if (component != null)
+					if (mainTerrainParticles != null)
 					{
-						component.AddSpawnPoint(emitParams.position, emitParams.rotation3D, emitParams.startColor);
+						mainTerrainParticles.AddSpawnPoint(emitParams.position, emitParams.rotation3D, emitParams.startColor);
 					}
 				}
 			}
@@ -1279,54 +1277,54 @@ public class TerrainBlock : MonoBehaviour
 		// The grid has MaxGrassParticlesPerTileWidth cells per side. For example, 4 gives a
 		// spacing of 0.25 and a margin of 0.25..0.75 unless a land neighbour on that side lets the
 		// clamp reach 0 or 1.
-		float num6 = 1f / (float)surface.MaxGrassParticlesPerTileWidth;
-		float num7 = num6;
-		float num8 = 1f - num6;
-		float num9 = num7 * surface.ParticleSpreadRandomness;
+		float spacing = 1f / surface.MaxGrassParticlesPerTileWidth;
+		float minPos = spacing;
+		float maxPos = 1f - spacing;
+		float jitter = minPos * surface.ParticleSpreadRandomness;
 		for (int i = 0; i < surface.MaxGrassParticlesPerTileWidth; i++)
 		{
 			for (int j = 0; j < surface.MaxGrassParticlesPerTileWidth; j++)
 			{
-				if (!(UnityEngine.Random.value <= surface.GrassParticlesProbability) || !RaycastExt.SafeRaycast(rayOrigin + rotation * new Vector3(Mathf.Clamp(num7 + num6 * (float)i + UnityEngine.Random.Range(0f - num9, num9) * num3, flag ? 0f : num7, flag2 ? 1f : num8), 0f, Mathf.Clamp(num7 + num6 * (float)j + UnityEngine.Random.Range(0f - num9, num9), flag4 ? 0f : num7, flag3 ? 1f : num8)), Vector3.down, out var hitInfo2, 3f, layerMask) || GameScene.PointIsInHole(hitInfo2.point))
+				if (!(UnityEngine.Random.value <= surface.GrassParticlesProbability) || !RaycastExt.SafeRaycast(rayOrigin + rotation * new Vector3(Mathf.Clamp(minPos + spacing * (float)i + UnityEngine.Random.Range(0f - jitter, jitter) * randomRotationFactor, landNegX ? 0f : minPos, landPosX ? 1f : maxPos), 0f, Mathf.Clamp(minPos + spacing * (float)j + UnityEngine.Random.Range(0f - jitter, jitter), landNegZ ? 0f : minPos, landPosZ ? 1f : maxPos)), Vector3.down, out var hitInfo, 3f, floorMask) || GameScene.PointIsInHole(hitInfo.point))
 				{
 					continue;
 				}
-				ParticleSystem.EmitParams emitParams2 = default(ParticleSystem.EmitParams);
-				Vector3 vector5 = Particles.transform.InverseTransformPoint(hitInfo2.point + offset);
-				emitParams2.startLifetime = float.MaxValue;
-				emitParams2.position = vector5;
-				emitParams2.velocity = Vector3.zero;
-				emitParams2.startSize = Particles.main.startSize.constant;
-				emitParams2.startLifetime = float.MaxValue;
-				emitParams2.startColor = Particles.main.startColor.color;
-				if (mainLight != null && RaycastExt.SafeRaycast(emitParams2.position - vector, mainLight.forward, 100f, layerMask2))
+				ParticleSystem.EmitParams emitParams = default(ParticleSystem.EmitParams);
+				Vector3 localPos = Particles.transform.InverseTransformPoint(hitInfo.point + offset);
+				emitParams.startLifetime = float.MaxValue;
+				emitParams.position = localPos;
+				emitParams.velocity = Vector3.zero;
+				emitParams.startSize = Particles.main.startSize.constant;
+				emitParams.startLifetime = float.MaxValue;
+				emitParams.startColor = Particles.main.startColor.color;
+				if (mainLight != null && RaycastExt.SafeRaycast(emitParams.position - lightRayOffset, mainLight.forward, 100f, shadowCasterMask))
 				{
-					emitParams2.startColor = color;
+					emitParams.startColor = shadowColor;
 				}
-				float num10 = ((UnityEngine.Random.value > 0.5f) ? 180 : 0);
+				float flipYaw = ((UnityEngine.Random.value > 0.5f) ? 180 : 0);
 				if (surface.AlignParticlesUp)
 				{
-					emitParams2.rotation3D = new Vector3(90f, (float)UnityEngine.Random.Range(-180, 180) * num3, 0f);
+					emitParams.rotation3D = new Vector3(90f, (float)UnityEngine.Random.Range(-180, 180) * randomRotationFactor, 0f);
 				}
 				else
 				{
-					emitParams2.rotation3D = new Vector3(UnityEngine.Random.Range(-10, 10), (float)UnityEngine.Random.Range(-180, 180) * num3 + num10 + num2, 0f);
+					emitParams.rotation3D = new Vector3(UnityEngine.Random.Range(-10, 10), (float)UnityEngine.Random.Range(-180, 180) * randomRotationFactor + flipYaw + yawOffset, 0f);
 				}
-				Particles.Emit(emitParams2, 1);
-				if (component != null)
+				Particles.Emit(emitParams, 1);
+				if (mainTerrainParticles != null)
 				{
-					component.AddSpawnPoint(vector5, emitParams2.rotation3D, emitParams2.startColor);
+					mainTerrainParticles.AddSpawnPoint(localPos, emitParams.rotation3D, emitParams.startColor);
 				}
 				// num5 is never changed, so every particle also goes to the reflective system.
 				if (num5 == 0 || num5 == 2)
 				{
 					if (ReflectiveParticles != null)
 					{
-						ReflectiveParticles.Emit(emitParams2, 1);
+						ReflectiveParticles.Emit(emitParams, 1);
 					}
-					if (terrainParticles != null)
+					if (reflectiveTerrainParticles != null)
 					{
-						terrainParticles.AddSpawnPoint(vector5, emitParams2.rotation3D, emitParams2.startColor);
+						reflectiveTerrainParticles.AddSpawnPoint(localPos, emitParams.rotation3D, emitParams.startColor);
 					}
 				}
 			}
