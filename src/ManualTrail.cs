@@ -76,167 +76,167 @@ public class ManualTrail : MonoBehaviour
         {
             return;
         }
-        float num = time - LifeTime;
-        int num2 = pointCnt;
+        float minTime = time - LifeTime;
+        int startSlot = pointCnt;
         if (DrawForwards)
         {
             // Once the buffer has wrapped, the oldest point sits just after the newest; otherwise
             // it is slot 0.
             if (_numRecorded > NumPoints && pointCnt + 1 < NumPoints)
             {
-                num2 = pointCnt + 1;
+                startSlot = pointCnt + 1;
             }
             else
             {
-                num2 = 0;
+                startSlot = 0;
             }
         }
-        PointData pointData = Points[num2];
-        Vector3 vector = pointData.Pos;
-        Vector3 end = vector;
+        PointData pointData = Points[startSlot];
+        Vector3 lastPos = pointData.Pos;
+        Vector3 end = lastPos;
         _lineRenderer.SetPosition(0, pointData.Pos);
-        float time2 = pointData.Time;
-        int num3 = 1;
-        float num4 = 0f;
-        float num5 = 0f;
-        float num6 = 0f;
-        float num7 = 0f;
-        float num8 = MinVertexDistance * MinVertexDistance;
+        float startTime = pointData.Time;
+        int drawnCount = 1;
+        float drawnLength = 0f;
+        float fadeInLength = 0f;
+        float fadeOutLength = 0f;
+        float endLength = 0f;
+        float minSqrDist = MinVertexDistance * MinVertexDistance;
         if (DrawForwards)
         {
             // Forward drawing keeps points within LifeTime of the oldest point, walking to the
             // buffer end then wrapping to slot 0.
-            float num9 = Points[num2].Time + LifeTime;
-            for (int i = num2; (num2 > pointCnt || i <= pointCnt) && i < NumPoints && num3 < _lineRenderer.positionCount; i++)
+            float maxTime = Points[startSlot].Time + LifeTime;
+            for (int i = startSlot; (startSlot > pointCnt || i <= pointCnt) && i < NumPoints && drawnCount < _lineRenderer.positionCount; i++)
             {
-                if (Points[i].Time < num9 && MyExtensions.SquareDistance(Points[i].Pos, vector) >= num8)
+                if (Points[i].Time < maxTime && MyExtensions.SquareDistance(Points[i].Pos, lastPos) >= minSqrDist)
                 {
-                    vector = Points[i].Pos;
-                    _lineRenderer.SetPosition(num3, vector);
-                    num3++;
+                    lastPos = Points[i].Pos;
+                    _lineRenderer.SetPosition(drawnCount, lastPos);
+                    drawnCount++;
                 }
             }
-            if (num2 > 0)
+            if (startSlot > 0)
             {
-                for (int j = 0; j < num2 && num3 < _lineRenderer.positionCount; j++)
+                for (int j = 0; j < startSlot && drawnCount < _lineRenderer.positionCount; j++)
                 {
-                    if (Points[j].Time < num9 && MyExtensions.SquareDistance(Points[j].Pos, vector) >= num8)
+                    if (Points[j].Time < maxTime && MyExtensions.SquareDistance(Points[j].Pos, lastPos) >= minSqrDist)
                     {
-                        vector = Points[j].Pos;
-                        _lineRenderer.SetPosition(num3, vector);
-                        num3++;
+                        lastPos = Points[j].Pos;
+                        _lineRenderer.SetPosition(drawnCount, lastPos);
+                        drawnCount++;
                     }
                 }
             }
         }
         else
         {
-            float num10 = time2;
-            float num11 = 0f;
+            float prevTime = startTime;
+            float prevLength = 0f;
             // Backward drawing walks from newest to oldest, dropping expired points and ones
-            // closer than MinVertexDistance, and sums the drawn length in num4.
-            for (int num12 = pointCnt - 1; num12 >= 0 && num3 < _lineRenderer.positionCount; num12--)
+            // closer than MinVertexDistance, and sums the drawn length in drawnLength.
+            for (int slot = pointCnt - 1; slot >= 0 && drawnCount < _lineRenderer.positionCount; slot--)
             {
-                float time3 = Points[num12].Time;
-                if (time3 <= num)
+                float pointTime = Points[slot].Time;
+                if (pointTime <= minTime)
                 {
                     continue;
                 }
-                float num13 = MyExtensions.SquareDistance(Points[num12].Pos, vector);
-                if (!(num13 >= num8))
+                float sqrDist = MyExtensions.SquareDistance(Points[slot].Pos, lastPos);
+                if (!(sqrDist >= minSqrDist))
                 {
                     continue;
                 }
-                vector = Points[num12].Pos;
-                _lineRenderer.SetPosition(num3, vector);
-                num4 += MathHelper.FastestSqrt(num13);
-                num3++;
-                float num14 = time2 - time3;
-                float num15 = time2 - num10;
+                lastPos = Points[slot].Pos;
+                _lineRenderer.SetPosition(drawnCount, lastPos);
+                drawnLength += MathHelper.FastestSqrt(sqrDist);
+                drawnCount++;
+                float pointAge = startTime - pointTime;
+                float prevAge = startTime - prevTime;
                 // Each threshold is set once, at the first segment reaching that age, by
                 // interpolating its distance along the segment; zero marks it as not yet found.
-                if (num5 == 0f && time2 - time3 >= FadeInTime)
+                if (fadeInLength == 0f && startTime - pointTime >= FadeInTime)
                 {
-                    num5 = MathHelper.MapValueOntoRange(FadeInTime, num15, num14, num11, num4);
+                    fadeInLength = MathHelper.MapValueOntoRange(FadeInTime, prevAge, pointAge, prevLength, drawnLength);
                 }
-                if (num6 == 0f && time2 - time3 >= FadeOutTime)
+                if (fadeOutLength == 0f && startTime - pointTime >= FadeOutTime)
                 {
-                    num6 = MathHelper.MapValueOntoRange(FadeOutTime, num15, num14, num11, num4);
+                    fadeOutLength = MathHelper.MapValueOntoRange(FadeOutTime, prevAge, pointAge, prevLength, drawnLength);
                 }
-                if (num7 == 0f && time2 - time3 >= EndTime)
+                if (endLength == 0f && startTime - pointTime >= EndTime)
                 {
-                    num7 = MathHelper.MapValueOntoRange(EndTime, num15, num14, num11, num4);
+                    endLength = MathHelper.MapValueOntoRange(EndTime, prevAge, pointAge, prevLength, drawnLength);
                 }
-                num10 = time3;
-                num11 = num4;
+                prevTime = pointTime;
+                prevLength = drawnLength;
             }
             if (_numRecorded > NumPoints)
             {
                 // Continues into the older half of a wrapped buffer, from the end down to just
                 // past pointCnt.
-                for (int num16 = NumPoints - 1; num16 > pointCnt && num3 < _lineRenderer.positionCount; num16--)
+                for (int slot = NumPoints - 1; slot > pointCnt && drawnCount < _lineRenderer.positionCount; slot--)
                 {
-                    float time4 = Points[num16].Time;
-                    if (time4 <= num)
+                    float pointTime = Points[slot].Time;
+                    if (pointTime <= minTime)
                     {
                         continue;
                     }
-                    float num17 = MyExtensions.SquareDistance(Points[num16].Pos, vector);
-                    if (!(num17 >= num8))
+                    float sqrDist = MyExtensions.SquareDistance(Points[slot].Pos, lastPos);
+                    if (!(sqrDist >= minSqrDist))
                     {
                         continue;
                     }
-                    vector = Points[num16].Pos;
-                    _lineRenderer.SetPosition(num3, vector);
-                    num4 += MathHelper.FastestSqrt(num17);
-                    num3++;
-                    float num18 = time2 - time4;
-                    float num19 = time2 - num10;
-                    if (num5 == 0f && time2 - time4 >= FadeInTime)
+                    lastPos = Points[slot].Pos;
+                    _lineRenderer.SetPosition(drawnCount, lastPos);
+                    drawnLength += MathHelper.FastestSqrt(sqrDist);
+                    drawnCount++;
+                    float pointAge = startTime - pointTime;
+                    float prevAge = startTime - prevTime;
+                    if (fadeInLength == 0f && startTime - pointTime >= FadeInTime)
                     {
-                        num5 = MathHelper.MapValueOntoRange(FadeInTime, num19, num18, num11, num4);
+                        fadeInLength = MathHelper.MapValueOntoRange(FadeInTime, prevAge, pointAge, prevLength, drawnLength);
                     }
-                    if (num6 == 0f && time2 - time4 >= FadeOutTime)
+                    if (fadeOutLength == 0f && startTime - pointTime >= FadeOutTime)
                     {
-                        num6 = MathHelper.MapValueOntoRange(FadeOutTime, num19, num18, num11, num4);
+                        fadeOutLength = MathHelper.MapValueOntoRange(FadeOutTime, prevAge, pointAge, prevLength, drawnLength);
                     }
-                    if (num7 == 0f && time2 - time4 >= EndTime)
+                    if (endLength == 0f && startTime - pointTime >= EndTime)
                     {
-                        num7 = MathHelper.MapValueOntoRange(EndTime, num19, num18, num11, num4);
+                        endLength = MathHelper.MapValueOntoRange(EndTime, prevAge, pointAge, prevLength, drawnLength);
                     }
-                    num10 = time4;
-                    num11 = num4;
+                    prevTime = pointTime;
+                    prevLength = drawnLength;
                 }
             }
         }
         // Unused positions are filled by moving drawn points to the tail and repeating the first
         // point at the head, so stale vertices never show.
-        int num20 = num3 - 1;
-        int num21 = _lineRenderer.positionCount - num3;
-        if (num21 > 0)
+        int lastIndex = drawnCount - 1;
+        int unusedCount = _lineRenderer.positionCount - drawnCount;
+        if (unusedCount > 0)
         {
-            for (int num22 = num20; num22 >= 0; num22--)
+            for (int index = lastIndex; index >= 0; index--)
             {
-                _lineRenderer.SetPosition(num22 + num21, _lineRenderer.GetPosition(num22));
+                _lineRenderer.SetPosition(index + unusedCount, _lineRenderer.GetPosition(index));
             }
-            for (int k = 0; k < num21; k++)
+            for (int k = 0; k < unusedCount; k++)
             {
                 _lineRenderer.SetPosition(k, end);
             }
         }
         // Needs exactly four alpha keys: fade in to full, hold, fade out to zero. Key times are
         // fractions of the drawn length.
-        if (UpdateGradient && _lineRenderer.colorGradient.alphaKeys.Length == 4 && num4 > 0f)
+        if (UpdateGradient && _lineRenderer.colorGradient.alphaKeys.Length == 4 && drawnLength > 0f)
         {
             Gradient colorGradient = _lineRenderer.colorGradient;
             GradientAlphaKey[] alphaKeys = colorGradient.alphaKeys;
             alphaKeys[0].time = 0f;
             alphaKeys[0].alpha = 0f;
-            alphaKeys[1].time = num5 / num4;
+            alphaKeys[1].time = fadeInLength / drawnLength;
             alphaKeys[1].alpha = _maxAlpha;
-            alphaKeys[2].time = num6 / num4;
+            alphaKeys[2].time = fadeOutLength / drawnLength;
             alphaKeys[2].alpha = _maxAlpha;
-            alphaKeys[3].time = num7 / num4;
+            alphaKeys[3].time = endLength / drawnLength;
             alphaKeys[3].alpha = 0f;
             // colorGradient returns a copy, so the edited gradient must be assigned back.
             colorGradient.SetKeys(_lineRenderer.colorGradient.colorKeys, alphaKeys);
