@@ -61,17 +61,17 @@ public class FakeAimingCircle : MonoBehaviour
 	public void ResetTime(float timeOffset)
 	{
 		_time = timeOffset;
-		// Playable frame count; an offset wraps once into 0..num, so an offset more than one cycle
+		// Playable frame count; an offset wraps once into 0..frameCount, so an offset more than one cycle
 		// out of range stays out of range.
-		int num = (collumns * rows) - (skipFirst + skipLast);
-		if (_time > (float)num)
+		int frameCount = (collumns * rows) - (skipFirst + skipLast);
+		if (_time > (float)frameCount)
 		{
-			_time -= num;
+			_time -= frameCount;
 			return;
 		}
 		if (_time < 0f)
 		{
-			_time += num;
+			_time += frameCount;
 		}
 	}
 
@@ -87,37 +87,37 @@ public class FakeAimingCircle : MonoBehaviour
 
 	private void Update()
 	{
-		int num = (collumns * rows) - (skipFirst + skipLast);
+		int frameCount = (collumns * rows) - (skipFirst + skipLast);
 		if (!paused)
 		{
 			_time += Time.deltaTime * speed;
 		}
-		if (_time > (float)num)
+		if (_time > (float)frameCount)
 		{
-			_time -= num;
+			_time -= frameCount;
 		}
 		// ratioStartOffset shifts the phase by a fraction of the cycle, e.g. 0.5 of 20 frames
 		// starts 10 frames in.
-		float num2 = _time + ratioStartOffset * (float)num;
-		if (num2 > (float)num)
+		float framePos = _time + ratioStartOffset * (float)frameCount;
+		if (framePos > (float)frameCount)
 		{
-			num2 -= num;
+			framePos -= frameCount;
 		}
-		// Example: 4 columns, skipFirst 2, num2 5.7 gives frame 7, row 1, column 3, offset (0.75,
+		// Example: 4 columns, skipFirst 2, framePos 5.7 gives frame 7, row 1, column 3, offset (0.75,
 		// 0.5) before the flip.
-		int num3 = skipFirst + Mathf.FloorToInt(num2);
-		Vector2 vector = new Vector2(1f / (float)collumns, 1f / (float)rows);
-		int num4 = num3 / collumns;
-		int num5 = num3 % collumns;
-		float x = vector.x * (float)num5;
-		float num6 = vector.y * (float)num4;
+		int frameIndex = skipFirst + Mathf.FloorToInt(framePos);
+		Vector2 cellSize = new Vector2(1f / (float)collumns, 1f / (float)rows);
+		int row = frameIndex / collumns;
+		int column = frameIndex % collumns;
+		float offsetX = cellSize.x * (float)column;
+		float offsetY = cellSize.y * (float)row;
 		if (!invertY)
 		{
 			// UV origin is bottom-left, so rows are counted down from the top unless invertY is
 			// set.
-			num6 = 1f - vector.y - num6;
+			offsetY = 1f - cellSize.y - offsetY;
 		}
-		Shader.SetGlobalVector("_AimingTexOffset", new Vector2(x, num6));
+		Shader.SetGlobalVector("_AimingTexOffset", new Vector2(offsetX, offsetY));
 	}
 
 	private void OnEnable()
