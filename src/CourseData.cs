@@ -252,15 +252,15 @@ public class CourseData : ScriptableObject
 
 	public int GetNumChampionshipHoles()
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < Holes.Length; i++)
 		{
 			if (IsChampionshipHole(Holes[i]))
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	/// <summary>
@@ -346,28 +346,28 @@ public class CourseData : ScriptableObject
 	/// </summary>
 	public int GetNumFreePlayStars()
 	{
-		int num = 0;
+		int stars = 0;
 		for (int i = 0; i < Holes.Length; i++)
 		{
 			if (Holes[i] != null && Holes[i].Exists)
 			{
-				num += Holes[i].GetNumStars();
+				stars += Holes[i].GetNumStars();
 			}
 		}
-		return num;
+		return stars;
 	}
 
 	public int GetPossibleFreePlayStars()
 	{
-		int num = 0;
+		int stars = 0;
 		for (int i = 0; i < Holes.Length; i++)
 		{
 			if (Holes[i] != null && Holes[i].Exists)
 			{
-				num += Holes[i].GetNumStarsPossible();
+				stars += Holes[i].GetNumStarsPossible();
 			}
 		}
-		return num;
+		return stars;
 	}
 
 	/// <summary>
@@ -376,48 +376,48 @@ public class CourseData : ScriptableObject
 	/// </summary>
 	public int GetNumStarsInCourse()
 	{
-		int num = GetNumFreePlayStars();
+		int stars = GetNumFreePlayStars();
 		if (CanPlayChampionship)
 		{
-			num += GetNumChampionshipStars() + GetNumTimedModeStars();
+			stars += GetNumChampionshipStars() + GetNumTimedModeStars();
 		}
-		return num;
+		return stars;
 	}
 
 	public int GetNumStarsPossibleInCourse()
 	{
-		int num = GetPossibleFreePlayStars();
+		int stars = GetPossibleFreePlayStars();
 		if (CanPlayChampionship)
 		{
-			num += NUM_MODE_STARS * 2;
+			stars += NUM_MODE_STARS * 2;
 		}
-		return num;
+		return stars;
 	}
 
 	public int GetNumCollectibles()
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < Holes.Length; i++)
 		{
 			if (Holes[i] != null)
 			{
-				num += Holes[i].GetNumCollectiblesFound();
+				count += Holes[i].GetNumCollectiblesFound();
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public int GetNumCollectiblesPossible()
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < Holes.Length; i++)
 		{
 			if (Holes[i] != null)
 			{
-				num += Holes[i].CollectibleFlags.Count;
+				count += Holes[i].CollectibleFlags.Count;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	/// <summary>
