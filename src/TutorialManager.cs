@@ -332,20 +332,20 @@ public class TutorialManager : MonoBehaviour
             Vector3 eulerAngles = PlayerCamera.Instance.CameraObj.transform.eulerAngles;
             totalAnglesMoved += Mathf.Abs(Mathf.DeltaAngle(eulerAngles.x, lastAngles.x)) + Mathf.Abs(Mathf.DeltaAngle(eulerAngles.y, lastAngles.y));
             lastAngles = eulerAngles;
-            float num = MathHelper.AngleFromSourceToTargetPos(PlayerCamera.Instance.CameraObj.transform, PlayerCamera.Instance.CameraObj.transform.eulerAngles.y, entry.TargetObject.transform.position);
-            num = Mathf.Abs(num);
+            float angleToTarget = MathHelper.AngleFromSourceToTargetPos(PlayerCamera.Instance.CameraObj.transform, PlayerCamera.Instance.CameraObj.transform.eulerAngles.y, entry.TargetObject.transform.position);
+            angleToTarget = Mathf.Abs(angleToTarget);
             // All of these must hold: the player has moved the camera more than 2 degrees, is
             // aiming within 1 degree of the target, has a camera pitch under 50, and the step has
             // run for more than a second.
-            if (totalAnglesMoved > 2f && num < 1f && PlayerCamera.Instance.transform.eulerAngles.x < 50f && TimeHelper.GameTime.CurrentTime - _startTime > 1f)
+            if (totalAnglesMoved > 2f && angleToTarget < 1f && PlayerCamera.Instance.transform.eulerAngles.x < 50f && TimeHelper.GameTime.CurrentTime - _startTime > 1f)
             {
                 timeAtFlag += Time.deltaTime;
-                float num2 = 1f;
+                float holdTime = 1f;
                 if ((bool)entry.TargetObject.GetComponentInParent<Wisp>())
                 {
-                    WispObject.RegisterAimingRatio(Mathf.Lerp(0.15f, 1f, timeAtFlag / num2));
+                    WispObject.RegisterAimingRatio(Mathf.Lerp(0.15f, 1f, timeAtFlag / holdTime));
                 }
-                if (timeAtFlag > num2)
+                if (timeAtFlag > holdTime)
                 {
                     break;
                 }
@@ -415,10 +415,10 @@ public class TutorialManager : MonoBehaviour
         float timeAtWisp = 0f;
         while (timeAtWisp < 1f)
         {
-            float num = Vector3.Distance(PlayerCamera.Instance.transform.position, entry.TargetObject.transform.position);
+            float distanceToTarget = Vector3.Distance(PlayerCamera.Instance.transform.position, entry.TargetObject.transform.position);
             // The camera must stay within 3 units of the target for one second in a row. Leaving
             // that range resets the timer.
-            if (num < 3f)
+            if (distanceToTarget < 3f)
             {
                 timeAtWisp += Time.deltaTime;
                 WispObject.RegisterAimingRatio(Mathf.Min(1f, timeAtWisp / 1f));
