@@ -241,21 +241,21 @@ public class GameData : ScriptableObject
 	{
 		get
 		{
-			string @string = PlayerPrefs_GetString("Language", Localization.GetDeviceLocale());
+			string language = PlayerPrefs_GetString("Language", Localization.GetDeviceLocale());
 			// A stored or device value of "Chinese" is reported as "ChineseSimplified", so callers
 			// never see the bare name.
-			if (@string == "Chinese")
+			if (language == "Chinese")
 			{
-				@string = "ChineseSimplified";
+				language = "ChineseSimplified";
 			}
-			return @string;
+			return language;
 		}
 		set
 		{
             PlayerPrefs_SetString("Language", value);
             List<TMPro.TMP_FontAsset> fallbackFontAssets = TMPro.TMP_Settings.fallbackFontAssets;
             GameData instance = Instance;
-            bool flag = false;
+            bool foundStyle = false;
             // The shared TMP fallback list is cleared first so fonts from a previous language do
             // not accumulate across language changes.
             fallbackFontAssets.Clear();
@@ -263,13 +263,13 @@ public class GameData : ScriptableObject
             {
                 if (instance.LanguageStyles[i].Language == value)
                 {
-                    flag = true;
+                    foundStyle = true;
                     fallbackFontAssets.Add(instance.LanguageStyles[i].Font);
                 }
             }
             // When no style matches the chosen language, every style's font is added as a fallback
             // so text in that language still has a chance of finding glyphs.
-            if (!flag)
+            if (!foundStyle)
             {
                 for (int j = 0; j < instance.LanguageStyles.Count; j++)
                 {
@@ -1701,22 +1701,22 @@ public class GameData : ScriptableObject
 
 	public int GetNumStars()
 	{
-		int num = 0;
+		int stars = 0;
 		for (int i = 0; i < Courses.Length; i++)
 		{
-			num += Courses[i].GetNumStarsInCourse();
+			stars += Courses[i].GetNumStarsInCourse();
 		}
-		return num;
+		return stars;
 	}
 
 	public int GetNumStarsPossible()
 	{
-		int num = 0;
+		int stars = 0;
 		for (int i = 0; i < Courses.Length; i++)
 		{
-			num += Courses[i].GetNumStarsPossibleInCourse();
+			stars += Courses[i].GetNumStarsPossibleInCourse();
 		}
-		return num;
+		return stars;
 	}
 
 	public int GetNumCollectibles()
