@@ -50,11 +50,11 @@ public class SheetAnimator : MonoBehaviour
 	public void ResetTime(float timeOffset)
 	{
 		_time = timeOffset;
-		int num = PlayableFrames;
-		if (_time > num)
-			_time -= num;
+		int playableFrames = PlayableFrames;
+		if (_time > playableFrames)
+			_time -= playableFrames;
 		else if (_time < 0f)
-			_time += num;
+			_time += playableFrames;
 	}
 
 	void Awake()
@@ -66,15 +66,15 @@ public class SheetAnimator : MonoBehaviour
 
 	void Update()
 	{
-		int num = PlayableFrames;
+		int playableFrames = PlayableFrames;
 		_time += Time.deltaTime * speed;
-		if (_time > num)
-			_time -= num * Mathf.Floor(_time / num);
+		if (_time > playableFrames)
+			_time -= playableFrames * Mathf.Floor(_time / playableFrames);
 
-		float t = _time + ratioStartOffset * num;
-		if (t >= num)
-			t -= num;
-		int frame = skipFirst + Mathf.Clamp(Mathf.FloorToInt(t), 0, num - 1);
+		float t = _time + ratioStartOffset * playableFrames;
+		if (t >= playableFrames)
+			t -= playableFrames;
+		int frame = skipFirst + Mathf.Clamp(Mathf.FloorToInt(t), 0, playableFrames - 1);
 		int cols = Mathf.Max(1, collumns);
 		int rws = Mathf.Max(1, rows);
 		Vector2 size = new Vector2(1f / cols, 1f / rws);
