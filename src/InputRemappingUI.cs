@@ -69,45 +69,45 @@ public class InputRemappingUI : MonoBehaviour
         }
         if (RestoreInputsButton.gameObject.activeSelf)
         {
-            Button component = RestoreInputsButton.GetComponent<Button>();
-            Navigation navigation = component.navigation;
+            Button restoreButton = RestoreInputsButton.GetComponent<Button>();
+            Navigation restoreNavigation = restoreButton.navigation;
             // Assumes at least one action matches this device; with none, indexing _buttons
             // throws.
-            navigation.selectOnUp = _buttons[_buttons.Count - 1].gameObject.GetComponent<Selectable>();
-            component.navigation = navigation;
+            restoreNavigation.selectOnUp = _buttons[_buttons.Count - 1].gameObject.GetComponent<Selectable>();
+            restoreButton.navigation = restoreNavigation;
         }
         if (ButtonAbove != null)
         {
-            Navigation navigation2 = ButtonAbove.navigation;
+            Navigation aboveNavigation = ButtonAbove.navigation;
             // Needs ButtonAbove to have a sibling before it; at index 0 GetChild(-1) throws.
-            navigation2.selectOnUp = ButtonAbove.transform.parent.GetChild(ButtonAbove.transform.GetSiblingIndex() - 1).GetComponent<Selectable>();
-            navigation2.selectOnDown = _buttons[0].Button;
-            navigation2.mode = Navigation.Mode.Explicit;
-            ButtonAbove.navigation = navigation2;
+            aboveNavigation.selectOnUp = ButtonAbove.transform.parent.GetChild(ButtonAbove.transform.GetSiblingIndex() - 1).GetComponent<Selectable>();
+            aboveNavigation.selectOnDown = _buttons[0].Button;
+            aboveNavigation.mode = Navigation.Mode.Explicit;
+            ButtonAbove.navigation = aboveNavigation;
         }
         // Splits the list into two columns, the left one taking the extra entry: 7 buttons give 4
         // on the left (0–3) and 3 on the right (4–6).
-        int num = Mathf.CeilToInt((float)_buttons.Count / 2f);
+        int leftColumnCount = Mathf.CeilToInt((float)_buttons.Count / 2f);
         for (int i = 0; i < _buttons.Count; i++)
         {
-            Navigation navigation3 = _buttons[i].Button.navigation;
-            if (i < num)
+            Navigation buttonNavigation = _buttons[i].Button.navigation;
+            if (i < leftColumnCount)
             {
-                navigation3.selectOnUp = ((i > 0) ? _buttons[i - 1].Button : ButtonAbove);
-                navigation3.selectOnDown = ((i < num - 1) ? _buttons[i + 1].Button : ButtonBelow);
+                buttonNavigation.selectOnUp = ((i > 0) ? _buttons[i - 1].Button : ButtonAbove);
+                buttonNavigation.selectOnDown = ((i < leftColumnCount - 1) ? _buttons[i + 1].Button : ButtonBelow);
                 // In a column with an odd count, the last left button has no right neighbour.
-                if (i + num < _buttons.Count)
+                if (i + leftColumnCount < _buttons.Count)
                 {
-                    navigation3.selectOnRight = _buttons[i + num].Button;
+                    buttonNavigation.selectOnRight = _buttons[i + leftColumnCount].Button;
                 }
             }
             else
             {
-                navigation3.selectOnUp = ((i > num) ? _buttons[i - 1].Button : ButtonAbove);
-                navigation3.selectOnDown = ((i < _buttons.Count - 1) ? _buttons[i + 1].Button : ButtonBelow);
-                navigation3.selectOnLeft = _buttons[i - num].Button;
+                buttonNavigation.selectOnUp = ((i > leftColumnCount) ? _buttons[i - 1].Button : ButtonAbove);
+                buttonNavigation.selectOnDown = ((i < _buttons.Count - 1) ? _buttons[i + 1].Button : ButtonBelow);
+                buttonNavigation.selectOnLeft = _buttons[i - leftColumnCount].Button;
             }
-            _buttons[i].Button.navigation = navigation3;
+            _buttons[i].Button.navigation = buttonNavigation;
         }
     }
     private void OnDisable()
