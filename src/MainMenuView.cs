@@ -104,9 +104,9 @@ public class MainMenuView : View
 		// Once the camera blend ends, the logo transition is jumped to its finished state instead
 		// of replaying it.
 		MainUI.SetActive(MenuCamera.InMainMenu);
-		UITransitionEffect component = Logo.GetComponent<UITransitionEffect>();
-		component.Stop(false);
-		component.effectFactor = 1f;
+		UITransitionEffect transition = Logo.GetComponent<UITransitionEffect>();
+		transition.Stop(false);
+		transition.effectFactor = 1f;
 		ButtonsGroup.gameObject.SetActive(value: true);
 		ButtonsGroup.alpha = 1f;
 	}
