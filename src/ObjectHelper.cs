@@ -75,10 +75,10 @@ public static class ObjectHelper
 		while (transform.parent != null)
 		{
 			transform = transform.parent;
-			T component = transform.GetComponent<T>();
-			if ((bool)(UnityEngine.Object)component)
+			T found = transform.GetComponent<T>();
+			if ((bool)(UnityEngine.Object)found)
 			{
-				return component;
+				return found;
 			}
 		}
 		return (T)null;
@@ -147,9 +147,8 @@ public static class ObjectHelper
 		}
 		// With no renderers this zero-size box at the world origin is returned.
 		Bounds result = new Bounds(Vector3.zero, Vector3.zero);
-		Transform transform = obj.transform;
 		bool hasBounds = false;
-		foreach (Transform item in transform)
+		foreach (Transform item in obj.transform)
 		{
 			if (item.GetComponent<Renderer>() != null)
 			{
@@ -188,13 +187,13 @@ public static class ObjectHelper
 
 	public static Vector3 GetBottomPosFromCharacterControllerCapsule(GameObject obj)
 	{
-		CharacterController component = obj.GetComponent<CharacterController>();
-		if ((bool)component)
+		CharacterController controller = obj.GetComponent<CharacterController>();
+		if ((bool)controller)
 		{
 			Vector3 position = obj.transform.position;
 			// Example: height 2, radius 0.5, center.y 1 gives 1 - max(1, 0.5) = 0; the capsule
 			// never has less half-height than its radius.
-			float offset = component.center.y - Mathf.Max(component.height * 0.5f, component.radius);
+			float offset = controller.center.y - Mathf.Max(controller.height * 0.5f, controller.radius);
 			// The extra 0.05 lifts the point slightly above the computed value.
 			position.y += offset + 0.05f;
 			return position;
@@ -209,8 +208,7 @@ public static class ObjectHelper
 
 	public static void SetRendererRecursively(GameObject obj, bool rendered)
 	{
-		MeshRenderer[] componentsInChildren = obj.GetComponentsInChildren<MeshRenderer>();
-		foreach (MeshRenderer meshRenderer in componentsInChildren)
+		foreach (MeshRenderer meshRenderer in obj.GetComponentsInChildren<MeshRenderer>())
 		{
 			meshRenderer.enabled = rendered;
 		}
@@ -583,12 +581,12 @@ public static class ObjectHelper
 			// their bind pose when this runs.
 			bindPoses.Add(allBones[j].worldToLocalMatrix);
 		}
-		GameObject gameObject = new GameObject();
-		gameObject.transform.parent = parent;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localRotation = Quaternion.identity;
-		gameObject.transform.localScale = Vector3.one;
-		SkinnedMeshRenderer combinedRenderer = gameObject.AddComponent<SkinnedMeshRenderer>();
+		GameObject combinedObject = new GameObject();
+		combinedObject.transform.parent = parent;
+		combinedObject.transform.localPosition = Vector3.zero;
+		combinedObject.transform.localRotation = Quaternion.identity;
+		combinedObject.transform.localScale = Vector3.one;
+		SkinnedMeshRenderer combinedRenderer = combinedObject.AddComponent<SkinnedMeshRenderer>();
 		combinedRenderer.sharedMesh = new Mesh();
 		// Merged into one submesh with transforms applied; only the first renderer's material is
 		// used.
