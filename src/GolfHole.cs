@@ -271,8 +271,8 @@ public class GolfHole : BaseHole
 			// While a non-putt shot is in the air and the assist size is about 1, the trigger
 			// sphere is 30% larger than the drawn cup. Sizes above 1.01 already enlarge the hole,
 			// so they get no extra.
-			float num = (this._ballIsInAir && newSize <= 1.01f) ? 1.3f : 1f;
-			this._sphereCollider.radius = this._defaultColliderRadius * this._assistRadiusScalar * num;
+			float inAirScale = (this._ballIsInAir && newSize <= 1.01f) ? 1.3f : 1f;
+			this._sphereCollider.radius = this._defaultColliderRadius * this._assistRadiusScalar * inAirScale;
 		}
 		this.UpdateMesh();
 		GameScene.UpdateHole(this);
@@ -397,17 +397,17 @@ public class GolfHole : BaseHole
 		// starts.
 		if (ballEntered && this.WarpPoint != null && this.WarpPoint.LaunchDelay > 0f)
 		{
-			GameTimer gameTimer = new GameTimer(this.WarpPoint.LaunchDelay);
-			while (!gameTimer.Expired)
+			GameTimer delayTimer = new GameTimer(this.WarpPoint.LaunchDelay);
+			while (!delayTimer.Expired)
 			{
 				yield return null;
 			}
 		}
-		GameTimer gameTimer2 = new GameTimer(0.5f);
-		while (!gameTimer2.Expired)
+		GameTimer shrinkTimer = new GameTimer(0.5f);
+		while (!shrinkTimer.Expired)
 		{
 			yield return null;
-			this._radiusScalar = 1f - gameTimer2.ElapsedFraction;
+			this._radiusScalar = 1f - shrinkTimer.ElapsedFraction;
 			this.CylinderFilter.transform.localScale = new UnityEngine.Vector3(this._radiusScalar, 1f, this._radiusScalar);
 			GameScene.UpdateHole(this);
 		}
@@ -439,16 +439,16 @@ public class GolfHole : BaseHole
 		// frame may stop slightly below 1.
 		this._radiusScalar = 0f;
 		this.CylinderFilter.transform.localScale = new UnityEngine.Vector3(this._radiusScalar, 1f, this._radiusScalar);
-		GameTimer gameTimer = new GameTimer(growDelay);
-		while (!gameTimer.Expired)
+		GameTimer timer = new GameTimer(growDelay);
+		while (!timer.Expired)
 		{
 			yield return null;
 		}
-		gameTimer.Start(0.5f);
-		while (!gameTimer.Expired)
+		timer.Start(0.5f);
+		while (!timer.Expired)
 		{
 			yield return null;
-			this._radiusScalar = gameTimer.ElapsedFraction;
+			this._radiusScalar = timer.ElapsedFraction;
 			this.CylinderFilter.transform.localScale = new UnityEngine.Vector3(this._radiusScalar, 1f, this._radiusScalar);
 			GameScene.UpdateHole(this);
 		}
@@ -596,10 +596,10 @@ public class GolfHole : BaseHole
 		float targetSoundVol = 0f;
 		if (this.IsBlocked)
 		{
-			PlayerCamera pc2 = PlayerCamera.Instance;
-			if (pc2 != null)
+			PlayerCamera pc = PlayerCamera.Instance;
+			if (pc != null)
 			{
-				Vector3 camPos = pc2.CameraObj.transform.position;
+				Vector3 camPos = pc.CameraObj.transform.position;
 				bool playSound = camPos.SquareDistance(base.transform.position) < this.BlockedHoleSoundRadius * this.BlockedHoleSoundRadius;
 				// The sound is restarted when the pooled variation has stopped or was taken over
 				// by another transform. It starts almost silent and then fades.
