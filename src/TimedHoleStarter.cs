@@ -146,23 +146,7 @@ public class TimedHoleStarter : MonoBehaviour, IChallengeObject
 			yield return null;
 		}
 
-		for (int i = 0; i < ObjectsToActivate.Count; i++)
-		{
-			if (ObjectsToActivate[i] != null)
-				ObjectsToActivate[i].SetActive(false);
-		}
-
-		for (int i = 0; i < ObjectsToDeactivate.Count; i++)
-		{
-			if (ObjectsToDeactivate[i] != null)
-				ObjectsToDeactivate[i].SetActive(true);
-		}
-
-		if (_activatedHoleForChallenge)
-		{
-			TargetHole.Shrink(true);
-			_holeGrown = false;
-		}
+		RestoreChallengeObjects();
 		
 		if (DarkMode)
 		{
@@ -248,27 +232,36 @@ public class TimedHoleStarter : MonoBehaviour, IChallengeObject
             StopAllCoroutines();
             if (_isBeingCollected)
             {
-                for (int i = 0; i < ObjectsToActivate.Count; i++)
-                {
-                    if (ObjectsToActivate[i] != null)
-                        ObjectsToActivate[i].SetActive(false);
-                }
-
-                for (int i = 0; i < ObjectsToDeactivate.Count; i++)
-                {
-                    if (ObjectsToDeactivate[i] != null)
-                        ObjectsToDeactivate[i].SetActive(true);
-                }
-
-                if (_activatedHoleForChallenge)
-                {
-                    if (TargetHole.gameObject.activeInHierarchy)
-                        TargetHole.Shrink(true);
-                    _holeGrown = false;
-                }
+                RestoreChallengeObjects();
             }
             _isBeingCollected = false;
             Graphics.gameObject.SetActive(true);
+        }
+    }
+
+    /// <summary>
+    /// Puts the challenge's objects back and shrinks a hole grown for it, unless a reset has
+    /// already hidden that hole.
+    /// </summary>
+    void RestoreChallengeObjects()
+    {
+        for (int i = 0; i < ObjectsToActivate.Count; i++)
+        {
+            if (ObjectsToActivate[i] != null)
+                ObjectsToActivate[i].SetActive(false);
+        }
+
+        for (int i = 0; i < ObjectsToDeactivate.Count; i++)
+        {
+            if (ObjectsToDeactivate[i] != null)
+                ObjectsToDeactivate[i].SetActive(true);
+        }
+
+        if (_activatedHoleForChallenge)
+        {
+            if (TargetHole.gameObject.activeInHierarchy)
+                TargetHole.Shrink(true);
+            _holeGrown = false;
         }
     }
 
