@@ -188,9 +188,9 @@ public class TerrainInGameEditorView : MonoBehaviour
                 }
             case ControllerSwitcher.Mode.Load: {
                     // This runs every frame in Load mode, so the controller's name always follows
-                    // the highlighted entry. With no options it throws, because options[value] is
-                    // out of range.
-                    EditorController.SaveLoadName = LoadList.options[LoadList.value].text;
+                    // the highlighted entry. With no options the name is left as it is.
+                    if (LoadList.options.Count > 0)
+                        EditorController.SaveLoadName = LoadList.options[LoadList.value].text;
                     break;
                 }
         }

@@ -47,7 +47,9 @@ public class EditorTests
     [Fact]
     public void MaskShapesSelectTilesAndOnlyMaskedTilesArePainted()
     {
-        string[] lines = Run(GameProcess.NewSaveFolder(), "press PreviousBrush", "press ToggleMaskMode", "frames 2",
+        // First the load list of a save folder with no levels yet, and back (the list stays empty, no error).
+        string[] lines = Run(GameProcess.NewSaveFolder(), "press OpenSaveLoad", "press OpenLoadMenu", "frames 2", "press Back",
+            "frames 1", "press Back", "frames 1", "press PreviousBrush", "press ToggleMaskMode", "frames 2",
             "get TerrainEditorController.hoveredTiles.Count", "press NextBrushShape", "frames 1", "press NextBrushShape",
             "frames 1", "get TerrainEditorController.hoveredTiles.Count", "hold Paint 0.1",
             "get TerrainEditorController.currentMask.Count", "get TerrainEditorController.CurrentMaskMode",
