@@ -705,8 +705,8 @@ public class GameScene : MonoBehaviour
 
 	public void StartSoundsForHole(BackgroundAudioData audioEntries)
 	{
-		// Channels whose current sound is also in the new set keep playing. All others fade out
-		// over 0.5 seconds and are removed.
+		// Channels whose current sound is also in the new set keep playing, their entries replaced
+		// by the new set's. All others fade out over 0.5 seconds and are removed.
 		if (audioEntries != _backgroundAudio)
 		{
 			List<int> toRemove = new List<int>();
@@ -732,6 +732,10 @@ public class GameScene : MonoBehaviour
 					if (channel != null && channel.CurrentAudio != null)
 						MasterAudio.FadeOutAllOfSound(channel.CurrentAudio.Sound, 0.5f);
 					toRemove.Add(pair.Key);
+				}
+				else
+				{
+					channel.Data.Clear();
 				}
 			}
 
@@ -875,9 +879,8 @@ public class GameScene : MonoBehaviour
 			ball.transform.rotation = _startBallRot;
 
 			GameData.StartHole();
+			ball.Reset();
 		}
-
-		ball.Reset();
 
 		if (OnResetMap != null)
 			OnResetMap();
@@ -887,7 +890,7 @@ public class GameScene : MonoBehaviour
 			Players[i].NumShotsThisHole = 0;
 		}
 
-		if (OnScoreChanged != null)
+		if (OnScoreChanged != null && ball != null)
 			OnScoreChanged(ball.Player, _currentScore);
 
 		CurrentHoleTime = 0;
