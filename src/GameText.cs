@@ -51,7 +51,14 @@ public class GameText : MonoBehaviour
       _cachedTextColor = true;
     }
 
-    // An empty string returns before the old icons are reclaimed, so earlier icons stay active.
+    // Reclaim previous images
+    for (int i = 0; i < _iconInfo.Count; ++i)
+    {
+      _iconPool.Push(_iconInfo[i].glyph);
+      _iconInfo[i].glyph.gameObject.SetActive(false);
+    }
+    _iconInfo.Clear();
+
     if (string.IsNullOrEmpty(text))
     {
       if (TMPText != null)
@@ -65,14 +72,6 @@ public class GameText : MonoBehaviour
       }
       return;
     }
-
-    // Reclaim previous images
-    for (int i = 0; i < _iconInfo.Count; ++i)
-    {
-      _iconPool.Push(_iconInfo[i].glyph);
-      _iconInfo[i].glyph.gameObject.SetActive(false);
-    }
-    _iconInfo.Clear();
 
     System.Text.StringBuilder actionName = new System.Text.StringBuilder();
     System.Text.StringBuilder cleanStr = new System.Text.StringBuilder();
