@@ -183,7 +183,7 @@ public static partial class SceneBuilder
                 (hidden as GameObject ?? (hidden as Component)?.gameObject)?.SetActive(false);
             if (copy.GetComponent<MultiTriggerInShot>() is MultiTriggerInShot multi)
                 foreach (Peltelix.Core.TriggerObject counted in multi.Triggers)
-                    counted.TriggerEvent.AddPersistentListener(multi, nameof(MultiTriggerInShot.OnPassThroughTrigger));
+                    counted.TriggerEvent.AddPersistentListener(multi, nameof(MultiTriggerInShot.OnPassThroughTrigger), counted);
         }
     }
 

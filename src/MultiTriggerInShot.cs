@@ -14,6 +14,7 @@ public class MultiTriggerInShot : MonoBehaviour
 
 
     private int _numPassed;
+    private HashSet<TriggerObject> _passed = new HashSet<TriggerObject>();
 
 
     private void OnEnable()
@@ -31,15 +32,19 @@ public class MultiTriggerInShot : MonoBehaviour
     private void OnShotTaken()
     {
         _numPassed = 0;
+        _passed.Clear();
     }
 
 
-    public void OnPassThroughTrigger()
+    /// <summary>
+    /// Each trigger's TriggerEvent passes the trigger itself, so passing one trigger twice counts
+    /// once; an empty list sets the flag on the first pass.
+    /// </summary>
+    public void OnPassThroughTrigger(TriggerObject trigger)
     {
-        _numPassed ++;
+        if (_passed.Add(trigger))
+            _numPassed ++;
 
-        // Counts passes, not distinct triggers, so passing one trigger twice counts twice; an
-        // empty list sets the flag on the first pass.
         if (_numPassed >= Triggers.Count)
         {
             Flag.SetBool(true, true);

@@ -35,8 +35,8 @@ namespace UnityEngine.Events
 
         // What the inspector would serialize: call target.methodName (with the event's arguments, or none,
         // or the given fixed argument) when the event fires. Used by the host to wire absent prefabs.
-        public void AddPersistentListener(Object target, string methodName)
-            => PCalls.Add(new PersistentCall { target = target, methodName = methodName });
+        public void AddPersistentListener(Object target, string methodName, Object argument = null)
+            => PCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument, hasArgument = argument != null });
 
         public static MethodInfo GetValidMethodInfo(object obj, string functionName, Type[] argumentTypes)
         {
