@@ -199,8 +199,8 @@ public class PlayerInfo
             }
         }
 
-        // The score is stored at NumHolesPlayed, not holeIdx, and NumHolesPlayed must be below 9.
-        ChampionshipScores[NumHolesPlayed] = score;
+        // holeIdx must be below 9.
+        ChampionshipScores[holeIdx] = score;
     }
 
     public int GetRankForScore()
@@ -253,8 +253,6 @@ public class PlayerInfo
 
         PlayerName = string.Format(Localization.Get("LOC_MultiplayerPlayerNum"), (Index + 1));
 
-        // NumHolesPlayed is 0 at this point, so each of these calls writes slot 0. The other
-        // championship slots keep their previous values.
         for (int i = 0; i < 9; ++i)
         {
             SetScore(i,0);
