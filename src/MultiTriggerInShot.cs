@@ -13,7 +13,6 @@ public class MultiTriggerInShot : MonoBehaviour
     public StateFlagRef Flag;
 
 
-    private int _numPassed;
     private HashSet<TriggerObject> _passed = new HashSet<TriggerObject>();
 
 
@@ -31,7 +30,6 @@ public class MultiTriggerInShot : MonoBehaviour
 
     private void OnShotTaken()
     {
-        _numPassed = 0;
         _passed.Clear();
     }
 
@@ -42,10 +40,9 @@ public class MultiTriggerInShot : MonoBehaviour
     /// </summary>
     public void OnPassThroughTrigger(TriggerObject trigger)
     {
-        if (_passed.Add(trigger))
-            _numPassed ++;
+        _passed.Add(trigger);
 
-        if (_numPassed >= Triggers.Count)
+        if (_passed.Count >= Triggers.Count)
         {
             Flag.SetBool(true, true);
         }
